@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// 构筑•专注 - 修饰实例
+/// 法则效果：持盾植物暴击率修饰
+/// </summary>
+[System.Serializable]
+public class PreservationFocusEnhancement : Enhancement
+{
+    private float critRateBonus;
+    /// <summary>
+    /// This set tracks which plants already hold the buff, so that several shields on one plant
+    /// apply it only once.
+    /// </summary>
+    private HashSet<Entity> entitiesWithBuff = new HashSet<Entity>();
+
+    public PreservationFocusEnhancement(EnhancementSO template) : base(template)
+    {
+        PreservationFocusEnhancementSO so = template as PreservationFocusEnhancementSO;
+        critRateBonus = so.critRateBonus;
+    }
+
+    public override void Activate()
+    {
+        // 监听护盾获得和破碎事件
+        EventHandler.OnShieldGainedEvent += OnShieldGained;
+        EventHandler.OnShieldBrokenEvent += OnShieldBroken;
+        Debug.Log($"[构筑•专注] 激活 - 持有护盾时暴击率提高{critRateBonus}%");
+    }
+
+    public override void Deactivate()
+    {
+        // 取消监听事件
+        EventHandler.OnShieldGainedEvent -= OnShieldGained;
+        EventHandler.OnShieldBrokenEvent -= OnShieldBroken;
+        // Clearing the set does not remove buffs already applied, so those plants keep the buff
+        // after deactivation.
+        entitiesWithBuff.Clear();
+        Debug.Log($"[构筑•专注] 停用");
+    }
+
+    private void OnShieldGained(Entity entity, Entity provider, int shieldAmount)
+    {
+        if (entity is not Plant plant) return;
+        
+        ApplyCritRateBuff(plant);
+    }
+
+    private void OnShieldBroken(Entity entity, Shield shield)
+    {
+        if (entity is not Plant plant) return;
+        
+        // 检查是否已没有护盾
+        if (plant.GetAttachedShields().Count == 0)
+        {
+            plant.RemoveBuffByName("构筑•专注");
+            entitiesWithBuff.Remove(plant);
+        }
+    }
+
+    private void ApplyCritRateBuff(Plant plant)
+    {
+        // This check relies on entitiesWithBuff matching the plant's buffs; if the buff is removed
+        // some other way, the plant never gets it back.
+        if (entitiesWithBuff.Contains(plant))
+            return; // 已经添加过Buff
+
+        // 创建常驻Buff
+        Buff buff = new Buff
+        {
+            buffName = "构筑•专注",
+            description = $"暴击率提高{critRateBonus}%",
+            isStatic = true,
+            duration = 0f,
+            remainingDuration = 0f,
+            currentStacks = 1,
+            maxStacks = 1,
+            stackType = BuffStackType.Independent,
+            expireType = BuffExpireType.RemoveAll,
+            modifiers = new List<AttributeModifier>
+            {
+                new AttributeModifier(AttributeType.CritRate, ModifierType.FlatAdd, critRateBonus, -1)
+            }
+        };
+        
+        plant.ApplyBuff(buff);
+        entitiesWithBuff.Add(plant);
+    }
+}

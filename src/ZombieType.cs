@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum ZombieType  
+{
+    Normal,
+    Elite,
+    Boss
+}
