@@ -1,4 +1,3 @@
-using Game.Data;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -231,6 +231,7 @@ public class BattleManager : Singleton<BattleManager>
 
         // 触发战斗开始事件
         BattleEventHandler.CallBattleStart(modifiedBattleConfig);
+        PreBattleEvent.CallPostEnhancementInstantiation();
 
         // 开始第一波
         yield return StartCoroutine(StartNextWave());

@@ -94,8 +94,8 @@ public class BlessingCountConditionSO : ConditionSO
                 return playerBlessings.Count(b => b.SpecialEffectType == specificEffectType);
                 
             case CountType.WithSpecialEffect:
-                // 有特殊效果的祝福（SpecialEffectType != BlessingEffectType.None）
-                return playerBlessings.Count(b => b.SpecialEffectType != BlessingEffectType.None);
+                // 有特殊效果的祝福（SpecialEffectType != BlessingEffectType.无）
+                return playerBlessings.Count(b => b.SpecialEffectType != BlessingEffectType.无);
                 
             default:
                 return 0;

@@ -21,7 +21,7 @@ public class BlessingSelectionEffectSO : EffectComponentSO
     [Tooltip("若不使用 distribution，可选择是否按指定稀有度生成（否则为随机）")]
     public bool useSpecificRarity = false;
     [Tooltip("当 useSpecificRarity 为 true 时使用该稀有度生成")]
-    public BlsRarity specificRarity = BlsRarity.B;
+    public BlsRarity specificRarity = BlsRarity.TwoStar;
     /// <summary>
     /// OnValidate only clamps values in the editor, so assets edited elsewhere can still hold zero
     /// or negative counts, which is why ApplyEffect clamps again.

@@ -20,7 +20,7 @@ public class CausalDisturbanceClockEnhancement : CurioEnhancement
         // owned.
         AttributeManager.Instance.AddIntMultiplier(
             "EnableBattleFragmentReward",
-            value: 0f,
+            multiplier: 0f,
             this.uniqueId
         );
     }

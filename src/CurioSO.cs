@@ -1,6 +1,3 @@
-using DancingLineFanGame.Gameplay.Audio;
-using DancingLineFanGame.Systems.Enhancement;
-using DancingLineFanGame.Systems.Level;
 using UnityEngine;
 
 /// <summary>

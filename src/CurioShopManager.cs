@@ -173,7 +173,7 @@ public class CurioShopManager : Singleton<CurioShopManager>
 
         // 从 CurioManager 获取可用奇物
         var availableCurios = CurioManager.Instance.GetAvailableCurios()
-            .Where(c => c != null && c.rarity == rarity && c.curioType == CurioType.Item && !c.IsActive)
+            .Where(c => c != null && c.rarity == rarity && c.curioType == CurioType.Positive && !c.IsActive)
             .ToList();
 
         if (availableCurios.Count == 0)

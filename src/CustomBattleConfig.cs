@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using MGF_ZombieSurvival;
 
 /// <summary>
 /// Battle settings plus per-instance victory and defeat effects and callbacks, built with chained

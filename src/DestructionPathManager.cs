@@ -304,11 +304,11 @@ public class DestructionPathManager : Singleton<DestructionPathManager>
         
         // 初始化爆炸效果（传入属性覆盖确保正确的伤害计算）
         explosionEffect.Initialize(
-            seData: effectSO,
-            eventType: 0, // 默认事件类型
-            faction: explosionFaction,  // 使用攻击单位的阵营
-            explosionPos: explosionPosition,
-            visualPosition: visualPosition, // 传递视觉位置（屏幕世界坐标）
+            effectData: effectSO,
+            explosionDamage: 0, // 默认事件类型
+            explosionFaction: explosionFaction,  // 使用攻击单位的阵营
+            centerPosition: explosionPosition,
+            visualPos: visualPosition, // 传递视觉位置（屏幕世界坐标）
             sourceEntity: sourceEntity,
             attributeOverride: attributeOverride,
             isTrueDamage: isTrueDamage

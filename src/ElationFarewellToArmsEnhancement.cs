@@ -26,7 +26,7 @@ public class ElationFarewellToArmsEnhancement : Enhancement
     private void OnDamage(DamageResult result)
     {
         // Only damage dealt by plants to zombies can apply a mark.
-        if (result.Source == null || result.Source.CurrentFaction != Faction.Plants) return;
+        if (result.Source == null || result.Source.CurrentFaction != Faction.Plant) return;
         if (result.Target == null || result.Target.CurrentFaction != Faction.Zombie) return;
         // procChance is a percentage, so 15 means about 15 percent of plant hits on zombies.
         if (Random.value * 100f > procChance) return;

@@ -49,7 +49,7 @@ public class ElationJudgmentEnhancement : Enhancement
     /// </summary>
     private bool OnFatalDamage(Entity entity, DamageResult result)
     {
-        if (entity.CurrentFaction != Faction.Plants) return false;
+        if (entity.CurrentFaction != Faction.Plant) return false;
         if (!Singleton<ElationPathManager>.Instance.IsInMoment) return false;
         // The cap is shared by all plants and resets at battle end and on activation; with the
         // default of 2, only the first two saves in a battle work.

@@ -58,7 +58,7 @@ public class ElationMetamorphosisEnhancement : Enhancement
         if (plant.GetBuffsByName($"{uniqueId}_变形记加成").Count>0) return;
         // The earlier copy is cleared before reapplying, so the bonus is rebuilt from the current
         // blessing count instead of being stacked.
-        plant.ClearBuffsByName("变形記加成");
+        plant.RemoveBuffByName("变形記加成");
         int stackCount = plant.GetBuffsByName("欢愉") != null ? plant.GetBuffsByName("欢愉").Count : 0;
         // A plant with no blessings gets no buff.
         if (stackCount <= 0) return;
@@ -72,7 +72,7 @@ public class ElationMetamorphosisEnhancement : Enhancement
             expireType=BuffExpireType.RemoveAll,
             modifiers = new System.Collections.Generic.List<AttributeModifier>
                         {
-                            new AttributeModifier(AttributeType.Attack, ModifierType.PercentAdd, attackPercentPerBlessing*stackCount, $"{uniqueId}_{plant.instanceId}")
+                            new AttributeModifier(AttributeType.Attack, ModifierType.PercentAdd, attackPercentPerBlessing*stackCount)
                         }
         };
         plant.ApplyBuff(buff);
@@ -89,7 +89,7 @@ public class ElationMetamorphosisEnhancement : Enhancement
             {
                 if (entity is Plant plant)
                 {
-                    plant.ClearBuffsByName("变形記加成");
+                    plant.RemoveBuffByName("变形記加成");
                 }
             }
         }

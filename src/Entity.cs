@@ -560,7 +560,7 @@ public class Entity : MonoBehaviour, IDamageable, IPoolable, ICanAttacked
             if (buff.remainingDuration <= 0)
             {
                 // 处理到期类型
-                if (buff.expireType == BuffExpireType.ResetStack && buff.currentStacks > 1)
+                if (buff.expireType == BuffExpireType.RemoveOneStack && buff.currentStacks > 1)
                 {
                     // 减少一层叠加并重置时间
                     buff.currentStacks--;

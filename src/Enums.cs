@@ -321,12 +321,3 @@ public enum MusicPlayMode
     Add
 }
 
-public enum NodeType
-{
-    Start,
-    Dialogue,
-    ChoiceDialogue,
-    ChoiceEffect,
-    Effect,
-    End
-}

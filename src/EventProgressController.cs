@@ -56,7 +56,7 @@ public class EventProgressController : Singleton<EventProgressController>
         transitionData.customData["IsRewardEvent"] = isRewardEvent;
         
         Debug.Log($"[EventProgressController] 加载事件场景: {eventSceneName}, 奖励事件: {isRewardEvent}");
-        TransitionManager.Instance.LoadSceneWithData(transitionData, true, whenDone: () =>
+        TransitionManager.Instance.LoadSceneWithData(transitionData, true, onComplete: () =>
         {
             // Cell-ready is announced only after the event scene has finished loading.
             SceneNaviEventHandler.CallCellReady(cell);

@@ -817,7 +817,7 @@ public class GameProgressManager : Singleton<GameProgressManager>
             {
                 EventHandler.CallPrefabSceneLoadEvent(
                     PrefabSceneType.SceneNavi,
-                    onLoadedCallback: () => {
+                    onEnd: () => {
                         GameObject naviPrefab = PrefabTransitionManager.Instance.GetLoadedPrefab(PrefabSceneType.SceneNavi);
                         SceneNaviUIManager sceneUI = naviPrefab.GetComponent<SceneNaviUIManager>();
                         if (sceneUI != null)
@@ -1153,7 +1153,7 @@ public class GameProgressManager : Singleton<GameProgressManager>
     /// </summary>
     private void ShowEndGameReport()
     {
-        EventHandler.CallPrefabSceneLoadEvent(PrefabSceneType.EndGameReport, onLoadedCallback: InitializeEndGameReportUI);
+        EventHandler.CallPrefabSceneLoadEvent(PrefabSceneType.EndGameReport, onEnd: InitializeEndGameReportUI);
     }
 
     /// <summary>

@@ -62,8 +62,8 @@ public class GuguaClockEnhancement : CurioEnhancement
         AttributeManager.Instance.AddFloatMultiplier("ShopPriceMultiplier", (100 + priceIncreasePercent) / 100f, this.uniqueId);
         // Both multipliers and the price factor share uniqueId, so Deactivate removes exactly
         // these three.
-        AttributeManager.Instance.AddIntMultiplier("EnableBattleFragmentReward", value: 0f, this.uniqueId);
-        AttributeManager.Instance.AddIntMultiplier("MiniGameFragmentReward", value: 0f, this.uniqueId);
+        AttributeManager.Instance.AddIntMultiplier("EnableBattleFragmentReward", multiplier: 0f, this.uniqueId);
+        AttributeManager.Instance.AddIntMultiplier("MiniGameFragmentReward", multiplier: 0f, this.uniqueId);
     }
 
     public override void Deactivate()

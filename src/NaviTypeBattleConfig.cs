@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using MGF_ZombieSurvival;
 
 /// <summary>
 /// Per-cell-type settings that say how many roaming entities to place and which waves make up the

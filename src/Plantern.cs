@@ -16,7 +16,7 @@ public class Plantern : Plant, IGridInitializable, IPoolable
     protected override void InitializeSkills()
     {
         base.InitializeSkills();
-        AddSkill("生命光环", activationChance: 1f, initialCooldown: 0f, cooldown: healingInterval, HealingAuraSkill);
+        AddSkill("生命光环", weight: 1f, castTime: 0f, cooldown: healingInterval, HealingAuraSkill);
     }
 
     private void HealingAuraSkill()

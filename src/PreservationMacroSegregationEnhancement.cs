@@ -43,7 +43,7 @@ public class PreservationMacroSegregationEnhancement : Enhancement
         // 只处理植物实体
         if (!(target is Plant plant)) return;
         // 只对己方植物生效
-        if (plant.CurrentFaction != Faction.Player) return;
+        if (plant.CurrentFaction != Faction.Plant) return;
         // 必须有实际伤害
         if (damage <= 0) return;
 
@@ -53,7 +53,7 @@ public class PreservationMacroSegregationEnhancement : Enhancement
         foreach (var p in Singleton<PlantingManager>.Instance.ActivePlants)
         {
             if (p == null || p == plant) continue;
-            if (p.CurrentFaction != Faction.Player || p.IsDead) continue;
+            if (p.CurrentFaction != Faction.Plant || p.IsDead) continue;
             if (HasAnyShield(p)) allies.Add(p);
         }
         // With no shielded ally the hit is left untouched and nothing is healed.

@@ -33,7 +33,7 @@ public class PreservationMendingEnhancement : Enhancement
     private void OnDamageReceived(Entity attacker, Entity target, float damage)
     {
         // 只处理玩家植物阵营
-        if (target.CurrentFaction != Faction.Player) return;
+        if (target.CurrentFaction != Faction.Plant) return;
 
         // 只处理有伤害的情况
         if (damage <= 0) return;

@@ -45,7 +45,7 @@ public class PreservationResonanceTransferEnhancement : Enhancement
         if (attackerPlant == null) return;
 
         // 只处理己方植物
-        if (attackerPlant.CurrentFaction != Faction.Player) return;
+        if (attackerPlant.CurrentFaction != Faction.Plant) return;
 
         // 检查目标是否有效
         if (target == null || target.IsDead) return;
@@ -123,7 +123,7 @@ public class PreservationResonanceTransferEnhancement : Enhancement
         foreach (var plant in Singleton<PlantingManager>.Instance.ActivePlants)
         {
             // Dead plants still count here if they remain in ActivePlants.
-            if (plant != null && plant.CurrentFaction == Faction.Player)
+            if (plant != null && plant.CurrentFaction == Faction.Plant)
             {
                 totalShield += GetTotalShieldAmount(plant);
             }

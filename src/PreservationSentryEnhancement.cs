@@ -38,7 +38,7 @@ public class PreservationSentryEnhancement : Enhancement
         {
             // Only plants already in ActivePlants at battle start are shielded; later plants get
             // nothing.
-            if (plantInstance != null && plantInstance.CurrentFaction == Faction.Player)
+            if (plantInstance != null && plantInstance.CurrentFaction == Faction.Plant)
             {
                 // 计算护盾值（基于最大生命值）
                 int shieldValue = UnityEngine.Mathf.RoundToInt(plantInstance.attributes.totalHealth * (shieldPercentage / 100f));

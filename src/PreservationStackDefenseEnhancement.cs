@@ -35,7 +35,7 @@ public class PreservationStackDefenseEnhancement : Enhancement
     private void OnEntityInitialized(Entity entity)
     {
         // 只处理友军实体
-        if (entity.CurrentFaction != Faction.Player) return;
+        if (entity.CurrentFaction != Faction.Plant) return;
 
         // The blessing count is read at initialisation, so blessings gained later do not update
         // existing buffs.

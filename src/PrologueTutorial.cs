@@ -447,7 +447,7 @@ public class PrologueTutorial : MonoBehaviour
     /// </summary>
     private void EventHandler_EntityFullyInitializedEvent(Entity obj) {
         // The null check is required because the event can pass a null entity.
-        if (obj != null && obj.CurrentFaction==EntityFaction.Ally) {
+        if (obj != null && obj.CurrentFaction==Faction.Plant) {
             ShowSessionTutorial("tutorial_plantplanting_controls", () => {
                 string[] dialogues = new string[]
                 {

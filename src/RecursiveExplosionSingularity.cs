@@ -38,7 +38,7 @@ public class RecursiveExplosionSingularity : Enhancement
         if (data.ExplosionComponent == null || data.EffectData == null)
             return;
 
-        if (data.ExplosionFaction != Faction.Plants)
+        if (data.ExplosionFaction != Faction.Plant)
             return;
 
         // Random.value is in [0,1], so a chance of 0 still passes when it returns exactly 0, and a

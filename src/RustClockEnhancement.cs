@@ -46,7 +46,7 @@ public class RustClockEnhancement : CurioEnhancement
     {
         // Filters by faction rather than type, so any player-side entity is weakened, not only
         // plants.
-        if (entity.CurrentFaction == BattleFaction.Player)
+        if (entity.CurrentFaction == Faction.Plant)
         {
             ApplyAttackReduction(entity);
         }

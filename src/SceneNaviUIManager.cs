@@ -547,7 +547,7 @@ public class SceneNaviUIManager : MonoBehaviour, ISceneLifecycle
             {
                 if (cellList[idx] != null)
                 {
-                    cellList[idx].PlayIntroAnimation();
+                    cellList[idx].PlayIntroAnimation(0f);
                 }
             });
 

@@ -165,7 +165,7 @@ public class SceneNaviWorldConfig : ScriptableObject
                     cell.sceneNaviData = preset.fixedSceneNaviData;
                     continue;
                 }
-                else if (preset.mode == CellPresetMode.Random)
+                else if (preset.mode == CellPresetMode.Weight)
                 {
                     cell.sceneNaviData = GetRandomSceneNaviDataFromList(preset.weights);
                     continue;

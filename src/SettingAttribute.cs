@@ -18,7 +18,7 @@ public abstract class SettingAttribute : Attribute
     public int order;
 
     /// <summary>
-    /// Protected so that only the dropdown and slider markers can be placed on fields; description
+    /// Protected so that only the dropdown, slider and toggle markers go on fields; description
     /// defaults to empty and order to 0.
     /// </summary>
     protected SettingAttribute(string displayName, string description = "", int order = 0)

@@ -87,7 +87,7 @@ public class ShockwaveWallEnhancement : Enhancement
         {
             // Only plant-faction units in the blast gain defense. Null entries in the affected
             // list are skipped.
-            if (target == null || target.CurrentFaction != Faction.Plants)
+            if (target == null || target.CurrentFaction != Faction.Plant)
                 continue;
 
             target.ApplyBuff(cachedBuff);

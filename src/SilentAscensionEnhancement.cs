@@ -49,7 +49,7 @@ public class SilentAscensionEnhancement : Enhancement
     /// </summary>
     private void OnEntityInitialized(Entity entity)
     {
-        if (entity == null || entity.CurrentFaction != Faction.Plants)
+        if (entity == null || entity.CurrentFaction != Faction.Plant)
             return;
 
         Plant plant = entity as Plant;

@@ -76,7 +76,7 @@ public class ThresholdBreakSpeedEnhancement : Enhancement
         // Only plant-faction units caught in the blast are sped up.
         foreach (var target in data.AffectedEntities)
         {
-            if (target == null || target.CurrentFaction != Faction.Plants)
+            if (target == null || target.CurrentFaction != Faction.Plant)
                 continue;
 
             target.ApplyBuff(cachedBuff);

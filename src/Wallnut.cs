@@ -16,7 +16,7 @@ public class Wallnut : Plant, IGridInitializable, IPoolable
     protected override void InitializeSkills()
     {
         base.InitializeSkills();
-        AddSkill("坚果护盾", activationChance: 1f, initialCooldown: 0f, cooldown: shieldProvideInterval, ProvideShieldSkill);
+        AddSkill("坚果护盾", weight: 1f, castTime: 0f, cooldown: shieldProvideInterval, ProvideShieldSkill);
     }
 
     private void ProvideShieldSkill()

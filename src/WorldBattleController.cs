@@ -1,5 +1,4 @@
 using UnityEngine;
-using MGF_ZombieSurvival;
 using System.Collections;
 using System.Collections.Generic;
     
@@ -277,7 +276,7 @@ public class WorldBattleController : Singleton<WorldBattleController>
                 {
                     // Normal victory queues a choice drawn from a rarity distribution and then
                     // grants the Foe fragment reward.
-                    ChooseBlsManager.QueueDistributionChoose(RarityDistribution.Create(0, 1, 2), 2, showAll: false);
+                    ChooseBlsManager.QueueDistributionChoose(RarityDistribution.Create(0, 1, 2), 2, showEnhanced: false);
                     
                     // 给予宇宙碎片
                     int cosmosFragmentReward = Singleton<AttributeManager>.Instance.GetIntAttribute("BattleCosmicFragmentReward_Foe");

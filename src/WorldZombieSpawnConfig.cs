@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using MGF_ZombieSurvival;
 using System.Linq;
 
 /// <summary>

@@ -59,7 +59,7 @@ public class ZeroPointReleaseEnhancement : Enhancement
     {
         foreach (var plant in Singleton<PlantingManager>.Instance.ActivePlants)
         {
-            if (plant != null && plant.CurrentFaction == Faction.Plants)
+            if (plant != null && plant.CurrentFaction == Faction.Plant)
             {
                 int maxHealth = plant.attributes.totalHealth;
                 // Rounded from total health; 25 percent of 410 gives 102.5, which becomes 102.

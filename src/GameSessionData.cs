@@ -1,0 +1,142 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// 游戏会话数据：一局游戏的结果、世界/难度/位面与统计信息
+/// 通过脏标记只在数据变化后同步（返回地图时），结算时全量同步
+/// </summary>
+[Serializable]
+public class GameSessionData
+{
+    [Header("结果")]
+    public bool isVictory;                                  // 是否胜利
+    public GameEndReason endReason = GameEndReason.Error;   // 结束原因
+
+    [Header("世界与难度")]
+    public WorldConfig selectedWorld;                       // 本局世界
+    public DifficultyOption selectedDifficulty;             // 本局难度
+
+    [Header("位面")]
+    public WorldPlane currentPlane;                         // 当前位面
+    public WorldPlane.PlaneVariant currrentPlaneVariant;    // 当前位面变体
+    public int currentVariantIndex;                         // 当前变体索引
+
+    [Header("统计")]
+    public int currentStepCount;                            // 当前剩余步数
+    public string startTime;                                // 开始时间
+    public string endTime;                                  // 结束时间
+    public float playTimeSeconds;                           // 游戏时长（秒）
+
+    private const string TIME_FORMAT = "yyyy-MM-dd HH:mm:ss";
+
+    [NonSerialized] private DateTime startDateTime;
+    [NonSerialized] private bool statsDirty;
+    [NonSerialized] private bool planeDirty;
+
+    /// <summary>
+    /// 游戏开始：重置结果与统计，记录开始时间，并从游戏中读取世界与难度
+    /// </summary>
+    public void OnGameStart()
+    {
+        isVictory = false;
+        endReason = GameEndReason.Error;
+        currentStepCount = 0;
+        endTime = null;
+        playTimeSeconds = 0f;
+
+        startDateTime = DateTime.Now;
+        startTime = startDateTime.ToString(TIME_FORMAT);
+
+        SyncAllFromGame();
+    }
+
+    /// <summary>
+    /// 游戏结束：记录结束时间与时长
+    /// </summary>
+    public void OnGameEnd()
+    {
+        DateTime now = DateTime.Now;
+        endTime = now.ToString(TIME_FORMAT);
+        playTimeSeconds = (float)(now - startDateTime).TotalSeconds;
+        statsDirty = false;
+        planeDirty = false;
+    }
+
+    public void MarkStatsDirty()
+    {
+        statsDirty = true;
+    }
+
+    public void MarkPlaneDirty()
+    {
+        planeDirty = true;
+    }
+
+    public bool IsDirty()
+    {
+        return statsDirty || planeDirty;
+    }
+
+    /// <summary>
+    /// 只同步被标记为脏的部分
+    /// </summary>
+    public void SyncDirtyData()
+    {
+        GameProgressManager progress = GameProgressManager.Instance;
+        if (progress == null) return;
+
+        if (statsDirty)
+        {
+            SyncStats(progress);
+        }
+
+        if (planeDirty)
+        {
+            SyncPlane(progress);
+        }
+    }
+
+    /// <summary>
+    /// 全量同步（世界、难度、统计、位面）
+    /// </summary>
+    public void SyncAllFromGame()
+    {
+        GameProgressManager progress = GameProgressManager.Instance;
+        TemporaryPlayerInfo playerInfo = TemporaryPlayerInfoManager.Instance?.playerInfo;
+
+        // 世界与难度整局不变，来源缺失时保留已记录的值
+        WorldConfig world = progress != null ? progress.GetCurrentWorld() : null;
+        if (world == null && playerInfo != null) world = playerInfo.selectedWorld;
+        if (world != null) selectedWorld = world;
+
+        if (playerInfo != null && playerInfo.selectedDifficulty != null)
+        {
+            selectedDifficulty = playerInfo.selectedDifficulty;
+        }
+
+        if (progress == null) return;
+
+        SyncStats(progress);
+        SyncPlane(progress);
+    }
+
+    private void SyncStats(GameProgressManager progress)
+    {
+        currentStepCount = progress.GetCurrentStepCount();
+        statsDirty = false;
+    }
+
+    private void SyncPlane(GameProgressManager progress)
+    {
+        currentPlane = progress.GetCurrentPlane();
+        currentVariantIndex = progress.GetCurrentVariantIndex();
+
+        WorldPlane.PlaneVariant variant = progress.GetCurrentVariant();
+        if (variant == null && currentPlane != null)
+        {
+            variant = currentPlane.GetVariantByIndex(currentVariantIndex);
+        }
+        currrentPlaneVariant = variant;
+        planeDirty = false;
+    }
+}

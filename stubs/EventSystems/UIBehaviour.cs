@@ -1,0 +1,16 @@
+// Stand-in for Unity's UnityEngine.EventSystems: UIBehaviour.
+namespace UnityEngine.EventSystems
+{
+    public abstract partial class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+
+        protected virtual void OnEnable() { }
+
+        protected virtual void Start() { }
+
+        protected virtual void OnDisable() { }
+
+        protected virtual void OnDestroy() { }
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in only (no Unity counterpart): the host-side setters for input, paths, logs and resources.
+using System;
+
+namespace UnityEngine
+{
+    public static partial class Engine
+    {
+        /// <summary>Raised with each line that Debug writes, and its kind.</summary>
+        public static event Action<string, LogType> LogReceived;
+
+        /// <summary>Presses or releases a key; Input sees it from the next frame's start.</summary>
+        public static void SetKey(KeyCode key, bool down) => Input.SetPendingKey(key, down);
+
+        /// <summary>Presses or releases a mouse button (0 left, 1 right, 2 middle) from the next frame's start.</summary>
+        public static void SetMouseButton(int button, bool down) => Input.SetPendingMouseButton(button, down);
+
+        /// <summary>Moves the mouse (screen pixels, origin bottom left) from the next frame's start.</summary>
+        public static void SetMousePosition(Vector3 position) => Input.SetPendingMousePosition(position);
+
+        /// <summary>Points Application.persistentDataPath at the folder, creating it.</summary>
+        public static void SetPersistentDataPath(string path) => Application.SetPersistentDataPath(path);
+
+        /// <summary>Makes the asset loadable through Resources under path (e.g. "Data_SO/World/Forest").</summary>
+        public static void RegisterResource(string path, Object asset) => Resources.Register(path, asset);
+
+        internal static void RaiseLog(string text, LogType type) => LogReceived?.Invoke(text, type);
+    }
+}
