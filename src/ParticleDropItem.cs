@@ -176,7 +176,12 @@ public class ParticleDropItem : MonoBehaviour, IPoolable, IPoolNameInitializable
         }
         else
         {
-            Destroy(gameObject);
+            PoolHelper.Return(gameObject);
+            // 不属于任何对象池时对象仍处于激活状态，直接销毁
+            if (gameObject.activeSelf)
+            {
+                Destroy(gameObject);
+            }
         }
     }
 

@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>Job 1: the boot plays the intro lines, then loads the start scene.</summary>
+public class BootTests : GameTest
+{
+    private static TMP_Text IntroText => GameObject.Find("IntroText").GetComponent<TMP_Text>();
+
+    [Fact]
+    public void IntroLinesFadeInOrderThenTheStartSceneLoadsOnce()
+    {
+        var loaded = new List<string>();
+        EventHandler.AfterSceneLoadEvent += loaded.Add;
+        BootScene.Load(enableIntro: true);
+
+        var shown = new List<string>();
+        float peak = 0f;
+        for (int i = 0; i < 1200 && loaded.Count == 0; i++)
+        {
+            Engine.Step();
+            var group = GameObject.Find("IntroText")?.GetComponent<CanvasGroup>();
+            if (group == null) continue;
+            peak = Mathf.Max(peak, group.alpha);
+            if (group.alpha > 0.99f && (shown.Count == 0 || shown[^1] != IntroText.text)) shown.Add(IntroText.text);
+        }
+        Engine.Step(60);
+        EventHandler.AfterSceneLoadEvent -= loaded.Add;
+
+        Assert.Equal(BootScene.IntroLines, shown);
+        Assert.Equal(new[] { BootScene.StartScene }, loaded);
+        Assert.Equal(BootScene.StartScene, SceneManager.GetActiveScene().name);
+        Assert.True(SceneManager.GetActiveScene().isLoaded);
+        Assert.False(GameObject.Find("IntroPanel") != null, "the intro panel is hidden after the intro");
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ADoubleClickSkipsTheCurrentLine()
+    {
+        BootScene.Load(enableIntro: true, lineDuration: 30f);
+        StepUntil(() => GameObject.Find("IntroText") != null && IntroText.text == BootScene.IntroLines[0]);
+        Engine.Step(90);
+
+        foreach (bool down in new[] { true, false, true, false })
+        {
+            Engine.SetMouseButton(0, down);
+            Engine.Step(3);
+        }
+
+        // Without the skip the first line would stay for 30 seconds.
+        StepUntil(() => IntroText.text == BootScene.IntroLines[1], 120);
+    }
+
+    [Fact]
+    public void WithTheIntroOffTheStartSceneLoadsStraightAway()
+    {
+        List<string> loaded = Boot(enableIntro: false);
+
+        Assert.Equal(new[] { BootScene.StartScene }, loaded);
+        Assert.True(Time.frameCount < 10);
+        Assert.Equal(BootScene.StartScene, SceneManager.GetActiveScene().name);
+    }
+}

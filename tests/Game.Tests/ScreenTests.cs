@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Job 2: screens ("prefab scenes") open on their layer, pause the game, close and go back.</summary>
+public class ScreenTests : GameTest
+{
+    private static SceneLayerManager Layers => SceneLayerManager.Instance;
+
+    public ScreenTests()
+    {
+        Boot();
+    }
+
+    private static GameObject AddScreen(PrefabSceneType type, SceneLayer layer, SceneOpenMode mode, bool pause)
+    {
+        var prefab = new GameObject(type + "Screen");
+        prefab.AddComponent<Canvas>();
+        prefab.SetActive(false);
+        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
+        {
+            sceneName = type.ToString(),
+            prefabSceneType = type,
+            prefab = prefab,
+            layer = layer,
+            openMode = mode,
+            pauseGameOnOpen = pause,
+        });
+        return prefab;
+    }
+
+    private static GameObject Instance(PrefabSceneType type) => GameObject.Find(type + "Screen(Clone)");
+
+    [Fact]
+    public void OpeningAScreenInstantiatesItOnItsLayerAndPausesUntilItCloses()
+    {
+        AddScreen(PrefabSceneType.MainMenu, SceneLayer.Menu, SceneOpenMode.Additive, pause: false);
+        AddScreen(PrefabSceneType.Settings, SceneLayer.Popup, SceneOpenMode.Additive, pause: true);
+        var loaded = new List<PrefabSceneType>();
+        EventHandler.AfterPrefabLoadEvent += loaded.Add;
+
+        Layers.OpenScene(PrefabSceneType.Settings);
+        StepUntil(() => Layers.IsSceneActive("Settings"));
+        Layers.OpenScene(PrefabSceneType.MainMenu);
+        StepUntil(() => Layers.IsSceneActive("MainMenu"));
+        Engine.Step(30);
+        EventHandler.AfterPrefabLoadEvent -= loaded.Add;
+
+        Assert.Equal(new[] { PrefabSceneType.Settings, PrefabSceneType.MainMenu }, loaded);
+        Assert.Equal("Settings", Layers.GetTopScene());
+        Assert.True(Instance(PrefabSceneType.Settings).GetComponent<Canvas>().sortingOrder
+            > Instance(PrefabSceneType.MainMenu).GetComponent<Canvas>().sortingOrder);
+        Assert.Equal(0f, Time.timeScale);
+
+        Layers.CloseScene(PrefabSceneType.Settings);
+        StepUntil(() => !Layers.IsSceneActive("Settings"));
+        Engine.Step(30);
+
+        Assert.Null(Instance(PrefabSceneType.Settings));
+        Assert.Equal("MainMenu", Layers.GetTopScene());
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void GoBackClosesTheTopStackedScreen()
+    {
+        AddScreen(PrefabSceneType.MainMenu, SceneLayer.Menu, SceneOpenMode.Stack, pause: false);
+        AddScreen(PrefabSceneType.Settings, SceneLayer.Menu, SceneOpenMode.Stack, pause: false);
+        Layers.OpenScene(PrefabSceneType.MainMenu);
+        StepUntil(() => Layers.IsSceneActive("MainMenu"));
+        Layers.OpenScene(PrefabSceneType.Settings);
+        StepUntil(() => Layers.IsSceneActive("Settings"));
+
+        Layers.GoBack();
+        StepUntil(() => !Layers.IsSceneActive("Settings"));
+
+        Assert.Equal("MainMenu", Layers.GetTopScene());
+        Assert.NotNull(Instance(PrefabSceneType.MainMenu));
+    }
+
+    [Fact]
+    public void AnUnknownSceneLogsAnErrorAndOpensNothing()
+    {
+        Layers.OpenScene("NoSuchScreen");
+        Engine.Step(10);
+
+        Assert.Contains("Scene info not found: NoSuchScreen", Errors);
+        Assert.True(string.IsNullOrEmpty(Layers.GetTopScene()));
+    }
+
+    [Fact]
+    public void ASecondOpenWhileTheFirstIsBusyIsQueuedUntilItCloses()
+    {
+        AddScreen(PrefabSceneType.Settings, SceneLayer.Popup, SceneOpenMode.Additive, pause: false);
+        int opened = 0;
+        Layers.OpenScene(PrefabSceneType.Settings, () => opened++);
+        Layers.OpenScene(PrefabSceneType.Settings, () => opened++);
+        StepUntil(() => Layers.IsSceneActive("Settings"));
+        Engine.Step(30);
+        Assert.Equal(1, opened);
+
+        Layers.CloseScene(PrefabSceneType.Settings);
+        StepUntil(() => opened == 2);
+        Engine.Step(30);
+
+        Assert.True(Layers.IsSceneActive("Settings"));
+        Assert.NotNull(Instance(PrefabSceneType.Settings));
+    }
+}
