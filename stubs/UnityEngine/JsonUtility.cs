@@ -93,7 +93,7 @@ namespace UnityEngine
             private const int MaxDepth = 10;
             private static readonly HashSet<string> unityStructs = new HashSet<string>
             {
-                "Vector2", "Vector3", "Vector4", "Vector2Int", "Vector3Int", "Quaternion",
+                "Vector2", "Vector3", "Vector2Int", "Quaternion",
                 "Color", "Color32", "Rect", "Bounds", "Matrix4x4",
             };
 

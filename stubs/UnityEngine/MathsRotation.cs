@@ -119,28 +119,6 @@ namespace UnityEngine
 
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
-        private float At(int row, int column)
-        {
-            switch (row * 4 + column)
-            {
-                case 0: return m00; case 1: return m01; case 2: return m02; case 3: return m03;
-                case 4: return m10; case 5: return m11; case 6: return m12; case 7: return m13;
-                case 8: return m20; case 9: return m21; case 10: return m22; case 11: return m23;
-                case 12: return m30; case 13: return m31; case 14: return m32; default: return m33;
-            }
-        }
-
-        private void Put(int row, int column, float value)
-        {
-            switch (row * 4 + column)
-            {
-                case 0: m00 = value; break; case 1: m01 = value; break; case 2: m02 = value; break; case 3: m03 = value; break;
-                case 4: m10 = value; break; case 5: m11 = value; break; case 6: m12 = value; break; case 7: m13 = value; break;
-                case 8: m20 = value; break; case 9: m21 = value; break; case 10: m22 = value; break; case 11: m23 = value; break;
-                case 12: m30 = value; break; case 13: m31 = value; break; case 14: m32 = value; break; default: m33 = value; break;
-            }
-        }
-
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             float xx = q.x * q.x, yy = q.y * q.y, zz = q.z * q.z;
@@ -154,76 +132,6 @@ namespace UnityEngine
                 m33 = 1f
             };
             return m;
-        }
-
-        public Vector3 MultiplyPoint3x4(Vector3 p)
-        {
-            return new Vector3(
-                m00 * p.x + m01 * p.y + m02 * p.z + m03,
-                m10 * p.x + m11 * p.y + m12 * p.z + m13,
-                m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 v)
-        {
-            return new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z,
-                m10 * v.x + m11 * v.y + m12 * v.z,
-                m20 * v.x + m21 * v.y + m22 * v.z);
-        }
-
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
-        {
-            var r = new Matrix4x4();
-            for (int row = 0; row < 4; row++)
-            {
-                for (int col = 0; col < 4; col++)
-                {
-                    float sum = 0f;
-                    for (int k = 0; k < 4; k++) sum += a.At(row, k) * b.At(k, col);
-                    r.Put(row, col, sum);
-                }
-            }
-            return r;
-        }
-
-        // Gauss-Jordan elimination with partial pivoting; a singular matrix gives all zeros.
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                var a = new double[4, 8];
-                for (int r = 0; r < 4; r++)
-                {
-                    for (int c = 0; c < 4; c++) a[r, c] = At(r, c);
-                    a[r, 4 + r] = 1.0;
-                }
-                for (int c = 0; c < 4; c++)
-                {
-                    int pivot = c;
-                    for (int r = c + 1; r < 4; r++)
-                        if (Math.Abs(a[r, c]) > Math.Abs(a[pivot, c])) pivot = r;
-                    if (Math.Abs(a[pivot, c]) < 1e-12) return new Matrix4x4();
-                    if (pivot != c)
-                    {
-                        for (int k = 0; k < 8; k++)
-                            (a[c, k], a[pivot, k]) = (a[pivot, k], a[c, k]);
-                    }
-                    double d = a[c, c];
-                    for (int k = 0; k < 8; k++) a[c, k] /= d;
-                    for (int r = 0; r < 4; r++)
-                    {
-                        if (r == c || a[r, c] == 0.0) continue;
-                        double f = a[r, c];
-                        for (int k = 0; k < 8; k++) a[r, k] -= f * a[c, k];
-                    }
-                }
-                var inv = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                    for (int c = 0; c < 4; c++)
-                        inv.Put(r, c, (float)a[r, 4 + c]);
-                return inv;
-            }
         }
     }
 }

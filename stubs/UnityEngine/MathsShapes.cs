@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine Rect, Bounds, LayerMask, AnimationCurve and Keyframe.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -38,8 +37,8 @@ namespace UnityEngine
             this.size = size;
         }
 
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; }
+        public Vector3 center { get; }
+        public Vector3 size { get; }
     }
 
     public partial struct LayerMask
@@ -108,20 +107,20 @@ namespace UnityEngine
             this.outTangent = outTangent;
         }
 
-        public float time { get; set; }
-        public float value { get; set; }
-        public float inTangent { get; set; }
-        public float outTangent { get; set; }
+        public float time { get; }
+        public float value { get; }
+        public float inTangent { get; }
+        public float outTangent { get; }
     }
 
     public partial class AnimationCurve
     {
-        private readonly List<Keyframe> keyList = new List<Keyframe>();
+        private readonly Keyframe[] keys;
 
-        public AnimationCurve(params Keyframe[] keys)
+        private AnimationCurve(params Keyframe[] keys)
         {
-            keyList.AddRange(keys);
-            keyList.Sort((p, q) => p.time.CompareTo(q.time));
+            this.keys = keys;
+            Array.Sort(this.keys, (p, q) => p.time.CompareTo(q.time));
         }
 
         // Flat tangents at both ends, so the curve eases in and out.
@@ -134,7 +133,8 @@ namespace UnityEngine
         // Cubic Hermite between neighbouring keys; held at the first/last value outside the keys.
         public float Evaluate(float time)
         {
-            int n = keyList.Count;
+            Keyframe[] keyList = keys;
+            int n = keyList == null ? 0 : keyList.Length;
             if (n == 0) return 0f;
             if (time <= keyList[0].time) return keyList[0].value;
             if (time >= keyList[n - 1].time) return keyList[n - 1].value;

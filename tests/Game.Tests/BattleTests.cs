@@ -1,0 +1,459 @@
+using System;
+using System.Collections.Generic;
+using Spine.Unity;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Rendering;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Jobs 9, 10, 11 and 18: the battle island, the fight on the lawn, moving planted plants, and what
+/// blessings, curios and paths change in battle.
+/// </summary>
+public class BattleTests : GameTest
+{
+    private const string CellScene = "Scene_CellScene";
+    private const string LawnScene = "Scene_BG";
+    private const string PeaPool = "Pool_Peashooter";
+    private const string ZombiePool = "Pool_Zombie";
+    private const string BulletPool = "Pool_Pea";
+    private const string RoamerPool = "Pool_Roamer";
+
+    private readonly PVZSceneConfig lawn = ScriptableObject.CreateInstance<PVZSceneConfig>();
+    private readonly PlantSO peashooter = ScriptableObject.CreateInstance<PlantSO>();
+    private readonly ZombieSO zombie = ScriptableObject.CreateInstance<ZombieSO>();
+    private readonly NaviTypeBattleConfig foeBattle = new NaviTypeBattleConfig
+    {
+        naviType = SceneNaviType.Foe,
+        worldEntityCount = 1,
+        randomPosition = false,
+        battleType = BattleType.Normal,
+        waveConfigs = new List<BattleWaveConfig> { new BattleWaveConfig { waveIndex = 0, zombieCount = 1, waveCompleteDelay = 0f } },
+    };
+    private readonly SceneNaviGridCell foeCell = new SceneNaviGridCell(1, 0);
+    private readonly GameObject seedCardPrefab;
+    private PlayerMovement player;
+
+    public BattleTests()
+    {
+        System.IO.File.WriteAllText("/tmp/t3/log.txt", "");
+        Engine.LogReceived += (m, t) => System.IO.File.AppendAllText("/tmp/t3/log.txt", $"[{Time.frameCount}] {t}: {m}\n");
+        Boot();
+        BuildAssets();
+        GameObject plantPrefab = PlantPrefab();
+        GameObject zombiePrefab = ZombiePrefab();
+        GameObject bulletPrefab = BulletPrefab();
+        GameObject roamerPrefab = RoamerPrefab();
+        seedCardPrefab = SeedCardPrefab();
+        BuildPersistentObjects(new Dictionary<string, GameObject>
+        {
+            [PeaPool] = plantPrefab,
+            [ZombiePool] = zombiePrefab,
+            [BulletPool] = bulletPrefab,
+            [RoamerPool] = roamerPrefab,
+        });
+        AddScreen(PrefabSceneType.BattleScene, SceneLayer.Battle);
+        AddScreen(PrefabSceneType.BattleFail, SceneLayer.Popup);
+        Engine.RegisterScene(CellScene, scene => { });
+        Engine.RegisterScene(LawnScene, scene => BuildLawn());
+    }
+
+    // ---- what the assets hold ----
+
+    private void BuildAssets()
+    {
+        for (int row = 0; row < 3; row++)
+        {
+            lawn.rows.Add(new PVZSceneConfig.RowInfo { name = "Row" + row, y = -2f + row * 2f, zombieSpawnX = 8f });
+        }
+        for (int col = 0; col < 5; col++)
+        {
+            lawn.columns.Add(new PVZSceneConfig.ColumnInfo { name = "Col" + col, x = -6f + col * 2f });
+        }
+        lawn.cellSize = new Vector2(2f, 2f);
+        lawn.cancelRect = new Rect(-100f, -100f, 1f, 1f);
+
+        peashooter.ID = 1;
+        peashooter.Name = "Peashooter";
+        peashooter.ChineseName = "豌豆射手";
+        peashooter.PoolName = PeaPool;
+        peashooter.PlantAttributes = new PlantAttributes
+        {
+            isAttack = true,
+            attackMode = AttackMode.Interval,
+            baseAttackDuration = 1f,
+            cooldownTime = 0f,
+            entityAttributes = new EntityAttributes { baseHealth = 300, baseAttack = 20, baseSpeed = 1f },
+        };
+
+        zombie.ID = 1;
+        zombie.Name = "Zombie";
+        zombie.ChineseName = "普通僵尸";
+        zombie.PoolName = ZombiePool;
+        zombie.ZombieAttributes = new ZombieAttributes
+        {
+            isBitingZombie = true,
+            entityAttributes = new EntityAttributes { baseHealth = 100, baseAttack = 10, baseSpeed = 1f },
+        };
+    }
+
+    private static GameObject PersistentObject(string name)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        SceneManager.MoveGameObjectToScene(go, SceneManager.GetSceneByName(BootScene.SceneName));
+        return go;
+    }
+
+    private GameObject shelf;
+
+    /// <summary>
+    /// A prefab: active itself, as prefab assets are, but kept under an inactive shelf so it never
+    /// runs; its instances wake as soon as they are made, as in Unity.
+    /// </summary>
+    private GameObject Template(string name, string layer = null)
+    {
+        shelf ??= PersistentObject("Prefabs");
+        var go = new GameObject(name);
+        go.transform.SetParent(shelf.transform, false);
+        if (layer != null) go.layer = LayerMask.NameToLayer(layer);
+        return go;
+    }
+
+    private GameObject PlantPrefab()
+    {
+        var pea = ScriptableObject.CreateInstance<BulletSO>();
+        pea.attributes = new BulletAttributes { bulletName = "Pea", speed = 10f, poolName = BulletPool, lifetime = 5f, explosionSoundNames = new List<string>() };
+
+        GameObject go = Template("Peashooter", "Plant");
+        go.AddComponent<BoxCollider2D>().isTrigger = true;
+        var animator = go.AddComponent<Animator>();
+        // The attack clip fires the pea from the first launch point.
+        Engine.AddAnimationEvent(animator, "Attack", "LaunchFromPoint", 0);
+        go.AddComponent<SkeletonMecanim>();
+        var launcher = go.AddComponent<SpineProjectileLauncher>();
+        launcher.launchPoints.Add(new LaunchPoint { name = "Mouth", bulletData = pea });
+        var plant = go.AddComponent<Plant>();
+        Engine.SetField(plant, "plantData", peashooter);
+        Engine.SetField(plant, "currentFaction", Faction.Plant);
+        plant.spriteRendererGroup = go.GetComponent<SpriteRendererGroup>();
+        launcher.plant = plant;
+        launcher.currentFaction = Faction.Plant;
+        return go;
+    }
+
+    private GameObject ZombiePrefab()
+    {
+        GameObject go = Template("Zombie", "Zombie");
+        go.tag = "Zombie";
+        go.AddComponent<BoxCollider2D>().isTrigger = true;
+        var animator = go.AddComponent<Animator>();
+        Engine.SetAnimatorParameters(animator,
+            new AnimatorControllerParameter { name = "Walk", type = AnimatorControllerParameterType.Bool },
+            new AnimatorControllerParameter { name = "Attack", type = AnimatorControllerParameterType.Bool });
+        go.AddComponent<SkeletonMecanim>();
+        var body = go.AddComponent<Zombie>();
+        Engine.SetField(body, "zombieData", zombie);
+        Engine.SetField(body, "currentFaction", Faction.Zombie);
+        Engine.SetField(body, "_animators", new[] { animator });
+        body.spriteRendererGroup = go.GetComponent<SpriteRendererGroup>();
+        return go;
+    }
+
+    private GameObject BulletPrefab()
+    {
+        GameObject go = Template("Pea");
+        go.AddComponent<CircleCollider2D>().radius = 0.3f;
+        go.AddComponent<Bullet>();
+        return go;
+    }
+
+    private GameObject RoamerPrefab()
+    {
+        var config = ScriptableObject.CreateInstance<WorldEntitySO>();
+        config.poolName = RoamerPool;
+        config.entityType = WorldEntityType_G.Hostile;
+
+        GameObject go = Template("Roamer", "Enemy");
+        go.AddComponent<BoxCollider2D>();
+        var roamer = go.AddComponent<WorldEntity_G>();
+        Engine.SetField(roamer, "entityConfig", config);
+        return go;
+    }
+
+    private GameObject SeedCardPrefab()
+    {
+        GameObject go = Template("SeedCard");
+        Image Part(string name)
+        {
+            var child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(go.transform, false);
+            return child.AddComponent<Image>();
+        }
+        var card = go.AddComponent<SeedCard>();
+        card.cardBGImage = Part("BG");
+        card.cooldownFillImage = Part("CooldownFill");
+        card.isSelectedImage = Part("Selected");
+        card.hoverHighlightImage = Part("Hover");
+        card.coolingOverlayImage = Part("CoolingOverlay");
+        card.cantUseImage = Part("CantUse");
+        var text = new GameObject("Uses");
+        text.transform.SetParent(go.transform, false);
+        card.remainingUsageTimesText = text.AddComponent<TextMeshProUGUI>();
+        return go;
+    }
+
+    // ---- what the scenes hold ----
+
+    private static T Persistent<T>(string name, Action<T> fields = null) where T : Component
+    {
+        GameObject go = PersistentObject(name);
+        var component = go.AddComponent<T>();
+        fields?.Invoke(component);
+        go.SetActive(true);
+        return component;
+    }
+
+    private void BuildPersistentObjects(Dictionary<string, GameObject> pools)
+    {
+        var poolConfig = ScriptableObject.CreateInstance<PoolConfigurationAsset>();
+        foreach (var pair in pools)
+        {
+            poolConfig.poolConfigs.Add(new PoolConfigurationAsset.PoolConfigData { poolName = pair.Key, prefab = pair.Value });
+        }
+        Persistent<PoolManager>("PoolManager");
+        Persistent<PoolInitializer>("PoolInitializer", p => Engine.SetField(p, "configAssets", new List<PoolConfigurationAsset> { poolConfig }));
+        Persistent<TimerManager>("TimerManager");
+        Persistent<EntityManager>("EntityManager");
+        Persistent<BulletManager>("BulletManager");
+        Persistent<AudioManager>("AudioManager");
+        Persistent<AttributeManager>("AttributeManager");
+        Persistent<EventQueueManager>("EventQueueManager");
+        var fragment = ScriptableObject.CreateInstance<ItemSO>();
+        fragment.itemID = Settings.ItemName.cosmicFragmentName;
+        fragment.maxStackCount = 9999;
+        var items = ScriptableObject.CreateInstance<ItemDatabaseSO>();
+        Engine.SetField(items, "allItems", new List<ItemSO> { fragment });
+        Persistent<ItemManager>("ItemManager", m => Engine.SetField(m, "itemDatabase", items));
+        Persistent<GlobalPlantDataManager>("GlobalPlantDataManager");
+        var database = ScriptableObject.CreateInstance<PlantDatabase>();
+        database.plants.Add(peashooter);
+        Persistent<PlantManager>("PlantManager", m => m.plantDatabase = database);
+        Persistent<GameProgressManager>("GameProgressManager");
+        Persistent<BattleManager>("BattleManager");
+
+        var spawns = ScriptableObject.CreateInstance<WorldZombieSpawnConfig>();
+        spawns.spawnConfigs.Add(new GridTypeZombieSpawnInfo
+        {
+            worldEntityConfig = pools[RoamerPool].GetComponent<WorldEntity_G>().GetConfig(),
+            spawnInNaviTypes = new List<SceneNaviType> { SceneNaviType.Foe },
+            zombieSpawns = new List<ZombieSpawnWeight> { new ZombieSpawnWeight { zombieSO = zombie, weight = 1f } },
+            naviTypeBattleConfigs = new List<NaviTypeBattleConfig> { foeBattle },
+        });
+        var world = ScriptableObject.CreateInstance<SceneNaviWorldConfig>();
+        world.zombieSpawnConfig = spawns;
+        Persistent<SceneNaviManager>("SceneNaviManager", m => m.worldConfig = world);
+        var naviData = ScriptableObject.CreateInstance<SceneNaviData>();
+        naviData.naviName = "荒野";
+        naviData.sceneType = SceneNaviType.Foe;
+        foeCell.sceneNaviData = naviData;
+
+        player = Persistent<PlayerMovement>("Player", p =>
+        {
+            p.gameObject.layer = LayerMask.NameToLayer("Player");
+            p.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        });
+        var follow = Camera.main.gameObject.AddComponent<CameraFollowPlayer>();
+        follow.target = player.transform;
+        Persistent<WorldBattleController>("WorldBattleController");
+    }
+
+    private void BuildLawn()
+    {
+        var planting = new GameObject("PlantingManager").AddComponent<PlantingManager>();
+        planting.sceneConfig = lawn;
+        planting.plantOnMouseDisplay = new GameObject("PlantOnMouse").AddComponent<SpriteRenderer>();
+        planting.plantPreviewRenderer = new GameObject("PlantPreview").AddComponent<SpriteRenderer>();
+        planting.plantOnMouseDisplay.transform.SetParent(planting.transform, false);
+        planting.plantPreviewRenderer.transform.SetParent(planting.transform, false);
+        new GameObject("BattleZoneDetector").AddComponent<BattleZoneDetector>();
+    }
+
+    private void AddScreen(PrefabSceneType type, SceneLayer layer)
+    {
+        GameObject prefab = Template(type + "Screen");
+        prefab.AddComponent<Canvas>();
+        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
+        {
+            sceneName = type.ToString(),
+            prefabSceneType = type,
+            prefab = prefab,
+            layer = layer,
+            openMode = SceneOpenMode.Additive,
+            isOverlayScene = false,
+            pauseGameOnOpen = false,
+            useTransition = false,
+        });
+    }
+
+    // ---- jobs ----
+
+    private GameObject EnterIslandAndMeetRoamer()
+    {
+        WorldBattleController.Instance.StartCoroutine(WorldBattleController.Instance.EnterBattleArea(foeCell));
+        StepUntil(() => SceneManager.GetActiveScene().name == CellScene && GameObject.Find("Roamer(Clone)") != null, 1200);
+        return GameObject.Find("Roamer(Clone)");
+    }
+
+    /// <summary>Enters the island, walks into the roaming zombie and waits for the first wave on the lawn.</summary>
+    private Zombie StartIslandBattle()
+    {
+        EnterIslandAndMeetRoamer();
+        Engine.SetKey(KeyCode.D, true);
+        StepUntil(() => BattleManager.Instance.IsBattleActive(), 600);
+        Engine.SetKey(KeyCode.D, false);
+        StepUntil(() => GameObject.Find("Zombie(Clone)") != null, 1200);
+        return GameObject.Find("Zombie(Clone)").GetComponent<Zombie>();
+    }
+
+    /// <summary>Builds a seed card in the battle screen as SeedBankUI does (it builds cards only during a run).</summary>
+    private SeedCard DealSeedCard()
+    {
+        GameObject screen = GameObject.Find("BattleSceneScreen(Clone)");
+        GameObject cardObject = UnityEngine.Object.Instantiate(seedCardPrefab, screen.transform);
+        cardObject.SetActive(true);
+        var card = cardObject.GetComponent<SeedCard>();
+        card.Init(peashooter);
+        StepUntil(() => !card.IsCoolingDown);
+        return card;
+    }
+
+    private void ClickCell(int row, int column)
+    {
+        Vector2 world = lawn.GetCellPosition(row, column);
+        Camera camera = Camera.main;
+        float unit = camera.pixelHeight / (2f * camera.orthographicSize);
+        Vector3 eye = camera.transform.position;
+        Engine.SetMousePosition(new Vector3((world.x - eye.x) * unit + camera.pixelWidth / 2f, (world.y - eye.y) * unit + camera.pixelHeight / 2f, 0f));
+        Engine.Step();
+        Engine.SetMouseButton(0, true);
+        Engine.Step();
+        Engine.SetMouseButton(0, false);
+        Engine.Step();
+    }
+
+    private static void ClickCard(SeedCard card) => card.OnPointerUp(new PointerEventData(EventSystem.current));
+
+    [Fact]
+    public void WalkingIntoARoamingZombieStartsTheBattle()
+    {
+        var started = new List<BattleConfig>();
+        Action<BattleConfig> onStart = started.Add;
+        BattleEventHandler.OnBattleStart += onStart;
+        GameObject roamer = EnterIslandAndMeetRoamer();
+        Engine.Step(120);
+        Assert.False(BattleManager.Instance.IsBattleActive());
+        Assert.True(roamer.transform.position.x > player.transform.position.x + 4f);
+
+        Engine.SetKey(KeyCode.D, true);
+        StepUntil(() => BattleManager.Instance.IsBattleActive(), 600);
+        Engine.SetKey(KeyCode.D, false);
+        StepUntil(() => started.Count > 0, 1200);
+        BattleEventHandler.OnBattleStart -= onStart;
+
+        Assert.False(roamer.activeSelf);
+        Assert.Equal("荒野", started[0].battleName);
+        Assert.Equal(BattleType.Normal, started[0].battleType);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void APlantedPeashooterShootsTheWaveDownAndVictoryQueuesTheReward()
+    {
+        var queued = new List<string>();
+        Action<string, LogType> onLog = (message, type) => { if (message.StartsWith("[事件队列] 添加事件")) queued.Add(message); };
+        Engine.LogReceived += onLog;
+        Zombie walker = StartIslandBattle();
+        SeedCard card = DealSeedCard();
+
+        ClickCard(card);
+        Assert.True(card.IsCardSelected);
+        ClickCell(walker.GridRow, 0);
+
+        GameObject planted = PlantingManager.Instance.GetPlantAtCell(walker.GridRow, 0);
+        Assert.Equal(peashooter, planted.GetComponent<Plant>().PlantData);
+        Assert.Equal(lawn.GetCellPosition(walker.GridRow, 0), (Vector2)planted.transform.position);
+        Assert.Equal("剩余 1/2", card.remainingUsageTimesText.text);
+        Assert.False(card.IsCardSelected);
+
+        StepUntil(() => walker.CurrentHealth < 100, 300);
+        Assert.Equal(80, walker.CurrentHealth);
+        StepUntil(() => walker.IsDead, 900);
+        StepUntil(() => !BattleManager.Instance.IsBattleActive() && SceneManager.GetActiveScene().name == CellScene, 900);
+        Engine.Step(30);
+        Engine.LogReceived -= onLog;
+
+        Assert.Null(GameObject.Find("BattleSceneScreen(Clone)"));
+        Assert.Equal(100, ItemManager.Instance.GetItemCount(Settings.ItemName.cosmicFragmentName));
+        Assert.Contains(queued, m => m.Contains("选择祝福"));
+        // The blessing choice screen is not part of this scene (job 16), so the queued choice reports it.
+        Assert.Equal(new[] { "[ChooseBlessingEvent] ChooseBlsManager.Instance 为空!" }, Errors);
+    }
+
+    [Fact]
+    public void AZombieReachingTheHouseFailsTheBattle()
+    {
+        int defeats = 0;
+        Action onDefeat = () => defeats++;
+        BattleEventHandler.OnBattleDefeat += onDefeat;
+        Zombie walker = StartIslandBattle();
+
+        // Its walk carries it past the last column into the fail zone.
+        walker.OffsetSystem().Position = new Vector3(-12f, walker.transform.position.y, 0f);
+        StepUntil(() => SceneLayerManager.Instance.IsSceneActive("BattleFail"), 600);
+        BattleEventHandler.OnBattleDefeat -= onDefeat;
+
+        Assert.Equal(1, defeats);
+        Assert.False(BattleManager.Instance.IsBattleActive());
+        Assert.Null(GameObject.Find("BattleSceneScreen(Clone)"));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ClickingTwoPlantsSwapsThemAndClickingAnEmptyCellMovesOne()
+    {
+        Zombie walker = StartIslandBattle();
+        int row = (walker.GridRow + 1) % lawn.rows.Count;
+        SeedCard card = DealSeedCard();
+        ClickCard(card);
+        ClickCell(row, 0);
+        StepUntil(() => !card.IsCoolingDown);
+        ClickCard(card);
+        ClickCell(row, 1);
+        var first = PlantingManager.Instance.GetPlantAtCell(row, 0).GetComponent<Plant>();
+        var second = PlantingManager.Instance.GetPlantAtCell(row, 1).GetComponent<Plant>();
+
+        ClickCell(row, 0);
+        ClickCell(row, 1);
+        Engine.Step(30);
+
+        Assert.Same(second.gameObject, PlantingManager.Instance.GetPlantAtCell(row, 0));
+        Assert.Same(first.gameObject, PlantingManager.Instance.GetPlantAtCell(row, 1));
+        Assert.Equal(1, first.GridCol);
+        Assert.Equal(lawn.GetCellPosition(row, 1), (Vector2)first.transform.position);
+        Assert.Equal(lawn.GetCellPosition(row, 0), (Vector2)second.transform.position);
+
+        ClickCell(row, 1);
+        ClickCell(row, 3);
+        Engine.Step(30);
+
+        Assert.Null(PlantingManager.Instance.GetPlantAtCell(row, 1));
+        Assert.Same(first.gameObject, PlantingManager.Instance.GetPlantAtCell(row, 3));
+        Assert.Equal(3, first.GridCol);
+        Assert.Equal(lawn.GetCellPosition(row, 3), (Vector2)first.transform.position);
+        Assert.Empty(Errors);
+    }
+}

@@ -1,0 +1,382 @@
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Jobs 12, 14, 16, 17 and 19: events, the shop, reward choices, gain/loss cards and the owned-buffs screen.</summary>
+public class RewardTests : GameTest
+{
+    private const string Fragment = "CosmicFragment";
+
+    private readonly GameObject assets;
+    private readonly PathSO path;
+    private readonly List<BlessingSO> blessings = new List<BlessingSO>();
+    private readonly List<CurioSO> curios = new List<CurioSO>();
+
+    public RewardTests()
+    {
+        Boot();
+        // Prefab assets live outside the scene: an inactive holder keeps their Awake from running.
+        assets = new GameObject("Assets");
+        assets.SetActive(false);
+
+        path = ScriptableObject.CreateInstance<PathSO>();
+        path.PathName = "巡猎";
+        var pathBlessings = ScriptableObject.CreateInstance<PathBlessingsSO>();
+        pathBlessings.PathSO = path;
+        foreach ((string name, BlsRarity rarity) in new[] { ("流星", BlsRarity.OneStar), ("彗星", BlsRarity.TwoStar), ("新星", BlsRarity.ThreeStar), ("晨星", BlsRarity.OneStar) })
+        {
+            var blessing = ScriptableObject.CreateInstance<BlessingSO>();
+            blessing.BlessingName = name;
+            blessing.BlessingDescription = name + "：攻击力提高10%";
+            blessing.EnhancedDescription = name + "：攻击力提高20%";
+            blessing.rarity = rarity;
+            blessing.PathSO = path;
+            blessings.Add(blessing);
+        }
+        pathBlessings.Blessings = new List<BlessingSO>(blessings);
+
+        var curioCollection = ScriptableObject.CreateInstance<CurioCollectionSO>();
+        foreach ((string name, CurioType type, CurioRarity rarity) in new[] { ("银河棒球棍", CurioType.Positive, CurioRarity.OneStar), ("福灵胶", CurioType.Positive, CurioRarity.TwoStar), ("破碎的镜子", CurioType.Negative, CurioRarity.OneStar) })
+        {
+            var curio = ScriptableObject.CreateInstance<CurioSO>();
+            curio.CurioName = name;
+            curio.CurioDescription = name + "的描述";
+            curio.curioType = type;
+            curio.rarity = rarity;
+            curios.Add(curio);
+        }
+        curioCollection.Curios = new List<CurioSO>(curios);
+
+        var fragment = ScriptableObject.CreateInstance<ItemSO>();
+        fragment.itemID = Fragment;
+        fragment.itemName = "宇宙碎片";
+        fragment.maxStackCount = 9999;
+        var database = ScriptableObject.CreateInstance<ItemDatabaseSO>();
+        Engine.SetField(database, "allItems", new List<ItemSO> { fragment });
+
+        Manager<AttributeManager>();
+        Manager<EventQueueManager>();
+        Manager<ItemManager>(m => Engine.SetField(m, "itemDatabase", database));
+        Manager<BlessingManager>(m => m.AllPathBlessings = new List<PathBlessingsSO> { pathBlessings });
+        Manager<CurioManager>(m => m.AllCurioCollections = new List<CurioCollectionSO> { curioCollection });
+        Engine.Step(2);
+    }
+
+    // ---- scene and prefab building ----
+
+    /// <summary>A scene object holding one manager, its fields set before Awake as saved scene data would.</summary>
+    private static T Manager<T>(System.Action<T> setUp = null) where T : MonoBehaviour
+    {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        var manager = go.AddComponent<T>();
+        setUp?.Invoke(manager);
+        go.SetActive(true);
+        return manager;
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name, typeof(RectTransform));
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    private static TMP_Text Text(GameObject parent, string name) => Child(parent, name).AddComponent<TextMeshProUGUI>();
+
+    /// <summary>Registers an inactive screen template holding the UI manager, as the prefab config would.</summary>
+    private static T AddScreen<T>(PrefabSceneType type) where T : Component
+    {
+        var prefab = new GameObject(type + "Screen", typeof(RectTransform));
+        prefab.AddComponent<Canvas>();
+        prefab.SetActive(false);
+        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
+        {
+            sceneName = type.ToString(),
+            prefabSceneType = type,
+            prefab = prefab,
+            layer = SceneLayer.Popup,
+        });
+        return prefab.AddComponent<T>();
+    }
+
+    private static GameObject Loaded(PrefabSceneType type) => PrefabTransitionManager.Instance.GetLoadedPrefab(type);
+
+    private static bool IsOpen(PrefabSceneType type) => Loaded(type) != null;
+
+    private static PointerEventData ClickOn(GameObject target) => new PointerEventData(EventSystem.current)
+    {
+        button = PointerEventData.InputButton.Left,
+        pointerCurrentRaycast = new RaycastResult { gameObject = target },
+    };
+
+    /// <summary>A left click on the object, delivered to its pointer handlers.</summary>
+    private static void Click(GameObject target) => ExecuteEvents.Execute(target, ClickOn(target), ExecuteEvents.pointerClickHandler);
+
+    private BlessingCard BlessingCardPrefab()
+    {
+        var card = Child(assets, "BlessingCard");
+        var blessingCard = card.AddComponent<BlessingCard>();
+        blessingCard.blsName = Text(card, "Name");
+        blessingCard.blsDescription = Text(card, "Description");
+        blessingCard.blsPathName = Text(card, "PathName");
+        blessingCard.blsPathIcon = Child(card, "PathIcon").AddComponent<Image>();
+        blessingCard.blsCardOutline = Child(card, "Outline").AddComponent<Image>();
+        blessingCard.rarityBackgrounds = new List<RarityPair>();
+        return blessingCard;
+    }
+
+    private CurioCard CurioCardPrefab()
+    {
+        var card = Child(assets, "CurioCard");
+        var curioCard = card.AddComponent<CurioCard>();
+        curioCard.curioName = Text(card, "Name");
+        curioCard.curioDescription = Text(card, "Description");
+        curioCard.cardOutline = Child(card, "Outline").AddComponent<Image>();
+        return curioCard;
+    }
+
+    private static List<string> Names(GameObject screen) =>
+        screen.GetComponentsInChildren<BlessingCard>().Select(c => c.blsName.text)
+            .Concat(screen.GetComponentsInChildren<CurioCard>().Select(c => c.curioName.text)).ToList();
+
+    // ---- job 14: the shop ----
+
+    /// <summary>A shop screen: the product list, the product row template, the info panel and the confirm button.</summary>
+    private void AddShopScreen(PrefabSceneType type)
+    {
+        var shop = AddScreen<ShopUIManager>(type);
+        var row = Child(assets, "ProductItem");
+        var rowUI = row.AddComponent<ProductItemUI>();
+        Engine.SetField(rowUI, "canvasGroup", row.AddComponent<CanvasGroup>());
+        Engine.SetField(rowUI, "cantBuyOverlay", Child(row, "SoldOut"));
+        Engine.SetField(shop, "productItemPrefab", row);
+        Engine.SetField(shop, "productListContainer", Child(shop.gameObject, "Products").transform);
+        var info = Child(shop.gameObject, "Introduction");
+        Engine.SetField(shop, "introductionDisplay", info);
+        Engine.SetField(shop, "tmpText_ProductName", Text(info, "ProductName"));
+        var confirm = Child(shop.gameObject, "Confirm").AddComponent<Button>();
+        Engine.SetField(shop, "btn_ConfirmSelection", confirm);
+        Engine.SetField(shop, "tmpText_ConfirmCost", Text(confirm.gameObject, "Cost"));
+    }
+
+    private static void OpenShop(ShopCategory category, PrefabSceneType type)
+    {
+        var opener = new GameObject(category + "Shop").AddComponent<ShopOpener>();
+        opener.shopCategory = category;
+        Engine.Step();
+        opener.OpenShop();
+        StepUntil(() => IsOpen(type));
+        Engine.Step(30);
+    }
+
+    private static List<ProductItemUI> Rows(PrefabSceneType type) => Part(type, "Products").GetComponentsInChildren<ProductItemUI>().ToList();
+
+    private static ProductItemUI Row(PrefabSceneType type, string name) => Rows(type).Single(r => r.GetProduct().GetProductName() == name);
+
+    private static string Selected(PrefabSceneType type) => Part(type, "Introduction").GetComponentInChildren<TMP_Text>().text;
+
+    private static int Fragments => ItemManager.Instance.GetItemCount(Fragment);
+
+    [Fact]
+    public void BuyingABlessingSpendsFragmentsOwnsItAndSellsItOutAndConfirmIsRefusedWhenShort()
+    {
+        Manager<ShopManager>();
+        Manager<BlessingShopManager>();
+        AddShopScreen(PrefabSceneType.BlessingShop);
+        AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "blessingCardPrefab", BlessingCardPrefab(), "cardContainer");
+        ItemManager.Instance.AddItem(Fragment, 100);
+
+        OpenShop(ShopCategory.Blessing, PrefabSceneType.BlessingShop);
+        var names = Rows(PrefabSceneType.BlessingShop).Select(r => r.GetProduct().GetProductName()).ToList();
+        Assert.Equal(new[] { "新星", "彗星", "晨星", "流星" }, names.Take(2).Concat(names.Skip(2).OrderBy(n => n)));
+        Assert.Equal("新星", Selected(PrefabSceneType.BlessingShop));
+        Click(Part(PrefabSceneType.BlessingShop, "Confirm"));
+        Engine.Step();
+        Assert.Equal(100, Fragments);
+
+        Click(Row(PrefabSceneType.BlessingShop, "彗星").gameObject);
+        Assert.Equal("<sprite=0> x 100", Part(PrefabSceneType.BlessingShop, "Confirm").GetComponentInChildren<TMP_Text>().text);
+        Click(Part(PrefabSceneType.BlessingShop, "Confirm"));
+        Engine.Step();
+
+        Assert.Equal(0, Fragments);
+        Assert.Equal(new[] { "彗星" }, BlessingManager.Instance.GetPlayerBlessings().Select(b => b.BlessingName));
+        Assert.True(Row(PrefabSceneType.BlessingShop, "彗星").transform.Find("SoldOut").gameObject.activeSelf);
+        Assert.False(Row(PrefabSceneType.BlessingShop, "流星").transform.Find("SoldOut").gameObject.activeSelf);
+        ClickAwayCard(PrefabSceneType.BlsEffect);
+
+        Click(Row(PrefabSceneType.BlessingShop, "流星").gameObject);
+        Click(Part(PrefabSceneType.BlessingShop, "Confirm"));
+        Engine.Step();
+        Assert.Equal(new[] { "彗星" }, BlessingManager.Instance.GetPlayerBlessings().Select(b => b.BlessingName));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void TheCurioShopSellsACurioAndTheEnhanceShopEnhancesAnOwnedBlessing()
+    {
+        Manager<ShopManager>();
+        Manager<CurioShopManager>();
+        Manager<BlessingEnhanceShopManager>();
+        AddShopScreen(PrefabSceneType.CurioShop);
+        AddShopScreen(PrefabSceneType.BlessingEnhanceShop);
+        AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "blessingCardPrefab", BlessingCardPrefab(), "cardContainer");
+        AddEffectScreen<CurioEffectUIManager>(PrefabSceneType.CurioEffect, "curioCardPrefab", CurioCardPrefab(), "cardContainer");
+        BlessingManager.Instance.AddBlessingToPlayer(blessings[1]);
+        ItemManager.Instance.AddItem(Fragment, 400);
+
+        OpenShop(ShopCategory.Curio, PrefabSceneType.CurioShop);
+        Assert.Equal(new[] { "福灵胶", "银河棒球棍" }, Rows(PrefabSceneType.CurioShop).Select(r => r.GetProduct().GetProductName()));
+        Click(Part(PrefabSceneType.CurioShop, "Confirm"));
+        ClickAwayCard(PrefabSceneType.CurioEffect);
+
+        OpenShop(ShopCategory.BlessingEnhance, PrefabSceneType.BlessingEnhanceShop);
+        Assert.Equal("彗星", Selected(PrefabSceneType.BlessingEnhanceShop));
+        Click(Part(PrefabSceneType.BlessingEnhanceShop, "Confirm"));
+        StepUntil(() => IsOpen(PrefabSceneType.BlsEffect));
+
+        Assert.Equal(new[] { "福灵胶" }, CurioManager.Instance.GetPlayerCurios().Select(c => c.CurioName));
+        Assert.True(blessings[1].IsEnhanced);
+        Assert.Equal(400 - 250 - 100, Fragments);
+        Assert.False(Part(PrefabSceneType.BlessingEnhanceShop, "Confirm").GetComponent<Button>().interactable);
+        Assert.Empty(Errors);
+    }
+
+    /// <summary>Waits for the gain/loss card screen to show, then clicks its background away.</summary>
+    private static void ClickAwayCard(PrefabSceneType type)
+    {
+        StepUntil(() => IsOpen(type));
+        Engine.Step(30);
+        Click(Loaded(type));
+        StepUntil(() => !IsOpen(type));
+    }
+
+    // ---- job 16: choose a blessing or a curio ----
+
+    /// <summary>The choice screen: a card group under the screen, and confirm and reset buttons.</summary>
+    private void AddChoiceScreen<TUI, TGroup, TCard>(PrefabSceneType type, TCard cardPrefab)
+        where TUI : Component where TGroup : GenericCardGroupController<TCard> where TCard : MonoBehaviour, ISelectionCard
+    {
+        var screen = AddScreen<TUI>(type);
+        Child(screen.gameObject, "Cards").AddComponent<TGroup>().cardPrefab = cardPrefab;
+        Engine.SetField(screen, "confirmButton", Child(screen.gameObject, "Confirm").AddComponent<Button>());
+        var reset = Child(screen.gameObject, "Reset").AddComponent<Button>();
+        Engine.SetField(screen, "resetButton", reset);
+        Engine.SetField(screen, "resetCountText", Text(reset.gameObject, "ResetCount"));
+    }
+
+    private static GameObject Part(PrefabSceneType type, string name) => Loaded(type).transform.Find(name).gameObject;
+
+    private static List<GameObject> Cards(PrefabSceneType type) =>
+        Part(type, "Cards").GetComponentsInChildren<ISelectionCard>().Select(c => c.GetGameObject()).ToList();
+
+    [Fact]
+    public void ABlessingIsChosenByClickingACardThenConfirmAfterOneLimitedReset()
+    {
+        Manager<ChooseBlsManager>();
+        AddChoiceScreen<ChooseBlsUIManager, BlessingCardGroupController, BlessingCard>(PrefabSceneType.ChooseBlessing, BlessingCardPrefab());
+
+        ChooseBlsManager.QueueRandomChoose(3);
+        StepUntil(() => IsOpen(PrefabSceneType.ChooseBlessing));
+        Engine.Step(30);
+        var offered = Names(Part(PrefabSceneType.ChooseBlessing, "Cards"));
+        Assert.Equal(3, offered.Distinct().Count());
+
+        Click(Part(PrefabSceneType.ChooseBlessing, "Confirm"));
+        Engine.Step(30);
+        Assert.True(IsOpen(PrefabSceneType.ChooseBlessing), "confirm with nothing chosen is refused");
+
+        Click(Part(PrefabSceneType.ChooseBlessing, "Reset"));
+        Engine.Step(2);
+        var rerolled = Names(Part(PrefabSceneType.ChooseBlessing, "Cards"));
+        Assert.NotEqual(offered, rerolled);
+        Assert.Equal("0/1", Part(PrefabSceneType.ChooseBlessing, "Reset").GetComponentInChildren<TMP_Text>().text);
+        Click(Part(PrefabSceneType.ChooseBlessing, "Reset"));
+        Engine.Step(2);
+        Assert.Equal(rerolled, Names(Part(PrefabSceneType.ChooseBlessing, "Cards")));
+
+        var chosen = Cards(PrefabSceneType.ChooseBlessing)[1];
+        Click(chosen);
+        Click(Part(PrefabSceneType.ChooseBlessing, "Confirm"));
+        StepUntil(() => !IsOpen(PrefabSceneType.ChooseBlessing));
+        StepUntil(() => !EventQueueManager.Instance.IsProcessing());
+
+        Assert.Equal(new[] { rerolled[1] }, BlessingManager.Instance.GetPlayerBlessings().Select(b => b.BlessingName));
+        Assert.False(ChooseBlsManager.Instance.IsChoosingActive());
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ACurioIsChosenFromTheCurioChoiceScreen()
+    {
+        Manager<ChooseCurioManager>();
+        AddChoiceScreen<ChooseCurioUIManager, CurioCardGroupController, CurioCard>(PrefabSceneType.ChooseCurio, CurioCardPrefab());
+
+        ChooseCurioManager.QueueTypeChoose(2, CurioType.Positive);
+        StepUntil(() => IsOpen(PrefabSceneType.ChooseCurio));
+        Engine.Step(30);
+        var offered = Names(Part(PrefabSceneType.ChooseCurio, "Cards"));
+        Click(Cards(PrefabSceneType.ChooseCurio)[0]);
+        Click(Part(PrefabSceneType.ChooseCurio, "Confirm"));
+        StepUntil(() => !IsOpen(PrefabSceneType.ChooseCurio));
+
+        Assert.Equal(new[] { "银河棒球棍", "福灵胶" }, offered.OrderBy(n => n == "福灵胶"));
+        Assert.Equal(new[] { offered[0] }, CurioManager.Instance.GetPlayerCurios().Select(c => c.CurioName));
+        Assert.Empty(Errors);
+    }
+
+    // ---- job 17: gain, loss and enhance cards ----
+
+    /// <summary>A full-screen effect screen: the clickable background image, a card container and a title.</summary>
+    private T AddEffectScreen<T>(PrefabSceneType type, string cardField, Component cardPrefab, string containerField) where T : Component
+    {
+        var screen = AddScreen<T>(type);
+        screen.gameObject.AddComponent<Image>();
+        Engine.SetField(screen, cardField, cardPrefab);
+        Engine.SetField(screen, containerField, Child(screen.gameObject, "Cards").GetComponent<RectTransform>());
+        Engine.SetField(screen, "effectTitleText", Text(screen.gameObject, "Title"));
+        return screen;
+    }
+
+    [Fact]
+    public void GainLossAndEnhanceCardsShowInQueueOrderAndEachClickClosesOne()
+    {
+        var itemCard = Child(assets, "ItemCard").AddComponent<ItemCard>();
+        Engine.SetField(itemCard, "itemCountText", Text(itemCard.gameObject, "Count"));
+        AddEffectScreen<ItemEffectUIManager>(PrefabSceneType.ItemEffect, "itemCardPrefab", itemCard, "itemCardTransform");
+        AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "blessingCardPrefab", BlessingCardPrefab(), "cardContainer");
+        AddEffectScreen<CurioEffectUIManager>(PrefabSceneType.CurioEffect, "curioCardPrefab", CurioCardPrefab(), "cardContainer");
+        bool curioLossClosed = false;
+        var curioLoss = new CurioEffectEvent(new List<CurioSO> { curios[2] }, isLoss: true);
+        curioLoss.OnCompleted += () => curioLossClosed = true;
+
+        ItemManager.Instance.AddItem(Fragment, 30, showAnimation: true);
+        BlessingManager.Instance.AddBlessingToPlayer(blessings[0], showAnimation: true);
+        EventQueueManager.Instance.EnqueueEvent(curioLoss);
+        BlessingManager.Instance.EnhanceBlessingsForPlayer(new List<BlessingSO> { blessings[0] }, BlessingEffectEvent.EffectMode.Unified);
+
+        var shown = new List<(string title, string card)>();
+        foreach (var (type, card) in new[] { (PrefabSceneType.ItemEffect, "Count"), (PrefabSceneType.BlsEffect, "Name"), (PrefabSceneType.CurioEffect, "Name"), (PrefabSceneType.BlsEffect, "Name") })
+        {
+            StepUntil(() => IsOpen(type));
+            Engine.Step(30);
+            var screen = Loaded(type);
+            shown.Add((screen.transform.Find("Title").GetComponent<TMP_Text>().text, screen.transform.Find("Cards").GetComponentsInChildren<TMP_Text>().First(t => t.name == card).text));
+            Assert.False(curioLossClosed && type == PrefabSceneType.CurioEffect, "the loss event completes only when its card is clicked away");
+            Click(screen);
+            StepUntil(() => !IsOpen(type));
+        }
+        StepUntil(() => !EventQueueManager.Instance.IsProcessing());
+
+        Assert.Equal(new[] { ("获得物品", "30"), ("获得祝福", "流星"), ("失去奇物", "破碎的镜子"), ("强化祝福", "流星") }, shown);
+        Assert.True(curioLossClosed);
+        Assert.True(blessings[0].IsEnhanced);
+        Assert.Equal(30, ItemManager.Instance.GetItemCount(Fragment));
+        Assert.Empty(Errors);
+    }
+}

@@ -1,0 +1,384 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Jobs 22-27: the collections, settings, credits, tutorials, keyword explanations and system popups.</summary>
+public class UiTests : GameTest
+{
+    private static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name, typeof(RectTransform));
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    private static T Text<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
+
+    /// <summary>Keeps a prefab template in the persistent scene, so it outlives scene changes as an asset does.</summary>
+    private static GameObject Asset(GameObject template)
+    {
+        template.SetActive(false);
+        var persistent = UnityEngine.SceneManagement.SceneManager.GetSceneByName(BootScene.SceneName);
+        UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(template, persistent);
+        return template;
+    }
+
+    /// <summary>Registers an inactive screen template holding the UI manager, as the prefab config would.</summary>
+    private static T AddScreen<T>(PrefabSceneType type, SceneLayer layer = SceneLayer.Popup) where T : Component
+    {
+        GameObject prefab = Asset(new GameObject(type + "Screen", typeof(RectTransform)));
+        prefab.AddComponent<Canvas>();
+        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
+        {
+            sceneName = type.ToString(),
+            prefabSceneType = type,
+            prefab = prefab,
+            layer = layer,
+            pauseGameOnOpen = false,
+        });
+        return prefab.AddComponent<T>();
+    }
+
+    private static GameObject Loaded(PrefabSceneType type) => PrefabTransitionManager.Instance.GetLoadedPrefab(type);
+
+    // ---- job 22 ----
+
+    private static T AddCodex<T>(PrefabSceneType type) where T : BaseCollectionUIManager
+    {
+        var codex = AddScreen<T>(type);
+        var item = new GameObject("CollectionItem", typeof(RectTransform));
+        item.SetActive(false);
+        var itemUI = item.AddComponent<BaseCollectionItemUI>();
+        Engine.SetField(itemUI, "tmpText_Name", Text<TextMeshProUGUI>(item, "Name"));
+        Engine.SetField(codex, "collectionItemPrefab", item);
+        Engine.SetField(codex, "productContainer", Child(codex.gameObject, "Content").GetComponent<RectTransform>());
+        Engine.SetField(codex, "tmpText_Progress", Text<TextMeshProUGUI>(codex.gameObject, "Progress"));
+        return codex;
+    }
+
+    private static List<string> ItemNames(PrefabSceneType type) =>
+        Loaded(type).GetComponentsInChildren<BaseCollectionItemUI>(true).Select(i => i.GetComponentInChildren<TMP_Text>(true).text).ToList();
+
+    private static string Progress(PrefabSceneType type) => Loaded(type).transform.Find("Progress").GetComponent<TMP_Text>().text;
+
+    private static void Click(CollectionOpenButton.CollectionType kind)
+    {
+        var go = new GameObject(kind + "Button");
+        go.SetActive(false);
+        var button = go.AddComponent<Button>();
+        var opener = go.AddComponent<CollectionOpenButton>();
+        Engine.SetField(opener, "targetButton", button);
+        Engine.SetField(opener, "progressText", Text<TextMeshProUGUI>(go, "Percent"));
+        Engine.SetField(opener, "collectionType", kind);
+        go.SetActive(true);
+        button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+    }
+
+    [Fact]
+    public void TheCollectionButtonsOpenTheCodexListingItsItemsAndFoundOverTotal()
+    {
+        Boot();
+        var plants = ScriptableObject.CreateInstance<PlantDatabase>();
+        foreach ((int id, string name) in new[] { (2, "向日葵"), (1, "豌豆射手") })
+        {
+            var plant = ScriptableObject.CreateInstance<PlantSO>();
+            plant.ID = id;
+            plant.ChineseName = name;
+            plants.plants.Add(plant);
+        }
+        new GameObject("PlantManager").AddComponent<PlantManager>().plantDatabase = plants;
+        var curios = ScriptableObject.CreateInstance<CurioCollectionSO>();
+        foreach (string name in new[] { "锈蚀钟表", "宇宙计数器" })
+        {
+            var curio = ScriptableObject.CreateInstance<CurioSO>();
+            curio.CurioName = name;
+            curios.Curios.Add(curio);
+        }
+        var curioManager = new GameObject("CurioManager").AddComponent<CurioManager>();
+        curioManager.AllCurioCollections.Add(curios);
+        new GameObject("PlantCollectionManager").AddComponent<PlantCollectionManager>();
+        new GameObject("CurioCollectionManager").AddComponent<CurioCollectionManager>();
+        AddCodex<PlantCollectionUIManager>(PrefabSceneType.PlantCollection);
+        AddCodex<CurioCollectionUIManager>(PrefabSceneType.CurioCollection);
+
+        curioManager.AddCuriosToPlayer(new List<CurioSO> { curios.Curios[1] }, CurioEffectEvent.EffectMode.None);
+        Click(CollectionOpenButton.CollectionType.Plant);
+        Click(CollectionOpenButton.CollectionType.Curio);
+        StepUntil(() => Loaded(PrefabSceneType.PlantCollection) != null && Loaded(PrefabSceneType.CurioCollection) != null);
+        Engine.Step(30);
+
+        Assert.Equal(new[] { "豌豆射手", "向日葵" }, ItemNames(PrefabSceneType.PlantCollection));
+        Assert.Equal("2/2 (100.0%)", Progress(PrefabSceneType.PlantCollection));
+        Assert.Equal(new[] { "宇宙计数器", "？？？" }, ItemNames(PrefabSceneType.CurioCollection));
+        Assert.Equal("1/2 (50.0%)", Progress(PrefabSceneType.CurioCollection));
+        string account = File.ReadAllText(Path.Combine(DataPath, "SaveData", "AccountData.json"));
+        Assert.Contains("宇宙计数器", account);
+        Assert.Empty(Errors);
+    }
+
+    // ---- job 23 ----
+
+    private static SettingsUIManager AddSettingsScreen()
+    {
+        var manager = AddScreen<SettingsUIManager>(PrefabSceneType.Settings);
+        GameObject screen = manager.gameObject;
+        foreach ((string tab, string group) in new[] { ("image", "Graphics"), ("audio", "Audio"), ("game", "Game") })
+        {
+            Engine.SetField(manager, tab + "Toggle", Child(screen, group + "Tab").AddComponent<ImageToggle>());
+            GameObject parent = Child(screen, group);
+            Engine.SetField(manager, tab + "ParentContent", parent);
+            Engine.SetField(manager, tab + "GenerateContent", Child(parent, "Content").transform);
+        }
+        Engine.SetField(manager, "currentGroupText", Text<TextMeshProUGUI>(screen, "GroupTitle"));
+
+        var dropdown = new GameObject("SettingDropdown", typeof(RectTransform));
+        dropdown.SetActive(false);
+        var dropdownUI = dropdown.AddComponent<SettingDropdownUI>();
+        Engine.SetField(dropdownUI, "nameText", Text<TextMeshProUGUI>(dropdown, "Name"));
+        Engine.SetField(dropdownUI, "dropdown", Child(dropdown, "Dropdown").AddComponent<TMP_Dropdown>());
+        Engine.SetField(manager, "dropdownPrefab", dropdown);
+
+        var slider = new GameObject("SettingSlider", typeof(RectTransform));
+        slider.SetActive(false);
+        var sliderUI = slider.AddComponent<SettingSliderUI>();
+        Engine.SetField(sliderUI, "nameText", Text<TextMeshProUGUI>(slider, "Name"));
+        Engine.SetField(sliderUI, "slider", Child(slider, "Slider").AddComponent<Slider>());
+        Engine.SetField(sliderUI, "valueText", Text<TextMeshProUGUI>(slider, "Value"));
+        Engine.SetField(manager, "sliderPrefab", slider);
+        return manager;
+    }
+
+    /// <summary>The control (a Slider or TMP_Dropdown) of the setting shown under this name, once built.</summary>
+    private static T Control<T>(string displayName) where T : Component
+    {
+        GameObject screen = Loaded(PrefabSceneType.Settings);
+        if (screen == null) return null;
+        return screen.GetComponentsInChildren<T>(true)
+            .FirstOrDefault(c => c.transform.parent.Find("Name").GetComponent<TMP_Text>().text.StartsWith(displayName));
+    }
+
+    private static PointerEventData LeftClick() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+
+    private string SettingsFile => Path.Combine(DataPath, "SaveData", "Player", "PlayerSettings.json");
+
+    [Fact]
+    public void ChangingASettingsControlSavesPlayerSettingsAndAppliesIt()
+    {
+        Boot();
+        AddSettingsScreen();
+
+        SceneLayerManager.Instance.OpenScene(PrefabSceneType.Settings);
+        StepUntil(() => Control<Slider>("目标帧率") != null && Control<TMP_Dropdown>("静音") != null);
+        Loaded(PrefabSceneType.Settings).transform.Find("AudioTab").GetComponent<ImageToggle>().OnPointerClick(LeftClick());
+        Control<Slider>("目标帧率").value = 75;
+        Control<TMP_Dropdown>("静音").value = 1;
+
+        Assert.Equal("音频设置", Loaded(PrefabSceneType.Settings).transform.Find("GroupTitle").GetComponent<TMP_Text>().text);
+        Assert.True(Loaded(PrefabSceneType.Settings).transform.Find("Audio").gameObject.activeSelf);
+        var saved = JsonUtility.FromJson<PlayerSettings>(File.ReadAllText(SettingsFile));
+        Assert.Equal(75, saved.targetFrameRate);
+        Assert.True(saved.mute);
+        Assert.Equal(75, Application.targetFrameRate);
+        Assert.Equal(0f, AudioListener.volume);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ASavedResolutionOutOfRangeIsIgnoredWhileTheOtherSettingsApply()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
+        File.WriteAllText(SettingsFile, JsonUtility.ToJson(new PlayerSettings { resolutionIndex = 9, windowMode = 1 }));
+
+        Boot();
+
+        Assert.Equal((1920, 1080), (Screen.width, Screen.height));
+        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+    }
+
+    // ---- jobs 24, 25, 27: tutorials and popups ----
+
+    /// <summary>A prefab asset: active itself, kept out of play under an inactive holder.</summary>
+    private static GameObject Template(string name)
+    {
+        return Child(Asset(new GameObject(name + "Holder")), name);
+    }
+
+    private static TutorialManager AddTutorialManager()
+    {
+        var go = new GameObject("TutorialManager", typeof(RectTransform));
+        go.SetActive(false);
+        var manager = go.AddComponent<TutorialManager>();
+        GameObject group = Child(go, "TutorialDialogueGroup");
+        Engine.SetField(manager, "tutorialDialogueParent", group);
+        Engine.SetField(manager, "canvasGroup", group.AddComponent<CanvasGroup>());
+        Engine.SetField(manager, "clickDetectionImage", Child(group, "ClickDetectionImage").AddComponent<Image>());
+        GameObject panel = Child(group, "DialoguePanel");
+        Engine.SetField(manager, "dialoguePanelParent", panel);
+        Engine.SetField(manager, "dialogueText", Text<TextMeshProUGUI>(panel, "DialogueText"));
+        go.SetActive(true);
+        Engine.Step();
+        return manager;
+    }
+
+    private static GameObject TutorialGroup => GameObject.Find("TutorialDialogueGroup");
+
+    /// <summary>Clicks through the tutorials on show, a click every two seconds, and returns the lines read.</summary>
+    private static List<string> ReadTutorials()
+    {
+        var read = new List<string>();
+        for (int i = 0; i < 60 && TutorialGroup != null; i++)
+        {
+            Engine.RunSeconds(2f);
+            if (TutorialGroup == null) break;
+            string line = TutorialGroup.transform.Find("DialoguePanel/DialogueText").GetComponent<TMP_Text>().text;
+            if (read.Count == 0 || read[^1] != line) read.Add(line);
+            TutorialGroup.transform.Find("ClickDetectionImage").GetComponent<Button>().OnPointerClick(LeftClick());
+        }
+        return read;
+    }
+
+    private static void AddPopupScreen()
+    {
+        new GameObject("SystemPopupManager").AddComponent<SystemPopupManager>();
+        var popup = AddScreen<SystemPopupUIManager>(PrefabSceneType.SystemPopup);
+        GameObject menu = Child(popup.gameObject, "SystemPopupMainMenu");
+        Engine.SetField(popup, "systemPopupMainMenu", menu.GetComponent<RectTransform>());
+        Engine.SetField(popup, "titleText", Text<TextMeshProUGUI>(menu, "Title"));
+        Engine.SetField(popup, "contentText", Text<TextMeshProUGUI>(menu, "Content"));
+        Engine.SetField(popup, "buttonParent", Child(menu, "Buttons").transform);
+        GameObject button = Template("PopupButton");
+        Text<TextMeshProUGUI>(button, "Label");
+        Engine.SetField(popup, "defaultButtonPrefab", button.AddComponent<Button>());
+    }
+
+    private static Transform Popup => Loaded(PrefabSceneType.SystemPopup)?.transform.Find("SystemPopupMainMenu");
+
+    private static List<string> PopupButtons() =>
+        Popup.Find("Buttons").GetComponentsInChildren<Button>().Select(b => b.GetComponentInChildren<TMP_Text>().text).ToList();
+
+    private static void ClickPopupButton(string label) =>
+        Popup.Find("Buttons").GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<TMP_Text>().text == label).OnPointerClick(LeftClick());
+
+    // ---- job 24 ----
+
+    [Fact]
+    public void TheCreditGuideTalksAsksThenTheCreditsScrollToTheEndAndClose()
+    {
+        Boot();
+        AddTutorialManager();
+        AddPopupScreen();
+        var credits = AddScreen<CreditsScroller>(PrefabSceneType.Credit, SceneLayer.System);
+        var data = ScriptableObject.CreateInstance<CreditsData>();
+        data.sections.Add(new CreditsData.CreditSection { sectionTitle = "程序", entries = { new CreditsData.CreditEntry { name = "时轮逆旅" } } });
+        data.normalScrollSpeed = 500f;
+        Engine.SetField(credits, "creditsData", data);
+        var scroll = Child(credits.gameObject, "Scroll").AddComponent<ScrollRect>();
+        scroll.viewport = Child(scroll.gameObject, "Viewport").GetComponent<RectTransform>();
+        scroll.viewport.sizeDelta = new Vector2(1920f, 1000f);
+        scroll.content = Child(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
+        scroll.content.sizeDelta = new Vector2(1920f, 3000f);
+        Engine.SetField(credits, "scrollRect", scroll);
+        Engine.SetField(credits, "creditsText", Text<TextMeshProUGUI>(scroll.content.gameObject, "CreditsText"));
+        var guideButton = new GameObject("CreditGuideButton").AddComponent<Button>();
+        guideButton.onClick.AddListener(new GameObject("CreditGuide").AddComponent<CreditGuide>().ShowCreditGuide);
+
+        guideButton.OnPointerClick(LeftClick());
+        List<string> read = ReadTutorials();
+        StepUntil(() => Popup != null && PopupButtons().Count == 2);
+        Assert.Equal(new[] { "查看", "暂不查看" }, PopupButtons());
+        ClickPopupButton("查看");
+        StepUntil(() => Loaded(PrefabSceneType.Credit) != null);
+        var shown = Loaded(PrefabSceneType.Credit).GetComponentInChildren<ScrollRect>();
+        Engine.RunSeconds(2f);
+        string text = shown.GetComponentInChildren<TMP_Text>().text;
+        float halfway = shown.verticalNormalizedPosition;
+        StepUntil(() => Loaded(PrefabSceneType.Credit) == null, 600);
+
+        Assert.Equal(4, read.Count);
+        Assert.Equal("你好，我是时轮逆旅。", read[0]);
+        Assert.Equal("你可以选择查看感谢清单，了解所有为这个游戏做出贡献的人。", read[3]);
+        Assert.Contains("时轮逆旅", text);
+        Assert.InRange(halfway, 0.4f, 0.6f);
+        Assert.Null(Loaded(PrefabSceneType.SystemPopup));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Empty(Errors);
+    }
+
+    // ---- job 25 ----
+
+    /// <summary>
+    /// The tutorial manager and the prologue in the persistent scene, as the boot scene would hold them,
+    /// with the event queue and camera follower that a scene transition needs (the boot scene lacks them).
+    /// </summary>
+    private static void AddPrologue()
+    {
+        var persistent = UnityEngine.SceneManagement.SceneManager.GetSceneByName(BootScene.SceneName);
+        UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(new GameObject("EventQueueManager").AddComponent<EventQueueManager>().gameObject, persistent);
+        Camera.main.gameObject.AddComponent<CameraFollowPlayer>();
+        UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(AddTutorialManager().gameObject, persistent);
+        UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(new GameObject("PrologueTutorial").AddComponent<PrologueTutorial>().gameObject, persistent);
+        Engine.Step();
+    }
+
+    [Fact]
+    public void GlobalTutorialsQueueOnSceneAndScreenEventsAndShowOnlyOnce()
+    {
+        Boot();
+        AddPrologue();
+        AddScreen<CanvasGroup>(PrefabSceneType.MainMenu, SceneLayer.Menu);
+
+        EventHandler.CallTransitionEvent(BootScene.StartScene);
+        StepUntil(() => TutorialGroup != null);
+        SceneLayerManager.Instance.OpenScene(PrefabSceneType.MainMenu);
+        List<string> read = ReadTutorials();
+        SceneLayerManager.Instance.CloseScene(PrefabSceneType.MainMenu);
+        StepUntil(() => Loaded(PrefabSceneType.MainMenu) == null);
+        EventHandler.CallTransitionEvent(BootScene.StartScene);
+        SceneLayerManager.Instance.OpenScene(PrefabSceneType.MainMenu);
+        StepUntil(() => Loaded(PrefabSceneType.MainMenu) != null, 1200);
+        Engine.Step(60);
+
+        Assert.Equal(8, read.Count);
+        Assert.Equal("我，马蹄金，负责引导你的新手教程。", read[0]);
+        Assert.Equal("这里是主界面。", read[5]);
+        Assert.Null(TutorialGroup);
+        Assert.Equal(new[] { "tutorial_basic_controls", "tutorial_basic_mainmenu" }, SaveSystem.Instance.accountData.completedGlobalTutorials);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void APrologueWorldShowsEachIslandHintOncePerRun()
+    {
+        Boot();
+        AddPrologue();
+        var world = ScriptableObject.CreateInstance<WorldConfig>();
+        world.hasPrologueTutorial = true;
+        var foe = new SceneNaviGridCell(0, 0) { sceneNaviData = ScriptableObject.CreateInstance<SceneNaviData>() };
+        foe.sceneNaviData.sceneType = SceneNaviType.Foe;
+
+        GameProgressManagerHandler.CallWorldStarted(world);
+        SceneNaviEventHandler.CallCellReached(foe);
+        List<string> firstRun = ReadTutorials();
+        SceneNaviEventHandler.CallCellReached(foe);
+        Engine.Step(30);
+        bool repeated = TutorialGroup != null;
+        GameProgressManagerHandler.CallWorldEnded(world);
+        GameProgressManagerHandler.CallWorldStarted(world);
+        SceneNaviEventHandler.CallCellReached(foe);
+        List<string> secondRun = ReadTutorials();
+        GameProgressManagerHandler.CallWorldEnded(world);
+
+        Assert.Equal(8, firstRun.Count);
+        Assert.Equal("刚才那个界面是位面导览界面。", firstRun[0]);
+        Assert.Equal("现在我们在战斗岛屿，战斗岛屿需要战胜普通敌人。", firstRun[6]);
+        Assert.False(repeated, "the hints show once in a run");
+        Assert.Equal(firstRun, secondRun);
+        Assert.Empty(Errors);
+    }
+}
