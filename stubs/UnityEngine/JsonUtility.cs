@@ -1,6 +1,4 @@
 // Stand-in for Unity's UnityEngine.JsonUtility: Unity's field rules on top of Newtonsoft.Json.
-// A class deriving from Dictionary<,> (the game's SerializableDictionary) is written as a JSON object,
-// so it needs no ISerializationCallbackReceiver here.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,6 +11,12 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+
     public static partial class JsonUtility
     {
         private static readonly UnityFieldResolver resolver = new UnityFieldResolver();
@@ -74,10 +78,12 @@ namespace UnityEngine
         }
 
         // Only a class or struct can be the top level; primitives, strings and collections cannot.
+        // A [Serializable] class of the game's own counts as an object even when it is a collection.
         private static bool IsObjectType(Type type)
         {
             return !type.IsPrimitive && !type.IsEnum && type != typeof(string) && type != typeof(decimal)
-                && !typeof(IEnumerable).IsAssignableFrom(type);
+                && (!typeof(IEnumerable).IsAssignableFrom(type)
+                    || !(type.Namespace ?? "").StartsWith("System", StringComparison.Ordinal) && type.IsDefined(typeof(SerializableAttribute), false));
         }
 
         internal static object CreateInstance(Type type)
@@ -122,6 +128,11 @@ namespace UnityEngine
                 contract.ExtensionDataGetter = null;
                 contract.ExtensionDataSetter = null;
                 contract.OnSerializingCallbacks.Add((o, c) => depth++);
+                if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
+                {
+                    contract.OnSerializingCallbacks.Add((o, c) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
+                    contract.OnDeserializedCallbacks.Add((o, c) => ((ISerializationCallbackReceiver)o).OnAfterDeserialize());
+                }
                 contract.OnSerializedCallbacks.Add((o, c) => depth--);
                 return contract;
             }

@@ -244,6 +244,7 @@ public class BattleTests : GameTest
         Persistent<PlantManager>("PlantManager", m => m.plantDatabase = database);
         Persistent<GameProgressManager>("GameProgressManager");
         Persistent<BattleManager>("BattleManager");
+        Persistent<BattleModifierSystem>("BattleModifierSystem");
 
         var spawns = ScriptableObject.CreateInstance<WorldZombieSpawnConfig>();
         spawns.spawnConfigs.Add(new GridTypeZombieSpawnInfo
@@ -454,6 +455,102 @@ public class BattleTests : GameTest
         Assert.Same(first.gameObject, PlantingManager.Instance.GetPlantAtCell(row, 3));
         Assert.Equal(3, first.GridCol);
         Assert.Equal(lawn.GetCellPosition(row, 3), (Vector2)first.transform.position);
+        Assert.Empty(Errors);
+    }
+
+    /// <summary>Plants a peashooter in the walker's row and waits for the first pea to land.</summary>
+    private void ShootOnce(Zombie walker)
+    {
+        SeedCard card = DealSeedCard();
+        ClickCard(card);
+        ClickCell(walker.GridRow, 0);
+        StepUntil(() => walker.CurrentHealth < walker.attributes.totalHealth, 300);
+    }
+
+    [Fact]
+    public void ALaplacePrismCurioRaisesTheCritOfPlantsPlantedInBattle()
+    {
+        var prism = ScriptableObject.CreateInstance<LaplacePrismEnhancementSO>();
+        prism.enhancementName = "拉普拉克棱镜";
+        var curio = ScriptableObject.CreateInstance<CurioSO>();
+        curio.CurioName = "拉普拉克棱镜";
+        curio.enhancementTemplates.Add(prism);
+        Persistent<EnhancementManager>("EnhancementManager");
+        Persistent<CurioManager>("CurioManager");
+        CurioManager.Instance.AddCurioToPlayer(curio);
+        Zombie walker = StartIslandBattle();
+
+        SeedCard card = DealSeedCard();
+        ClickCard(card);
+        ClickCell(walker.GridRow, 0);
+        var plant = PlantingManager.Instance.GetPlantAtCell(walker.GridRow, 0).GetComponent<Plant>();
+
+        Assert.True(curio.IsActive);
+        Assert.Equal(1, EnhancementManager.Instance.GetActiveEnhancementCount());
+        Assert.Equal(30f, plant.attributes.totalCritRate);
+        Assert.Equal(40f, plant.attributes.totalCritDamage);
+        Assert.Equal(0f, walker.attributes.totalCritRate);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ADestructionBlessingMakesEachPeaHitExplode()
+    {
+        var destruction = ScriptableObject.CreateInstance<PathSO>();
+        destruction.PathName = "毁灭";
+        destruction.PathEnum = Paths.毁灭;
+        var blessing = ScriptableObject.CreateInstance<BlessingSO>();
+        blessing.BlessingName = "毁灭之始";
+        blessing.PathSO = destruction;
+        var path = ScriptableObject.CreateInstance<PathBlessingsSO>();
+        path.PathSO = destruction;
+        path.Blessings.Add(blessing);
+        var bomb = ScriptableObject.CreateInstance<ExplosionEffectSO>();
+        bomb.effectType = EffectType.Bomb_Small;
+        bomb.poolName = "Pool_Bomb";
+        bomb.collisionRadius = 1f;
+        var explosions = ScriptableObject.CreateInstance<ExplosionEffectSODatabase>();
+        Engine.SetField(explosions, "explosionEffects", new List<ExplosionEffectSO> { bomb });
+        GameObject bombPrefab = Template("Bomb");
+        bombPrefab.AddComponent<CircleCollider2D>().isTrigger = true;
+        bombPrefab.AddComponent<ParticleCallback>();
+        bombPrefab.AddComponent<ExplosionEffect>();
+        PoolManager.Instance.CreateGameObjectPool(bomb.poolName, bombPrefab);
+        AddScreen(PrefabSceneType.PathEntryMenu, SceneLayer.Popup);
+        Persistent<CameraShakeManager>("CameraShakeManager");
+        Persistent<ExplosionEffectManager>("ExplosionEffectManager", m => Engine.SetField(m, "explosionDatabase", explosions));
+        Persistent<DestructionPathManager>("DestructionPathManager");
+        Persistent<EnhancementManager>("EnhancementManager");
+        Persistent<BlessingManager>("BlessingManager", m => m.AllPathBlessings.Add(path));
+        BlessingManager.Instance.AddBlessingToPlayer(blessing);
+        var blasts = new List<ExplosionEventData>();
+        Action<ExplosionEventData> onBlast = blasts.Add;
+        EventHandler.OnExplosionEvent += onBlast;
+        Zombie walker = StartIslandBattle();
+
+        ShootOnce(walker);
+        EventHandler.OnExplosionEvent -= onBlast;
+
+        // The pea deals its 20, and the blast half the plant's attack as true damage.
+        Assert.Single(blasts);
+        Assert.Equal(70, walker.CurrentHealth);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void TheDifficultyAddsZombiesToTheWaveAndDoublesTheirHealth()
+    {
+        var option = new DifficultyOption { difficultyNumber = 2, modifiers = new DifficultyModifiers() };
+        option.modifiers.enemyHpMultiplier = 2f;
+        option.modifiers.zombieCountAddition = 1;
+        Persistent<DifficultyManager>("DifficultyManager");
+        DifficultyManager.Instance.InitializeDifficulty(option);
+        Zombie walker = StartIslandBattle();
+        Engine.Step();
+
+        Assert.Equal(2, BattleManager.Instance.GetRemainingZombieCount());
+        Assert.Equal(200, walker.attributes.totalHealth);
+        Assert.Equal(200, walker.CurrentHealth);
         Assert.Empty(Errors);
     }
 }

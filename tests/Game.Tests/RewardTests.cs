@@ -144,6 +144,138 @@ public class RewardTests : GameTest
         screen.GetComponentsInChildren<BlessingCard>().Select(c => c.blsName.text)
             .Concat(screen.GetComponentsInChildren<CurioCard>().Select(c => c.curioName.text)).ToList();
 
+    // ---- job 12: the event island ----
+
+    private static TNode Node<TNode>(EventSO evt, string id) where TNode : NodeSO
+    {
+        var node = ScriptableObject.CreateInstance<TNode>();
+        node.nodeId = id;
+        evt.AddNode(node);
+        return node;
+    }
+
+    /// <summary>An event: a line of dialogue, a follow-or-leave choice, then two effect options, one of them locked by a fragment count.</summary>
+    private EventSO PigeonEvent()
+    {
+        var evt = ScriptableObject.CreateInstance<EventSO>();
+        evt.eventName = "鸽子的礼物";
+        Node<StartNodeSO>(evt, "start").nextNodeId = "line";
+        var line = Node<DialogueNodeSO>(evt, "line");
+        line.dialogueContent = "一只鸽子落在你面前。";
+        line.nextNodeId = "follow";
+        Node<ChoiceDialogueNodeSO>(evt, "follow").choices = new List<ChoiceDialogueNodeSO.DialogueChoice>
+        {
+            new ChoiceDialogueNodeSO.DialogueChoice { choiceText = "跟上它", targetNodeId = "offer" },
+            new ChoiceDialogueNodeSO.DialogueChoice { choiceText = "离开", targetNodeId = "end" },
+        };
+        Node<ChoiceEffectNodeSO>(evt, "offer").choices = new List<ChoiceEffectNodeSO.EffectChoice>
+        {
+            new ChoiceEffectNodeSO.EffectChoice { choiceText = "献出碎片", targetNodeId = "end", conditions = new List<ConditionSO> { ItemCountConditionSO.CreateCustomCondition(Fragment, ItemCountConditionSO.ComparisonType.GreaterOrEqual, 50) } },
+            new ChoiceEffectNodeSO.EffectChoice { choiceText = "收下礼物", targetNodeId = "gift" },
+        };
+        var gift = Node<EffectNodeSO>(evt, "gift");
+        var fragments = ScriptableObject.CreateInstance<ItemEffectSO>();
+        fragments.targetItemID = Fragment;
+        fragments.isGain = true;
+        fragments.count = 20;
+        var steps = ScriptableObject.CreateInstance<StepAdjustEffectSO>();
+        steps.stepAmount = 2;
+        var blessing = ScriptableObject.CreateInstance<DirectBlessingModificationSO>();
+        blessing.specificBlessings = new List<BlessingSO> { blessings[2] };
+        blessing.effectMode = BlessingEffectEvent.EffectMode.None;
+        var curio = ScriptableObject.CreateInstance<GrantSpecificCuriosSO>();
+        curio.curios = new List<CurioSO> { curios[1] };
+        curio.effectMode = CurioEffectEvent.EffectMode.None;
+        gift.effects = new List<EffectComponentSO> { fragments, steps, blessing, curio };
+        gift.nextNodeId = "end";
+        Node<EndNodeSO>(evt, "end");
+        return evt;
+    }
+
+    /// <summary>The event screen and the option prefabs the EventManager hands it.</summary>
+    private void AddEventScreen(EventManager events)
+    {
+        var screen = AddScreen<EventUIManager>(PrefabSceneType.Event);
+        // The draw screen fades in before it rolls the event card, so the event starts after the screen has loaded.
+        var draw = screen.gameObject.AddComponent<EventDrawUIManager>();
+        Engine.SetField(draw, "drawCanvasGroup", Child(screen.gameObject, "Draw").AddComponent<CanvasGroup>());
+        Engine.SetField(screen, "eventNameText", Text(screen.gameObject, "EventName"));
+        Engine.SetField(screen, "dialogAreaCanvasGroup", Child(screen.gameObject, "DialogArea").AddComponent<CanvasGroup>());
+        Engine.SetField(screen, "effectOptionsAreaCanvasGroup", Child(screen.gameObject, "EffectArea").AddComponent<CanvasGroup>());
+        Engine.SetField(screen, "dialogParent", Child(screen.gameObject, "Dialogs").GetComponent<RectTransform>());
+        Engine.SetField(screen, "choiceParent", Child(screen.gameObject, "Choices").GetComponent<RectTransform>());
+        Engine.SetField(screen, "effectChoiceParent", Child(screen.gameObject, "EffectChoices").GetComponent<RectTransform>());
+        Child(screen.gameObject, "Continue").AddComponent<DialogueContinueButton>();
+
+        var dialog = Child(assets, "Dialog").AddComponent<PerDialogUI>();
+        dialog.contentText = Text(dialog.gameObject, "Content");
+        var option = Child(assets, "Option").AddComponent<EventOption>();
+        option.choiceText = (TextMeshProUGUI)Text(option.gameObject, "Text");
+        var effectOption = Child(assets, "EffectOption").AddComponent<EffectOption>();
+        effectOption.choiceText = Text(effectOption.gameObject, "Text");
+        effectOption.confirmButton = Child(effectOption.gameObject, "Confirm").AddComponent<Button>();
+        Engine.SetField(events, "perDialogUIPrefab", dialog.gameObject);
+        Engine.SetField(events, "eventOptionPrefab", option.gameObject);
+        Engine.SetField(events, "effectOptionPrefab", effectOption.gameObject);
+    }
+
+    private static T Option<T>(string parent, string text) where T : Component =>
+        Part(PrefabSceneType.Event, parent).GetComponentsInChildren<T>().Single(o => o.GetComponentInChildren<TMP_Text>().text == text);
+
+    [Fact]
+    public void AnEventRunsItsDialogueAndChoicesAndAppliesTheChosenOptionsEffects()
+    {
+        var database = ScriptableObject.CreateInstance<EventDatabase>();
+        database.AddEvent(PigeonEvent());
+        var events = Manager<EventManager>(m =>
+        {
+            m.eventDatabase = database;
+            AddEventScreen(m);
+        });
+        Manager<SceneNaviManager>();
+        Manager<GameProgressManager>();
+        ItemManager.Instance.AddItem(Fragment, 30);
+        var island = new GameObject("EventFrame");
+        island.SetActive(false);
+        island.AddComponent<InteractionPoint>();
+        var frame = island.AddComponent<EventFrameEquipment>();
+        island.SetActive(true);
+        int ended = 0;
+        System.Action onEnded = () => ended++;
+        EventHandler.EventEndedEvent += onEnded;
+
+        Engine.LogReceived += (m, t) => System.IO.File.AppendAllText("/tmp/t4/log.txt", t + " " + m + "\n");
+        frame.OnInteractionTriggered();
+        for (int i = 0; i < 40; i++) { Engine.Step(); var l = Loaded(PrefabSceneType.Event); System.IO.File.AppendAllText("/tmp/t4/log.txt", $"frame {i} {Time.unscaledDeltaTime} {Time.timeScale} {(l == null ? "none" : l.transform.Find("Draw").GetComponent<CanvasGroup>().alpha.ToString())}\n"); }
+        StepUntil(() => IsOpen(PrefabSceneType.Event) && Part(PrefabSceneType.Event, "Dialogs").GetComponentInChildren<PerDialogUI>() != null);
+        Assert.Equal("鸽子的礼物", Part(PrefabSceneType.Event, "EventName").GetComponent<TMP_Text>().text);
+        Assert.Equal("一只鸽子落在你面前。", Part(PrefabSceneType.Event, "Dialogs").GetComponentInChildren<TMP_Text>().text);
+
+        Click(Part(PrefabSceneType.Event, "Continue"));
+        Engine.Step();
+        Click(Option<EventOption>("Choices", "跟上它").gameObject);
+        Engine.Step(30);
+        var locked = Option<EffectOption>("EffectChoices", "献出碎片");
+        Click(locked.gameObject);
+        Click(locked.confirmButton.gameObject);
+        Assert.False(locked.IsConditionMet);
+        Assert.False(locked.IsSelected);
+        Assert.False(locked.GetComponent<CanvasGroup>().interactable);
+        var gift = Option<EffectOption>("EffectChoices", "收下礼物");
+        Click(gift.gameObject);
+        Click(gift.confirmButton.gameObject);
+        StepUntil(() => !IsOpen(PrefabSceneType.Event));
+        EventHandler.EventEndedEvent -= onEnded;
+
+        Assert.Equal(1, ended);
+        Assert.True(frame.IsCompleted);
+        Assert.Equal(50, ItemManager.Instance.GetItemCount(Fragment));
+        Assert.Equal(2, GameProgressManager.Instance.GetCurrentStepCount());
+        Assert.Equal(new[] { "新星" }, BlessingManager.Instance.GetPlayerBlessings().Select(b => b.BlessingName));
+        Assert.Equal(new[] { "福灵胶" }, CurioManager.Instance.GetPlayerCurios().Select(c => c.CurioName));
+        Assert.Empty(Errors);
+    }
+
     // ---- job 14: the shop ----
 
     /// <summary>A shop screen: the product list, the product row template, the info panel and the confirm button.</summary>
@@ -193,7 +325,7 @@ public class RewardTests : GameTest
 
         OpenShop(ShopCategory.Blessing, PrefabSceneType.BlessingShop);
         var names = Rows(PrefabSceneType.BlessingShop).Select(r => r.GetProduct().GetProductName()).ToList();
-        Assert.Equal(new[] { "新星", "彗星", "晨星", "流星" }, names.Take(2).Concat(names.Skip(2).OrderBy(n => n)));
+        Assert.Equal(new[] { "新星", "彗星", "晨星", "流星" }, names.Take(2).Concat(names.Skip(2).OrderBy(n => n, System.StringComparer.Ordinal)));
         Assert.Equal("新星", Selected(PrefabSceneType.BlessingShop));
         Click(Part(PrefabSceneType.BlessingShop, "Confirm"));
         Engine.Step();
@@ -377,6 +509,56 @@ public class RewardTests : GameTest
         Assert.True(curioLossClosed);
         Assert.True(blessings[0].IsEnhanced);
         Assert.Equal(30, ItemManager.Instance.GetItemCount(Fragment));
+        Assert.Empty(Errors);
+    }
+
+    // ---- job 19: the owned buffs ----
+
+    /// <summary>One tab of the buffs screen: its toggle and its content panel, holding the panel's UI manager if any.</summary>
+    private static TabConfig Tab<T>(GameObject screen, GenreBuffTabType type, string cardField, Component cardPrefab, out T panelUI) where T : Component
+    {
+        var panel = Child(screen, type + "Panel");
+        panelUI = cardPrefab == null ? null : panel.AddComponent<T>();
+        if (panelUI != null)
+        {
+            Engine.SetField(panelUI, cardField, cardPrefab.gameObject);
+            Engine.SetField(panelUI, "contentContainer", Child(panel, "Content").GetComponent<RectTransform>());
+        }
+        return new TabConfig { tabType = type, toggle = Child(screen, type + "Tab").AddComponent<ImageToggle>(), contentPanel = panel };
+    }
+
+    [Fact]
+    public void TheBuffTabsListTheOwnedBlessingsAndCurios()
+    {
+        var screen = AddScreen<GenreBuffUIManager>(PrefabSceneType.GenreBuff);
+        var tabs = new[]
+        {
+            Tab<GenreBuffNaviUIManager>(screen.gameObject, GenreBuffTabType.Navigation, null, null, out _),
+            Tab(screen.gameObject, GenreBuffTabType.Blessing, "blessingCardPrefab", BlessingCardPrefab(), out GenreBuffBlessingUIManager blessingUI),
+            Tab(screen.gameObject, GenreBuffTabType.Curio, "curioCardPrefab", CurioCardPrefab(), out GenreBuffCurioUIManager curioUI),
+        };
+        Engine.SetField(screen, "tabConfigs", tabs);
+        Engine.SetField(screen, "blessingUIManager", blessingUI);
+        Engine.SetField(screen, "curioUIManager", curioUI);
+        BlessingManager.Instance.AddBlessingsToPlayer(new List<BlessingSO> { blessings[0], blessings[2] }, BlessingEffectEvent.EffectMode.None);
+        BlessingManager.Instance.EnhanceBlessingsForPlayer(new List<BlessingSO> { blessings[0] }, BlessingEffectEvent.EffectMode.None);
+        CurioManager.Instance.AddCuriosToPlayer(new List<CurioSO> { curios[2], curios[0] }, CurioEffectEvent.EffectMode.None);
+
+        SceneLayerManager.Instance.OpenScene(PrefabSceneType.GenreBuff);
+        StepUntil(() => IsOpen(PrefabSceneType.GenreBuff));
+        Engine.Step(30);
+        Click(Part(PrefabSceneType.GenreBuff, "BlessingTab"));
+        Engine.Step(10);
+        var blessingPanel = Part(PrefabSceneType.GenreBuff, "BlessingPanel");
+        var listedBlessings = blessingPanel.GetComponentsInChildren<BlessingCard>().Select(c => (c.blsName.text, c.blsDescription.text)).ToList();
+
+        Click(Part(PrefabSceneType.GenreBuff, "CurioTab"));
+        Engine.Step(10);
+
+        Assert.Equal(new[] { ("新星", "新星：攻击力提高<color=#A87638>10%</color>"), ("流星", "流星：攻击力提高<color=#A87638>20%</color>") }, listedBlessings);
+        Assert.Equal(GenreBuffTabType.Curio, Loaded(PrefabSceneType.GenreBuff).GetComponent<GenreBuffUIManager>().GetCurrentSelectedTab());
+        Assert.False(blessingPanel.activeSelf);
+        Assert.Equal(new[] { "银河棒球棍", "破碎的镜子" }, Names(Part(PrefabSceneType.GenreBuff, "CurioPanel")));
         Assert.Empty(Errors);
     }
 }

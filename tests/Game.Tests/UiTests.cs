@@ -4,6 +4,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -23,8 +24,8 @@ public class UiTests : GameTest
     private static GameObject Asset(GameObject template)
     {
         template.SetActive(false);
-        var persistent = UnityEngine.SceneManagement.SceneManager.GetSceneByName(BootScene.SceneName);
-        UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(template, persistent);
+        var persistent = SceneManager.GetSceneByName(BootScene.SceneName);
+        SceneManager.MoveGameObjectToScene(template, persistent);
         return template;
     }
 
@@ -44,15 +45,19 @@ public class UiTests : GameTest
         return prefab.AddComponent<T>();
     }
 
+    /// <summary>A prefab asset: active itself, kept out of play under an inactive holder.</summary>
+    private static GameObject Template(string name) => Child(Asset(new GameObject(name + "Holder")), name);
+
     private static GameObject Loaded(PrefabSceneType type) => PrefabTransitionManager.Instance.GetLoadedPrefab(type);
+
+    private static PointerEventData LeftClick() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
 
     // ---- job 22 ----
 
     private static T AddCodex<T>(PrefabSceneType type) where T : BaseCollectionUIManager
     {
         var codex = AddScreen<T>(type);
-        var item = new GameObject("CollectionItem", typeof(RectTransform));
-        item.SetActive(false);
+        GameObject item = Template("CollectionItem");
         var itemUI = item.AddComponent<BaseCollectionItemUI>();
         Engine.SetField(itemUI, "tmpText_Name", Text<TextMeshProUGUI>(item, "Name"));
         Engine.SetField(codex, "collectionItemPrefab", item);
@@ -66,7 +71,8 @@ public class UiTests : GameTest
 
     private static string Progress(PrefabSceneType type) => Loaded(type).transform.Find("Progress").GetComponent<TMP_Text>().text;
 
-    private static void Click(CollectionOpenButton.CollectionType kind)
+    /// <summary>Clicks a codex button of that kind, as on the home screen, and returns the percentage it showed.</summary>
+    private static string Click(CollectionOpenButton.CollectionType kind)
     {
         var go = new GameObject(kind + "Button");
         go.SetActive(false);
@@ -76,7 +82,8 @@ public class UiTests : GameTest
         Engine.SetField(opener, "progressText", Text<TextMeshProUGUI>(go, "Percent"));
         Engine.SetField(opener, "collectionType", kind);
         go.SetActive(true);
-        button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        button.OnPointerClick(LeftClick());
+        return go.transform.Find("Percent").GetComponent<TMP_Text>().text;
     }
 
     [Fact]
@@ -108,7 +115,7 @@ public class UiTests : GameTest
 
         curioManager.AddCuriosToPlayer(new List<CurioSO> { curios.Curios[1] }, CurioEffectEvent.EffectMode.None);
         Click(CollectionOpenButton.CollectionType.Plant);
-        Click(CollectionOpenButton.CollectionType.Curio);
+        string curioPercent = Click(CollectionOpenButton.CollectionType.Curio);
         StepUntil(() => Loaded(PrefabSceneType.PlantCollection) != null && Loaded(PrefabSceneType.CurioCollection) != null);
         Engine.Step(30);
 
@@ -116,6 +123,7 @@ public class UiTests : GameTest
         Assert.Equal("2/2 (100.0%)", Progress(PrefabSceneType.PlantCollection));
         Assert.Equal(new[] { "宇宙计数器", "？？？" }, ItemNames(PrefabSceneType.CurioCollection));
         Assert.Equal("1/2 (50.0%)", Progress(PrefabSceneType.CurioCollection));
+        Assert.Equal("50.0%", curioPercent);
         string account = File.ReadAllText(Path.Combine(DataPath, "SaveData", "AccountData.json"));
         Assert.Contains("宇宙计数器", account);
         Assert.Empty(Errors);
@@ -136,15 +144,13 @@ public class UiTests : GameTest
         }
         Engine.SetField(manager, "currentGroupText", Text<TextMeshProUGUI>(screen, "GroupTitle"));
 
-        var dropdown = new GameObject("SettingDropdown", typeof(RectTransform));
-        dropdown.SetActive(false);
+        GameObject dropdown = Template("SettingDropdown");
         var dropdownUI = dropdown.AddComponent<SettingDropdownUI>();
         Engine.SetField(dropdownUI, "nameText", Text<TextMeshProUGUI>(dropdown, "Name"));
         Engine.SetField(dropdownUI, "dropdown", Child(dropdown, "Dropdown").AddComponent<TMP_Dropdown>());
         Engine.SetField(manager, "dropdownPrefab", dropdown);
 
-        var slider = new GameObject("SettingSlider", typeof(RectTransform));
-        slider.SetActive(false);
+        GameObject slider = Template("SettingSlider");
         var sliderUI = slider.AddComponent<SettingSliderUI>();
         Engine.SetField(sliderUI, "nameText", Text<TextMeshProUGUI>(slider, "Name"));
         Engine.SetField(sliderUI, "slider", Child(slider, "Slider").AddComponent<Slider>());
@@ -161,8 +167,6 @@ public class UiTests : GameTest
         return screen.GetComponentsInChildren<T>(true)
             .FirstOrDefault(c => c.transform.parent.Find("Name").GetComponent<TMP_Text>().text.StartsWith(displayName));
     }
-
-    private static PointerEventData LeftClick() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
 
     private string SettingsFile => Path.Combine(DataPath, "SaveData", "Player", "PlayerSettings.json");
 
@@ -201,12 +205,6 @@ public class UiTests : GameTest
     }
 
     // ---- jobs 24, 25, 27: tutorials and popups ----
-
-    /// <summary>A prefab asset: active itself, kept out of play under an inactive holder.</summary>
-    private static GameObject Template(string name)
-    {
-        return Child(Asset(new GameObject(name + "Holder")), name);
-    }
 
     private static TutorialManager AddTutorialManager()
     {
@@ -290,7 +288,7 @@ public class UiTests : GameTest
         guideButton.OnPointerClick(LeftClick());
         List<string> read = ReadTutorials();
         StepUntil(() => Popup != null && PopupButtons().Count == 2);
-        Assert.Equal(new[] { "查看", "暂不查看" }, PopupButtons());
+        List<string> choices = PopupButtons();
         ClickPopupButton("查看");
         StepUntil(() => Loaded(PrefabSceneType.Credit) != null);
         var shown = Loaded(PrefabSceneType.Credit).GetComponentInChildren<ScrollRect>();
@@ -302,6 +300,7 @@ public class UiTests : GameTest
         Assert.Equal(4, read.Count);
         Assert.Equal("你好，我是时轮逆旅。", read[0]);
         Assert.Equal("你可以选择查看感谢清单，了解所有为这个游戏做出贡献的人。", read[3]);
+        Assert.Equal(new[] { "查看", "暂不查看" }, choices);
         Assert.Contains("时轮逆旅", text);
         Assert.InRange(halfway, 0.4f, 0.6f);
         Assert.Null(Loaded(PrefabSceneType.SystemPopup));
@@ -317,11 +316,11 @@ public class UiTests : GameTest
     /// </summary>
     private static void AddPrologue()
     {
-        var persistent = UnityEngine.SceneManagement.SceneManager.GetSceneByName(BootScene.SceneName);
-        UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(new GameObject("EventQueueManager").AddComponent<EventQueueManager>().gameObject, persistent);
+        var persistent = SceneManager.GetSceneByName(BootScene.SceneName);
+        SceneManager.MoveGameObjectToScene(new GameObject("EventQueueManager").AddComponent<EventQueueManager>().gameObject, persistent);
         Camera.main.gameObject.AddComponent<CameraFollowPlayer>();
-        UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(AddTutorialManager().gameObject, persistent);
-        UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(new GameObject("PrologueTutorial").AddComponent<PrologueTutorial>().gameObject, persistent);
+        SceneManager.MoveGameObjectToScene(AddTutorialManager().gameObject, persistent);
+        SceneManager.MoveGameObjectToScene(new GameObject("PrologueTutorial").AddComponent<PrologueTutorial>().gameObject, persistent);
         Engine.Step();
     }
 
@@ -331,6 +330,8 @@ public class UiTests : GameTest
         Boot();
         AddPrologue();
         AddScreen<CanvasGroup>(PrefabSceneType.MainMenu, SceneLayer.Menu);
+        var sceneLoads = new List<string>();
+        EventHandler.AfterSceneLoadEvent += sceneLoads.Add;
 
         EventHandler.CallTransitionEvent(BootScene.StartScene);
         StepUntil(() => TutorialGroup != null);
@@ -339,9 +340,11 @@ public class UiTests : GameTest
         SceneLayerManager.Instance.CloseScene(PrefabSceneType.MainMenu);
         StepUntil(() => Loaded(PrefabSceneType.MainMenu) == null);
         EventHandler.CallTransitionEvent(BootScene.StartScene);
+        StepUntil(() => sceneLoads.Count == 2, 1200);
         SceneLayerManager.Instance.OpenScene(PrefabSceneType.MainMenu);
-        StepUntil(() => Loaded(PrefabSceneType.MainMenu) != null, 1200);
+        StepUntil(() => Loaded(PrefabSceneType.MainMenu) != null);
         Engine.Step(60);
+        EventHandler.AfterSceneLoadEvent -= sceneLoads.Add;
 
         Assert.Equal(8, read.Count);
         Assert.Equal("我，马蹄金，负责引导你的新手教程。", read[0]);
@@ -379,6 +382,109 @@ public class UiTests : GameTest
         Assert.Equal("现在我们在战斗岛屿，战斗岛屿需要战胜普通敌人。", firstRun[6]);
         Assert.False(repeated, "the hints show once in a run");
         Assert.Equal(firstRun, secondRun);
+        Assert.Empty(Errors);
+    }
+
+    // ---- job 26 ----
+
+    [Fact]
+    public void TappingAKeywordOpensItsExplanationAndTheCloseButtonClosesIt()
+    {
+        Boot();
+        new GameObject("DebugConsole").AddComponent<DebugConsole>();
+        var config = ScriptableObject.CreateInstance<TextExplanationConfigSO>();
+        config.explanations.Add(new TextExplanationConfigSO.ExplanationPair { targetText = "护盾", explanation = "抵挡等量的伤害。" });
+        var managerObject = new GameObject("TextExplanationManager");
+        managerObject.SetActive(false);
+        managerObject.AddComponent<TextExplanationManager>().explanationConfig = config;
+        managerObject.SetActive(true);
+        var explanation = AddScreen<TextExplanationUIManager>(PrefabSceneType.TextExplanation);
+        Engine.SetField(explanation, "explanationTitleText", Text<TextMeshProUGUI>(explanation.gameObject, "Title"));
+        Engine.SetField(explanation, "explanationContentText", Text<TextMeshProUGUI>(explanation.gameObject, "Content"));
+        Engine.SetField(explanation, "closeImage", Child(explanation.gameObject, "Close").AddComponent<Image>());
+        // A card's description: one line of 15 characters over 300 px wide, centred at (500, 300).
+        var card = new GameObject("BlessingCard", typeof(RectTransform)).AddComponent<Canvas>();
+        var description = Text<TextMeshProUGUI>(card.gameObject, "Description");
+        description.rectTransform.sizeDelta = new Vector2(300f, 40f);
+        description.transform.position = new Vector3(500f, 300f, 0f);
+        description.text = TextExplanationManager.Instance.ProcessExplanationText("获得一层护盾，持续到战斗结束。", description);
+
+        void Tap(float x)
+        {
+            Engine.SetMousePosition(new Vector3(x, 300f, 0f));
+            Engine.Step();
+            description.GetComponent<TMPTextClickHandler>().OnPointerClick(new PointerEventData(EventSystem.current) { position = new Vector2(x, 300f) });
+            Engine.Step(30);
+        }
+        Tap(360f); // on "获得"
+        bool openedOffTheKeyword = Loaded(PrefabSceneType.TextExplanation) != null;
+        Tap(450f); // on "护盾", characters 4 and 5 (440 to 480)
+        StepUntil(() => Loaded(PrefabSceneType.TextExplanation) != null);
+        Engine.Step(10);
+        Transform shown = Loaded(PrefabSceneType.TextExplanation).transform;
+        string title = shown.Find("Title").GetComponent<TMP_Text>().text;
+        string content = shown.Find("Content").GetComponent<TMP_Text>().text;
+        shown.Find("Close").GetComponent<Button>().OnPointerClick(LeftClick());
+        StepUntil(() => Loaded(PrefabSceneType.TextExplanation) == null);
+
+        Assert.False(openedOffTheKeyword, "a tap beside the keyword opens nothing");
+        Assert.Equal("护盾", title);
+        Assert.Equal("抵挡等量的伤害。", content);
+        Assert.Empty(Errors);
+    }
+
+    // ---- job 27 ----
+
+    [Fact]
+    public void AConfirmPopupShowsItsTextAndRunsOnlyTheChosenButtonsAction()
+    {
+        Boot();
+        AddPopupScreen();
+        int confirmed = 0;
+
+        SystemPopupManager.Instance.ShowConfirmPopup("确定要放弃本局游戏吗？", () => confirmed++, "放弃游戏");
+        StepUntil(() => Popup != null && PopupButtons().Count == 2);
+        string title = Popup.Find("Title").GetComponent<TMP_Text>().text;
+        string content = Popup.Find("Content").GetComponent<TMP_Text>().text;
+        List<string> buttons = PopupButtons();
+        ClickPopupButton("取消");
+        StepUntil(() => Popup == null);
+        int afterCancel = confirmed;
+        SystemPopupManager.Instance.ShowConfirmPopup("确定要放弃本局游戏吗？", () => confirmed++, "放弃游戏");
+        StepUntil(() => Popup != null && PopupButtons().Count == 2);
+        ClickPopupButton("确认");
+        StepUntil(() => Popup == null);
+
+        Assert.Equal("放弃游戏", title);
+        Assert.Equal("确定要放弃本局游戏吗？", content);
+        Assert.Equal(new[] { "确认", "取消" }, buttons);
+        Assert.Equal(0, afterCancel);
+        Assert.Equal(1, confirmed);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void AnInfoPopupAndAPopupWithoutOptionsEachOfferOneClosingButtonAndShowInTurn()
+    {
+        Boot();
+        AddPopupScreen();
+
+        SystemPopupManager.Instance.ShowInfoPopup("队伍中至少需要一株植物。");
+        SystemPopupManager.Instance.ShowPopup("未选择世界。");
+        StepUntil(() => Popup != null && PopupButtons().Count == 1);
+        string first = Popup.Find("Content").GetComponent<TMP_Text>().text;
+        List<string> firstButtons = PopupButtons();
+        ClickPopupButton("确认");
+        StepUntil(() => Popup != null && Popup.Find("Content").GetComponent<TMP_Text>().text != first && PopupButtons().Count == 1);
+        string second = Popup.Find("Content").GetComponent<TMP_Text>().text;
+        List<string> secondButtons = PopupButtons();
+        ClickPopupButton("取消");
+        StepUntil(() => Popup == null);
+
+        Assert.Equal("队伍中至少需要一株植物。", first);
+        Assert.Equal(new[] { "确认" }, firstButtons);
+        Assert.Equal("未选择世界。", second);
+        Assert.Equal(new[] { "取消" }, secondButtons);
         Assert.Empty(Errors);
     }
 }
