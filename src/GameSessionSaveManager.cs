@@ -28,6 +28,11 @@ public class GameSessionSaveManager : Singleton<GameSessionSaveManager>
         base.Awake();
     }
 
+    private void Start()
+    {
+        CheckForExistingSave();
+    }
+
     /// <summary>
     /// 检查当前存档槽位是否有存档
     /// </summary>

@@ -19,6 +19,19 @@ namespace UnityEngine.Events
 
         private List<Delegate> listeners => runtimeListeners.GetValue(this, _ => new List<Delegate>());
 
+        // Listeners wired in the Inspector: kept in the event's serialized data, so Instantiate copies
+        // them and points them at the copy's own objects.
+        private List<PersistentCall> persistentCalls = new List<PersistentCall>();
+
+        internal void AddPersistentCall(Object target, string methodName) =>
+            persistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
+
+        private protected void InvokePersistentCalls()
+        {
+            foreach (PersistentCall call in persistentCalls.ToArray())
+                if (call.target != null) call.target.GetType().GetMethod(call.methodName, Type.EmptyTypes)?.Invoke(call.target, null);
+        }
+
         public void RemoveAllListeners() => listeners.Clear();
 
         private protected void AddDelegate(Delegate call)
@@ -42,6 +55,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (var call in Snapshot())
                 ((UnityAction)call)();
         }
@@ -59,5 +73,12 @@ namespace UnityEngine.Events
             foreach (var call in Snapshot())
                 ((UnityAction<T0>)call)(arg0);
         }
+    }
+
+    [Serializable]
+    internal sealed class PersistentCall
+    {
+        public Object target;
+        public string methodName;
     }
 }

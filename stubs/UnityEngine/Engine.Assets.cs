@@ -1,4 +1,4 @@
-// Stand-in glue (no Unity counterpart): sets up what an animator controller or audio asset would hold.
+// Stand-in glue (no Unity counterpart): sets up what an animator controller, audio asset or Inspector-wired event would hold.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -15,6 +15,12 @@ namespace UnityEngine
         {
             if (!animator.triggerEvents.TryGetValue(trigger, out var events)) animator.triggerEvents[trigger] = events = new List<(string, object)>();
             events.Add((function, parameter));
+        }
+
+        /// <summary>Wires a public method of target to the event as the Inspector does; a copy made by Instantiate calls the copy's target.</summary>
+        public static void AddPersistentListener(Events.UnityEvent unityEvent, Object target, string methodName)
+        {
+            unityEvent.AddPersistentCall(target, methodName);
         }
 
         public static AudioClip CreateAudioClip(string name, float length)

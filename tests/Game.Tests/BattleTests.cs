@@ -4,7 +4,6 @@ using Spine.Unity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -36,11 +35,10 @@ public class BattleTests : GameTest
     private readonly SceneNaviGridCell foeCell = new SceneNaviGridCell(1, 0);
     private readonly GameObject seedCardPrefab;
     private PlayerMovement player;
+    private GameObject shelf;
 
     public BattleTests()
     {
-        System.IO.File.WriteAllText("/tmp/t3/log.txt", "");
-        Engine.LogReceived += (m, t) => System.IO.File.AppendAllText("/tmp/t3/log.txt", $"[{Time.frameCount}] {t}: {m}\n");
         Boot();
         BuildAssets();
         GameObject plantPrefab = PlantPrefab();
@@ -107,8 +105,6 @@ public class BattleTests : GameTest
         SceneManager.MoveGameObjectToScene(go, SceneManager.GetSceneByName(BootScene.SceneName));
         return go;
     }
-
-    private GameObject shelf;
 
     /// <summary>
     /// A prefab: active itself, as prefab assets are, but kept under an inactive shelf so it never
@@ -324,9 +320,7 @@ public class BattleTests : GameTest
     private SeedCard DealSeedCard()
     {
         GameObject screen = GameObject.Find("BattleSceneScreen(Clone)");
-        GameObject cardObject = UnityEngine.Object.Instantiate(seedCardPrefab, screen.transform);
-        cardObject.SetActive(true);
-        var card = cardObject.GetComponent<SeedCard>();
+        var card = UnityEngine.Object.Instantiate(seedCardPrefab, screen.transform).GetComponent<SeedCard>();
         card.Init(peashooter);
         StepUntil(() => !card.IsCoolingDown);
         return card;
@@ -551,6 +545,83 @@ public class BattleTests : GameTest
         Assert.Equal(2, BattleManager.Instance.GetRemainingZombieCount());
         Assert.Equal(200, walker.attributes.totalHealth);
         Assert.Equal(200, walker.CurrentHealth);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void AnElationBlessingSummonsAhaMasksUntilAnAhaMomentBegins()
+    {
+        var elation = ScriptableObject.CreateInstance<PathSO>();
+        elation.PathName = "欢愉";
+        elation.PathEnum = Paths.欢愉;
+        var blessing = ScriptableObject.CreateInstance<BlessingSO>();
+        blessing.BlessingName = "阿哈时刻";
+        blessing.PathSO = elation;
+        blessing.SpecialEffectType = BlessingEffectType.阿哈时刻;
+        var path = ScriptableObject.CreateInstance<PathBlessingsSO>();
+        path.PathSO = elation;
+        path.Blessings.Add(blessing);
+        GameObject maskPrefab = Template("AhaMask");
+        maskPrefab.AddComponent<AhaMask>();
+        PoolManager.Instance.CreateGameObjectPool("AhaMask", maskPrefab);
+        Persistent<ElationPathManager>("ElationPathManager");
+        Persistent<EnhancementManager>("EnhancementManager");
+        Persistent<BlessingManager>("BlessingManager", m => m.AllPathBlessings.Add(path));
+        BlessingManager.Instance.AddBlessingToPlayer(blessing);
+        // A tough zombie keeps the battle going while the masks gather.
+        zombie.ZombieAttributes.entityAttributes.baseHealth = 100000;
+        int moments = 0;
+        Action onMoment = () => moments++;
+        ElationEventHandler.OnAhaMomentBegin += onMoment;
+        StartIslandBattle();
+
+        StepUntil(() => ElationPathManager.Instance.IsInMoment, 60 * 40);
+        ElationEventHandler.OnAhaMomentBegin -= onMoment;
+
+        // One mask every interval; the one after the required count opens the moment and flies in it.
+        Assert.Equal(1, moments);
+        Assert.Equal(GameAttributes.ElationMomentRequiredMasks + 1, ElationPathManager.Instance.TotalMasksSpawned);
+        Assert.Equal(1, ElationPathManager.Instance.ActiveMaskCount);
+        Assert.Equal(1, PoolHelper.GetActiveCount("AhaMask"));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void APreservationBlessingShieldsThePlantThatKillsAZombie()
+    {
+        var compensation = ScriptableObject.CreateInstance<PreservationCompensationEnhancementSO>();
+        compensation.enhancementName = "构筑•补偿";
+        compensation.shieldPercentOfMaxHP = 20f;
+        var preservation = ScriptableObject.CreateInstance<PathSO>();
+        preservation.PathEnum = Paths.存护;
+        var blessing = ScriptableObject.CreateInstance<BlessingSO>();
+        blessing.BlessingName = "构筑•补偿";
+        blessing.PathSO = preservation;
+        blessing.enhancementTemplates.Add(compensation);
+        var shieldSO = ScriptableObject.CreateInstance<ShieldSO>();
+        shieldSO.shieldType = ShieldType.PreservationShield;
+        shieldSO.poolName = "Pool_Shield";
+        var shields = ScriptableObject.CreateInstance<ShieldSODatabase>();
+        Engine.SetField(shields, "shieldSOs", new List<ShieldSO> { shieldSO });
+        // Loaded as an asset is, with its list in place before OnEnable indexes it.
+        shields = UnityEngine.Object.Instantiate(shields);
+        GameObject shieldPrefab = Template("Shield");
+        shieldPrefab.AddComponent<Shield>();
+        PoolManager.Instance.CreateGameObjectPool(shieldSO.poolName, shieldPrefab);
+        Persistent<ShieldManager>("ShieldManager", m => Engine.SetField(m, "database", shields));
+        Persistent<EnhancementManager>("EnhancementManager");
+        Persistent<BlessingManager>("BlessingManager");
+        BlessingManager.Instance.AddBlessingToPlayer(blessing);
+        Zombie walker = StartIslandBattle();
+
+        ShootOnce(walker);
+        var plant = PlantingManager.Instance.GetPlantAtCell(walker.GridRow, 0).GetComponent<Plant>();
+        Assert.Empty(plant.GetAttachedShields());
+        StepUntil(() => walker.IsDead, 900);
+
+        Shield shield = Assert.Single(plant.GetAttachedShields());
+        Assert.Equal(20, shield.CurrentHP);
+        Assert.Equal(1, EnhancementManager.Instance.GetActiveEnhancementCount());
         Assert.Empty(Errors);
     }
 }

@@ -12,7 +12,6 @@ public class RewardTests : GameTest
     private const string Fragment = "CosmicFragment";
 
     private readonly GameObject assets;
-    private readonly PathSO path;
     private readonly List<BlessingSO> blessings = new List<BlessingSO>();
     private readonly List<CurioSO> curios = new List<CurioSO>();
 
@@ -23,7 +22,7 @@ public class RewardTests : GameTest
         assets = new GameObject("Assets");
         assets.SetActive(false);
 
-        path = ScriptableObject.CreateInstance<PathSO>();
+        var path = ScriptableObject.CreateInstance<PathSO>();
         path.PathName = "巡猎";
         var pathBlessings = ScriptableObject.CreateInstance<PathBlessingsSO>();
         pathBlessings.PathSO = path;
@@ -108,14 +107,12 @@ public class RewardTests : GameTest
 
     private static bool IsOpen(PrefabSceneType type) => Loaded(type) != null;
 
-    private static PointerEventData ClickOn(GameObject target) => new PointerEventData(EventSystem.current)
+    /// <summary>A left click on the object, delivered to its pointer handlers.</summary>
+    private static void Click(GameObject target) => ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current)
     {
         button = PointerEventData.InputButton.Left,
         pointerCurrentRaycast = new RaycastResult { gameObject = target },
-    };
-
-    /// <summary>A left click on the object, delivered to its pointer handlers.</summary>
-    private static void Click(GameObject target) => ExecuteEvents.Execute(target, ClickOn(target), ExecuteEvents.pointerClickHandler);
+    }, ExecuteEvents.pointerClickHandler);
 
     private BlessingCard BlessingCardPrefab()
     {
@@ -140,6 +137,30 @@ public class RewardTests : GameTest
         return curioCard;
     }
 
+    /// <summary>A named child of the open screen.</summary>
+    private static GameObject Part(PrefabSceneType type, string name) => Loaded(type).transform.Find(name).gameObject;
+
+    /// <summary>A full-screen effect screen: the clickable background image, a card container and a title.</summary>
+    private static T AddEffectScreen<T>(PrefabSceneType type, string cardField, Component cardPrefab, string containerField) where T : Component
+    {
+        var screen = AddScreen<T>(type);
+        screen.gameObject.AddComponent<Image>();
+        Engine.SetField(screen, cardField, cardPrefab);
+        Engine.SetField(screen, containerField, Child(screen.gameObject, "Cards").GetComponent<RectTransform>());
+        Engine.SetField(screen, "effectTitleText", Text(screen.gameObject, "Title"));
+        return screen;
+    }
+
+    /// <summary>Waits for the gain/loss card screen to show, then clicks its background away.</summary>
+    private static void ClickAwayCard(PrefabSceneType type)
+    {
+        StepUntil(() => IsOpen(type));
+        Engine.Step(30);
+        Click(Loaded(type));
+        StepUntil(() => !IsOpen(type));
+    }
+
+    /// <summary>The names on the blessing and curio cards under the object.</summary>
     private static List<string> Names(GameObject screen) =>
         screen.GetComponentsInChildren<BlessingCard>().Select(c => c.blsName.text)
             .Concat(screen.GetComponentsInChildren<CurioCard>().Select(c => c.curioName.text)).ToList();
@@ -196,9 +217,6 @@ public class RewardTests : GameTest
     private void AddEventScreen(EventManager events)
     {
         var screen = AddScreen<EventUIManager>(PrefabSceneType.Event);
-        // The draw screen fades in before it rolls the event card, so the event starts after the screen has loaded.
-        var draw = screen.gameObject.AddComponent<EventDrawUIManager>();
-        Engine.SetField(draw, "drawCanvasGroup", Child(screen.gameObject, "Draw").AddComponent<CanvasGroup>());
         Engine.SetField(screen, "eventNameText", Text(screen.gameObject, "EventName"));
         Engine.SetField(screen, "dialogAreaCanvasGroup", Child(screen.gameObject, "DialogArea").AddComponent<CanvasGroup>());
         Engine.SetField(screen, "effectOptionsAreaCanvasGroup", Child(screen.gameObject, "EffectArea").AddComponent<CanvasGroup>());
@@ -227,7 +245,7 @@ public class RewardTests : GameTest
     {
         var database = ScriptableObject.CreateInstance<EventDatabase>();
         database.AddEvent(PigeonEvent());
-        var events = Manager<EventManager>(m =>
+        Manager<EventManager>(m =>
         {
             m.eventDatabase = database;
             AddEventScreen(m);
@@ -239,14 +257,15 @@ public class RewardTests : GameTest
         island.SetActive(false);
         island.AddComponent<InteractionPoint>();
         var frame = island.AddComponent<EventFrameEquipment>();
+        // The island scene's draw screen fades in and rolls the event card once the event screen has loaded.
+        var draw = Child(island, "EventDraw").AddComponent<EventDrawUIManager>();
+        Engine.SetField(draw, "drawCanvasGroup", draw.gameObject.AddComponent<CanvasGroup>());
         island.SetActive(true);
         int ended = 0;
         System.Action onEnded = () => ended++;
         EventHandler.EventEndedEvent += onEnded;
 
-        Engine.LogReceived += (m, t) => System.IO.File.AppendAllText("/tmp/t4/log.txt", t + " " + m + "\n");
         frame.OnInteractionTriggered();
-        for (int i = 0; i < 40; i++) { Engine.Step(); var l = Loaded(PrefabSceneType.Event); System.IO.File.AppendAllText("/tmp/t4/log.txt", $"frame {i} {Time.unscaledDeltaTime} {Time.timeScale} {(l == null ? "none" : l.transform.Find("Draw").GetComponent<CanvasGroup>().alpha.ToString())}\n"); }
         StepUntil(() => IsOpen(PrefabSceneType.Event) && Part(PrefabSceneType.Event, "Dialogs").GetComponentInChildren<PerDialogUI>() != null);
         Assert.Equal("鸽子的礼物", Part(PrefabSceneType.Event, "EventName").GetComponent<TMP_Text>().text);
         Assert.Equal("一只鸽子落在你面前。", Part(PrefabSceneType.Event, "Dialogs").GetComponentInChildren<TMP_Text>().text);
@@ -265,6 +284,7 @@ public class RewardTests : GameTest
         Click(gift.gameObject);
         Click(gift.confirmButton.gameObject);
         StepUntil(() => !IsOpen(PrefabSceneType.Event));
+        Engine.Step(30);
         EventHandler.EventEndedEvent -= onEnded;
 
         Assert.Equal(1, ended);
@@ -379,19 +399,10 @@ public class RewardTests : GameTest
         Assert.Empty(Errors);
     }
 
-    /// <summary>Waits for the gain/loss card screen to show, then clicks its background away.</summary>
-    private static void ClickAwayCard(PrefabSceneType type)
-    {
-        StepUntil(() => IsOpen(type));
-        Engine.Step(30);
-        Click(Loaded(type));
-        StepUntil(() => !IsOpen(type));
-    }
-
     // ---- job 16: choose a blessing or a curio ----
 
     /// <summary>The choice screen: a card group under the screen, and confirm and reset buttons.</summary>
-    private void AddChoiceScreen<TUI, TGroup, TCard>(PrefabSceneType type, TCard cardPrefab)
+    private static void AddChoiceScreen<TUI, TGroup, TCard>(PrefabSceneType type, TCard cardPrefab)
         where TUI : Component where TGroup : GenericCardGroupController<TCard> where TCard : MonoBehaviour, ISelectionCard
     {
         var screen = AddScreen<TUI>(type);
@@ -401,8 +412,6 @@ public class RewardTests : GameTest
         Engine.SetField(screen, "resetButton", reset);
         Engine.SetField(screen, "resetCountText", Text(reset.gameObject, "ResetCount"));
     }
-
-    private static GameObject Part(PrefabSceneType type, string name) => Loaded(type).transform.Find(name).gameObject;
 
     private static List<GameObject> Cards(PrefabSceneType type) =>
         Part(type, "Cards").GetComponentsInChildren<ISelectionCard>().Select(c => c.GetGameObject()).ToList();
@@ -464,17 +473,6 @@ public class RewardTests : GameTest
 
     // ---- job 17: gain, loss and enhance cards ----
 
-    /// <summary>A full-screen effect screen: the clickable background image, a card container and a title.</summary>
-    private T AddEffectScreen<T>(PrefabSceneType type, string cardField, Component cardPrefab, string containerField) where T : Component
-    {
-        var screen = AddScreen<T>(type);
-        screen.gameObject.AddComponent<Image>();
-        Engine.SetField(screen, cardField, cardPrefab);
-        Engine.SetField(screen, containerField, Child(screen.gameObject, "Cards").GetComponent<RectTransform>());
-        Engine.SetField(screen, "effectTitleText", Text(screen.gameObject, "Title"));
-        return screen;
-    }
-
     [Fact]
     public void GainLossAndEnhanceCardsShowInQueueOrderAndEachClickClosesOne()
     {
@@ -514,32 +512,31 @@ public class RewardTests : GameTest
 
     // ---- job 19: the owned buffs ----
 
-    /// <summary>One tab of the buffs screen: its toggle and its content panel, holding the panel's UI manager if any.</summary>
-    private static TabConfig Tab<T>(GameObject screen, GenreBuffTabType type, string cardField, Component cardPrefab, out T panelUI) where T : Component
+    /// <summary>One tab of the buffs screen: its toggle and its content panel.</summary>
+    private static TabConfig Tab(GameObject screen, GenreBuffTabType type) => new TabConfig
     {
-        var panel = Child(screen, type + "Panel");
-        panelUI = cardPrefab == null ? null : panel.AddComponent<T>();
-        if (panelUI != null)
-        {
-            Engine.SetField(panelUI, cardField, cardPrefab.gameObject);
-            Engine.SetField(panelUI, "contentContainer", Child(panel, "Content").GetComponent<RectTransform>());
-        }
-        return new TabConfig { tabType = type, toggle = Child(screen, type + "Tab").AddComponent<ImageToggle>(), contentPanel = panel };
+        tabType = type,
+        toggle = Child(screen, type + "Tab").AddComponent<ImageToggle>(),
+        contentPanel = Child(screen, type + "Panel"),
+    };
+
+    /// <summary>The list manager on a tab's panel, with the card template and the list content.</summary>
+    private static T ListOn<T>(TabConfig tab, string cardField, Component cardPrefab) where T : Component
+    {
+        var list = tab.contentPanel.AddComponent<T>();
+        Engine.SetField(list, cardField, cardPrefab.gameObject);
+        Engine.SetField(list, "contentContainer", Child(tab.contentPanel, "Content").GetComponent<RectTransform>());
+        return list;
     }
 
     [Fact]
     public void TheBuffTabsListTheOwnedBlessingsAndCurios()
     {
         var screen = AddScreen<GenreBuffUIManager>(PrefabSceneType.GenreBuff);
-        var tabs = new[]
-        {
-            Tab<GenreBuffNaviUIManager>(screen.gameObject, GenreBuffTabType.Navigation, null, null, out _),
-            Tab(screen.gameObject, GenreBuffTabType.Blessing, "blessingCardPrefab", BlessingCardPrefab(), out GenreBuffBlessingUIManager blessingUI),
-            Tab(screen.gameObject, GenreBuffTabType.Curio, "curioCardPrefab", CurioCardPrefab(), out GenreBuffCurioUIManager curioUI),
-        };
+        var tabs = new[] { GenreBuffTabType.Navigation, GenreBuffTabType.Blessing, GenreBuffTabType.Curio }.Select(t => Tab(screen.gameObject, t)).ToArray();
         Engine.SetField(screen, "tabConfigs", tabs);
-        Engine.SetField(screen, "blessingUIManager", blessingUI);
-        Engine.SetField(screen, "curioUIManager", curioUI);
+        Engine.SetField(screen, "blessingUIManager", ListOn<GenreBuffBlessingUIManager>(tabs[1], "blessingCardPrefab", BlessingCardPrefab()));
+        Engine.SetField(screen, "curioUIManager", ListOn<GenreBuffCurioUIManager>(tabs[2], "curioCardPrefab", CurioCardPrefab()));
         BlessingManager.Instance.AddBlessingsToPlayer(new List<BlessingSO> { blessings[0], blessings[2] }, BlessingEffectEvent.EffectMode.None);
         BlessingManager.Instance.EnhanceBlessingsForPlayer(new List<BlessingSO> { blessings[0] }, BlessingEffectEvent.EffectMode.None);
         CurioManager.Instance.AddCuriosToPlayer(new List<CurioSO> { curios[2], curios[0] }, CurioEffectEvent.EffectMode.None);

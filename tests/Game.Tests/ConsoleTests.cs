@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Job 29: a command typed into the debug console runs and its output is logged.</summary>
+public class ConsoleTests : GameTest
+{
+    private readonly DebugConsoleUI ui;
+
+    public ConsoleTests()
+    {
+        var go = new GameObject("DebugConsole");
+        go.AddComponent<DebugConsole>();
+        ui = go.AddComponent<DebugConsoleUI>();
+        Engine.Step(30);
+        // The stand-in GUI cannot click the "cheat mode" button that opens the console window.
+        Engine.SetField(ui, "cheatModeEnabled", true);
+    }
+
+    public override void Dispose()
+    {
+        Event.current = new Event();
+        base.Dispose();
+    }
+
+    private static List<string> Output => DebugConsole.Instance.GetOutputLines().ToList();
+
+    /// <summary>Types the line into the console's input field and presses Return, as OnGUI sees it.</summary>
+    private void Type(string line)
+    {
+        Engine.SetField(ui, "input", line);
+        GUI.FocusControl("调试输入");
+        Event.current = new Event { type = EventType.KeyDown, keyCode = KeyCode.Return };
+        typeof(DebugConsoleUI).GetMethod("OnGUI", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ui, null);
+        Assert.Equal(EventType.Used, Event.current.type);
+    }
+
+    private static T Add<T>(string name, Action<T> fields = null) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var component = go.AddComponent<T>();
+        fields?.Invoke(component);
+        go.SetActive(true);
+        return component;
+    }
+
+    [Fact]
+    public void SunSpawnCommandSpawnsASunAndLogsIt()
+    {
+        var template = new GameObject("Sun");
+        template.SetActive(false);
+        template.AddComponent<Sun>();
+        var config = ScriptableObject.CreateInstance<SunConfigSO>();
+        config.sunName = "Sun";
+        config.poolName = "Pool_Sun";
+        var pools = ScriptableObject.CreateInstance<PoolConfigurationAsset>();
+        pools.poolConfigs.Add(new PoolConfigurationAsset.PoolConfigData { poolName = config.poolName, prefab = template });
+        var database = ScriptableObject.CreateInstance<SunDatabaseSO>();
+        database.suns.Add(config);
+        Add<PoolManager>("PoolManager");
+        Add<PoolInitializer>("PoolInitializer", p => Engine.SetField(p, "configAssets", new List<PoolConfigurationAsset> { pools }));
+        Add<SunManager>("SunManager", m => m.sunDatabase = database);
+
+        Type("sun/spawn Normal 1 2 0");
+        Engine.Step(60);
+
+        Sun sun = UnityEngine.Object.FindObjectsOfType<Sun>().Single();
+        Assert.True(sun.gameObject.activeInHierarchy);
+        Assert.Same(config, sun.Config);
+        Assert.Equal(2f, sun.transform.position.y, 3);
+        Assert.Equal(1f, sun.transform.localScale.x, 3);
+        Assert.Equal("> sun/spawn Normal 1 2 0", Output[^2]);
+        Assert.Contains("生成 Normal 类型的阳光", Output[^1]);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void CommandsRegisteredByAManagerAndByAttributeBothRun()
+    {
+        Add<TextExplanationManager>("TextExplanationManager", m => m.explanationConfig = ScriptableObject.CreateInstance<TextExplanationConfigSO>());
+
+        Type("explain/add 坚果墙 \"挡住僵尸的墙\"");
+        Type("explain/get 坚果墙");
+
+        Assert.Equal("坚果墙 -> 挡住僵尸的墙", Output[^1]);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void AnUnknownCommandOrBadArgumentsAreAnsweredAndNothingRuns()
+    {
+        Type("sun/explode");
+        Assert.Contains("未知命令: sun/explode", Output[^1]);
+
+        Type("sun/spawn Normal 0 0 0");
+        Assert.Contains("无法执行", Output[^1]);
+
+        Add<SunManager>("SunManager");
+        Type("sun/spawn Normal left 0 0");
+        Assert.Contains("参数错误", Output[^2]);
+        Assert.Equal("在指定位置生成阳光。用法: sun/spawn <SunType> <x> <y> <z>", Output[^1]);
+        Assert.Empty(Errors);
+    }
+}

@@ -1,0 +1,421 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Jobs 8, 13, 15, 20 and 21: moving on the hex map, leaving an island, the mini-game cell, losing or
+/// finishing a run and abandoning one.
+/// </summary>
+public class MapTests : GameTest
+{
+    private const string CellScene = "Scene_CellScene";
+
+    private readonly WorldConfig world = ScriptableObject.CreateInstance<WorldConfig>();
+    private readonly TemporaryPlayerInfo playerInfo = ScriptableObject.CreateInstance<TemporaryPlayerInfo>();
+    private readonly PrefabSpawnPreset restPreset = ScriptableObject.CreateInstance<PrefabSpawnPreset>();
+    private readonly PrefabSpawnPreset miniGamePreset = ScriptableObject.CreateInstance<PrefabSpawnPreset>();
+    private readonly List<SceneNaviCellUI> shown = new List<SceneNaviCellUI>();
+    private GameObject shelf;
+    private PlayerMovement player;
+
+    public MapTests()
+    {
+        System.IO.File.WriteAllText("/tmp/t2/log.txt", "");
+        Engine.LogReceived += (m, t) => System.IO.File.AppendAllText("/tmp/t2/log.txt", $"[{Time.frameCount}] {t}: {m}\n");
+        Boot();
+        Engine.RegisterScene(CellScene, scene => new GameObject("SceneDataReceiver").AddComponent<SceneDataReceiver>());
+        AddMapScreen();
+        restPreset.spawnList.Add(new PrefabSpawnPreset.SpawnData { prefab = NaviExitPrefab(), customName = "NaviExit" });
+
+        Persistent<AttributeManager>("AttributeManager");
+        Persistent<EventQueueManager>("EventQueueManager");
+        Persistent<SceneNaviManager>("SceneNaviManager");
+        Persistent<GameProgressManager>("GameProgressManager");
+        Persistent<TemporaryPlayerInfoManager>("TemporaryPlayerInfoManager", m => m.playerInfo = playerInfo);
+        Persistent<TeamManager>("TeamManager");
+        Persistent<RestProgressController>("RestProgressController", c => Engine.SetField(c, "defaultRestPreset", restPreset));
+        Persistent<MiniGameProgressController>("MiniGameProgressController", c => Engine.SetField(c, "defaultMiniGamePreset", miniGamePreset));
+        Persistent<InteractionManager>("InteractionManager", m =>
+        {
+            Engine.SetField(m, "tabButtonsTransform", PersistentObject("InteractionTabs", active: true).transform);
+            Engine.SetField(m, "tabButtonPrefab", TabButtonPrefab());
+        });
+        player = Persistent<PlayerMovement>("Player", p =>
+        {
+            p.gameObject.tag = "Player";
+            p.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        });
+        var follow = Camera.main.gameObject.AddComponent<CameraFollowPlayer>();
+        follow.target = player.transform;
+        follow.mainCamera = Camera.main;
+
+        TeamManager.Instance.AddPlantToTeam(1);
+        playerInfo.selectedWorld = world;
+        world.worldName = "草坪";
+        world.worldPlane = ScriptableObject.CreateInstance<WorldPlane>();
+        world.worldPlane.planeName = "第一位面";
+        Engine.Step();
+    }
+
+    // ---- scene and prefab building ----
+
+    private static GameObject PersistentObject(string name, bool active = false)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.SetActive(active);
+        SceneManager.MoveGameObjectToScene(go, SceneManager.GetSceneByName(BootScene.SceneName));
+        return go;
+    }
+
+    /// <summary>A manager in the persistent scene, its fields set before Awake as saved scene data would.</summary>
+    private static T Persistent<T>(string name, Action<T> fields = null) where T : Component
+    {
+        GameObject go = PersistentObject(name);
+        var component = go.AddComponent<T>();
+        fields?.Invoke(component);
+        go.SetActive(true);
+        return component;
+    }
+
+    /// <summary>A prefab asset: active itself, kept out of play under an inactive shelf.</summary>
+    private GameObject Template(string name)
+    {
+        shelf ??= PersistentObject("Prefabs");
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(shelf.transform, false);
+        return go;
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name, typeof(RectTransform));
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    private void AddScreen(PrefabSceneType type, SceneLayer layer, GameObject prefab, bool overlay = false)
+    {
+        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
+        {
+            sceneName = type.ToString(),
+            prefabSceneType = type,
+            prefab = prefab,
+            layer = layer,
+            openMode = SceneOpenMode.Additive,
+            isOverlayScene = overlay,
+            pauseGameOnOpen = false,
+        });
+    }
+
+    /// <summary>The hex map screen: a scroll view of cells, the pigeon, the step counter and the confirm button.</summary>
+    private void AddMapScreen()
+    {
+        GameObject screen = Template("SceneNaviScreen");
+        screen.AddComponent<Canvas>();
+        screen.AddComponent<CanvasGroup>();
+        var ui = screen.AddComponent<SceneNaviUIManager>();
+        var scroll = Child(screen, "Scroll").AddComponent<ScrollRect>();
+        scroll.viewport = Child(scroll.gameObject, "Viewport").GetComponent<RectTransform>();
+        scroll.viewport.sizeDelta = new Vector2(1920f, 1080f);
+        scroll.content = Child(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
+        GameObject pigeon = Child(screen, "Pigeon");
+        GameObject confirm = Child(screen, "Confirm");
+        GameObject cell = Template("NaviCell");
+        cell.AddComponent<CanvasGroup>();
+        cell.AddComponent<SceneNaviCellUI>();
+        GameObject line = Template("NaviLine");
+        line.AddComponent<Image>();
+        Engine.SetField(ui, "scrollRect", scroll);
+        Engine.SetField(ui, "contentContainer", scroll.content);
+        Engine.SetField(ui, "cellUIPrefab", cell);
+        Engine.SetField(ui, "connectionLinePrefab", line);
+        Engine.SetField(ui, "pigeonIcon", pigeon);
+        Engine.SetField(ui, "pigeonIconRect", pigeon.GetComponent<RectTransform>());
+        Engine.SetField(ui, "confirmButton", confirm.AddComponent<Button>());
+        Engine.SetField(ui, "confirmButtonCanvasGroup", confirm.AddComponent<CanvasGroup>());
+        Engine.SetField(ui, "TMPText_StepCountNumber", Child(screen, "StepCount").AddComponent<TextMeshProUGUI>());
+        AddScreen(PrefabSceneType.SceneNavi, SceneLayer.World, screen, overlay: true);
+    }
+
+    private GameObject TabButtonPrefab()
+    {
+        GameObject button = Template("InteractionTab");
+        button.AddComponent<CanvasGroup>();
+        var tab = button.AddComponent<InteractionTabButton>();
+        Engine.SetField(tab, "imagePress", Child(button, "Press").AddComponent<Image>());
+        return button;
+    }
+
+    /// <summary>The island's way out: an interaction point with the navigation device, where the player lands.</summary>
+    private GameObject NaviExitPrefab()
+    {
+        GameObject exit = Template("NaviExit");
+        exit.AddComponent<BoxCollider2D>().isTrigger = true;
+        var point = exit.AddComponent<InteractionPoint>();
+        var device = exit.AddComponent<SceneNaviEquipment>();
+        var triggered = new UnityEvent();
+        Engine.AddPersistentListener(triggered, device, nameof(SceneNaviEquipment.OnInteractionTriggered));
+        Engine.SetField(point, "OnInteractionTriggered", triggered);
+        return exit;
+    }
+
+    /// <summary>
+    /// A plane variant on three cells in a row: the start (a rest island), the next cell of the given
+    /// kind (linked to the start) and a far cell linked only to the next.
+    /// </summary>
+    private void AddVariant(string name, SceneNaviType next, bool nextIsEnd = false)
+    {
+        var config = ScriptableObject.CreateInstance<SceneNaviWorldConfig>();
+        config.startingCell = new Vector2Int(0, 0);
+        config.gridCells.Add(Cell(0, 0, SceneNaviType.Rest, "出生点", new Vector2Int(1, 0)));
+        config.gridCells.Add(Cell(1, 0, next, "下一站", new Vector2Int(0, 0), new Vector2Int(2, 0)));
+        config.gridCells.Add(Cell(2, 0, SceneNaviType.Rest, "远方", new Vector2Int(1, 0)));
+        config.gridCells[1].isEndCell = nextIsEnd;
+        world.worldPlane.variants.Add(new WorldPlane.PlaneVariant { variantName = name, sceneNaviConfig = config });
+    }
+
+    private static SceneNaviGridCell Cell(int q, int r, SceneNaviType type, string name, params Vector2Int[] links)
+    {
+        var data = ScriptableObject.CreateInstance<SceneNaviData>();
+        data.naviName = name;
+        data.sceneType = type;
+        var cell = new SceneNaviGridCell(q, r) { sceneNaviData = data };
+        cell.connectedCells.AddRange(links);
+        return cell;
+    }
+
+    private static PointerEventData LeftClick() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+
+    private static GameObject Loaded(PrefabSceneType type) => PrefabTransitionManager.Instance.GetLoadedPrefab(type);
+
+    private static SceneNaviCellUI CellUI(int q, int r) =>
+        Loaded(PrefabSceneType.SceneNavi).GetComponentsInChildren<SceneNaviCellUI>().Single(c => c.GetCell().q == q && c.GetCell().r == r);
+
+    private static bool InCellScene(string spawned) => SceneManager.GetActiveScene().name == CellScene && GameObject.Find(spawned) != null;
+
+    /// <summary>Starts a run as the start button does, and waits until the player stands on the start island.</summary>
+    private void StartRun()
+    {
+        GameProgressManager.Instance.StartNewGame();
+        StepUntil(() => InCellScene("NaviExit"), 1800);
+        Engine.Step(30);
+    }
+
+    /// <summary>Presses F by the island's way out, as the player does to go back to the map.</summary>
+    private static void LeaveIsland()
+    {
+        Engine.SetKey(KeyCode.F, true);
+        Engine.Step();
+        Engine.SetKey(KeyCode.F, false);
+        Engine.Step();
+    }
+
+    private static bool MapReady() =>
+        Loaded(PrefabSceneType.SceneNavi) != null && CellUI(0, 0).GetComponent<CanvasGroup>().interactable;
+
+    private static Button ConfirmButton => Loaded(PrefabSceneType.SceneNavi).transform.Find("Confirm").GetComponent<Button>();
+
+    /// <summary>From the start island: back to the map, then a click on the cell and on confirm, until its island is ready.</summary>
+    private static void MoveTo(int q, int r)
+    {
+        LeaveIsland();
+        StepUntil(MapReady, 1200);
+        var ready = new List<SceneNaviGridCell>();
+        SceneNaviEventHandler.OnCellReady += ready.Add;
+        CellUI(q, r).OnPointerClick(LeftClick());
+        ConfirmButton.onClick.Invoke();
+        StepUntil(() => ready.Count == 1, 1800);
+        SceneNaviEventHandler.OnCellReady -= ready.Add;
+        Engine.Step(30);
+    }
+
+    /// <summary>The defeat screen and the end-of-run report, with the item bag and a save slot to keep it in.</summary>
+    private void AddEndOfRunScreens()
+    {
+        GameObject fail = Template("BattleFailScreen");
+        fail.AddComponent<Canvas>();
+        Engine.SetField(fail.AddComponent<BattleFailUIManager>(), "confirmButton", Child(fail, "Confirm").AddComponent<Image>());
+        AddScreen(PrefabSceneType.BattleFail, SceneLayer.Popup, fail);
+
+        GameObject report = Template("EndGameReportScreen");
+        report.AddComponent<Canvas>();
+        report.AddComponent<CanvasGroup>();
+        var ui = report.AddComponent<EndGameReportUIManager>();
+        foreach (string text in new[] { "Text_Result", "Text_WorldName", "Text_Difficulty", "Text_WorldPlaneName" })
+        {
+            Engine.SetField(ui, text, Child(report, text).AddComponent<TextMeshProUGUI>());
+        }
+        Engine.SetField(ui, "Image_Clickable", Child(report, "Clickable").AddComponent<Image>());
+        AddScreen(PrefabSceneType.EndGameReport, SceneLayer.Popup, report);
+
+        var fragment = ScriptableObject.CreateInstance<ItemSO>();
+        fragment.itemID = Settings.ItemName.cosmicFragmentName;
+        fragment.maxStackCount = 9999;
+        var items = ScriptableObject.CreateInstance<ItemDatabaseSO>();
+        Engine.SetField(items, "allItems", new List<ItemSO> { fragment });
+        Persistent<ItemManager>("ItemManager", m => Engine.SetField(m, "itemDatabase", items));
+        SaveSystem.Instance.gameProgress.SetCurrentSlot(0);
+    }
+
+    private static string ReportText(string name) =>
+        Loaded(PrefabSceneType.EndGameReport).transform.Find(name).GetComponent<TMP_Text>().text;
+
+    // ---- job 8 ----
+
+    [Fact]
+    public void ConfirmingAnUnlockedCellSpendsAStepAndEntersItsIsland()
+    {
+        AddVariant("雨林", SceneNaviType.Rest);
+        StartRun();
+        LeaveIsland();
+        StepUntil(MapReady, 1200);
+        int steps = GameProgressManager.Instance.GetCurrentStepCount();
+        var reached = new List<SceneNaviGridCell>();
+        SceneNaviEventHandler.OnCellReady += reached.Add;
+
+        CellUI(2, 0).OnPointerClick(LeftClick());
+        bool farSelectable = ConfirmButton.interactable;
+        CellUI(1, 0).OnPointerClick(LeftClick());
+        ConfirmButton.onClick.Invoke();
+        StepUntil(() => reached.Count == 1, 1800);
+        SceneNaviEventHandler.OnCellReady -= reached.Add;
+
+        SceneNaviGridCell next = world.worldPlane.variants[0].sceneNaviConfig.GetCell(1, 0);
+        Assert.False(farSelectable);
+        Assert.Same(next, reached[0]);
+        Assert.Equal(steps - 1, GameProgressManager.Instance.GetCurrentStepCount());
+        Assert.Same(next, SceneNaviManager.Instance.GetCurrentCell());
+        Assert.True(next.isVisited);
+        Assert.True(world.worldPlane.IsCellVisited(1, 0));
+        Assert.True(world.worldPlane.variants[0].sceneNaviConfig.GetCell(2, 0).isUnlocked);
+        Assert.True(InCellScene("NaviExit"));
+        Assert.Null(Loaded(PrefabSceneType.SceneNavi));
+        Assert.Empty(Errors);
+    }
+
+    // ---- job 13 ----
+
+    [Fact]
+    public void LeavingTheEndCellsIslandCompletesTheVariantAndTheMapShowsTheNext()
+    {
+        AddVariant("雨林", SceneNaviType.Rest, nextIsEnd: true);
+        AddVariant("沙漠", SceneNaviType.Rest);
+        StartRun();
+        MoveTo(1, 0);
+
+        LeaveIsland();
+        StepUntil(() => GameProgressManager.Instance.GetCurrentVariantIndex() == 1, 1200);
+        StepUntil(() => GameProgressManager.Instance.GetActiveIslandCell() != null && InCellScene("NaviExit"), 1800);
+
+        SceneNaviWorldConfig desert = world.worldPlane.variants[1].sceneNaviConfig;
+        Assert.True(GameProgressManager.Instance.IsGameRunning());
+        Assert.Same(desert, SceneNaviManager.Instance.worldConfig);
+        Assert.Same(desert.GetCell(0, 0), GameProgressManager.Instance.GetActiveIslandCell());
+        Assert.Same(desert.GetCell(0, 0), SceneNaviManager.Instance.GetCurrentCell());
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void AWayOutThatWaitsForAnUnfinishedDeviceRefusesToLeave()
+    {
+        AddVariant("雨林", SceneNaviType.Rest);
+        StartRun();
+        var exit = GameObject.Find("NaviExit").GetComponent<SceneNaviEquipment>();
+        var device = new GameObject("Frame").AddComponent<EventFrameEquipment>();
+        exit.SetRequiredEquipments(new List<SimulatedUniverseEquipment> { device });
+        Engine.Step(30);
+
+        LeaveIsland();
+        Engine.Step(60);
+
+        Assert.False(exit.IsUnlocked);
+        Assert.False(exit.IsUsed);
+        Assert.Null(Loaded(PrefabSceneType.SceneNavi));
+        Assert.NotNull(GameProgressManager.Instance.GetActiveIslandCell());
+    }
+
+    // ---- job 20 ----
+
+    [Fact]
+    public void ConfirmingADefeatEndsTheRunReportsItAndTheReportReturnsHome()
+    {
+        AddVariant("雨林", SceneNaviType.Rest);
+        AddEndOfRunScreens();
+        playerInfo.selectedDifficulty = new DifficultyOption { difficultyNumber = 2 };
+        StartRun();
+        var ended = new List<WorldConfig>();
+        GameProgressManagerHandler.OnWorldEnded += ended.Add;
+
+        EventHandler.CallPrefabSceneLoadEvent(PrefabSceneType.BattleFail);
+        StepUntil(() => GameObject.Find("Confirm")?.GetComponent<Button>() != null);
+        GameObject.Find("Confirm").GetComponent<Button>().OnPointerClick(LeftClick());
+        StepUntil(() => Loaded(PrefabSceneType.EndGameReport) != null && ReportText("Text_Result") != "", 600);
+        GameProgressManagerHandler.OnWorldEnded -= ended.Add;
+        GameSessionData session = GameProgressManager.Instance.GetCurrentSessionData();
+        string[] report = { ReportText("Text_Result"), ReportText("Text_WorldName"), ReportText("Text_Difficulty"), ReportText("Text_WorldPlaneName") };
+        Engine.Step(30);
+
+        Loaded(PrefabSceneType.EndGameReport).transform.Find("Clickable").GetComponent<Button>().OnPointerClick(LeftClick());
+        StepUntil(() => SceneManager.GetActiveScene().name == "Scene_Home" && Loaded(PrefabSceneType.EndGameReport) == null, 1200);
+
+        Assert.False(GameProgressManager.Instance.IsGameRunning());
+        Assert.Equal(new[] { world }, ended);
+        Assert.Equal(GameEndReason.BattleDefeat, session.endReason);
+        Assert.False(session.isVictory);
+        Assert.Equal(new[] { "游戏失败", "草坪", "II", "雨林" }, report);
+        Assert.True(SaveSystem.Instance.gameProgress.GetCurrentSlot().HasGameData<ItemInventoryData>());
+        Assert.Contains("ItemInventoryData", System.IO.File.ReadAllText(System.IO.Path.Combine(DataPath, "SaveData", "Player", "GameProgress.json")));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void FinishingTheLastVariantWinsTheRun()
+    {
+        AddVariant("雨林", SceneNaviType.Rest, nextIsEnd: true);
+        AddEndOfRunScreens();
+        StartRun();
+        MoveTo(1, 0);
+
+        LeaveIsland();
+        StepUntil(() => Loaded(PrefabSceneType.EndGameReport) != null && ReportText("Text_Result") != "", 1200);
+
+        Assert.False(GameProgressManager.Instance.IsGameRunning());
+        Assert.True(GameProgressManager.Instance.GetCurrentSessionData().isVictory);
+        Assert.Equal("游戏胜利", ReportText("Text_Result"));
+        Assert.Empty(Errors);
+    }
+
+    // ---- job 21 ----
+
+    [Fact]
+    public void AbandoningARunOnAnIslandEndsItWithoutGoingBackToTheMap()
+    {
+        AddVariant("雨林", SceneNaviType.Rest);
+        AddEndOfRunScreens();
+        StartRun();
+        var ended = new List<WorldConfig>();
+        GameProgressManagerHandler.OnWorldEnded += ended.Add;
+
+        GameProgressManager.Instance.InterruptGame();
+        StepUntil(() => Loaded(PrefabSceneType.EndGameReport) != null && ReportText("Text_Result") != "", 600);
+        Engine.Step(60);
+        GameProgressManager.Instance.InterruptGame();
+        Engine.Step(60);
+        GameProgressManagerHandler.OnWorldEnded -= ended.Add;
+
+        Assert.False(GameProgressManager.Instance.IsGameRunning());
+        Assert.Equal(new[] { world }, ended);
+        Assert.Equal(GameEndReason.Interrupted, GameProgressManager.Instance.GetCurrentSessionData().endReason);
+        Assert.Equal("游戏中断", ReportText("Text_Result"));
+        Assert.Null(GameProgressManager.Instance.GetActiveIslandCell());
+        Assert.Null(Loaded(PrefabSceneType.SceneNavi));
+        Assert.Empty(Errors);
+    }
+}

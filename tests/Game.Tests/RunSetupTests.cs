@@ -1,0 +1,596 @@
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Jobs 3-7: choose a world and a difficulty, start a run, build the team, preview a world's zombies.</summary>
+public class RunSetupTests : GameTest
+{
+    private readonly TemporaryPlayerInfo playerInfo = ScriptableObject.CreateInstance<TemporaryPlayerInfo>();
+
+    public RunSetupTests()
+    {
+        Boot();
+        // The persistent scene's managers that choosing a run goes through.
+        Persistent<TemporaryPlayerInfoManager>("TemporaryPlayerInfoManager", m => m.playerInfo = playerInfo);
+        Persistent<AudioManager>("AudioManager");
+    }
+
+    // ---- what the scenes and assets hold ----
+
+    private static GameObject PersistentObject(string name)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.SetActive(false);
+        SceneManager.MoveGameObjectToScene(go, SceneManager.GetSceneByName(BootScene.SceneName));
+        return go;
+    }
+
+    private static T Persistent<T>(string name, System.Action<T> fields = null) where T : Component
+    {
+        GameObject go = PersistentObject(name);
+        var component = go.AddComponent<T>();
+        fields?.Invoke(component);
+        go.SetActive(true);
+        return component;
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name, typeof(RectTransform));
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    private static T Part<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
+
+    private GameObject shelf;
+
+    /// <summary>A prefab asset: active itself, kept out of play under an inactive holder.</summary>
+    private GameObject Template(string name) => Child(shelf ??= PersistentObject("Prefabs"), name);
+
+    /// <summary>Registers a screen template, as the prefab scene config would, and returns its root.</summary>
+    private GameObject AddScreen(PrefabSceneType type, SceneLayer layer = SceneLayer.Menu)
+    {
+        GameObject prefab = Template(type + "Screen");
+        prefab.AddComponent<Canvas>();
+        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
+        {
+            sceneName = type.ToString(),
+            prefabSceneType = type,
+            prefab = prefab,
+            layer = layer,
+            pauseGameOnOpen = false,
+        });
+        return prefab;
+    }
+
+    private static GameObject Loaded(PrefabSceneType type) => PrefabTransitionManager.Instance.GetLoadedPrefab(type);
+
+    private static void Open(PrefabSceneType type)
+    {
+        SceneLayerManager.Instance.OpenScene(type);
+        StepUntil(() => SceneLayerManager.Instance.IsSceneActive(type));
+        Engine.Step(5);
+    }
+
+    private static PointerEventData LeftClick() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+
+    private static Image Picture(GameObject parent, string name)
+    {
+        var image = Part<Image>(parent, name);
+        image.material = new Material((Shader)null);
+        return image;
+    }
+
+    private static WorldConfig World(string name, int unlockLevel, WorldType type = WorldType.M1)
+    {
+        var world = ScriptableObject.CreateInstance<WorldConfig>();
+        world.name = name;
+        world.worldName = name;
+        world.worldType = type;
+        world.unlockLevel = unlockLevel;
+        return world;
+    }
+
+    private static AccountData Account => SaveSystem.Instance.accountData;
+
+    private static DifficultyOption Difficulty(int number, int requireLevel, int recommendedLevel) =>
+        new DifficultyOption { difficultyNumber = number, requirePlayerLevel = requireLevel, recommendedPlayerLevel = recommendedLevel };
+
+    private void AddPopupScreen()
+    {
+        Persistent<SystemPopupManager>("SystemPopupManager");
+        GameObject screen = AddScreen(PrefabSceneType.SystemPopup, SceneLayer.Popup);
+        var popup = screen.AddComponent<SystemPopupUIManager>();
+        GameObject menu = Child(screen, "SystemPopupMainMenu");
+        Engine.SetField(popup, "systemPopupMainMenu", menu.GetComponent<RectTransform>());
+        Engine.SetField(popup, "titleText", Part<TextMeshProUGUI>(menu, "Title"));
+        Engine.SetField(popup, "contentText", Part<TextMeshProUGUI>(menu, "Content"));
+        Engine.SetField(popup, "buttonParent", Child(menu, "Buttons").transform);
+        GameObject button = Template("PopupButton");
+        Part<TextMeshProUGUI>(button, "Label");
+        Engine.SetField(popup, "defaultButtonPrefab", button.AddComponent<Button>());
+    }
+
+    private static Transform Popup => Loaded(PrefabSceneType.SystemPopup)?.transform.Find("SystemPopupMainMenu");
+
+    private static string PopupTitle => Popup.Find("Title").GetComponent<TMP_Text>().text;
+
+    private static void ClickPopupButton(string label) =>
+        Popup.Find("Buttons").GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<TMP_Text>().text == label).OnPointerClick(LeftClick());
+
+    // ---- job 3 ----
+
+    private WorldSelector AddWorldSelectMenu(params WorldConfig[] worlds)
+    {
+        GameObject screen = AddScreen(PrefabSceneType.WorldSelectMenu);
+        GameObject button = Template("WorldButton");
+        button.AddComponent<CanvasGroup>();
+        var worldButton = button.AddComponent<WorldButton>();
+        Engine.SetField(worldButton, "worldButton", button.AddComponent<Button>());
+        Engine.SetField(worldButton, "worldNameText", Part<TextMeshProUGUI>(button, "Name"));
+        Engine.SetField(worldButton, "worldLevelText", Part<TextMeshProUGUI>(button, "Level"));
+        Engine.SetField(worldButton, "lockIcon", Child(button, "Lock"));
+
+        var selector = screen.AddComponent<WorldSelector>();
+        selector.worldButtonPrefab = button;
+        selector.worldGroup = Child(screen, "WorldGroup").GetComponent<RectTransform>();
+        selector.BGImage = Picture(screen, "Background");
+        selector.fullScreenEffectImg = Picture(screen, "FullScreenEffect");
+        selector.nextworldButton = Part<Button>(screen, "Next");
+        selector.previousworldButton = Part<Button>(screen, "Previous");
+        selector.confirmButton = Part<Button>(screen, "Confirm");
+        Engine.SetField(selector, "startupTitleText", Part<TextMeshProUGUI>(screen, "Title"));
+        Engine.SetField(selector, "worldConfigs", worlds.ToList());
+        // The confirm button opens the world's detail menu.
+        var toDetails = screen.AddComponent<PrefabTransition>();
+        toDetails.targetPrefabType = PrefabSceneType.WorldDetailDataMenu;
+        return selector;
+    }
+
+    /// <summary>Opens the world menu, wires its confirm button as the scene does, and waits for the intro to end.</summary>
+    private static WorldSelector OpenWorldSelectMenu()
+    {
+        Open(PrefabSceneType.WorldSelectMenu);
+        var selector = Loaded(PrefabSceneType.WorldSelectMenu).GetComponent<WorldSelector>();
+        selector.confirmButton.onClick.AddListener(selector.GetComponent<PrefabTransition>().Invoke);
+        Engine.RunSeconds(6f);
+        return selector;
+    }
+
+    private static void WaitForTheWorldsToTurn(WorldSelector selector) => Engine.RunSeconds(selector.moveDuration + 0.2f);
+
+    private static Button WorldButtonOf(WorldSelector selector, int index) =>
+        selector.worldGroup.Find(index.ToString()).GetComponent<Button>();
+
+    [Fact]
+    public void TurningToAWorldAndConfirmingSelectsItAndOpensItsDetails()
+    {
+        Account.playerLevel = 3;
+        WorldConfig tomb = World("古墓", 1), meadow = World("草原", 2), swamp = World("沼泽", 3);
+        AddWorldSelectMenu(swamp, tomb, meadow);
+        AddScreen(PrefabSceneType.WorldDetailDataMenu);
+
+        WorldSelector selector = OpenWorldSelectMenu();
+        WorldConfig first = playerInfo.selectedWorld;
+        selector.MoveToNextWorld();
+        WaitForTheWorldsToTurn(selector);
+        WorldConfig afterNext = playerInfo.selectedWorld;
+        WorldButtonOf(selector, 0).OnPointerClick(LeftClick());
+        WaitForTheWorldsToTurn(selector);
+        WorldConfig afterButton = playerInfo.selectedWorld;
+        selector.MoveToPreviousWorld();
+        WaitForTheWorldsToTurn(selector);
+        selector.confirmButton.OnPointerClick(LeftClick());
+        StepUntil(() => SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.WorldDetailDataMenu));
+
+        Assert.Same(tomb, first);
+        Assert.Same(meadow, afterNext);
+        Assert.Same(tomb, afterButton);
+        Assert.Same(swamp, playerInfo.selectedWorld);
+        Assert.Same(swamp, selector.GetCurrentSelectedWorld());
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void AWorldAboveThePlayersLevelCanBeViewedButNotConfirmed()
+    {
+        WorldConfig meadow = World("草原", 1), tomb = World("古墓", 5);
+        AddWorldSelectMenu(tomb, meadow);
+        AddScreen(PrefabSceneType.WorldDetailDataMenu);
+
+        WorldSelector selector = OpenWorldSelectMenu();
+        bool lockedButtonClickable = WorldButtonOf(selector, 1).interactable;
+        selector.MoveToNextWorld();
+        WaitForTheWorldsToTurn(selector);
+        selector.confirmButton.OnPointerClick(LeftClick());
+        Engine.Step(60);
+
+        Assert.Equal(1, Account.playerLevel);
+        Assert.False(lockedButtonClickable);
+        Assert.Same(tomb, playerInfo.selectedWorld);
+        Assert.False(selector.confirmButton.interactable);
+        Assert.False(SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.WorldDetailDataMenu));
+        Assert.Empty(Errors);
+    }
+
+    // ---- job 4 ----
+
+    private GameObject AddWorldDetailMenu()
+    {
+        GameObject screen = AddScreen(PrefabSceneType.WorldDetailDataMenu);
+        GameObject toggle = Template("DifficultyToggle");
+        var difficultyToggle = toggle.AddComponent<DifficultyToggle>();
+        difficultyToggle.background = Part<Image>(toggle, "Background");
+        difficultyToggle.imgOutline3 = Part<Image>(toggle, "Outline");
+        difficultyToggle.tmpDifficulty = Part<TextMeshProUGUI>(toggle, "Numeral");
+        difficultyToggle.lockIcon = Part<Image>(toggle, "Lock");
+
+        var system = Part<DifficultySelectionSystem>(screen, "Difficulties");
+        system.difficultyTogglePrefab = toggle;
+        var ui = screen.AddComponent<DifficultySelectionUIManager>();
+        ui.difficultySystem = system;
+        ui.backgroundImage = Picture(screen, "Background");
+        ui.tmpWorldName = Part<TextMeshProUGUI>(screen, "WorldName");
+        ui.tmpWorldDetailedName = Part<TextMeshProUGUI>(screen, "WorldDetailedName");
+        ui.tmpCurrentDifficulty = Part<TextMeshProUGUI>(screen, "CurrentDifficulty");
+        ui.tmpRecommendedLevel = Part<TextMeshProUGUI>(screen, "RecommendedLevel");
+        return screen;
+    }
+
+    private static DifficultySelectionUIManager DetailMenu => Loaded(PrefabSceneType.WorldDetailDataMenu).GetComponent<DifficultySelectionUIManager>();
+
+    private static DifficultyToggle Toggle(int number) =>
+        Loaded(PrefabSceneType.WorldDetailDataMenu).transform.Find("Difficulties/Difficulty_" + number).GetComponent<DifficultyToggle>();
+
+    /// <summary>A world of three difficulties; the third needs level 10.</summary>
+    private WorldConfig ChooseWorldWithThreeDifficulties()
+    {
+        WorldConfig world = World("草原", 1);
+        world.availableDifficulties = new List<DifficultyOption> { Difficulty(1, 1, 1), Difficulty(2, 1, 3), Difficulty(3, 10, 12) };
+        playerInfo.selectedWorld = world;
+        return world;
+    }
+
+    [Fact]
+    public void ClickingADifficultySelectsItAndShowsItsNumberAndRecommendedLevel()
+    {
+        WorldConfig world = ChooseWorldWithThreeDifficulties();
+        AddWorldDetailMenu();
+
+        Open(PrefabSceneType.WorldDetailDataMenu);
+        DifficultyOption byDefault = playerInfo.selectedDifficulty;
+        Toggle(2).OnPointerClick(LeftClick());
+        Engine.Step(30);
+
+        Assert.Same(world.availableDifficulties[0], byDefault);
+        Assert.Same(world.availableDifficulties[1], playerInfo.selectedDifficulty);
+        Assert.Equal(1, DetailMenu.difficultySystem.GetCurrentDifficulty());
+        Assert.Equal("2", DetailMenu.tmpCurrentDifficulty.text);
+        Assert.Equal("3", DetailMenu.tmpRecommendedLevel.text);
+        Assert.Equal("草原", DetailMenu.tmpWorldName.text);
+        Assert.Equal(new[] { "I", "II", "III" }, Enumerable.Range(1, 3).Select(n => Toggle(n).tmpDifficulty.text));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void FiveQuickClicksOnALockedDifficultyOfferToForceItOpenAndTheChoiceIsSaved()
+    {
+        WorldConfig world = ChooseWorldWithThreeDifficulties();
+        AddWorldDetailMenu();
+        AddPopupScreen();
+        Open(PrefabSceneType.WorldDetailDataMenu);
+
+        Toggle(3).OnPointerClick(LeftClick());
+        Engine.RunSeconds(0.2f);
+        DifficultyOption afterALockedClick = playerInfo.selectedDifficulty;
+        for (int i = 0; i < 4; i++)
+        {
+            Toggle(3).OnPointerClick(LeftClick());
+            Engine.RunSeconds(0.2f);
+        }
+        StepUntil(() => Popup != null && Popup.Find("Buttons").childCount == 2);
+        string title = PopupTitle;
+        ClickPopupButton("确认开启");
+        StepUntil(() => Popup == null);
+        Toggle(3).OnPointerClick(LeftClick());
+        Engine.Step(30);
+
+        Assert.Same(world.availableDifficulties[0], afterALockedClick);
+        Assert.Equal("极度困难模式", title);
+        Assert.Contains("M1_3", Account.forceUnlockedDifficulties);
+        string saved = System.IO.File.ReadAllText(System.IO.Path.Combine(DataPath, "SaveData", "AccountData.json"));
+        Assert.Contains("M1_3", saved);
+        Assert.Same(world.availableDifficulties[2], playerInfo.selectedDifficulty);
+        Assert.Equal("3", DetailMenu.tmpCurrentDifficulty.text);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void LockedClicksMoreThanASecondAndAHalfApartDoNotCount()
+    {
+        ChooseWorldWithThreeDifficulties();
+        AddWorldDetailMenu();
+        AddPopupScreen();
+        Open(PrefabSceneType.WorldDetailDataMenu);
+
+        for (int i = 0; i < 5; i++)
+        {
+            Toggle(3).OnPointerClick(LeftClick());
+            Engine.RunSeconds(1.6f);
+        }
+
+        Assert.Null(Popup);
+        Assert.Empty(Account.forceUnlockedDifficulties);
+    }
+
+    // ---- job 5 ----
+
+    private CurioSO ownedCurio;
+
+    /// <summary>The persistent managers a run is set up through, and the map screen it opens.</summary>
+    private void AddRunManagers()
+    {
+        Persistent<TeamManager>("TeamManager");
+        Persistent<GameProgressManager>("GameProgressManager");
+        Persistent<SceneNaviManager>("SceneNaviManager");
+        Persistent<DifficultyManager>("DifficultyManager");
+        Persistent<BattleModifierSystem>("BattleModifierSystem");
+        var fragment = ScriptableObject.CreateInstance<ItemSO>();
+        fragment.itemID = Settings.ItemName.cosmicFragmentName;
+        fragment.maxStackCount = 9999;
+        var items = ScriptableObject.CreateInstance<ItemDatabaseSO>();
+        Engine.SetField(items, "allItems", new List<ItemSO> { fragment });
+        Persistent<ItemManager>("ItemManager", m => Engine.SetField(m, "itemDatabase", items));
+        var curios = ScriptableObject.CreateInstance<CurioCollectionSO>();
+        ownedCurio = ScriptableObject.CreateInstance<CurioSO>();
+        curios.Curios = new List<CurioSO> { ownedCurio, ScriptableObject.CreateInstance<CurioSO>() };
+        Persistent<CurioManager>("CurioManager", m => m.AllCurioCollections.Add(curios));
+        AddScreen(PrefabSceneType.SceneNavi);
+        AddScreen(PrefabSceneType.TeamScene);
+    }
+
+    /// <summary>A world of one plane with one map, and difficulties I (no change) and II (harder battles).</summary>
+    private WorldConfig ChooseWorldWithAMap()
+    {
+        WorldConfig world = World("草原", 1);
+        world.worldPlane = ScriptableObject.CreateInstance<WorldPlane>();
+        world.worldPlane.planeName = "第一位面";
+        world.worldPlane.variants.Add(new WorldPlane.PlaneVariant
+        {
+            variantName = "草坪",
+            sceneNaviConfig = ScriptableObject.CreateInstance<SceneNaviWorldConfig>(),
+        });
+        DifficultyOption harder = Difficulty(2, 1, 5);
+        harder.modifiers.zombieCountMultiplier = 1.5f;
+        harder.modifiers.waveCountAddition = 1;
+        world.availableDifficulties = new List<DifficultyOption> { Difficulty(1, 1, 1), harder };
+        playerInfo.selectedWorld = world;
+        return world;
+    }
+
+    private static GameProgressManager Progress => GameProgressManager.Instance;
+
+    [Fact]
+    public void StartingARunSetsUpTeamUsesStepsFragmentsPoolsAndDifficultyThenOpensTheMap()
+    {
+        AddRunManagers();
+        AddPopupScreen();
+        WorldConfig world = ChooseWorldWithAMap();
+        AddWorldDetailMenu();
+        TeamManager.Instance.AddPlantToTeam(7);
+        TeamManager.Instance.AddPlantToTeam(3);
+        // Left over from an earlier run.
+        ItemManager.Instance.SetItemCount(Settings.ItemName.cosmicFragmentName, 999);
+        CurioManager.Instance.AddCurioToPlayer(ownedCurio);
+        Open(PrefabSceneType.WorldDetailDataMenu);
+        Toggle(2).OnPointerClick(LeftClick());
+
+        DetailMenu.OnStartGameButtonClicked();
+        StepUntil(() => SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.SceneNavi));
+
+        Assert.True(Progress.IsGameRunning());
+        Assert.Same(world, Progress.GetCurrentWorld());
+        Assert.Equal(new[] { 7, 3 }, Progress.GetGameStartTeam());
+        Assert.Equal(5, Progress.GetPlantRemainingUses(7));
+        Assert.Equal(4, Progress.GetPlantRemainingUses(3));
+        Assert.Equal(Settings.Step.initialStepCount, Progress.GetCurrentStepCount());
+        Assert.Equal(Settings.InitSessionItemCount.cosmicFragment, ItemManager.Instance.GetItemCount(Settings.ItemName.cosmicFragmentName));
+        Assert.Empty(CurioManager.Instance.GetPlayerCurios());
+        Assert.Equal(2, CurioManager.Instance.GetAvailableCurios().Count);
+        var modifiers = BattleModifierSystem.Instance.GetActiveModifiers().Where(m => m.source == "Difficulty").ToList();
+        Assert.Equal(1.5f, modifiers.Single(m => m.modifierType == BattleModifierType.ZombieCountMultiplier).value);
+        Assert.Equal(1f, modifiers.Single(m => m.modifierType == BattleModifierType.WaveCountAddition).value);
+        GameSessionData session = Progress.GetCurrentSessionData();
+        Assert.Same(world, session.selectedWorld);
+        Assert.Same(world.availableDifficulties[1], session.selectedDifficulty);
+        Assert.Same(world.worldPlane.variants[0].sceneNaviConfig, SceneNaviManager.Instance.worldConfig);
+        Assert.NotNull(SceneNaviManager.Instance.currentCell);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void WithoutAWorldADifficultyOrATeamTheStartButtonExplainsAndNoRunStarts()
+    {
+        AddRunManagers();
+        AddPopupScreen();
+        AddWorldDetailMenu();
+        Open(PrefabSceneType.WorldDetailDataMenu);
+        var said = new List<string>();
+        void PressStartAndRead()
+        {
+            DetailMenu.OnStartGameButtonClicked();
+            StepUntil(() => Popup != null && Popup.Find("Buttons").childCount > 0);
+            said.Add(Popup.Find("Content").GetComponent<TMP_Text>().text);
+        }
+
+        PressStartAndRead();
+        ClickPopupButton("确认");
+        StepUntil(() => Popup == null);
+        WorldConfig world = ChooseWorldWithAMap();
+        world.availableDifficulties.ForEach(d => d.requirePlayerLevel = 10);
+        EventHandler.CallSelectWorldEvent(world);
+        PressStartAndRead();
+        ClickPopupButton("确认");
+        StepUntil(() => Popup == null);
+        ChooseWorldWithAMap();
+        EventHandler.CallSelectWorldEvent(playerInfo.selectedWorld);
+        PressStartAndRead();
+        ClickPopupButton("前往编队");
+        StepUntil(() => SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.TeamScene));
+
+        Assert.Equal(new[] { "未选择世界，无法开始游戏！", "未选择难度，无法开始游戏！", "当前编队未满，无法开始游戏！\n是否前往编队界面？" }, said);
+        Assert.False(Progress.IsGameRunning());
+        Assert.False(SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.SceneNavi));
+    }
+
+    // ---- job 6 ----
+
+    private void AddTeamScreen(int plants)
+    {
+        var database = ScriptableObject.CreateInstance<PlantDatabase>();
+        for (int id = 1; id <= plants; id++)
+        {
+            var plant = ScriptableObject.CreateInstance<PlantSO>();
+            plant.ID = id;
+            plant.ChineseName = "植物" + id;
+            database.plants.Add(plant);
+        }
+        Persistent<PlantManager>("PlantManager", m => m.plantDatabase = database);
+        Persistent<TeamManager>("TeamManager");
+
+        GameObject screen = AddScreen(PrefabSceneType.TeamScene);
+        GameObject seed = Template("TeamSeed");
+        var seedUI = seed.AddComponent<TeamSeedUI>();
+        Engine.SetField(seedUI, "img_Seed", Part<Image>(seed, "Seed"));
+        Engine.SetField(seedUI, "outline", Part<Image>(seed, "Outline"));
+        GameObject position = Child(seed, "Position");
+        Engine.SetField(seedUI, "positionGroup", position.AddComponent<CanvasGroup>());
+        Engine.SetField(seedUI, "txt_Position", Part<TextMeshProUGUI>(position, "Number"));
+        GameObject card = Template("SelectedCard");
+        var cardUI = card.AddComponent<SelectedPlantCardUI>();
+        Engine.SetField(cardUI, "txt_Name", Part<TextMeshProUGUI>(card, "Name"));
+
+        var team = screen.AddComponent<TeamUIManager>();
+        GameObject seedsPanel = Child(screen, "SeedsPanel");
+        Engine.SetField(team, "teamSeedUIPrefab", seed);
+        Engine.SetField(team, "selectedPlantCardPrefab", card);
+        Engine.SetField(team, "seedsContainer", Child(seedsPanel, "Seeds").transform);
+        Engine.SetField(team, "selectedCardsContainer", Child(screen, "SelectedCards").GetComponent<RectTransform>());
+        Engine.SetField(team, "seedsPanel", seedsPanel);
+    }
+
+    private static Transform TeamScreen => Loaded(PrefabSceneType.TeamScene).transform;
+
+    private static TeamSeedUI Seed(int plantId) =>
+        TeamScreen.GetComponentsInChildren<TeamSeedUI>().Single(s => s.GetPlantData().ID == plantId);
+
+    private static SelectedPlantCardUI Card(int plantId) =>
+        TeamScreen.Find("SelectedCards").GetComponentsInChildren<SelectedPlantCardUI>().Single(c => c.GetPlantData().ID == plantId);
+
+    private static List<int> Team => TeamManager.Instance.GetCurrentTeam().teamPlantIds.ToList();
+
+    private static string PositionShown(int plantId) => Seed(plantId).transform.Find("Position/Number").GetComponent<TMP_Text>().text;
+
+    [Fact]
+    public void ClickingSeedsLinesThemUpAndDraggingACardMovesItInTheTeam()
+    {
+        AddTeamScreen(4);
+        Open(PrefabSceneType.TeamScene);
+
+        foreach (int id in new[] { 1, 2, 3 }) Seed(id).OnPointerClick(LeftClick());
+        Engine.RunSeconds(1f);
+        List<int> picked = Team;
+        SelectedPlantCardUI first = Card(1);
+        var pointer = LeftClick();
+        first.OnBeginDrag(pointer);
+        foreach (float x in new[] { -200f, -100f, 0f })
+        {
+            pointer.position = new Vector2(x, 0f);
+            first.OnDrag(pointer);
+        }
+        first.OnEndDrag(pointer);
+        Engine.RunSeconds(1f);
+        List<int> dragged = Team;
+        Seed(2).OnPointerClick(LeftClick());
+        Engine.RunSeconds(1f);
+
+        Assert.Equal(new[] { 1, 2, 3 }, picked);
+        Assert.Equal(new[] { 2, 3, 1 }, dragged);
+        Assert.Equal(new[] { 3, 1 }, Team);
+        Assert.False(Seed(2).IsSelected());
+        Assert.Equal("1", PositionShown(3));
+        Assert.Equal("2", PositionShown(1));
+        Assert.Equal(2, TeamScreen.Find("SelectedCards").GetComponentsInChildren<SelectedPlantCardUI>().Length);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void AFifthPlantIsRefusedAndTheTeamKeepsItsFour()
+    {
+        AddTeamScreen(5);
+        Open(PrefabSceneType.TeamScene);
+
+        foreach (int id in new[] { 1, 2, 3, 4, 5 }) Seed(id).OnPointerClick(LeftClick());
+        Engine.RunSeconds(1f);
+
+        Assert.Equal(new[] { 1, 2, 3, 4 }, Team);
+        Assert.False(Seed(5).IsSelected());
+        Assert.Equal(4, TeamScreen.Find("SelectedCards").GetComponentsInChildren<SelectedPlantCardUI>().Length);
+        Assert.Empty(Errors);
+    }
+
+    // ---- job 7 ----
+
+    private static ZombieSO Zombie(string name)
+    {
+        var zombie = ScriptableObject.CreateInstance<ZombieSO>();
+        zombie.ChineseName = name;
+        return zombie;
+    }
+
+    private static WorldPlane.PlaneVariant MapWith(params GridTypeZombieSpawnInfo[] spawns)
+    {
+        var config = ScriptableObject.CreateInstance<WorldZombieSpawnConfig>();
+        config.spawnConfigs.AddRange(spawns);
+        var map = ScriptableObject.CreateInstance<SceneNaviWorldConfig>();
+        map.zombieSpawnConfig = config;
+        return new WorldPlane.PlaneVariant { sceneNaviConfig = map };
+    }
+
+    private static List<ZombieSpawnWeight> Weighted(params ZombieSO[] zombies) =>
+        zombies.Select(z => new ZombieSpawnWeight { zombieSO = z, weight = 1f }).ToList();
+
+    [Fact]
+    public void TheDetailMenuShowsOneCardForEachKindOfZombieAcrossTheWorldsMaps()
+    {
+        ZombieSO walker = Zombie("普通僵尸"), cone = Zombie("路障僵尸"), bucket = Zombie("铁桶僵尸"), gargantuar = Zombie("巨人僵尸");
+        WorldConfig world = World("草原", 1);
+        world.worldPlane = ScriptableObject.CreateInstance<WorldPlane>();
+        world.worldPlane.variants.Add(MapWith(
+            new GridTypeZombieSpawnInfo { zombieSpawns = Weighted(walker, cone), eliteZombieSpawns = Weighted(bucket) },
+            new GridTypeZombieSpawnInfo { zombieSpawns = Weighted(walker), bossZombies = new List<ZombieSO> { gargantuar } }));
+        world.worldPlane.variants.Add(MapWith(new GridTypeZombieSpawnInfo { zombieSpawns = Weighted(cone, walker), eliteZombieSpawns = Weighted(cone) }));
+        world.worldPlane.variants.Add(new WorldPlane.PlaneVariant { variantName = "未配置" });
+        playerInfo.selectedWorld = world;
+
+        GameObject screen = AddScreen(PrefabSceneType.WorldDetailDataMenu);
+        GameObject card = Template("ZombieCard");
+        Engine.SetField(card.AddComponent<ZombieCardUI>(), "txt_ZombieName", Part<TextMeshProUGUI>(card, "Name"));
+        var preview = screen.AddComponent<WorldZombiePreviewManager>();
+        Engine.SetField(preview, "zombieCardContainer", Child(screen, "ZombieCards").transform);
+        Engine.SetField(preview, "zombieCardPrefab", card);
+
+        Open(PrefabSceneType.WorldDetailDataMenu);
+        List<string> shown = Loaded(PrefabSceneType.WorldDetailDataMenu).transform.Find("ZombieCards")
+            .GetComponentsInChildren<ZombieCardUI>().Select(c => c.GetComponentInChildren<TMP_Text>().text).ToList();
+
+        Assert.Equal(new[] { "巨人僵尸", "普通僵尸", "路障僵尸", "铁桶僵尸" }, shown.OrderBy(n => n, System.StringComparer.Ordinal));
+        Assert.Empty(Errors);
+    }
+}
