@@ -34,6 +34,9 @@ public static class BootScene
     {
         var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         camera.orthographic = true;
+        // Every scene change puts the camera back at the spawn point and clears the event queue.
+        camera.gameObject.AddComponent<CameraFollowPlayer>();
+        new GameObject("EventQueueManager").AddComponent<EventQueueManager>();
         var eventSystem = new GameObject("EventSystem").AddComponent<EventSystem>();
 
         new GameObject("SaveSystem").AddComponent<SaveSystem>();

@@ -132,6 +132,10 @@ public class DifficultySelectionUIManager : MonoBehaviour
             toggleCount = Mathf.Clamp(maxDiff, 1, difficultySystem.maxTogglesAllowed);
         }
 
+        // SetupToggles selects the first unlocked level and so overwrites the saved choice; the
+        // choice is read before it.
+        DifficultyOption previousDifficulty = Singleton<TemporaryPlayerInfoManager>.Instance?.playerInfo?.selectedDifficulty;
+
         // 2) 让系统去布置和更新那些点
         difficultySystem.SetupToggles(world, toggleCount);
 
@@ -139,12 +143,14 @@ public class DifficultySelectionUIManager : MonoBehaviour
         var tempInfo = Singleton<TemporaryPlayerInfoManager>.Instance?.playerInfo;
         // A saved difficulty from another world is reused only when this world has an option with
         // the same number.
-        if (tempInfo != null && tempInfo.selectedDifficulty != null && world != null)
+        if (tempInfo != null && previousDifficulty != null && world != null)
         {
             // 在当前世界中尝试匹配“上次的难度编号”
             var matchedDifficulty = world.availableDifficulties?
                                         .FirstOrDefault(d => d != null &&
-                                                             d.difficultyNumber == tempInfo.selectedDifficulty.difficultyNumber);
+                                                             d.difficultyNumber == previousDifficulty.difficultyNumber &&
+                                                             (difficultySystem.IsDifficultyUnlocked(world, d.difficultyNumber) ||
+                                                              difficultySystem.IsDifficultyForceUnlocked(world, d.difficultyNumber)));
 
             if (matchedDifficulty != null)
             {

@@ -898,7 +898,14 @@ public class GameProgressManager : Singleton<GameProgressManager>
 
         if (needUnloadSceneNavi && SceneLayerManager.Instance.IsSceneActiveOrTransitioning(PrefabSceneType.SceneNavi))
         {
-            EventHandler.CallPrefabSceneUnloadEvent(PrefabSceneType.SceneNavi);
+            // A map still loading (EndIslandLogic asks for it just before the last plane completes)
+            // cannot be closed yet, so the close waits for the load to finish.
+            yield return new WaitUntil(() => SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.SceneNavi)
+                || !SceneLayerManager.Instance.IsSceneActiveOrTransitioning(PrefabSceneType.SceneNavi));
+            if (SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.SceneNavi))
+            {
+                EventHandler.CallPrefabSceneUnloadEvent(PrefabSceneType.SceneNavi);
+            }
         }
 
         // 数据保存
@@ -1020,6 +1027,12 @@ public class GameProgressManager : Singleton<GameProgressManager>
             Debug.Log("[GameProgressManager] 战斗失败被拦截，继续战斗");
             yield break;
         }
+        // Releases the lost island's wait as an interrupt does, so that EnterIsland returns now
+        // instead of waking at the next run's first island and finishing this run's cell there.
+        isGameInterrupted = true;
+        if (activeIslandCell != null) islandCompleted = true;
+        yield return null;
+
         yield return PerformGameSettlement(false, GameEndReason.BattleDefeat, "游戏失败结算", true);
     }
 

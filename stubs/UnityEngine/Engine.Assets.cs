@@ -1,4 +1,4 @@
-// Stand-in glue (no Unity counterpart): sets up what an animator controller, audio asset or Inspector-wired event would hold.
+// Stand-in glue (no Unity counterpart): sets up what an animator controller, an animation clip or an Inspector-wired event would hold.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -21,11 +21,6 @@ namespace UnityEngine
         public static void AddPersistentListener(Events.UnityEvent unityEvent, Object target, string methodName)
         {
             unityEvent.AddPersistentCall(target, methodName);
-        }
-
-        public static AudioClip CreateAudioClip(string name, float length)
-        {
-            return new AudioClip { name = name, length = length };
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Spine.Unity;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -35,7 +34,6 @@ public class BattleTests : GameTest
     private readonly SceneNaviGridCell foeCell = new SceneNaviGridCell(1, 0);
     private readonly GameObject seedCardPrefab;
     private PlayerMovement player;
-    private GameObject shelf;
 
     public BattleTests()
     {
@@ -53,8 +51,8 @@ public class BattleTests : GameTest
             [BulletPool] = bulletPrefab,
             [RoamerPool] = roamerPrefab,
         });
-        AddScreen(PrefabSceneType.BattleScene, SceneLayer.Battle);
-        AddScreen(PrefabSceneType.BattleFail, SceneLayer.Popup);
+        AddScreen(PrefabSceneType.BattleScene, SceneLayer.Battle, overlay: false, transition: false);
+        AddScreen(PrefabSceneType.BattleFail, SceneLayer.Popup, overlay: false, transition: false);
         Engine.RegisterScene(CellScene, scene => { });
         Engine.RegisterScene(LawnScene, scene => BuildLawn());
     }
@@ -96,27 +94,6 @@ public class BattleTests : GameTest
             isBitingZombie = true,
             entityAttributes = new EntityAttributes { baseHealth = 100, baseAttack = 10, baseSpeed = 1f },
         };
-    }
-
-    private static GameObject PersistentObject(string name)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        SceneManager.MoveGameObjectToScene(go, SceneManager.GetSceneByName(BootScene.SceneName));
-        return go;
-    }
-
-    /// <summary>
-    /// A prefab: active itself, as prefab assets are, but kept under an inactive shelf so it never
-    /// runs; its instances wake as soon as they are made, as in Unity.
-    /// </summary>
-    private GameObject Template(string name, string layer = null)
-    {
-        shelf ??= PersistentObject("Prefabs");
-        var go = new GameObject(name);
-        go.transform.SetParent(shelf.transform, false);
-        if (layer != null) go.layer = LayerMask.NameToLayer(layer);
-        return go;
     }
 
     private GameObject PlantPrefab()
@@ -183,35 +160,18 @@ public class BattleTests : GameTest
     private GameObject SeedCardPrefab()
     {
         GameObject go = Template("SeedCard");
-        Image Part(string name)
-        {
-            var child = new GameObject(name, typeof(RectTransform));
-            child.transform.SetParent(go.transform, false);
-            return child.AddComponent<Image>();
-        }
         var card = go.AddComponent<SeedCard>();
-        card.cardBGImage = Part("BG");
-        card.cooldownFillImage = Part("CooldownFill");
-        card.isSelectedImage = Part("Selected");
-        card.hoverHighlightImage = Part("Hover");
-        card.coolingOverlayImage = Part("CoolingOverlay");
-        card.cantUseImage = Part("CantUse");
-        var text = new GameObject("Uses");
-        text.transform.SetParent(go.transform, false);
-        card.remainingUsageTimesText = text.AddComponent<TextMeshProUGUI>();
+        card.cardBGImage = Part<Image>(go, "BG");
+        card.cooldownFillImage = Part<Image>(go, "CooldownFill");
+        card.isSelectedImage = Part<Image>(go, "Selected");
+        card.hoverHighlightImage = Part<Image>(go, "Hover");
+        card.coolingOverlayImage = Part<Image>(go, "CoolingOverlay");
+        card.cantUseImage = Part<Image>(go, "CantUse");
+        card.remainingUsageTimesText = Text(go, "Uses");
         return go;
     }
 
     // ---- what the scenes hold ----
-
-    private static T Persistent<T>(string name, Action<T> fields = null) where T : Component
-    {
-        GameObject go = PersistentObject(name);
-        var component = go.AddComponent<T>();
-        fields?.Invoke(component);
-        go.SetActive(true);
-        return component;
-    }
 
     private void BuildPersistentObjects(Dictionary<string, GameObject> pools)
     {
@@ -227,13 +187,7 @@ public class BattleTests : GameTest
         Persistent<BulletManager>("BulletManager");
         Persistent<AudioManager>("AudioManager");
         Persistent<AttributeManager>("AttributeManager");
-        Persistent<EventQueueManager>("EventQueueManager");
-        var fragment = ScriptableObject.CreateInstance<ItemSO>();
-        fragment.itemID = Settings.ItemName.cosmicFragmentName;
-        fragment.maxStackCount = 9999;
-        var items = ScriptableObject.CreateInstance<ItemDatabaseSO>();
-        Engine.SetField(items, "allItems", new List<ItemSO> { fragment });
-        Persistent<ItemManager>("ItemManager", m => Engine.SetField(m, "itemDatabase", items));
+        AddItemManager();
         Persistent<GlobalPlantDataManager>("GlobalPlantDataManager");
         var database = ScriptableObject.CreateInstance<PlantDatabase>();
         database.plants.Add(peashooter);
@@ -263,8 +217,7 @@ public class BattleTests : GameTest
             p.gameObject.layer = LayerMask.NameToLayer("Player");
             p.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
         });
-        var follow = Camera.main.gameObject.AddComponent<CameraFollowPlayer>();
-        follow.target = player.transform;
+        CameraFollowPlayer.Instance.target = player.transform;
         Persistent<WorldBattleController>("WorldBattleController");
     }
 
@@ -277,23 +230,6 @@ public class BattleTests : GameTest
         planting.plantOnMouseDisplay.transform.SetParent(planting.transform, false);
         planting.plantPreviewRenderer.transform.SetParent(planting.transform, false);
         new GameObject("BattleZoneDetector").AddComponent<BattleZoneDetector>();
-    }
-
-    private void AddScreen(PrefabSceneType type, SceneLayer layer)
-    {
-        GameObject prefab = Template(type + "Screen");
-        prefab.AddComponent<Canvas>();
-        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
-        {
-            sceneName = type.ToString(),
-            prefabSceneType = type,
-            prefab = prefab,
-            layer = layer,
-            openMode = SceneOpenMode.Additive,
-            isOverlayScene = false,
-            pauseGameOnOpen = false,
-            useTransition = false,
-        });
     }
 
     // ---- jobs ----
@@ -510,7 +446,7 @@ public class BattleTests : GameTest
         bombPrefab.AddComponent<ParticleCallback>();
         bombPrefab.AddComponent<ExplosionEffect>();
         PoolManager.Instance.CreateGameObjectPool(bomb.poolName, bombPrefab);
-        AddScreen(PrefabSceneType.PathEntryMenu, SceneLayer.Popup);
+        AddScreen(PrefabSceneType.PathEntryMenu, SceneLayer.Popup, overlay: false, transition: false);
         Persistent<CameraShakeManager>("CameraShakeManager");
         Persistent<ExplosionEffectManager>("ExplosionEffectManager", m => Engine.SetField(m, "explosionDatabase", explosions));
         Persistent<DestructionPathManager>("DestructionPathManager");

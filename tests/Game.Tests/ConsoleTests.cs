@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -38,16 +37,6 @@ public class ConsoleTests : GameTest
         Assert.Equal(EventType.Used, Event.current.type);
     }
 
-    private static T Add<T>(string name, Action<T> fields = null) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        fields?.Invoke(component);
-        go.SetActive(true);
-        return component;
-    }
-
     [Fact]
     public void SunSpawnCommandSpawnsASunAndLogsIt()
     {
@@ -61,9 +50,9 @@ public class ConsoleTests : GameTest
         pools.poolConfigs.Add(new PoolConfigurationAsset.PoolConfigData { poolName = config.poolName, prefab = template });
         var database = ScriptableObject.CreateInstance<SunDatabaseSO>();
         database.suns.Add(config);
-        Add<PoolManager>("PoolManager");
-        Add<PoolInitializer>("PoolInitializer", p => Engine.SetField(p, "configAssets", new List<PoolConfigurationAsset> { pools }));
-        Add<SunManager>("SunManager", m => m.sunDatabase = database);
+        AddManager<PoolManager>("PoolManager");
+        AddManager<PoolInitializer>("PoolInitializer", p => Engine.SetField(p, "configAssets", new List<PoolConfigurationAsset> { pools }));
+        AddManager<SunManager>("SunManager", m => m.sunDatabase = database);
 
         Type("sun/spawn Normal 1 2 0");
         Engine.Step(60);
@@ -81,7 +70,7 @@ public class ConsoleTests : GameTest
     [Fact]
     public void CommandsRegisteredByAManagerAndByAttributeBothRun()
     {
-        Add<TextExplanationManager>("TextExplanationManager", m => m.explanationConfig = ScriptableObject.CreateInstance<TextExplanationConfigSO>());
+        AddManager<TextExplanationManager>("TextExplanationManager", m => m.explanationConfig = ScriptableObject.CreateInstance<TextExplanationConfigSO>());
 
         Type("explain/add 坚果墙 \"挡住僵尸的墙\"");
         Type("explain/get 坚果墙");
@@ -99,7 +88,7 @@ public class ConsoleTests : GameTest
         Type("sun/spawn Normal 0 0 0");
         Assert.Contains("无法执行", Output[^1]);
 
-        Add<SunManager>("SunManager");
+        AddManager<SunManager>("SunManager");
         Type("sun/spawn Normal left 0 0");
         Assert.Contains("参数错误", Output[^2]);
         Assert.Equal("在指定位置生成阳光。用法: sun/spawn <SunType> <x> <y> <z>", Output[^1]);

@@ -1,20 +1,27 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// Each test starts from an empty engine with its own save folder, and can boot the game as the
-/// start example does.
+/// start example does; below, the set-up that the test files share: managers, prefab assets, screens
+/// and the parts they are made of.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
     protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "pvz-tests-" + Guid.NewGuid().ToString("N"));
     protected readonly List<string> Errors = new List<string>();
     private readonly Action<string, LogType> onLog;
+    private GameObject shelf;
 
     protected GameTest()
     {
@@ -48,4 +55,134 @@ public abstract class GameTest : IDisposable
         for (int i = 0; i < maxFrames && !done(); i++) Engine.Step();
         Assert.True(done(), "condition not reached in time");
     }
+
+    // ---- managers ----
+
+    /// <summary>An object in the persistent scene (inactive unless asked), so it outlives scene changes.</summary>
+    protected static GameObject PersistentObject(string name, bool active = false)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.SetActive(active);
+        SceneManager.MoveGameObjectToScene(go, SceneManager.GetSceneByName(BootScene.SceneName));
+        return go;
+    }
+
+    /// <summary>A manager in the persistent scene, its fields set before Awake as saved scene data would.</summary>
+    protected static T Persistent<T>(string name, Action<T> fields = null) where T : Component =>
+        Wake(PersistentObject(name), fields);
+
+    /// <summary>A manager in the active scene (no boot needed), its fields set before Awake as saved scene data would.</summary>
+    protected static T AddManager<T>(string name, Action<T> fields = null) where T : Component
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.SetActive(false);
+        return Wake(go, fields);
+    }
+
+    private static T Wake<T>(GameObject inactive, Action<T> fields) where T : Component
+    {
+        var component = inactive.AddComponent<T>();
+        fields?.Invoke(component);
+        inactive.SetActive(true);
+        return component;
+    }
+
+    /// <summary>The ItemManager in the persistent scene, its database holding the cosmic fragment (the run's currency).</summary>
+    protected static ItemManager AddItemManager()
+    {
+        var fragment = ScriptableObject.CreateInstance<ItemSO>();
+        fragment.itemID = Settings.ItemName.cosmicFragmentName;
+        fragment.itemName = "宇宙碎片";
+        fragment.maxStackCount = 9999;
+        var items = ScriptableObject.CreateInstance<ItemDatabaseSO>();
+        Engine.SetField(items, "allItems", new List<ItemSO> { fragment });
+        return Persistent<ItemManager>("ItemManager", m => Engine.SetField(m, "itemDatabase", items));
+    }
+
+    // ---- prefab assets and their parts ----
+
+    /// <summary>
+    /// A prefab asset: active itself, as prefab assets are, but kept under an inactive shelf in the
+    /// persistent scene so it never runs; its instances wake as soon as they are made, as in Unity.
+    /// </summary>
+    protected GameObject Template(string name, string layer = null)
+    {
+        if (shelf == null) shelf = PersistentObject("Prefabs");
+        GameObject go = Child(shelf, name);
+        if (layer != null) go.layer = LayerMask.NameToLayer(layer);
+        return go;
+    }
+
+    /// <summary>A named UI child of the object.</summary>
+    protected static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name, typeof(RectTransform));
+        child.transform.SetParent(parent.transform, false);
+        return child;
+    }
+
+    /// <summary>A named child of the object holding a T.</summary>
+    protected static T Part<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
+
+    /// <summary>A named child of the object holding a text.</summary>
+    protected static TextMeshProUGUI Text(GameObject parent, string name) => Part<TextMeshProUGUI>(parent, name);
+
+    // ---- screens ----
+
+    /// <summary>
+    /// Registers a screen template (a prefab asset with a Canvas, named after the type) in
+    /// BootScene.SceneConfig, as the prefab scene config would, and returns its root. The flags are
+    /// the PrefabSceneInfo fields of the same meaning.
+    /// </summary>
+    protected GameObject AddScreen(PrefabSceneType type, SceneLayer layer = SceneLayer.Menu, SceneOpenMode mode = SceneOpenMode.Additive,
+        bool pause = false, bool overlay = true, bool transition = true)
+    {
+        GameObject prefab = Template(type + "Screen");
+        prefab.AddComponent<Canvas>();
+        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
+        {
+            sceneName = type.ToString(),
+            prefabSceneType = type,
+            prefab = prefab,
+            layer = layer,
+            openMode = mode,
+            pauseGameOnOpen = pause,
+            isOverlayScene = overlay,
+            useTransition = transition,
+        });
+        return prefab;
+    }
+
+    /// <summary>Registers a screen template as AddScreen does, and puts its UI manager on the root.</summary>
+    protected T AddScreen<T>(PrefabSceneType type, SceneLayer layer = SceneLayer.Menu, bool pause = false) where T : Component =>
+        AddScreen(type, layer, pause: pause).AddComponent<T>();
+
+    /// <summary>The open instance of the screen, or null.</summary>
+    protected static GameObject Loaded(PrefabSceneType type) => PrefabTransitionManager.Instance.GetLoadedPrefab(type);
+
+    protected static PointerEventData LeftClick() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+
+    /// <summary>
+    /// The system popup: its manager in the persistent scene, and its screen with a title, a text and
+    /// buttons made from a labelled button template.
+    /// </summary>
+    protected void AddPopupScreen()
+    {
+        Persistent<SystemPopupManager>("SystemPopupManager");
+        var popup = AddScreen<SystemPopupUIManager>(PrefabSceneType.SystemPopup, SceneLayer.Popup);
+        GameObject menu = Child(popup.gameObject, "SystemPopupMainMenu");
+        Engine.SetField(popup, "systemPopupMainMenu", menu.GetComponent<RectTransform>());
+        Engine.SetField(popup, "titleText", Text(menu, "Title"));
+        Engine.SetField(popup, "contentText", Text(menu, "Content"));
+        Engine.SetField(popup, "buttonParent", Child(menu, "Buttons").transform);
+        GameObject button = Template("PopupButton");
+        Text(button, "Label");
+        Engine.SetField(popup, "defaultButtonPrefab", button.AddComponent<Button>());
+    }
+
+    /// <summary>The open popup's window (title, content, buttons), or null.</summary>
+    protected static Transform Popup => Loaded(PrefabSceneType.SystemPopup)?.transform.Find("SystemPopupMainMenu");
+
+    protected static void ClickPopupButton(string label) =>
+        Popup.Find("Buttons").GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<TMP_Text>().text == label).OnPointerClick(LeftClick());
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -21,21 +20,16 @@ public class MapTests : GameTest
     private readonly TemporaryPlayerInfo playerInfo = ScriptableObject.CreateInstance<TemporaryPlayerInfo>();
     private readonly PrefabSpawnPreset restPreset = ScriptableObject.CreateInstance<PrefabSpawnPreset>();
     private readonly PrefabSpawnPreset miniGamePreset = ScriptableObject.CreateInstance<PrefabSpawnPreset>();
-    private readonly List<SceneNaviCellUI> shown = new List<SceneNaviCellUI>();
-    private GameObject shelf;
     private PlayerMovement player;
 
     public MapTests()
     {
-        System.IO.File.WriteAllText("/tmp/t2/log.txt", "");
-        Engine.LogReceived += (m, t) => System.IO.File.AppendAllText("/tmp/t2/log.txt", $"[{Time.frameCount}] {t}: {m}\n");
         Boot();
         Engine.RegisterScene(CellScene, scene => new GameObject("SceneDataReceiver").AddComponent<SceneDataReceiver>());
         AddMapScreen();
         restPreset.spawnList.Add(new PrefabSpawnPreset.SpawnData { prefab = NaviExitPrefab(), customName = "NaviExit" });
 
         Persistent<AttributeManager>("AttributeManager");
-        Persistent<EventQueueManager>("EventQueueManager");
         Persistent<SceneNaviManager>("SceneNaviManager");
         Persistent<GameProgressManager>("GameProgressManager");
         Persistent<TemporaryPlayerInfoManager>("TemporaryPlayerInfoManager", m => m.playerInfo = playerInfo);
@@ -52,9 +46,8 @@ public class MapTests : GameTest
             p.gameObject.tag = "Player";
             p.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
         });
-        var follow = Camera.main.gameObject.AddComponent<CameraFollowPlayer>();
-        follow.target = player.transform;
-        follow.mainCamera = Camera.main;
+        CameraFollowPlayer.Instance.target = player.transform;
+        CameraFollowPlayer.Instance.mainCamera = Camera.main;
 
         TeamManager.Instance.AddPlantToTeam(1);
         playerInfo.selectedWorld = world;
@@ -66,62 +59,13 @@ public class MapTests : GameTest
 
     // ---- scene and prefab building ----
 
-    private static GameObject PersistentObject(string name, bool active = false)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.SetActive(active);
-        SceneManager.MoveGameObjectToScene(go, SceneManager.GetSceneByName(BootScene.SceneName));
-        return go;
-    }
-
-    /// <summary>A manager in the persistent scene, its fields set before Awake as saved scene data would.</summary>
-    private static T Persistent<T>(string name, Action<T> fields = null) where T : Component
-    {
-        GameObject go = PersistentObject(name);
-        var component = go.AddComponent<T>();
-        fields?.Invoke(component);
-        go.SetActive(true);
-        return component;
-    }
-
-    /// <summary>A prefab asset: active itself, kept out of play under an inactive shelf.</summary>
-    private GameObject Template(string name)
-    {
-        shelf ??= PersistentObject("Prefabs");
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(shelf.transform, false);
-        return go;
-    }
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name, typeof(RectTransform));
-        child.transform.SetParent(parent.transform, false);
-        return child;
-    }
-
-    private void AddScreen(PrefabSceneType type, SceneLayer layer, GameObject prefab, bool overlay = false)
-    {
-        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
-        {
-            sceneName = type.ToString(),
-            prefabSceneType = type,
-            prefab = prefab,
-            layer = layer,
-            openMode = SceneOpenMode.Additive,
-            isOverlayScene = overlay,
-            pauseGameOnOpen = false,
-        });
-    }
-
     /// <summary>The hex map screen: a scroll view of cells, the pigeon, the step counter and the confirm button.</summary>
     private void AddMapScreen()
     {
-        GameObject screen = Template("SceneNaviScreen");
-        screen.AddComponent<Canvas>();
+        GameObject screen = AddScreen(PrefabSceneType.SceneNavi, SceneLayer.World);
         screen.AddComponent<CanvasGroup>();
         var ui = screen.AddComponent<SceneNaviUIManager>();
-        var scroll = Child(screen, "Scroll").AddComponent<ScrollRect>();
+        var scroll = Part<ScrollRect>(screen, "Scroll");
         scroll.viewport = Child(scroll.gameObject, "Viewport").GetComponent<RectTransform>();
         scroll.viewport.sizeDelta = new Vector2(1920f, 1080f);
         scroll.content = Child(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
@@ -140,8 +84,7 @@ public class MapTests : GameTest
         Engine.SetField(ui, "pigeonIconRect", pigeon.GetComponent<RectTransform>());
         Engine.SetField(ui, "confirmButton", confirm.AddComponent<Button>());
         Engine.SetField(ui, "confirmButtonCanvasGroup", confirm.AddComponent<CanvasGroup>());
-        Engine.SetField(ui, "TMPText_StepCountNumber", Child(screen, "StepCount").AddComponent<TextMeshProUGUI>());
-        AddScreen(PrefabSceneType.SceneNavi, SceneLayer.World, screen, overlay: true);
+        Engine.SetField(ui, "TMPText_StepCountNumber", Text(screen, "StepCount"));
     }
 
     private GameObject TabButtonPrefab()
@@ -149,14 +92,15 @@ public class MapTests : GameTest
         GameObject button = Template("InteractionTab");
         button.AddComponent<CanvasGroup>();
         var tab = button.AddComponent<InteractionTabButton>();
-        Engine.SetField(tab, "imagePress", Child(button, "Press").AddComponent<Image>());
+        Engine.SetField(tab, "imagePress", Part<Image>(button, "Press"));
         return button;
     }
 
     /// <summary>The island's way out: an interaction point with the navigation device, where the player lands.</summary>
-    private GameObject NaviExitPrefab()
+    private GameObject NaviExitPrefab() => NaviExit(Template("NaviExit"));
+
+    private static GameObject NaviExit(GameObject exit)
     {
-        GameObject exit = Template("NaviExit");
         exit.AddComponent<BoxCollider2D>().isTrigger = true;
         var point = exit.AddComponent<InteractionPoint>();
         var device = exit.AddComponent<SceneNaviEquipment>();
@@ -164,6 +108,80 @@ public class MapTests : GameTest
         Engine.AddPersistentListener(triggered, device, nameof(SceneNaviEquipment.OnInteractionTriggered));
         Engine.SetField(point, "OnInteractionTriggered", triggered);
         return exit;
+    }
+
+    /// <summary>
+    /// The mini-game island's arena: the dodge-box device where the player lands, its platform off to
+    /// the side, and a way out that waits for the device.
+    /// </summary>
+    private GameObject DodgeBoxArenaPrefab()
+    {
+        GameObject arena = Template("DodgeBoxArena");
+        GameObject deviceObject = Child(arena, "DodgeBox");
+        deviceObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        deviceObject.AddComponent<InteractionPoint>();
+        var device = deviceObject.AddComponent<DodgeBoxGameEquipment>();
+        GameObject spawnPoint = Child(arena, "PlatformSpawn");
+        spawnPoint.transform.localPosition = new Vector3(20f, 0f, 0f);
+        GameObject platform = Child(arena, "Platform");
+        platform.transform.localPosition = new Vector3(20f, 0f, 0f);
+        Engine.SetField(platform.AddComponent<GamePlatform>(), "fallThreshold", 2f);
+        GameObject box = Template("Box");
+        box.AddComponent<Rigidbody>();
+        box.AddComponent<SphereCollider>();
+        box.AddComponent<Box>();
+        var spawner = Part<BoxSpawner>(platform, "BoxSpawner");
+        Engine.SetField(spawner, "boxPrefab", box);
+        Engine.SetField(device, "gameDuration", 4f);
+        Engine.SetField(device, "platform", platform.transform);
+        Engine.SetField(device, "playerSpawnPoint", spawnPoint.transform);
+        Engine.SetField(device, "boxSpawner", spawner);
+        Engine.SetField(device, "gamePlatform", platform.GetComponent<GamePlatform>());
+
+        GameObject exit = NaviExit(Child(arena, "NaviExit"));
+        exit.transform.localPosition = new Vector3(6f, 0f, 0f);
+        Engine.SetField(exit.GetComponent<SceneNaviEquipment>(), "requiredEquipments", new List<SimulatedUniverseEquipment> { device });
+        return arena;
+    }
+
+    /// <summary>
+    /// The mini-game's rewards and their chests, the popup that asks to start, the camera's view modes
+    /// and the item bag.
+    /// </summary>
+    private void AddMiniGameParts()
+    {
+        miniGamePreset.spawnList.Add(new PrefabSpawnPreset.SpawnData { prefab = DodgeBoxArenaPrefab() });
+        var chests = ScriptableObject.CreateInstance<TreasureChestDatabase>();
+        var chestList = new List<TreasureChestData>();
+        foreach (TreasureChestType type in Enum.GetValues(typeof(TreasureChestType)))
+        {
+            GameObject chest = Template(type + "Chest");
+            chest.AddComponent<BoxCollider2D>().isTrigger = true;
+            chest.AddComponent<InteractionPoint>();
+            chest.AddComponent<TreasureChest>();
+            var data = ScriptableObject.CreateInstance<TreasureChestData>();
+            Engine.SetField(data, "chestName", type + "宝箱");
+            Engine.SetField(data, "chestType", type);
+            Engine.SetField(data, "prefab", chest);
+            chestList.Add(data);
+        }
+        Engine.SetField(chests, "chestDataList", chestList);
+        Persistent<TreasureChestManager>("TreasureChestManager", m => Engine.SetField(m, "chestDatabase", chests));
+        Persistent<ViewModeManager>("ViewModeManager");
+        player.spriteRendererGroup = player.gameObject.AddComponent<SpriteRendererGroup>();
+
+        var path = ScriptableObject.CreateInstance<PathSO>();
+        var blessing = ScriptableObject.CreateInstance<BlessingSO>();
+        blessing.BlessingName = "流星";
+        blessing.PathSO = path;
+        var pathBlessings = ScriptableObject.CreateInstance<PathBlessingsSO>();
+        pathBlessings.PathSO = path;
+        pathBlessings.Blessings = new List<BlessingSO> { blessing };
+        Persistent<BlessingManager>("BlessingManager", m => m.AllPathBlessings = new List<PathBlessingsSO> { pathBlessings });
+        AddItemBag();
+
+        AddPopupScreen();
+        AddScreen(PrefabSceneType.ItemEffect, SceneLayer.Popup, overlay: false);
     }
 
     /// <summary>
@@ -190,10 +208,6 @@ public class MapTests : GameTest
         cell.connectedCells.AddRange(links);
         return cell;
     }
-
-    private static PointerEventData LeftClick() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-
-    private static GameObject Loaded(PrefabSceneType type) => PrefabTransitionManager.Instance.GetLoadedPrefab(type);
 
     private static SceneNaviCellUI CellUI(int q, int r) =>
         Loaded(PrefabSceneType.SceneNavi).GetComponentsInChildren<SceneNaviCellUI>().Single(c => c.GetCell().q == q && c.GetCell().r == r);
@@ -239,29 +253,41 @@ public class MapTests : GameTest
     /// <summary>The defeat screen and the end-of-run report, with the item bag and a save slot to keep it in.</summary>
     private void AddEndOfRunScreens()
     {
-        GameObject fail = Template("BattleFailScreen");
-        fail.AddComponent<Canvas>();
-        Engine.SetField(fail.AddComponent<BattleFailUIManager>(), "confirmButton", Child(fail, "Confirm").AddComponent<Image>());
-        AddScreen(PrefabSceneType.BattleFail, SceneLayer.Popup, fail);
+        GameObject fail = AddScreen(PrefabSceneType.BattleFail, SceneLayer.Popup, overlay: false);
+        Engine.SetField(fail.AddComponent<BattleFailUIManager>(), "confirmButton", Part<Image>(fail, "Confirm"));
 
-        GameObject report = Template("EndGameReportScreen");
-        report.AddComponent<Canvas>();
+        GameObject report = AddScreen(PrefabSceneType.EndGameReport, SceneLayer.Popup, overlay: false);
         report.AddComponent<CanvasGroup>();
         var ui = report.AddComponent<EndGameReportUIManager>();
         foreach (string text in new[] { "Text_Result", "Text_WorldName", "Text_Difficulty", "Text_WorldPlaneName" })
         {
-            Engine.SetField(ui, text, Child(report, text).AddComponent<TextMeshProUGUI>());
+            Engine.SetField(ui, text, Text(report, text));
         }
-        Engine.SetField(ui, "Image_Clickable", Child(report, "Clickable").AddComponent<Image>());
-        AddScreen(PrefabSceneType.EndGameReport, SceneLayer.Popup, report);
+        Engine.SetField(ui, "Image_Clickable", Part<Image>(report, "Clickable"));
 
-        var fragment = ScriptableObject.CreateInstance<ItemSO>();
-        fragment.itemID = Settings.ItemName.cosmicFragmentName;
-        fragment.maxStackCount = 9999;
-        var items = ScriptableObject.CreateInstance<ItemDatabaseSO>();
-        Engine.SetField(items, "allItems", new List<ItemSO> { fragment });
-        Persistent<ItemManager>("ItemManager", m => Engine.SetField(m, "itemDatabase", items));
+        AddItemBag();
+    }
+
+    /// <summary>The item bag with the run's currency, saved into the chosen slot.</summary>
+    private static void AddItemBag()
+    {
+        AddItemManager();
         SaveSystem.Instance.gameProgress.SetCurrentSlot(0);
+    }
+
+    /// <summary>Walks the player onto the point (it moves at once: the frame's trigger check then sees it there).</summary>
+    private void WalkTo(Vector3 position)
+    {
+        player.transform.position = position;
+        Engine.Step(30);
+    }
+
+    /// <summary>What the physics engine sends when a falling box touches the player (the stand-in has no 3D contacts).</summary>
+    private static void Collide(Box box, GameObject other)
+    {
+        var collision = new Collision();
+        typeof(Collision).GetProperty(nameof(Collision.gameObject)).SetValue(collision, other);
+        typeof(Box).GetMethod("OnCollisionEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(box, new object[] { collision });
     }
 
     private static string ReportText(string name) =>
@@ -323,22 +349,61 @@ public class MapTests : GameTest
     }
 
     [Fact]
-    public void AWayOutThatWaitsForAnUnfinishedDeviceRefusesToLeave()
+    public void TheWayOutOfAMiniGameIslandRefusesUntilTheGameIsPlayed()
     {
-        AddVariant("雨林", SceneNaviType.Rest);
+        AddVariant("雨林", SceneNaviType.Game);
+        AddMiniGameParts();
         StartRun();
+        MoveTo(1, 0);
         var exit = GameObject.Find("NaviExit").GetComponent<SceneNaviEquipment>();
-        var device = new GameObject("Frame").AddComponent<EventFrameEquipment>();
-        exit.SetRequiredEquipments(new List<SimulatedUniverseEquipment> { device });
-        Engine.Step(30);
 
+        WalkTo(exit.transform.position);
         LeaveIsland();
         Engine.Step(60);
 
         Assert.False(exit.IsUnlocked);
         Assert.False(exit.IsUsed);
         Assert.Null(Loaded(PrefabSceneType.SceneNavi));
-        Assert.NotNull(GameProgressManager.Instance.GetActiveIslandCell());
+        Assert.Equal(SceneNaviType.Game, GameProgressManager.Instance.GetActiveIslandCell().sceneNaviData.sceneType);
+        Assert.Empty(Errors);
+    }
+
+    // ---- job 15 ----
+
+    [Fact]
+    public void TheDodgeBoxGameCostsALifePerHitOrFallThenItsChestGivesTheReward()
+    {
+        AddVariant("雨林", SceneNaviType.Game);
+        AddMiniGameParts();
+        StartRun();
+        MoveTo(1, 0);
+        var device = GameObject.Find("DodgeBox").GetComponent<DodgeBoxGameEquipment>();
+        int fragments = ItemManager.Instance.GetItemCount(Settings.ItemName.cosmicFragmentName);
+
+        LeaveIsland();
+        StepUntil(() => Loaded(PrefabSceneType.SystemPopup)?.GetComponentsInChildren<Button>().Length == 3);
+        ClickPopupButton("开始");
+        StepUntil(() => device.IsGameRunning() && UnityEngine.Object.FindObjectOfType<Box>() != null, 600);
+        Collide(UnityEngine.Object.FindObjectOfType<Box>(), player.gameObject);
+        int livesAfterHit = device.GetCurrentLives();
+        Engine.RunSeconds(0.6f);
+        player.transform.position += new Vector3(0f, 0f, 3f);
+        Engine.Step();
+        int livesAfterFall = device.GetCurrentLives();
+        StepUntil(() => device.IsCompleted, 900);
+        List<TreasureChest> chests = TreasureChestManager.Instance.GetActiveChests();
+        TreasureChest fragmentChest = chests.Single(c => c.ChestData.ChestType == TreasureChestType.CosmicFragment);
+        WalkTo(fragmentChest.transform.position);
+        LeaveIsland();
+        Engine.Step(30);
+
+        Assert.Equal(new[] { 2, 1 }, new[] { livesAfterHit, livesAfterFall });
+        Assert.Equal(new[] { TreasureChestType.Blessing, TreasureChestType.CosmicFragment }, chests.Select(c => c.ChestData.ChestType));
+        Assert.True(fragmentChest == null);
+        Assert.Equal(fragments + GameAttributes.MiniGameFragmentReward, ItemManager.Instance.GetItemCount(Settings.ItemName.cosmicFragmentName));
+        Assert.Null(UnityEngine.Object.FindObjectOfType<Box>());
+        Assert.True(GameObject.Find("NaviExit").GetComponent<SceneNaviEquipment>().IsUnlocked);
+        Assert.Empty(Errors);
     }
 
     // ---- job 20 ----
@@ -353,10 +418,7 @@ public class MapTests : GameTest
         var ended = new List<WorldConfig>();
         GameProgressManagerHandler.OnWorldEnded += ended.Add;
 
-        EventHandler.CallPrefabSceneLoadEvent(PrefabSceneType.BattleFail);
-        StepUntil(() => GameObject.Find("Confirm")?.GetComponent<Button>() != null);
-        GameObject.Find("Confirm").GetComponent<Button>().OnPointerClick(LeftClick());
-        StepUntil(() => Loaded(PrefabSceneType.EndGameReport) != null && ReportText("Text_Result") != "", 600);
+        LoseTheBattle();
         GameProgressManagerHandler.OnWorldEnded -= ended.Add;
         GameSessionData session = GameProgressManager.Instance.GetCurrentSessionData();
         string[] report = { ReportText("Text_Result"), ReportText("Text_WorldName"), ReportText("Text_Difficulty"), ReportText("Text_WorldPlaneName") };
@@ -375,6 +437,38 @@ public class MapTests : GameTest
         Assert.Empty(Errors);
     }
 
+    /// <summary>Confirms the defeat screen that a lost battle opens, as the player does.</summary>
+    private static void LoseTheBattle()
+    {
+        EventHandler.CallPrefabSceneLoadEvent(PrefabSceneType.BattleFail);
+        StepUntil(() => GameObject.Find("Confirm")?.GetComponent<Button>() != null);
+        GameObject.Find("Confirm").GetComponent<Button>().OnPointerClick(LeftClick());
+        StepUntil(() => Loaded(PrefabSceneType.EndGameReport) != null && ReportText("Text_Result") != "", 600);
+    }
+
+    [Fact]
+    public void AnIslandLostInTheLastRunDoesNotEndTheNextRun()
+    {
+        AddVariant("雨林", SceneNaviType.Rest, nextIsEnd: true);
+        AddEndOfRunScreens();
+        StartRun();
+        MoveTo(1, 0);
+        LoseTheBattle();
+        Engine.Step(30);
+        Loaded(PrefabSceneType.EndGameReport).transform.Find("Clickable").GetComponent<Button>().OnPointerClick(LeftClick());
+        StepUntil(() => SceneManager.GetActiveScene().name == "Scene_Home", 1200);
+
+        StartRun();
+        LeaveIsland();
+        StepUntil(MapReady, 1200);
+        Engine.Step(60);
+
+        Assert.True(GameProgressManager.Instance.IsGameRunning());
+        Assert.Null(Loaded(PrefabSceneType.EndGameReport));
+        Assert.Same(world.worldPlane.variants[0].sceneNaviConfig.GetCell(0, 0), SceneNaviManager.Instance.GetCurrentCell());
+        Assert.Empty(Errors);
+    }
+
     [Fact]
     public void FinishingTheLastVariantWinsTheRun()
     {
@@ -385,8 +479,10 @@ public class MapTests : GameTest
 
         LeaveIsland();
         StepUntil(() => Loaded(PrefabSceneType.EndGameReport) != null && ReportText("Text_Result") != "", 1200);
+        Engine.Step(120);
 
         Assert.False(GameProgressManager.Instance.IsGameRunning());
+        Assert.Null(Loaded(PrefabSceneType.SceneNavi));
         Assert.True(GameProgressManager.Instance.GetCurrentSessionData().isVictory);
         Assert.Equal("游戏胜利", ReportText("Text_Result"));
         Assert.Empty(Errors);

@@ -9,18 +9,14 @@ using Xunit;
 /// <summary>Jobs 12, 14, 16, 17 and 19: events, the shop, reward choices, gain/loss cards and the owned-buffs screen.</summary>
 public class RewardTests : GameTest
 {
-    private const string Fragment = "CosmicFragment";
+    private static string Fragment => Settings.ItemName.cosmicFragmentName;
 
-    private readonly GameObject assets;
     private readonly List<BlessingSO> blessings = new List<BlessingSO>();
     private readonly List<CurioSO> curios = new List<CurioSO>();
 
     public RewardTests()
     {
         Boot();
-        // Prefab assets live outside the scene: an inactive holder keeps their Awake from running.
-        assets = new GameObject("Assets");
-        assets.SetActive(false);
 
         var path = ScriptableObject.CreateInstance<PathSO>();
         path.PathName = "巡猎";
@@ -50,60 +46,14 @@ public class RewardTests : GameTest
         }
         curioCollection.Curios = new List<CurioSO>(curios);
 
-        var fragment = ScriptableObject.CreateInstance<ItemSO>();
-        fragment.itemID = Fragment;
-        fragment.itemName = "宇宙碎片";
-        fragment.maxStackCount = 9999;
-        var database = ScriptableObject.CreateInstance<ItemDatabaseSO>();
-        Engine.SetField(database, "allItems", new List<ItemSO> { fragment });
-
-        Manager<AttributeManager>();
-        Manager<EventQueueManager>();
-        Manager<ItemManager>(m => Engine.SetField(m, "itemDatabase", database));
-        Manager<BlessingManager>(m => m.AllPathBlessings = new List<PathBlessingsSO> { pathBlessings });
-        Manager<CurioManager>(m => m.AllCurioCollections = new List<CurioCollectionSO> { curioCollection });
+        AddManager<AttributeManager>("AttributeManager");
+        AddItemManager();
+        AddManager<BlessingManager>("BlessingManager", m => m.AllPathBlessings = new List<PathBlessingsSO> { pathBlessings });
+        AddManager<CurioManager>("CurioManager", m => m.AllCurioCollections = new List<CurioCollectionSO> { curioCollection });
         Engine.Step(2);
     }
 
     // ---- scene and prefab building ----
-
-    /// <summary>A scene object holding one manager, its fields set before Awake as saved scene data would.</summary>
-    private static T Manager<T>(System.Action<T> setUp = null) where T : MonoBehaviour
-    {
-        var go = new GameObject(typeof(T).Name);
-        go.SetActive(false);
-        var manager = go.AddComponent<T>();
-        setUp?.Invoke(manager);
-        go.SetActive(true);
-        return manager;
-    }
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name, typeof(RectTransform));
-        child.transform.SetParent(parent.transform, false);
-        return child;
-    }
-
-    private static TMP_Text Text(GameObject parent, string name) => Child(parent, name).AddComponent<TextMeshProUGUI>();
-
-    /// <summary>Registers an inactive screen template holding the UI manager, as the prefab config would.</summary>
-    private static T AddScreen<T>(PrefabSceneType type) where T : Component
-    {
-        var prefab = new GameObject(type + "Screen", typeof(RectTransform));
-        prefab.AddComponent<Canvas>();
-        prefab.SetActive(false);
-        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
-        {
-            sceneName = type.ToString(),
-            prefabSceneType = type,
-            prefab = prefab,
-            layer = SceneLayer.Popup,
-        });
-        return prefab.AddComponent<T>();
-    }
-
-    private static GameObject Loaded(PrefabSceneType type) => PrefabTransitionManager.Instance.GetLoadedPrefab(type);
 
     private static bool IsOpen(PrefabSceneType type) => Loaded(type) != null;
 
@@ -116,24 +66,24 @@ public class RewardTests : GameTest
 
     private BlessingCard BlessingCardPrefab()
     {
-        var card = Child(assets, "BlessingCard");
+        var card = Template("BlessingCard");
         var blessingCard = card.AddComponent<BlessingCard>();
         blessingCard.blsName = Text(card, "Name");
         blessingCard.blsDescription = Text(card, "Description");
         blessingCard.blsPathName = Text(card, "PathName");
-        blessingCard.blsPathIcon = Child(card, "PathIcon").AddComponent<Image>();
-        blessingCard.blsCardOutline = Child(card, "Outline").AddComponent<Image>();
+        blessingCard.blsPathIcon = Part<Image>(card, "PathIcon");
+        blessingCard.blsCardOutline = Part<Image>(card, "Outline");
         blessingCard.rarityBackgrounds = new List<RarityPair>();
         return blessingCard;
     }
 
     private CurioCard CurioCardPrefab()
     {
-        var card = Child(assets, "CurioCard");
+        var card = Template("CurioCard");
         var curioCard = card.AddComponent<CurioCard>();
         curioCard.curioName = Text(card, "Name");
         curioCard.curioDescription = Text(card, "Description");
-        curioCard.cardOutline = Child(card, "Outline").AddComponent<Image>();
+        curioCard.cardOutline = Part<Image>(card, "Outline");
         return curioCard;
     }
 
@@ -141,9 +91,9 @@ public class RewardTests : GameTest
     private static GameObject Part(PrefabSceneType type, string name) => Loaded(type).transform.Find(name).gameObject;
 
     /// <summary>A full-screen effect screen: the clickable background image, a card container and a title.</summary>
-    private static T AddEffectScreen<T>(PrefabSceneType type, string cardField, Component cardPrefab, string containerField) where T : Component
+    private T AddEffectScreen<T>(PrefabSceneType type, string cardField, Component cardPrefab, string containerField) where T : Component
     {
-        var screen = AddScreen<T>(type);
+        var screen = AddScreen<T>(type, SceneLayer.Popup, pause: true);
         screen.gameObject.AddComponent<Image>();
         Engine.SetField(screen, cardField, cardPrefab);
         Engine.SetField(screen, containerField, Child(screen.gameObject, "Cards").GetComponent<RectTransform>());
@@ -216,22 +166,22 @@ public class RewardTests : GameTest
     /// <summary>The event screen and the option prefabs the EventManager hands it.</summary>
     private void AddEventScreen(EventManager events)
     {
-        var screen = AddScreen<EventUIManager>(PrefabSceneType.Event);
+        var screen = AddScreen<EventUIManager>(PrefabSceneType.Event, SceneLayer.Popup, pause: true);
         Engine.SetField(screen, "eventNameText", Text(screen.gameObject, "EventName"));
-        Engine.SetField(screen, "dialogAreaCanvasGroup", Child(screen.gameObject, "DialogArea").AddComponent<CanvasGroup>());
-        Engine.SetField(screen, "effectOptionsAreaCanvasGroup", Child(screen.gameObject, "EffectArea").AddComponent<CanvasGroup>());
+        Engine.SetField(screen, "dialogAreaCanvasGroup", Part<CanvasGroup>(screen.gameObject, "DialogArea"));
+        Engine.SetField(screen, "effectOptionsAreaCanvasGroup", Part<CanvasGroup>(screen.gameObject, "EffectArea"));
         Engine.SetField(screen, "dialogParent", Child(screen.gameObject, "Dialogs").GetComponent<RectTransform>());
         Engine.SetField(screen, "choiceParent", Child(screen.gameObject, "Choices").GetComponent<RectTransform>());
         Engine.SetField(screen, "effectChoiceParent", Child(screen.gameObject, "EffectChoices").GetComponent<RectTransform>());
-        Child(screen.gameObject, "Continue").AddComponent<DialogueContinueButton>();
+        Part<DialogueContinueButton>(screen.gameObject, "Continue");
 
-        var dialog = Child(assets, "Dialog").AddComponent<PerDialogUI>();
+        var dialog = Template("Dialog").AddComponent<PerDialogUI>();
         dialog.contentText = Text(dialog.gameObject, "Content");
-        var option = Child(assets, "Option").AddComponent<EventOption>();
-        option.choiceText = (TextMeshProUGUI)Text(option.gameObject, "Text");
-        var effectOption = Child(assets, "EffectOption").AddComponent<EffectOption>();
+        var option = Template("Option").AddComponent<EventOption>();
+        option.choiceText = Text(option.gameObject, "Text");
+        var effectOption = Template("EffectOption").AddComponent<EffectOption>();
         effectOption.choiceText = Text(effectOption.gameObject, "Text");
-        effectOption.confirmButton = Child(effectOption.gameObject, "Confirm").AddComponent<Button>();
+        effectOption.confirmButton = Part<Button>(effectOption.gameObject, "Confirm");
         Engine.SetField(events, "perDialogUIPrefab", dialog.gameObject);
         Engine.SetField(events, "eventOptionPrefab", option.gameObject);
         Engine.SetField(events, "effectOptionPrefab", effectOption.gameObject);
@@ -245,20 +195,20 @@ public class RewardTests : GameTest
     {
         var database = ScriptableObject.CreateInstance<EventDatabase>();
         database.AddEvent(PigeonEvent());
-        Manager<EventManager>(m =>
+        AddManager<EventManager>("EventManager", m =>
         {
             m.eventDatabase = database;
             AddEventScreen(m);
         });
-        Manager<SceneNaviManager>();
-        Manager<GameProgressManager>();
+        AddManager<SceneNaviManager>("SceneNaviManager");
+        AddManager<GameProgressManager>("GameProgressManager");
         ItemManager.Instance.AddItem(Fragment, 30);
         var island = new GameObject("EventFrame");
         island.SetActive(false);
         island.AddComponent<InteractionPoint>();
         var frame = island.AddComponent<EventFrameEquipment>();
         // The island scene's draw screen fades in and rolls the event card once the event screen has loaded.
-        var draw = Child(island, "EventDraw").AddComponent<EventDrawUIManager>();
+        var draw = Part<EventDrawUIManager>(island, "EventDraw");
         Engine.SetField(draw, "drawCanvasGroup", draw.gameObject.AddComponent<CanvasGroup>());
         island.SetActive(true);
         int ended = 0;
@@ -301,8 +251,8 @@ public class RewardTests : GameTest
     /// <summary>A shop screen: the product list, the product row template, the info panel and the confirm button.</summary>
     private void AddShopScreen(PrefabSceneType type)
     {
-        var shop = AddScreen<ShopUIManager>(type);
-        var row = Child(assets, "ProductItem");
+        var shop = AddScreen<ShopUIManager>(type, SceneLayer.Popup, pause: true);
+        var row = Template("ProductItem");
         var rowUI = row.AddComponent<ProductItemUI>();
         Engine.SetField(rowUI, "canvasGroup", row.AddComponent<CanvasGroup>());
         Engine.SetField(rowUI, "cantBuyOverlay", Child(row, "SoldOut"));
@@ -311,7 +261,7 @@ public class RewardTests : GameTest
         var info = Child(shop.gameObject, "Introduction");
         Engine.SetField(shop, "introductionDisplay", info);
         Engine.SetField(shop, "tmpText_ProductName", Text(info, "ProductName"));
-        var confirm = Child(shop.gameObject, "Confirm").AddComponent<Button>();
+        var confirm = Part<Button>(shop.gameObject, "Confirm");
         Engine.SetField(shop, "btn_ConfirmSelection", confirm);
         Engine.SetField(shop, "tmpText_ConfirmCost", Text(confirm.gameObject, "Cost"));
     }
@@ -337,8 +287,8 @@ public class RewardTests : GameTest
     [Fact]
     public void BuyingABlessingSpendsFragmentsOwnsItAndSellsItOutAndConfirmIsRefusedWhenShort()
     {
-        Manager<ShopManager>();
-        Manager<BlessingShopManager>();
+        AddManager<ShopManager>("ShopManager");
+        AddManager<BlessingShopManager>("BlessingShopManager");
         AddShopScreen(PrefabSceneType.BlessingShop);
         AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "blessingCardPrefab", BlessingCardPrefab(), "cardContainer");
         ItemManager.Instance.AddItem(Fragment, 100);
@@ -372,9 +322,9 @@ public class RewardTests : GameTest
     [Fact]
     public void TheCurioShopSellsACurioAndTheEnhanceShopEnhancesAnOwnedBlessing()
     {
-        Manager<ShopManager>();
-        Manager<CurioShopManager>();
-        Manager<BlessingEnhanceShopManager>();
+        AddManager<ShopManager>("ShopManager");
+        AddManager<CurioShopManager>("CurioShopManager");
+        AddManager<BlessingEnhanceShopManager>("BlessingEnhanceShopManager");
         AddShopScreen(PrefabSceneType.CurioShop);
         AddShopScreen(PrefabSceneType.BlessingEnhanceShop);
         AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "blessingCardPrefab", BlessingCardPrefab(), "cardContainer");
@@ -402,13 +352,13 @@ public class RewardTests : GameTest
     // ---- job 16: choose a blessing or a curio ----
 
     /// <summary>The choice screen: a card group under the screen, and confirm and reset buttons.</summary>
-    private static void AddChoiceScreen<TUI, TGroup, TCard>(PrefabSceneType type, TCard cardPrefab)
+    private void AddChoiceScreen<TUI, TGroup, TCard>(PrefabSceneType type, TCard cardPrefab)
         where TUI : Component where TGroup : GenericCardGroupController<TCard> where TCard : MonoBehaviour, ISelectionCard
     {
-        var screen = AddScreen<TUI>(type);
-        Child(screen.gameObject, "Cards").AddComponent<TGroup>().cardPrefab = cardPrefab;
-        Engine.SetField(screen, "confirmButton", Child(screen.gameObject, "Confirm").AddComponent<Button>());
-        var reset = Child(screen.gameObject, "Reset").AddComponent<Button>();
+        var screen = AddScreen<TUI>(type, SceneLayer.Popup, pause: true);
+        Part<TGroup>(screen.gameObject, "Cards").cardPrefab = cardPrefab;
+        Engine.SetField(screen, "confirmButton", Part<Button>(screen.gameObject, "Confirm"));
+        var reset = Part<Button>(screen.gameObject, "Reset");
         Engine.SetField(screen, "resetButton", reset);
         Engine.SetField(screen, "resetCountText", Text(reset.gameObject, "ResetCount"));
     }
@@ -419,7 +369,7 @@ public class RewardTests : GameTest
     [Fact]
     public void ABlessingIsChosenByClickingACardThenConfirmAfterOneLimitedReset()
     {
-        Manager<ChooseBlsManager>();
+        AddManager<ChooseBlsManager>("ChooseBlsManager");
         AddChoiceScreen<ChooseBlsUIManager, BlessingCardGroupController, BlessingCard>(PrefabSceneType.ChooseBlessing, BlessingCardPrefab());
 
         ChooseBlsManager.QueueRandomChoose(3);
@@ -455,7 +405,7 @@ public class RewardTests : GameTest
     [Fact]
     public void ACurioIsChosenFromTheCurioChoiceScreen()
     {
-        Manager<ChooseCurioManager>();
+        AddManager<ChooseCurioManager>("ChooseCurioManager");
         AddChoiceScreen<ChooseCurioUIManager, CurioCardGroupController, CurioCard>(PrefabSceneType.ChooseCurio, CurioCardPrefab());
 
         ChooseCurioManager.QueueTypeChoose(2, CurioType.Positive);
@@ -476,7 +426,7 @@ public class RewardTests : GameTest
     [Fact]
     public void GainLossAndEnhanceCardsShowInQueueOrderAndEachClickClosesOne()
     {
-        var itemCard = Child(assets, "ItemCard").AddComponent<ItemCard>();
+        var itemCard = Template("ItemCard").AddComponent<ItemCard>();
         Engine.SetField(itemCard, "itemCountText", Text(itemCard.gameObject, "Count"));
         AddEffectScreen<ItemEffectUIManager>(PrefabSceneType.ItemEffect, "itemCardPrefab", itemCard, "itemCardTransform");
         AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "blessingCardPrefab", BlessingCardPrefab(), "cardContainer");
@@ -516,7 +466,7 @@ public class RewardTests : GameTest
     private static TabConfig Tab(GameObject screen, GenreBuffTabType type) => new TabConfig
     {
         tabType = type,
-        toggle = Child(screen, type + "Tab").AddComponent<ImageToggle>(),
+        toggle = Part<ImageToggle>(screen, type + "Tab"),
         contentPanel = Child(screen, type + "Panel"),
     };
 
@@ -532,7 +482,7 @@ public class RewardTests : GameTest
     [Fact]
     public void TheBuffTabsListTheOwnedBlessingsAndCurios()
     {
-        var screen = AddScreen<GenreBuffUIManager>(PrefabSceneType.GenreBuff);
+        var screen = AddScreen<GenreBuffUIManager>(PrefabSceneType.GenreBuff, SceneLayer.Popup, pause: true);
         var tabs = new[] { GenreBuffTabType.Navigation, GenreBuffTabType.Blessing, GenreBuffTabType.Curio }.Select(t => Tab(screen.gameObject, t)).ToArray();
         Engine.SetField(screen, "tabConfigs", tabs);
         Engine.SetField(screen, "blessingUIManager", ListOn<GenreBuffBlessingUIManager>(tabs[1], "blessingCardPrefab", BlessingCardPrefab()));

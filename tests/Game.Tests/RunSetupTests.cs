@@ -1,9 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -22,63 +21,12 @@ public class RunSetupTests : GameTest
 
     // ---- what the scenes and assets hold ----
 
-    private static GameObject PersistentObject(string name)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.SetActive(false);
-        SceneManager.MoveGameObjectToScene(go, SceneManager.GetSceneByName(BootScene.SceneName));
-        return go;
-    }
-
-    private static T Persistent<T>(string name, System.Action<T> fields = null) where T : Component
-    {
-        GameObject go = PersistentObject(name);
-        var component = go.AddComponent<T>();
-        fields?.Invoke(component);
-        go.SetActive(true);
-        return component;
-    }
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name, typeof(RectTransform));
-        child.transform.SetParent(parent.transform, false);
-        return child;
-    }
-
-    private static T Part<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
-
-    private GameObject shelf;
-
-    /// <summary>A prefab asset: active itself, kept out of play under an inactive holder.</summary>
-    private GameObject Template(string name) => Child(shelf ??= PersistentObject("Prefabs"), name);
-
-    /// <summary>Registers a screen template, as the prefab scene config would, and returns its root.</summary>
-    private GameObject AddScreen(PrefabSceneType type, SceneLayer layer = SceneLayer.Menu)
-    {
-        GameObject prefab = Template(type + "Screen");
-        prefab.AddComponent<Canvas>();
-        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
-        {
-            sceneName = type.ToString(),
-            prefabSceneType = type,
-            prefab = prefab,
-            layer = layer,
-            pauseGameOnOpen = false,
-        });
-        return prefab;
-    }
-
-    private static GameObject Loaded(PrefabSceneType type) => PrefabTransitionManager.Instance.GetLoadedPrefab(type);
-
     private static void Open(PrefabSceneType type)
     {
         SceneLayerManager.Instance.OpenScene(type);
         StepUntil(() => SceneLayerManager.Instance.IsSceneActive(type));
         Engine.Step(5);
     }
-
-    private static PointerEventData LeftClick() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
 
     private static Image Picture(GameObject parent, string name)
     {
@@ -87,12 +35,11 @@ public class RunSetupTests : GameTest
         return image;
     }
 
-    private static WorldConfig World(string name, int unlockLevel, WorldType type = WorldType.M1)
+    private static WorldConfig World(string name, int unlockLevel)
     {
         var world = ScriptableObject.CreateInstance<WorldConfig>();
         world.name = name;
         world.worldName = name;
-        world.worldType = type;
         world.unlockLevel = unlockLevel;
         return world;
     }
@@ -102,39 +49,19 @@ public class RunSetupTests : GameTest
     private static DifficultyOption Difficulty(int number, int requireLevel, int recommendedLevel) =>
         new DifficultyOption { difficultyNumber = number, requirePlayerLevel = requireLevel, recommendedPlayerLevel = recommendedLevel };
 
-    private void AddPopupScreen()
-    {
-        Persistent<SystemPopupManager>("SystemPopupManager");
-        GameObject screen = AddScreen(PrefabSceneType.SystemPopup, SceneLayer.Popup);
-        var popup = screen.AddComponent<SystemPopupUIManager>();
-        GameObject menu = Child(screen, "SystemPopupMainMenu");
-        Engine.SetField(popup, "systemPopupMainMenu", menu.GetComponent<RectTransform>());
-        Engine.SetField(popup, "titleText", Part<TextMeshProUGUI>(menu, "Title"));
-        Engine.SetField(popup, "contentText", Part<TextMeshProUGUI>(menu, "Content"));
-        Engine.SetField(popup, "buttonParent", Child(menu, "Buttons").transform);
-        GameObject button = Template("PopupButton");
-        Part<TextMeshProUGUI>(button, "Label");
-        Engine.SetField(popup, "defaultButtonPrefab", button.AddComponent<Button>());
-    }
-
-    private static Transform Popup => Loaded(PrefabSceneType.SystemPopup)?.transform.Find("SystemPopupMainMenu");
-
     private static string PopupTitle => Popup.Find("Title").GetComponent<TMP_Text>().text;
-
-    private static void ClickPopupButton(string label) =>
-        Popup.Find("Buttons").GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<TMP_Text>().text == label).OnPointerClick(LeftClick());
 
     // ---- job 3 ----
 
-    private WorldSelector AddWorldSelectMenu(params WorldConfig[] worlds)
+    private void AddWorldSelectMenu(params WorldConfig[] worlds)
     {
         GameObject screen = AddScreen(PrefabSceneType.WorldSelectMenu);
         GameObject button = Template("WorldButton");
         button.AddComponent<CanvasGroup>();
         var worldButton = button.AddComponent<WorldButton>();
         Engine.SetField(worldButton, "worldButton", button.AddComponent<Button>());
-        Engine.SetField(worldButton, "worldNameText", Part<TextMeshProUGUI>(button, "Name"));
-        Engine.SetField(worldButton, "worldLevelText", Part<TextMeshProUGUI>(button, "Level"));
+        Engine.SetField(worldButton, "worldNameText", Text(button, "Name"));
+        Engine.SetField(worldButton, "worldLevelText", Text(button, "Level"));
         Engine.SetField(worldButton, "lockIcon", Child(button, "Lock"));
 
         var selector = screen.AddComponent<WorldSelector>();
@@ -145,22 +72,20 @@ public class RunSetupTests : GameTest
         selector.nextworldButton = Part<Button>(screen, "Next");
         selector.previousworldButton = Part<Button>(screen, "Previous");
         selector.confirmButton = Part<Button>(screen, "Confirm");
-        Engine.SetField(selector, "startupTitleText", Part<TextMeshProUGUI>(screen, "Title"));
+        Engine.SetField(selector, "startupTitleText", Text(screen, "Title"));
         Engine.SetField(selector, "worldConfigs", worlds.ToList());
         // The confirm button opens the world's detail menu.
         var toDetails = screen.AddComponent<PrefabTransition>();
         toDetails.targetPrefabType = PrefabSceneType.WorldDetailDataMenu;
-        return selector;
+        Engine.AddPersistentListener(selector.confirmButton.onClick, toDetails, nameof(PrefabTransition.Invoke));
     }
 
-    /// <summary>Opens the world menu, wires its confirm button as the scene does, and waits for the intro to end.</summary>
+    /// <summary>Opens the world menu and waits for its intro to end.</summary>
     private static WorldSelector OpenWorldSelectMenu()
     {
         Open(PrefabSceneType.WorldSelectMenu);
-        var selector = Loaded(PrefabSceneType.WorldSelectMenu).GetComponent<WorldSelector>();
-        selector.confirmButton.onClick.AddListener(selector.GetComponent<PrefabTransition>().Invoke);
         Engine.RunSeconds(6f);
-        return selector;
+        return Loaded(PrefabSceneType.WorldSelectMenu).GetComponent<WorldSelector>();
     }
 
     private static void WaitForTheWorldsToTurn(WorldSelector selector) => Engine.RunSeconds(selector.moveDuration + 0.2f);
@@ -178,13 +103,13 @@ public class RunSetupTests : GameTest
 
         WorldSelector selector = OpenWorldSelectMenu();
         WorldConfig first = playerInfo.selectedWorld;
-        selector.MoveToNextWorld();
+        selector.nextworldButton.OnPointerClick(LeftClick());
         WaitForTheWorldsToTurn(selector);
         WorldConfig afterNext = playerInfo.selectedWorld;
         WorldButtonOf(selector, 0).OnPointerClick(LeftClick());
         WaitForTheWorldsToTurn(selector);
         WorldConfig afterButton = playerInfo.selectedWorld;
-        selector.MoveToPreviousWorld();
+        selector.previousworldButton.OnPointerClick(LeftClick());
         WaitForTheWorldsToTurn(selector);
         selector.confirmButton.OnPointerClick(LeftClick());
         StepUntil(() => SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.WorldDetailDataMenu));
@@ -206,7 +131,7 @@ public class RunSetupTests : GameTest
 
         WorldSelector selector = OpenWorldSelectMenu();
         bool lockedButtonClickable = WorldButtonOf(selector, 1).interactable;
-        selector.MoveToNextWorld();
+        selector.nextworldButton.OnPointerClick(LeftClick());
         WaitForTheWorldsToTurn(selector);
         selector.confirmButton.OnPointerClick(LeftClick());
         Engine.Step(60);
@@ -221,14 +146,14 @@ public class RunSetupTests : GameTest
 
     // ---- job 4 ----
 
-    private GameObject AddWorldDetailMenu()
+    private void AddWorldDetailMenu()
     {
         GameObject screen = AddScreen(PrefabSceneType.WorldDetailDataMenu);
         GameObject toggle = Template("DifficultyToggle");
         var difficultyToggle = toggle.AddComponent<DifficultyToggle>();
         difficultyToggle.background = Part<Image>(toggle, "Background");
         difficultyToggle.imgOutline3 = Part<Image>(toggle, "Outline");
-        difficultyToggle.tmpDifficulty = Part<TextMeshProUGUI>(toggle, "Numeral");
+        difficultyToggle.tmpDifficulty = Text(toggle, "Numeral");
         difficultyToggle.lockIcon = Part<Image>(toggle, "Lock");
 
         var system = Part<DifficultySelectionSystem>(screen, "Difficulties");
@@ -236,12 +161,15 @@ public class RunSetupTests : GameTest
         var ui = screen.AddComponent<DifficultySelectionUIManager>();
         ui.difficultySystem = system;
         ui.backgroundImage = Picture(screen, "Background");
-        ui.tmpWorldName = Part<TextMeshProUGUI>(screen, "WorldName");
-        ui.tmpWorldDetailedName = Part<TextMeshProUGUI>(screen, "WorldDetailedName");
-        ui.tmpCurrentDifficulty = Part<TextMeshProUGUI>(screen, "CurrentDifficulty");
-        ui.tmpRecommendedLevel = Part<TextMeshProUGUI>(screen, "RecommendedLevel");
-        return screen;
+        ui.tmpWorldName = Text(screen, "WorldName");
+        ui.tmpWorldDetailedName = Text(screen, "WorldDetailedName");
+        ui.tmpCurrentDifficulty = Text(screen, "CurrentDifficulty");
+        ui.tmpRecommendedLevel = Text(screen, "RecommendedLevel");
+        Engine.AddPersistentListener(Part<Button>(screen, "StartGame").onClick, ui, nameof(DifficultySelectionUIManager.OnStartGameButtonClicked));
     }
+
+    private static void PressStartGame() =>
+        Loaded(PrefabSceneType.WorldDetailDataMenu).transform.Find("StartGame").GetComponent<Button>().OnPointerClick(LeftClick());
 
     private static DifficultySelectionUIManager DetailMenu => Loaded(PrefabSceneType.WorldDetailDataMenu).GetComponent<DifficultySelectionUIManager>();
 
@@ -279,6 +207,24 @@ public class RunSetupTests : GameTest
     }
 
     [Fact]
+    public void ReopeningTheMenuKeepsTheDifficultyChosenBefore()
+    {
+        WorldConfig world = ChooseWorldWithThreeDifficulties();
+        AddWorldDetailMenu();
+        Open(PrefabSceneType.WorldDetailDataMenu);
+        Toggle(2).OnPointerClick(LeftClick());
+        SceneLayerManager.Instance.CloseScene(PrefabSceneType.WorldDetailDataMenu);
+        StepUntil(() => Loaded(PrefabSceneType.WorldDetailDataMenu) == null);
+
+        Open(PrefabSceneType.WorldDetailDataMenu);
+
+        Assert.Same(world.availableDifficulties[1], playerInfo.selectedDifficulty);
+        Assert.Equal(1, DetailMenu.difficultySystem.GetCurrentDifficulty());
+        Assert.Equal("2", DetailMenu.tmpCurrentDifficulty.text);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void FiveQuickClicksOnALockedDifficultyOfferToForceItOpenAndTheChoiceIsSaved()
     {
         WorldConfig world = ChooseWorldWithThreeDifficulties();
@@ -304,8 +250,7 @@ public class RunSetupTests : GameTest
         Assert.Same(world.availableDifficulties[0], afterALockedClick);
         Assert.Equal("极度困难模式", title);
         Assert.Contains("M1_3", Account.forceUnlockedDifficulties);
-        string saved = System.IO.File.ReadAllText(System.IO.Path.Combine(DataPath, "SaveData", "AccountData.json"));
-        Assert.Contains("M1_3", saved);
+        Assert.Contains("M1_3", File.ReadAllText(Path.Combine(DataPath, "SaveData", "AccountData.json")));
         Assert.Same(world.availableDifficulties[2], playerInfo.selectedDifficulty);
         Assert.Equal("3", DetailMenu.tmpCurrentDifficulty.text);
         Assert.Empty(Errors);
@@ -327,6 +272,7 @@ public class RunSetupTests : GameTest
 
         Assert.Null(Popup);
         Assert.Empty(Account.forceUnlockedDifficulties);
+        Assert.Empty(Errors);
     }
 
     // ---- job 5 ----
@@ -341,12 +287,7 @@ public class RunSetupTests : GameTest
         Persistent<SceneNaviManager>("SceneNaviManager");
         Persistent<DifficultyManager>("DifficultyManager");
         Persistent<BattleModifierSystem>("BattleModifierSystem");
-        var fragment = ScriptableObject.CreateInstance<ItemSO>();
-        fragment.itemID = Settings.ItemName.cosmicFragmentName;
-        fragment.maxStackCount = 9999;
-        var items = ScriptableObject.CreateInstance<ItemDatabaseSO>();
-        Engine.SetField(items, "allItems", new List<ItemSO> { fragment });
-        Persistent<ItemManager>("ItemManager", m => Engine.SetField(m, "itemDatabase", items));
+        AddItemManager();
         var curios = ScriptableObject.CreateInstance<CurioCollectionSO>();
         ownedCurio = ScriptableObject.CreateInstance<CurioSO>();
         curios.Curios = new List<CurioSO> { ownedCurio, ScriptableObject.CreateInstance<CurioSO>() };
@@ -391,7 +332,7 @@ public class RunSetupTests : GameTest
         Open(PrefabSceneType.WorldDetailDataMenu);
         Toggle(2).OnPointerClick(LeftClick());
 
-        DetailMenu.OnStartGameButtonClicked();
+        PressStartGame();
         StepUntil(() => SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.SceneNavi));
 
         Assert.True(Progress.IsGameRunning());
@@ -424,7 +365,7 @@ public class RunSetupTests : GameTest
         var said = new List<string>();
         void PressStartAndRead()
         {
-            DetailMenu.OnStartGameButtonClicked();
+            PressStartGame();
             StepUntil(() => Popup != null && Popup.Find("Buttons").childCount > 0);
             said.Add(Popup.Find("Content").GetComponent<TMP_Text>().text);
         }
@@ -471,10 +412,10 @@ public class RunSetupTests : GameTest
         Engine.SetField(seedUI, "outline", Part<Image>(seed, "Outline"));
         GameObject position = Child(seed, "Position");
         Engine.SetField(seedUI, "positionGroup", position.AddComponent<CanvasGroup>());
-        Engine.SetField(seedUI, "txt_Position", Part<TextMeshProUGUI>(position, "Number"));
+        Engine.SetField(seedUI, "txt_Position", Text(position, "Number"));
         GameObject card = Template("SelectedCard");
         var cardUI = card.AddComponent<SelectedPlantCardUI>();
-        Engine.SetField(cardUI, "txt_Name", Part<TextMeshProUGUI>(card, "Name"));
+        Engine.SetField(cardUI, "txt_Name", Text(card, "Name"));
 
         var team = screen.AddComponent<TeamUIManager>();
         GameObject seedsPanel = Child(screen, "SeedsPanel");
@@ -581,7 +522,7 @@ public class RunSetupTests : GameTest
 
         GameObject screen = AddScreen(PrefabSceneType.WorldDetailDataMenu);
         GameObject card = Template("ZombieCard");
-        Engine.SetField(card.AddComponent<ZombieCardUI>(), "txt_ZombieName", Part<TextMeshProUGUI>(card, "Name"));
+        Engine.SetField(card.AddComponent<ZombieCardUI>(), "txt_ZombieName", Text(card, "Name"));
         var preview = screen.AddComponent<WorldZombiePreviewManager>();
         Engine.SetField(preview, "zombieCardContainer", Child(screen, "ZombieCards").transform);
         Engine.SetField(preview, "zombieCardPrefab", card);

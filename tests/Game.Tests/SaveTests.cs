@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -10,16 +9,6 @@ public class SaveTests : GameTest
     private static SaveSystem Save => SaveSystem.Instance;
 
     private string SaveFolder => Path.Combine(DataPath, "SaveData");
-
-    private static T AddManager<T>(string name, Action<T> fields = null) where T : Component
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        fields?.Invoke(component);
-        go.SetActive(true);
-        return component;
-    }
 
     /// <summary>Quits and starts the game again on the same save folder.</summary>
     private void Restart()

@@ -12,23 +12,6 @@ public class ScreenTests : GameTest
         Boot();
     }
 
-    private static GameObject AddScreen(PrefabSceneType type, SceneLayer layer, SceneOpenMode mode, bool pause)
-    {
-        var prefab = new GameObject(type + "Screen");
-        prefab.AddComponent<Canvas>();
-        prefab.SetActive(false);
-        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
-        {
-            sceneName = type.ToString(),
-            prefabSceneType = type,
-            prefab = prefab,
-            layer = layer,
-            openMode = mode,
-            pauseGameOnOpen = pause,
-        });
-        return prefab;
-    }
-
     private static GameObject Instance(PrefabSceneType type) => GameObject.Find(type + "Screen(Clone)");
 
     [Fact]

@@ -4,65 +4,23 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Jobs 22-27: the collections, settings, credits, tutorials, keyword explanations and system popups.</summary>
 public class UiTests : GameTest
 {
-    private static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name, typeof(RectTransform));
-        child.transform.SetParent(parent.transform, false);
-        return child;
-    }
-
-    private static T Text<T>(GameObject parent, string name) where T : Component => Child(parent, name).AddComponent<T>();
-
-    /// <summary>Keeps a prefab template in the persistent scene, so it outlives scene changes as an asset does.</summary>
-    private static GameObject Asset(GameObject template)
-    {
-        template.SetActive(false);
-        var persistent = SceneManager.GetSceneByName(BootScene.SceneName);
-        SceneManager.MoveGameObjectToScene(template, persistent);
-        return template;
-    }
-
-    /// <summary>Registers an inactive screen template holding the UI manager, as the prefab config would.</summary>
-    private static T AddScreen<T>(PrefabSceneType type, SceneLayer layer = SceneLayer.Popup) where T : Component
-    {
-        GameObject prefab = Asset(new GameObject(type + "Screen", typeof(RectTransform)));
-        prefab.AddComponent<Canvas>();
-        BootScene.SceneConfig.sceneInfos.Add(new PrefabSceneInfo
-        {
-            sceneName = type.ToString(),
-            prefabSceneType = type,
-            prefab = prefab,
-            layer = layer,
-            pauseGameOnOpen = false,
-        });
-        return prefab.AddComponent<T>();
-    }
-
-    /// <summary>A prefab asset: active itself, kept out of play under an inactive holder.</summary>
-    private static GameObject Template(string name) => Child(Asset(new GameObject(name + "Holder")), name);
-
-    private static GameObject Loaded(PrefabSceneType type) => PrefabTransitionManager.Instance.GetLoadedPrefab(type);
-
-    private static PointerEventData LeftClick() => new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-
     // ---- job 22 ----
 
-    private static T AddCodex<T>(PrefabSceneType type) where T : BaseCollectionUIManager
+    private T AddCodex<T>(PrefabSceneType type) where T : BaseCollectionUIManager
     {
-        var codex = AddScreen<T>(type);
+        var codex = AddScreen<T>(type, SceneLayer.Popup);
         GameObject item = Template("CollectionItem");
         var itemUI = item.AddComponent<BaseCollectionItemUI>();
-        Engine.SetField(itemUI, "tmpText_Name", Text<TextMeshProUGUI>(item, "Name"));
+        Engine.SetField(itemUI, "tmpText_Name", Text(item, "Name"));
         Engine.SetField(codex, "collectionItemPrefab", item);
         Engine.SetField(codex, "productContainer", Child(codex.gameObject, "Content").GetComponent<RectTransform>());
-        Engine.SetField(codex, "tmpText_Progress", Text<TextMeshProUGUI>(codex.gameObject, "Progress"));
+        Engine.SetField(codex, "tmpText_Progress", Text(codex.gameObject, "Progress"));
         return codex;
     }
 
@@ -79,7 +37,7 @@ public class UiTests : GameTest
         var button = go.AddComponent<Button>();
         var opener = go.AddComponent<CollectionOpenButton>();
         Engine.SetField(opener, "targetButton", button);
-        Engine.SetField(opener, "progressText", Text<TextMeshProUGUI>(go, "Percent"));
+        Engine.SetField(opener, "progressText", Text(go, "Percent"));
         Engine.SetField(opener, "collectionType", kind);
         go.SetActive(true);
         button.OnPointerClick(LeftClick());
@@ -131,30 +89,30 @@ public class UiTests : GameTest
 
     // ---- job 23 ----
 
-    private static SettingsUIManager AddSettingsScreen()
+    private SettingsUIManager AddSettingsScreen()
     {
-        var manager = AddScreen<SettingsUIManager>(PrefabSceneType.Settings);
+        var manager = AddScreen<SettingsUIManager>(PrefabSceneType.Settings, SceneLayer.Popup);
         GameObject screen = manager.gameObject;
         foreach ((string tab, string group) in new[] { ("image", "Graphics"), ("audio", "Audio"), ("game", "Game") })
         {
-            Engine.SetField(manager, tab + "Toggle", Child(screen, group + "Tab").AddComponent<ImageToggle>());
+            Engine.SetField(manager, tab + "Toggle", Part<ImageToggle>(screen, group + "Tab"));
             GameObject parent = Child(screen, group);
             Engine.SetField(manager, tab + "ParentContent", parent);
             Engine.SetField(manager, tab + "GenerateContent", Child(parent, "Content").transform);
         }
-        Engine.SetField(manager, "currentGroupText", Text<TextMeshProUGUI>(screen, "GroupTitle"));
+        Engine.SetField(manager, "currentGroupText", Text(screen, "GroupTitle"));
 
         GameObject dropdown = Template("SettingDropdown");
         var dropdownUI = dropdown.AddComponent<SettingDropdownUI>();
-        Engine.SetField(dropdownUI, "nameText", Text<TextMeshProUGUI>(dropdown, "Name"));
-        Engine.SetField(dropdownUI, "dropdown", Child(dropdown, "Dropdown").AddComponent<TMP_Dropdown>());
+        Engine.SetField(dropdownUI, "nameText", Text(dropdown, "Name"));
+        Engine.SetField(dropdownUI, "dropdown", Part<TMP_Dropdown>(dropdown, "Dropdown"));
         Engine.SetField(manager, "dropdownPrefab", dropdown);
 
         GameObject slider = Template("SettingSlider");
         var sliderUI = slider.AddComponent<SettingSliderUI>();
-        Engine.SetField(sliderUI, "nameText", Text<TextMeshProUGUI>(slider, "Name"));
-        Engine.SetField(sliderUI, "slider", Child(slider, "Slider").AddComponent<Slider>());
-        Engine.SetField(sliderUI, "valueText", Text<TextMeshProUGUI>(slider, "Value"));
+        Engine.SetField(sliderUI, "nameText", Text(slider, "Name"));
+        Engine.SetField(sliderUI, "slider", Part<Slider>(slider, "Slider"));
+        Engine.SetField(sliderUI, "valueText", Text(slider, "Value"));
         Engine.SetField(manager, "sliderPrefab", slider);
         return manager;
     }
@@ -206,21 +164,20 @@ public class UiTests : GameTest
 
     // ---- jobs 24, 25, 27: tutorials and popups ----
 
-    private static TutorialManager AddTutorialManager()
+    /// <summary>The tutorial manager with its dialogue group, in the persistent scene as the boot scene would hold it.</summary>
+    private static void AddTutorialManager()
     {
-        var go = new GameObject("TutorialManager", typeof(RectTransform));
-        go.SetActive(false);
-        var manager = go.AddComponent<TutorialManager>();
-        GameObject group = Child(go, "TutorialDialogueGroup");
-        Engine.SetField(manager, "tutorialDialogueParent", group);
-        Engine.SetField(manager, "canvasGroup", group.AddComponent<CanvasGroup>());
-        Engine.SetField(manager, "clickDetectionImage", Child(group, "ClickDetectionImage").AddComponent<Image>());
-        GameObject panel = Child(group, "DialoguePanel");
-        Engine.SetField(manager, "dialoguePanelParent", panel);
-        Engine.SetField(manager, "dialogueText", Text<TextMeshProUGUI>(panel, "DialogueText"));
-        go.SetActive(true);
+        Persistent<TutorialManager>("TutorialManager", manager =>
+        {
+            GameObject group = Child(manager.gameObject, "TutorialDialogueGroup");
+            Engine.SetField(manager, "tutorialDialogueParent", group);
+            Engine.SetField(manager, "canvasGroup", group.AddComponent<CanvasGroup>());
+            Engine.SetField(manager, "clickDetectionImage", Part<Image>(group, "ClickDetectionImage"));
+            GameObject panel = Child(group, "DialoguePanel");
+            Engine.SetField(manager, "dialoguePanelParent", panel);
+            Engine.SetField(manager, "dialogueText", Text(panel, "DialogueText"));
+        });
         Engine.Step();
-        return manager;
     }
 
     private static GameObject TutorialGroup => GameObject.Find("TutorialDialogueGroup");
@@ -240,27 +197,8 @@ public class UiTests : GameTest
         return read;
     }
 
-    private static void AddPopupScreen()
-    {
-        new GameObject("SystemPopupManager").AddComponent<SystemPopupManager>();
-        var popup = AddScreen<SystemPopupUIManager>(PrefabSceneType.SystemPopup);
-        GameObject menu = Child(popup.gameObject, "SystemPopupMainMenu");
-        Engine.SetField(popup, "systemPopupMainMenu", menu.GetComponent<RectTransform>());
-        Engine.SetField(popup, "titleText", Text<TextMeshProUGUI>(menu, "Title"));
-        Engine.SetField(popup, "contentText", Text<TextMeshProUGUI>(menu, "Content"));
-        Engine.SetField(popup, "buttonParent", Child(menu, "Buttons").transform);
-        GameObject button = Template("PopupButton");
-        Text<TextMeshProUGUI>(button, "Label");
-        Engine.SetField(popup, "defaultButtonPrefab", button.AddComponent<Button>());
-    }
-
-    private static Transform Popup => Loaded(PrefabSceneType.SystemPopup)?.transform.Find("SystemPopupMainMenu");
-
     private static List<string> PopupButtons() =>
         Popup.Find("Buttons").GetComponentsInChildren<Button>().Select(b => b.GetComponentInChildren<TMP_Text>().text).ToList();
-
-    private static void ClickPopupButton(string label) =>
-        Popup.Find("Buttons").GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<TMP_Text>().text == label).OnPointerClick(LeftClick());
 
     // ---- job 24 ----
 
@@ -275,13 +213,13 @@ public class UiTests : GameTest
         data.sections.Add(new CreditsData.CreditSection { sectionTitle = "程序", entries = { new CreditsData.CreditEntry { name = "时轮逆旅" } } });
         data.normalScrollSpeed = 500f;
         Engine.SetField(credits, "creditsData", data);
-        var scroll = Child(credits.gameObject, "Scroll").AddComponent<ScrollRect>();
+        var scroll = Part<ScrollRect>(credits.gameObject, "Scroll");
         scroll.viewport = Child(scroll.gameObject, "Viewport").GetComponent<RectTransform>();
         scroll.viewport.sizeDelta = new Vector2(1920f, 1000f);
         scroll.content = Child(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
         scroll.content.sizeDelta = new Vector2(1920f, 3000f);
         Engine.SetField(credits, "scrollRect", scroll);
-        Engine.SetField(credits, "creditsText", Text<TextMeshProUGUI>(scroll.content.gameObject, "CreditsText"));
+        Engine.SetField(credits, "creditsText", Text(scroll.content.gameObject, "CreditsText"));
         var guideButton = new GameObject("CreditGuideButton").AddComponent<Button>();
         guideButton.onClick.AddListener(new GameObject("CreditGuide").AddComponent<CreditGuide>().ShowCreditGuide);
 
@@ -310,17 +248,11 @@ public class UiTests : GameTest
 
     // ---- job 25 ----
 
-    /// <summary>
-    /// The tutorial manager and the prologue in the persistent scene, as the boot scene would hold them,
-    /// with the event queue and camera follower that a scene transition needs (the boot scene lacks them).
-    /// </summary>
+    /// <summary>The tutorial manager and the prologue in the persistent scene, as the boot scene would hold them.</summary>
     private static void AddPrologue()
     {
-        var persistent = SceneManager.GetSceneByName(BootScene.SceneName);
-        SceneManager.MoveGameObjectToScene(new GameObject("EventQueueManager").AddComponent<EventQueueManager>().gameObject, persistent);
-        Camera.main.gameObject.AddComponent<CameraFollowPlayer>();
-        SceneManager.MoveGameObjectToScene(AddTutorialManager().gameObject, persistent);
-        SceneManager.MoveGameObjectToScene(new GameObject("PrologueTutorial").AddComponent<PrologueTutorial>().gameObject, persistent);
+        AddTutorialManager();
+        Persistent<PrologueTutorial>("PrologueTutorial");
         Engine.Step();
     }
 
@@ -394,17 +326,14 @@ public class UiTests : GameTest
         new GameObject("DebugConsole").AddComponent<DebugConsole>();
         var config = ScriptableObject.CreateInstance<TextExplanationConfigSO>();
         config.explanations.Add(new TextExplanationConfigSO.ExplanationPair { targetText = "护盾", explanation = "抵挡等量的伤害。" });
-        var managerObject = new GameObject("TextExplanationManager");
-        managerObject.SetActive(false);
-        managerObject.AddComponent<TextExplanationManager>().explanationConfig = config;
-        managerObject.SetActive(true);
-        var explanation = AddScreen<TextExplanationUIManager>(PrefabSceneType.TextExplanation);
-        Engine.SetField(explanation, "explanationTitleText", Text<TextMeshProUGUI>(explanation.gameObject, "Title"));
-        Engine.SetField(explanation, "explanationContentText", Text<TextMeshProUGUI>(explanation.gameObject, "Content"));
-        Engine.SetField(explanation, "closeImage", Child(explanation.gameObject, "Close").AddComponent<Image>());
+        AddManager<TextExplanationManager>("TextExplanationManager", m => m.explanationConfig = config);
+        var explanation = AddScreen<TextExplanationUIManager>(PrefabSceneType.TextExplanation, SceneLayer.Popup);
+        Engine.SetField(explanation, "explanationTitleText", Text(explanation.gameObject, "Title"));
+        Engine.SetField(explanation, "explanationContentText", Text(explanation.gameObject, "Content"));
+        Engine.SetField(explanation, "closeImage", Part<Image>(explanation.gameObject, "Close"));
         // A card's description: one line of 15 characters over 300 px wide, centred at (500, 300).
         var card = new GameObject("BlessingCard", typeof(RectTransform)).AddComponent<Canvas>();
-        var description = Text<TextMeshProUGUI>(card.gameObject, "Description");
+        var description = Text(card.gameObject, "Description");
         description.rectTransform.sizeDelta = new Vector2(300f, 40f);
         description.transform.position = new Vector3(500f, 300f, 0f);
         description.text = TextExplanationManager.Instance.ProcessExplanationText("获得一层护盾，持续到战斗结束。", description);
