@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Job 2: screens ("prefab scenes") open on their layer, pause the game, close and go back.</summary>
@@ -89,5 +92,48 @@ public class ScreenTests : GameTest
 
         Assert.True(Layers.IsSceneActive("Settings"));
         Assert.NotNull(Instance(PrefabSceneType.Settings));
+    }
+
+    [Fact]
+    public void AButtonWithASceneUIHelperTogglesItsScreen()
+    {
+        AddScreen(PrefabSceneType.Settings, SceneLayer.Popup, SceneOpenMode.Additive, pause: false);
+        var button = new GameObject("SettingsButton");
+        button.SetActive(false);
+        button.AddComponent<Button>();
+        var helper = button.AddComponent<SceneUIHelper>();
+        helper.targetPrefabType = PrefabSceneType.Settings;
+        helper.operation = SceneUIHelper.SceneOperation.Toggle;
+        button.SetActive(true);
+
+        ExecuteEvents.Execute(button, LeftClick(), ExecuteEvents.pointerClickHandler);
+        StepUntil(() => Layers.IsSceneActive("Settings"));
+        ExecuteEvents.Execute(button, LeftClick(), ExecuteEvents.pointerClickHandler);
+        StepUntil(() => !Layers.IsSceneActive("Settings"));
+
+        Assert.Null(Instance(PrefabSceneType.Settings));
+    }
+
+    [Fact]
+    public void ATransitionLoadsItsTargetSceneBehindTheLoadingScreen()
+    {
+        Engine.RegisterScene("Scene_Level", scene => new GameObject("Lawn"));
+        var loaded = new List<string>();
+        EventHandler.AfterSceneLoadEvent += loaded.Add;
+
+        var door = new GameObject("Door").AddComponent<Transition>();
+        door.targetScene = "Scene_Level";
+        door.translateToTargetScene();
+        StepUntil(() => loaded.Count > 0);
+        Engine.Step(60);
+        EventHandler.AfterSceneLoadEvent -= loaded.Add;
+
+        Assert.Equal(new[] { "Scene_Level" }, loaded);
+        Assert.Equal("Scene_Level", SceneManager.GetActiveScene().name);
+        Assert.False(SceneManager.GetSceneByName(BootScene.StartScene).isLoaded);
+        Assert.NotNull(GameObject.Find("Lawn"));
+        Assert.Null(GameObject.Find("LoadingFade"));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Empty(Errors);
     }
 }
