@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -25,6 +26,14 @@ public static class BootScene
     /// <summary>Registers the first scene and loads it, as the engine does when the game starts.</summary>
     public static void Load(bool enableIntro = true, float lineDuration = 1f)
     {
+        // The engine runs the [RuntimeInitializeOnLoadMethod] methods before the first scene loads.
+        foreach (var type in typeof(TransitionManager).Assembly.GetTypes())
+        {
+            foreach (var method in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (method.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false)) method.Invoke(null, null);
+            }
+        }
         SceneConfig = ScriptableObject.CreateInstance<PrefabSceneConfig>();
         Engine.RegisterScene(SceneName, scene => Build(enableIntro, lineDuration));
         SceneManager.LoadSceneAsync(SceneName);
