@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// 祝福获得/失去/强化的全屏展示：Initialize 生成并播放卡片入场，
-/// 点击 clickableImage（或超时、ForceComplete）后只触发一次完成回调。
+/// 点击 clickableImage（或 ForceComplete）后只触发一次完成回调。
 /// </summary>
 public class BlsEffectUIManager : MonoBehaviour, IPointerClickHandler
 {
@@ -23,15 +23,10 @@ public class BlsEffectUIManager : MonoBehaviour, IPointerClickHandler
     [SerializeField] private GameObject gainParticular2;
     [SerializeField] private Image imgBG;
 
-    [Header("自动关闭")]
-    [Tooltip("大于0时，入场后经过该秒数（真实时间）自动完成；为0则等待玩家点击")]
-    [SerializeField] private float autoCompleteDelay = 0f;
-
     private readonly List<BlessingCard> spawnedCards = new List<BlessingCard>();
     private Action onCompleteCallback;
     private BlessingUIEffectType effectType;
     private bool isCompleted = false;
-    private Tween autoCompleteTween;
 
     private Color gainColor;
     private Color lossColor;
@@ -77,12 +72,6 @@ public class BlsEffectUIManager : MonoBehaviour, IPointerClickHandler
         }
 
         SetupUI(items ?? new List<BlessingSelectableItem>());
-
-        if (autoCompleteDelay > 0f)
-        {
-            autoCompleteTween?.Kill();
-            autoCompleteTween = DOVirtual.DelayedCall(autoCompleteDelay, ForceComplete).SetUpdate(true);
-        }
 
         Debug.Log($"[BlsEffectUIManager] 初始化完成: {spawnedCards.Count}个祝福 ({GetTitle()})");
     }
@@ -211,8 +200,6 @@ public class BlsEffectUIManager : MonoBehaviour, IPointerClickHandler
     private void PlayComplete()
     {
         isCompleted = true;
-        autoCompleteTween?.Kill();
-        autoCompleteTween = null;
         if (clickableImage != null)
         {
             clickableImage.raycastTarget = false;
@@ -237,7 +224,6 @@ public class BlsEffectUIManager : MonoBehaviour, IPointerClickHandler
 
     private void OnDestroy()
     {
-        autoCompleteTween?.Kill();
         if (cardContainer != null)
         {
             cardContainer.DOKill();
