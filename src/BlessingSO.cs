@@ -47,11 +47,6 @@ public class BlessingSO : ScriptableObject
     private bool _isActive;
 
     /// <summary>
-    ///     效果是否已激活（即被玩家拥有）
-    /// </summary>
-    public bool IsActive => _isActive;
-
-    /// <summary>
     ///     强化祝福：标记为强化，若效果已激活则换用强化效果
     /// </summary>
     public void Enhance()

@@ -11,7 +11,7 @@ public class CurioCollectionSO : ScriptableObject
     public List<CurioSO> Curios = new List<CurioSO>();
 
     /// <summary>
-    /// 按奇物名称（CurioName）查找，找不到时再按资产名查找；都没有返回 null
+    /// 按奇物名称（CurioName）查找，找不到返回 null
     /// </summary>
     public CurioSO GetCurioByName(string name)
     {
@@ -20,14 +20,6 @@ public class CurioCollectionSO : ScriptableObject
         foreach (var curio in Curios)
         {
             if (curio != null && curio.CurioName == name)
-            {
-                return curio;
-            }
-        }
-
-        foreach (var curio in Curios)
-        {
-            if (curio != null && curio.name == name)
             {
                 return curio;
             }

@@ -23,41 +23,27 @@ public class GameSessionData
 
     [Header("统计")]
     public int currentStepCount;                            // 当前剩余步数
-    public string startTime;                                // 开始时间
-    public string endTime;                                  // 结束时间
-    public float playTimeSeconds;                           // 游戏时长（秒）
 
-    private const string TIME_FORMAT = "yyyy-MM-dd HH:mm:ss";
-
-    [NonSerialized] private DateTime startDateTime;
     [NonSerialized] private bool statsDirty;
     [NonSerialized] private bool planeDirty;
 
     /// <summary>
-    /// 游戏开始：重置结果与统计，记录开始时间，并从游戏中读取世界与难度
+    /// 游戏开始：重置结果与统计，并从游戏中读取世界与难度
     /// </summary>
     public void OnGameStart()
     {
         isVictory = false;
         endReason = GameEndReason.Error;
         currentStepCount = 0;
-        endTime = null;
-        playTimeSeconds = 0f;
-
-        startDateTime = DateTime.Now;
-        startTime = startDateTime.ToString(TIME_FORMAT);
 
         SyncAllFromGame();
     }
 
     /// <summary>
-    /// 游戏结束：记录结束时间与时长
+    /// 游戏结束：结算后不再有待同步的数据
     /// </summary>
     public void OnGameEnd()
     {
-        DateTime now = DateTime.Now;
-        endTime = now.ToString(TIME_FORMAT);
-        playTimeSeconds = (float)(now - startDateTime).TotalSeconds;
         statsDirty = false;
         planeDirty = false;
     }

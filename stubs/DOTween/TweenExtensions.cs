@@ -18,12 +18,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T Pause<T>(this T t) where T : Tween
-        {
-            if (t != null && t.active && t.parent == null) t.isPlaying = false;
-            return t;
-        }
-
         public static bool IsActive(this Tween t) => t != null && t.active;
 
         public static float ElapsedPercentage(this Tween t, bool includeLoops = true)

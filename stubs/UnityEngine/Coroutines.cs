@@ -79,25 +79,10 @@ namespace UnityEngine
         private bool done;
 
         public bool isDone => done;
-        public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (done) value?.Invoke(this);
-                else onCompleted += value;
-            }
-            remove => onCompleted -= value;
-        }
-
-        private Action<AsyncOperation> onCompleted;
 
         internal void Complete()
         {
-            progress = 1f;
             done = true;
-            onCompleted?.Invoke(this);
         }
     }
 }

@@ -100,9 +100,6 @@ namespace UnityEngine
         public Collider2D collider { get; internal set; }
         public Vector2 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static partial class Physics2D
@@ -332,9 +329,7 @@ namespace UnityEngine
 
     public enum RigidbodyType2D
     {
-        Dynamic = 0,
-        Kinematic = 1,
-        Static = 2
+        Kinematic = 1
     }
 
     public partial class Rigidbody2D : Component
@@ -351,19 +346,16 @@ namespace UnityEngine
 
     public enum RigidbodyConstraints
     {
-        None = 0,
         FreezeRotation = 112
     }
 
     public enum RigidbodyInterpolation
     {
-        None = 0,
         Interpolate = 1
     }
 
     public enum CollisionDetectionMode
     {
-        Discrete = 0,
         Continuous = 1
     }
 

@@ -174,10 +174,6 @@ namespace UnityEngine
         public Vector3 lossyScale =>
             parentTransform == null ? localScale : Multiply(parentTransform.lossyScale, localScale);
 
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 forward => rotation * Vector3.forward;
-
         public Vector3 TransformPoint(Vector3 point)
         {
             for (Transform t = this; t != null; t = t.parentTransform)
@@ -202,11 +198,6 @@ namespace UnityEngine
             for (Transform t = this; t != null; t = t.parentTransform)
                 vector = t.localRotation * Multiply(t.localScale, vector);
             return vector;
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-        {
-            position += relativeTo == Space.World ? translation : rotation * translation;
         }
 
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)

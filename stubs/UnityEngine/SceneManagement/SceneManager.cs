@@ -159,10 +159,8 @@ namespace UnityEngine.SceneManagement
             if (op.stage == 0)
             {
                 op.stage = 1;
-                op.operation.progress = 0.9f;
                 return;
             }
-            if (!op.operation.allowSceneActivation) return;
             pending.RemoveAt(0);
             Load(op.sceneName, op.mode);
             op.operation.Complete();
