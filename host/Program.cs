@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// 启动示例：扮演引擎的角色，搭建第一个场景并运行帧循环，直到起始场景加载并激活
+/// 启动示例：扮演引擎的角色，搭建第一个场景并运行帧循环，直到起始场景加载并激活，再运行若干帧后退出
 /// 用法：dotnet run --project host -- [额外帧数] [存档目录]
 /// </summary>
 public static class Program
@@ -32,6 +32,7 @@ public static class Program
 
         Console.WriteLine($"Started: {BootScene.StartScene} is loaded and active after {Time.frameCount} frames.");
         Engine.Step(extraFrames);
+        Engine.Quit();
         return 0;
     }
 }

@@ -13,6 +13,7 @@ public class SaveTests : GameTest
     /// <summary>Quits and starts the game again on the same save folder.</summary>
     private void Restart()
     {
+        Engine.Quit();
         Engine.Reset();
         Boot();
     }
@@ -26,7 +27,6 @@ public class SaveTests : GameTest
         Save.playerSettings.masterVolume = 0.3f;
         Save.playerSettings.resolutionIndex = 1;
         Save.SaveToSlot(2);
-        Save.SaveAll();
 
         Restart();
 
