@@ -78,6 +78,8 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => heldKeys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => downKeys.Contains(key);
 
+        internal static KeyCode[] KeysDown() => new List<KeyCode>(downKeys).ToArray();
+
         public static bool GetMouseButton(int button) => heldButtons.Contains(button);
         public static bool GetMouseButtonDown(int button) => downButtons.Contains(button);
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -19,22 +18,18 @@ public class ConsoleTests : GameTest
         Engine.SetField(ui, "cheatModeEnabled", true);
     }
 
-    public override void Dispose()
-    {
-        Event.current = new Event();
-        base.Dispose();
-    }
-
     private static List<string> Output => DebugConsole.Instance.GetOutputLines().ToList();
 
-    /// <summary>Types the line into the console's input field and presses Return, as OnGUI sees it.</summary>
+    /// <summary>Types the line into the console's input field and presses Return.</summary>
     private void Type(string line)
     {
         Engine.SetField(ui, "input", line);
         GUI.FocusControl("调试输入");
-        Event.current = new Event { type = EventType.KeyDown, keyCode = KeyCode.Return };
-        typeof(DebugConsoleUI).GetMethod("OnGUI", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ui, null);
+        Engine.SetKey(KeyCode.Return, true);
+        Engine.Step();
         Assert.Equal(EventType.Used, Event.current.type);
+        Engine.SetKey(KeyCode.Return, false);
+        Engine.Step();
     }
 
     [Fact]
