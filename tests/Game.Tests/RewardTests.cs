@@ -352,15 +352,18 @@ public class RewardTests : GameTest
     // ---- job 16: choose a blessing or a curio ----
 
     /// <summary>The choice screen: a card group under the screen, and confirm and reset buttons.</summary>
-    private void AddChoiceScreen<TUI, TGroup, TCard>(PrefabSceneType type, TCard cardPrefab)
-        where TUI : Component where TGroup : GenericCardGroupController<TCard> where TCard : MonoBehaviour, ISelectionCard
+    private void AddChoiceScreen<TGroup, TCard, TConfirm, TReset>(PrefabSceneType type, TCard cardPrefab)
+        where TGroup : GenericCardGroupController<TCard> where TCard : MonoBehaviour, ISelectionCard
+        where TConfirm : GenericConfirmController where TReset : GenericResetController
     {
-        var screen = AddScreen<TUI>(type, SceneLayer.Popup, pause: true);
-        Part<TGroup>(screen.gameObject, "Cards").cardPrefab = cardPrefab;
-        Engine.SetField(screen, "confirmButton", Part<Button>(screen.gameObject, "Confirm"));
-        var reset = Part<Button>(screen.gameObject, "Reset");
-        Engine.SetField(screen, "resetButton", reset);
-        Engine.SetField(screen, "resetCountText", Text(reset.gameObject, "ResetCount"));
+        GameObject screen = AddScreen(type, SceneLayer.Popup, pause: true);
+        Part<TGroup>(screen, "Cards").cardPrefab = cardPrefab;
+        var confirm = Part<Button>(screen, "Confirm");
+        confirm.gameObject.AddComponent<TConfirm>().confirmButton = confirm;
+        var reset = Part<Button>(screen, "Reset");
+        var resetController = reset.gameObject.AddComponent<TReset>();
+        resetController.resetButton = reset;
+        resetController.resetButtonText = Text(reset.gameObject, "ResetCount");
     }
 
     private static List<GameObject> Cards(PrefabSceneType type) =>
@@ -370,7 +373,7 @@ public class RewardTests : GameTest
     public void ABlessingIsChosenByClickingACardThenConfirmAfterOneLimitedReset()
     {
         AddManager<ChooseBlsManager>("ChooseBlsManager");
-        AddChoiceScreen<ChooseBlsUIManager, BlessingCardGroupController, BlessingCard>(PrefabSceneType.ChooseBlessing, BlessingCardPrefab());
+        AddChoiceScreen<BlessingCardGroupController, BlessingCard, BlessingConfirmController, BlessingResetController>(PrefabSceneType.ChooseBlessing, BlessingCardPrefab());
 
         ChooseBlsManager.QueueRandomChoose(3);
         StepUntil(() => IsOpen(PrefabSceneType.ChooseBlessing));
@@ -406,7 +409,7 @@ public class RewardTests : GameTest
     public void ACurioIsChosenFromTheCurioChoiceScreen()
     {
         AddManager<ChooseCurioManager>("ChooseCurioManager");
-        AddChoiceScreen<ChooseCurioUIManager, CurioCardGroupController, CurioCard>(PrefabSceneType.ChooseCurio, CurioCardPrefab());
+        AddChoiceScreen<CurioCardGroupController, CurioCard, CurioConfirmController, CurioResetController>(PrefabSceneType.ChooseCurio, CurioCardPrefab());
 
         ChooseCurioManager.QueueTypeChoose(2, CurioType.Positive);
         StepUntil(() => IsOpen(PrefabSceneType.ChooseCurio));
