@@ -290,7 +290,7 @@ public class RewardTests : GameTest
         AddManager<ShopManager>("ShopManager");
         AddManager<BlessingShopManager>("BlessingShopManager");
         AddShopScreen(PrefabSceneType.BlessingShop);
-        AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "blessingCardPrefab", BlessingCardPrefab(), "cardContainer");
+        AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "cardPrefab", BlessingCardPrefab(), "cardContainer");
         ItemManager.Instance.AddItem(Fragment, 100);
 
         OpenShop(ShopCategory.Blessing, PrefabSceneType.BlessingShop);
@@ -327,8 +327,8 @@ public class RewardTests : GameTest
         AddManager<BlessingEnhanceShopManager>("BlessingEnhanceShopManager");
         AddShopScreen(PrefabSceneType.CurioShop);
         AddShopScreen(PrefabSceneType.BlessingEnhanceShop);
-        AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "blessingCardPrefab", BlessingCardPrefab(), "cardContainer");
-        AddEffectScreen<CurioEffectUIManager>(PrefabSceneType.CurioEffect, "curioCardPrefab", CurioCardPrefab(), "cardContainer");
+        AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "cardPrefab", BlessingCardPrefab(), "cardContainer");
+        AddEffectScreen<CurioEffectUIManager>(PrefabSceneType.CurioEffect, "cardPrefab", CurioCardPrefab(), "cardContainer");
         BlessingManager.Instance.AddBlessingToPlayer(blessings[1]);
         ItemManager.Instance.AddItem(Fragment, 400);
 
@@ -432,8 +432,8 @@ public class RewardTests : GameTest
         var itemCard = Template("ItemCard").AddComponent<ItemCard>();
         Engine.SetField(itemCard, "itemCountText", Text(itemCard.gameObject, "Count"));
         AddEffectScreen<ItemEffectUIManager>(PrefabSceneType.ItemEffect, "itemCardPrefab", itemCard, "itemCardTransform");
-        AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "blessingCardPrefab", BlessingCardPrefab(), "cardContainer");
-        AddEffectScreen<CurioEffectUIManager>(PrefabSceneType.CurioEffect, "curioCardPrefab", CurioCardPrefab(), "cardContainer");
+        AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "cardPrefab", BlessingCardPrefab(), "cardContainer");
+        AddEffectScreen<CurioEffectUIManager>(PrefabSceneType.CurioEffect, "cardPrefab", CurioCardPrefab(), "cardContainer");
         bool curioLossClosed = false;
         var curioLoss = new CurioEffectEvent(new List<CurioSO> { curios[2] }, isLoss: true);
         curioLoss.OnCompleted += () => curioLossClosed = true;
