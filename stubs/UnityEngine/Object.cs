@@ -243,7 +243,7 @@ namespace UnityEngine
                 bool standIn = IsStandInType(t);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     if (standIn)
                     {
                         list.Add(f);
@@ -328,7 +328,7 @@ namespace UnityEngine
                 bool standIn = IsStandInType(bt);
                 foreach (FieldInfo f in bt.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     if (!standIn && !t.IsValueType && !f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
                     f.SetValue(result, CopyValue(f.GetValue(value), map, depth + 1));
                 }
