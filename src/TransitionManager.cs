@@ -136,6 +136,9 @@ public class TransitionManager : Singleton<TransitionManager>
             yield return LoadSceneSetActive(startScene);
         }
 
+        // 调用当前场景的生命周期
+        yield return LifecycleInvoker.InvokeSceneLifecycle(SceneManager.GetActiveScene(), SceneLifecyclePhase.Ready);
+
         // Raised on both paths, after the intro has finished or the start scene has loaded
         // directly.
         EventHandler.CallAfterSceneLoadEvent(startScene);
@@ -348,6 +351,7 @@ public class TransitionManager : Singleton<TransitionManager>
 
             // 移动到下一个
             currentIntroIndex++;
+            isSkippingIntro = false;
 
             // 短暂等待
             if (currentIntroIndex < introTextCollection.introTexts.Count)

@@ -44,23 +44,53 @@ public class BootTests : GameTest
         StepUntil(() => GameObject.Find("IntroText") != null && IntroText.text == BootScene.IntroLines[0]);
         Engine.Step(90);
 
-        foreach (bool down in new[] { true, false, true, false })
-        {
-            Engine.SetMouseButton(0, down);
-            Engine.Step(3);
-        }
+        DoubleClick();
 
         // Without the skip the first line would stay for 30 seconds.
         StepUntil(() => IntroText.text == BootScene.IntroLines[1], 120);
     }
 
     [Fact]
-    public void WithTheIntroOffTheStartSceneLoadsStraightAway()
+    public void ADoubleClickDuringAFadeOutStillShowsTheNextLine()
     {
+        BootScene.Load(enableIntro: true, lineDuration: 1f);
+        StepUntil(() => GameObject.Find("IntroText") != null && IntroText.text == BootScene.IntroLines[0]);
+        // Fade-in and display take a second each; half a second later the line is fading out.
+        Engine.RunSeconds(2.5f);
+        DoubleClick();
+
+        StepUntil(() => IntroText.text == BootScene.IntroLines[1] && IntroText.GetComponent<CanvasGroup>().alpha > 0.99f, 300);
+    }
+
+    private static void DoubleClick()
+    {
+        foreach (bool down in new[] { true, false, true, false })
+        {
+            Engine.SetMouseButton(0, down);
+            Engine.Step(3);
+        }
+    }
+
+    [Fact]
+    public void WithTheIntroOffTheStartSceneLoadsStraightAwayAndGetsItsLoadedAndReadyPhases()
+    {
+        var phases = new List<string>();
+        Engine.RegisterScene(BootScene.StartScene, scene => new GameObject("Panel").AddComponent<LifecycleProbe>().Phases = phases);
         List<string> loaded = Boot(enableIntro: false);
 
         Assert.Equal(new[] { BootScene.StartScene }, loaded);
         Assert.True(Time.frameCount < 10);
         Assert.Equal(BootScene.StartScene, SceneManager.GetActiveScene().name);
+        Assert.Equal(new[] { "Loaded", "Ready" }, phases);
+    }
+
+    private class LifecycleProbe : MonoBehaviour, ISceneLifecycle
+    {
+        public List<string> Phases;
+        public void OnSceneLoaded() => Phases.Add("Loaded");
+        public void OnSceneReady() => Phases.Add("Ready");
+        public void OnSceneUnloading() => Phases.Add("Unloading");
+        public void OnSceneResumed() => Phases.Add("Resumed");
+        public void OnScenePaused() => Phases.Add("Paused");
     }
 }
