@@ -134,13 +134,15 @@ public class DifficultySelectionUIManager : MonoBehaviour
 
         // SetupToggles selects the first unlocked level and so overwrites the saved choice; the
         // choice is read before it.
-        DifficultyOption previousDifficulty = Singleton<TemporaryPlayerInfoManager>.Instance?.playerInfo?.selectedDifficulty;
+        var tempInfo = Singleton<TemporaryPlayerInfoManager>.Instance?.playerInfo;
+        DifficultyOption previousDifficulty = tempInfo?.selectedDifficulty;
+        // 清除上个世界的选择：本世界没有可选难度时不再沿用
+        if (tempInfo != null) tempInfo.selectedDifficulty = null;
 
         // 2) 让系统去布置和更新那些点
         difficultySystem.SetupToggles(world, toggleCount);
 
         // 3) 尝试恢复上次选择的难度（按难度编号）
-        var tempInfo = Singleton<TemporaryPlayerInfoManager>.Instance?.playerInfo;
         // A saved difficulty from another world is reused only when this world has an option with
         // the same number.
         if (tempInfo != null && previousDifficulty != null && world != null)
@@ -293,7 +295,7 @@ public class DifficultySelectionUIManager : MonoBehaviour
             Debug.LogWarning("编队未满，显示提示弹窗");
             var options = new System.Collections.Generic.List<PopupOption>
             {
-                new PopupOption("取消", () => Singleton<GameProgressManager>.Instance.StartNewGame()),
+                new PopupOption("取消", null),
                 new PopupOption("前往编队", () => EventHandler.CallPrefabSceneLoadEvent(PrefabSceneType.TeamScene))
             };
             

@@ -373,6 +373,9 @@ public class RunSetupTests : GameTest
         PressStartAndRead();
         ClickPopupButton("确认");
         StepUntil(() => Popup == null);
+        // A difficulty chosen in one world is not kept for a world where none can be chosen.
+        ChooseWorldWithAMap();
+        EventHandler.CallSelectWorldEvent(playerInfo.selectedWorld);
         WorldConfig world = ChooseWorldWithAMap();
         world.availableDifficulties.ForEach(d => d.requirePlayerLevel = 10);
         EventHandler.CallSelectWorldEvent(world);
@@ -382,10 +385,17 @@ public class RunSetupTests : GameTest
         ChooseWorldWithAMap();
         EventHandler.CallSelectWorldEvent(playerInfo.selectedWorld);
         PressStartAndRead();
+        ClickPopupButton("取消");
+        StepUntil(() => Popup == null);
+        Engine.Step(30);
+        bool startedOnCancel = Progress.IsGameRunning();
+        PressStartAndRead();
         ClickPopupButton("前往编队");
         StepUntil(() => SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.TeamScene));
 
-        Assert.Equal(new[] { "未选择世界，无法开始游戏！", "未选择难度，无法开始游戏！", "当前编队未满，无法开始游戏！\n是否前往编队界面？" }, said);
+        string teamNotFull = "当前编队未满，无法开始游戏！\n是否前往编队界面？";
+        Assert.Equal(new[] { "未选择世界，无法开始游戏！", "未选择难度，无法开始游戏！", teamNotFull, teamNotFull }, said);
+        Assert.False(startedOnCancel);
         Assert.False(Progress.IsGameRunning());
         Assert.False(SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.SceneNavi));
     }
