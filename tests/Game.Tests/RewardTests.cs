@@ -87,6 +87,13 @@ public class RewardTests : GameTest
         return curioCard;
     }
 
+    private ItemCard ItemCardPrefab()
+    {
+        var itemCard = Template("ItemCard").AddComponent<ItemCard>();
+        Engine.SetField(itemCard, "itemCountText", Text(itemCard.gameObject, "Count"));
+        return itemCard;
+    }
+
     /// <summary>A named child of the open screen.</summary>
     private static GameObject Part(PrefabSceneType type, string name) => Loaded(type).transform.Find(name).gameObject;
 
@@ -351,15 +358,17 @@ public class RewardTests : GameTest
 
     // ---- job 16: choose a blessing or a curio ----
 
-    /// <summary>The choice screen: a card group under the screen, and confirm and reset buttons.</summary>
-    private void AddChoiceScreen<TGroup, TCard, TConfirm, TReset>(PrefabSceneType type, TCard cardPrefab)
+    /// <summary>The choice screen: a card group under the screen, and confirm, reset and cancel buttons.</summary>
+    private void AddChoiceScreen<TGroup, TCard, TConfirm, TReset, TCancel>(PrefabSceneType type, TCard cardPrefab)
         where TGroup : GenericCardGroupController<TCard> where TCard : MonoBehaviour, ISelectionCard
-        where TConfirm : GenericConfirmController where TReset : GenericResetController
+        where TConfirm : GenericConfirmController where TReset : GenericResetController where TCancel : GenericCancelController
     {
         GameObject screen = AddScreen(type, SceneLayer.Popup, pause: true);
         Part<TGroup>(screen, "Cards").cardPrefab = cardPrefab;
         var confirm = Part<Button>(screen, "Confirm");
         confirm.gameObject.AddComponent<TConfirm>().confirmButton = confirm;
+        var cancel = Part<Button>(screen, "Cancel");
+        cancel.gameObject.AddComponent<TCancel>().cancelButton = cancel;
         var reset = Part<Button>(screen, "Reset");
         var resetController = reset.gameObject.AddComponent<TReset>();
         resetController.resetButton = reset;
@@ -373,7 +382,7 @@ public class RewardTests : GameTest
     public void ABlessingIsChosenByClickingACardThenConfirmAfterOneLimitedReset()
     {
         AddManager<ChooseBlsManager>("ChooseBlsManager");
-        AddChoiceScreen<BlessingCardGroupController, BlessingCard, BlessingConfirmController, BlessingResetController>(PrefabSceneType.ChooseBlessing, BlessingCardPrefab());
+        AddChoiceScreen<BlessingCardGroupController, BlessingCard, BlessingConfirmController, BlessingResetController, BlessingCancelController>(PrefabSceneType.ChooseBlessing, BlessingCardPrefab());
 
         ChooseBlsManager.QueueRandomChoose(3);
         StepUntil(() => IsOpen(PrefabSceneType.ChooseBlessing));
@@ -409,7 +418,7 @@ public class RewardTests : GameTest
     public void ACurioIsChosenFromTheCurioChoiceScreen()
     {
         AddManager<ChooseCurioManager>("ChooseCurioManager");
-        AddChoiceScreen<CurioCardGroupController, CurioCard, CurioConfirmController, CurioResetController>(PrefabSceneType.ChooseCurio, CurioCardPrefab());
+        AddChoiceScreen<CurioCardGroupController, CurioCard, CurioConfirmController, CurioResetController, CurioCancelController>(PrefabSceneType.ChooseCurio, CurioCardPrefab());
 
         ChooseCurioManager.QueueTypeChoose(2, CurioType.Positive);
         StepUntil(() => IsOpen(PrefabSceneType.ChooseCurio));
@@ -424,14 +433,36 @@ public class RewardTests : GameTest
         Assert.Empty(Errors);
     }
 
+    [Fact]
+    public void AChoiceWithNothingToOfferIsCancelledAndTheQueueGoesOn()
+    {
+        AddManager<ChooseBlsManager>("ChooseBlsManager");
+        AddChoiceScreen<BlessingCardGroupController, BlessingCard, BlessingConfirmController, BlessingResetController, BlessingCancelController>(PrefabSceneType.ChooseBlessing, BlessingCardPrefab());
+        AddEffectScreen<ItemEffectUIManager>(PrefabSceneType.ItemEffect, "itemCardPrefab", ItemCardPrefab(), "itemCardTransform");
+        BlessingManager.Instance.AddBlessingToPlayer(blessings[2]);
+
+        // The elite victory's reward, with every three-star blessing owned.
+        ChooseBlsManager.QueueRarityChoose(3, BlsRarity.ThreeStar, 1, false);
+        ItemManager.Instance.AddBattleFragmentReward(AttributeManager.Instance.GetIntAttribute("BattleCosmicFragmentReward_Elite"));
+        StepUntil(() => IsOpen(PrefabSceneType.ChooseBlessing));
+        Engine.Step(30);
+        Assert.Empty(Cards(PrefabSceneType.ChooseBlessing));
+        Assert.False(IsOpen(PrefabSceneType.ItemEffect));
+        Click(Part(PrefabSceneType.ChooseBlessing, "Cancel"));
+        StepUntil(() => IsOpen(PrefabSceneType.ItemEffect));
+
+        Assert.False(IsOpen(PrefabSceneType.ChooseBlessing));
+        Assert.False(ChooseBlsManager.Instance.IsChoosingActive());
+        Assert.Equal(new[] { "新星" }, BlessingManager.Instance.GetPlayerBlessings().Select(b => b.BlessingName));
+        Assert.Empty(Errors);
+    }
+
     // ---- job 17: gain, loss and enhance cards ----
 
     [Fact]
     public void GainLossAndEnhanceCardsShowInQueueOrderAndEachClickClosesOne()
     {
-        var itemCard = Template("ItemCard").AddComponent<ItemCard>();
-        Engine.SetField(itemCard, "itemCountText", Text(itemCard.gameObject, "Count"));
-        AddEffectScreen<ItemEffectUIManager>(PrefabSceneType.ItemEffect, "itemCardPrefab", itemCard, "itemCardTransform");
+        AddEffectScreen<ItemEffectUIManager>(PrefabSceneType.ItemEffect, "itemCardPrefab", ItemCardPrefab(), "itemCardTransform");
         AddEffectScreen<BlsEffectUIManager>(PrefabSceneType.BlsEffect, "cardPrefab", BlessingCardPrefab(), "cardContainer");
         AddEffectScreen<CurioEffectUIManager>(PrefabSceneType.CurioEffect, "cardPrefab", CurioCardPrefab(), "cardContainer");
         bool curioLossClosed = false;
