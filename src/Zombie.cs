@@ -631,6 +631,9 @@ public class Zombie : Entity, IGridInitializable, IPoolable, ICreateSun
     {
         base.OnPoolGet();
 
+        // 停止上次死亡的淡出，免得它把重新取出的僵尸送回对象池
+        DOTween.Kill(spriteRendererGroup);
+
         // 使用保存的僵尸数据重新初始化
         Initialize(zombieData);
 

@@ -332,6 +332,18 @@ public class BattleTests : GameTest
         Assert.Contains(queued, m => m.Contains("选择祝福"));
         // The blessing choice screen is not part of this scene (job 16), so the queued choice reports it.
         Assert.Equal(new[] { "[ChooseBlessingEvent] ChooseBlsManager.Instance 为空!" }, Errors);
+
+        // An event's battle straight after takes the pooled zombie again; its old death fade must not send it back.
+        var battle = ScriptableObject.CreateInstance<StartCustomBattleEffect>();
+        battle.startMode = BattleStartMode.FullyCustom;
+        battle.zombieCount = 1;
+        battle.waveCompleteDelay = 0f;
+        battle.zombiePool.Add(new ZombieSpawnWeight { zombieSO = zombie, weight = 1f });
+        battle.ApplyEffect();
+        StepUntil(() => GameObject.Find("Zombie(Clone)") != null, 1200);
+        Engine.RunSeconds(3f);
+        Assert.Same(walker.gameObject, GameObject.Find("Zombie(Clone)"));
+        Assert.True(BattleManager.Instance.IsBattleActive());
     }
 
     [Fact]
