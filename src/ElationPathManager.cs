@@ -700,7 +700,7 @@ public class ElationPathManager : Singleton<ElationPathManager>
             buffType = BuffType.Negative,
             modifiers = new List<AttributeModifier>
             {
-                new AttributeModifier(AttributeType.Vulnerability, ModifierType.PercentAdd, vulnerabilityPerStack, -1)
+                new AttributeModifier(AttributeType.Vulnerability, ModifierType.FlatAdd, vulnerabilityPerStack, -1)
             }
         };
 

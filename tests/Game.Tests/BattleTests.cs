@@ -521,16 +521,21 @@ public class BattleTests : GameTest
         int moments = 0;
         Action onMoment = () => moments++;
         ElationEventHandler.OnAhaMomentBegin += onMoment;
-        StartIslandBattle();
+        Zombie walker = StartIslandBattle();
 
         StepUntil(() => ElationPathManager.Instance.IsInMoment, 60 * 40);
         ElationEventHandler.OnAhaMomentBegin -= onMoment;
+        int marks = ElationPathManager.Instance.GetMarkStacks(walker);
+        Engine.Step();
 
         // One mask every interval; the one after the required count opens the moment and flies in it.
         Assert.Equal(1, moments);
         Assert.Equal(GameAttributes.ElationMomentRequiredMasks + 1, ElationPathManager.Instance.TotalMasksSpawned);
         Assert.Equal(1, ElationPathManager.Instance.ActiveMaskCount);
         Assert.Equal(1, PoolHelper.GetActiveCount("AhaMask"));
+        // Each mask that hit left a mark, and each mark makes the zombie more vulnerable.
+        Assert.True(marks > 0);
+        Assert.Equal(marks * GameAttributes.ElationMarkVulnerabilityPerStack, walker.attributes.totalVulnerability);
         Assert.Empty(Errors);
     }
 
