@@ -89,6 +89,8 @@ public class SaveSystem : Singleton<SaveSystem>
             hasMissingFiles = true;
             Debug.Log("未检测到游戏进度文件，已创建默认进度");
         }
+        // 单存档：进度未指定槽位时使用 0 号槽位
+        if (gameProgress.GetCurrentSlot() == null) gameProgress.SetCurrentSlot(0);
 
         // 如果有文件丢失，创建默认存档文件
         if (hasMissingFiles)
@@ -521,6 +523,7 @@ public class SaveSystem : Singleton<SaveSystem>
         // Unlike start-up, these loads skip repair, and defaults made here are not written until
         // the next save.
         gameProgress = Load<GameProgress>("GameProgress") ?? new GameProgress();
+        if (gameProgress.GetCurrentSlot() == null) gameProgress.SetCurrentSlot(0);
 
         // 应用设置
         playerSettings.ApplySettings();

@@ -250,7 +250,7 @@ public class MapTests : GameTest
         Engine.Step(30);
     }
 
-    /// <summary>The defeat screen and the end-of-run report, with the item bag and a save slot to keep it in.</summary>
+    /// <summary>The defeat screen and the end-of-run report, with the item bag.</summary>
     private void AddEndOfRunScreens()
     {
         GameObject fail = AddScreen(PrefabSceneType.BattleFail, SceneLayer.Popup, overlay: false);
@@ -268,11 +268,10 @@ public class MapTests : GameTest
         AddItemBag();
     }
 
-    /// <summary>The item bag with the run's currency, saved into the chosen slot.</summary>
+    /// <summary>The item bag with the run's currency.</summary>
     private static void AddItemBag()
     {
         AddItemManager();
-        SaveSystem.Instance.gameProgress.SetCurrentSlot(0);
     }
 
     /// <summary>Walks the player onto the point (it moves at once: the frame's trigger check then sees it there).</summary>

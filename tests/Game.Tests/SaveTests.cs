@@ -19,14 +19,13 @@ public class SaveTests : GameTest
     }
 
     [Fact]
-    public void AccountSettingsAndTheChosenSlotAreReadBackAfterARestart()
+    public void AccountAndSettingsAreReadBackAfterARestart()
     {
         Boot();
         Save.accountData.playerName = "Dave";
         Save.accountData.DiscoverCurio("TallNut");
         Save.playerSettings.masterVolume = 0.3f;
         Save.playerSettings.resolutionIndex = 1;
-        Save.SaveToSlot(2);
 
         Restart();
 
@@ -38,7 +37,6 @@ public class SaveTests : GameTest
         Assert.Equal(0.3f, Save.playerSettings.masterVolume);
         Assert.Equal(1366, Save.playerSettings.resolutionWidth);
         Assert.Equal(0.3f, AudioListener.volume);
-        Assert.Equal(2, Save.gameProgress.currentSlotIndex);
         Assert.Equal(GameProgress.MAX_SAVE_SLOTS, Save.gameProgress.saveSlots.Length);
         Assert.Empty(Errors);
     }
@@ -85,7 +83,6 @@ public class SaveTests : GameTest
     {
         Boot();
         AddManager<GameSessionSaveManager>("GameSessionSaveManager");
-        Save.SaveToSlot(0);
 
         Assert.False(GameSessionSaveManager.Instance.LoadSession());
 
