@@ -150,6 +150,9 @@ public class GameProgressManager : Singleton<GameProgressManager>
             currentPlane.MarkCellVisited(cell.q, cell.r);
         }
 
+        // 到达格子时自动保存本局
+        GameSessionSaveManager.Instance?.SaveCurrentSession();
+
         // Marking the cell visited happens before the island runs, so a plane counts the cell as
         // reached even if the island is later interrupted.
         StartCoroutine(EnterIsland(cell));
