@@ -574,6 +574,9 @@ public class GameSessionSaveManager : Singleton<GameSessionSaveManager>
                     curio.ActivateEnhancements();
                 }
 
+                // 4. 获得与激活会刷新次数，最后写回存档的剩余次数
+                curio.SetUsageCount(curioState.currentUsageCount);
+
                 restoredCount++;
             }
             else

@@ -1,6 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Job 28: the account, settings, progress slots and a run are written as JSON and read back after a restart.</summary>
@@ -41,40 +45,163 @@ public class SaveTests : GameTest
         Assert.Empty(Errors);
     }
 
+    // ---- a run: what the persistent scene, the map screen and the islands hold ----
+
+    private const string CellScene = "Scene_CellScene";
+
+    private readonly TemporaryPlayerInfo playerInfo = ScriptableObject.CreateInstance<TemporaryPlayerInfo>();
+    private readonly WorldConfig world = ScriptableObject.CreateInstance<WorldConfig>();
+
+    /// <summary>
+    /// The managers that hold a run's state, with the blessing 流星 and the curio 机械鸟 (three uses,
+    /// one spent each time the map opens); the assets are made anew on each start, as a restarted game
+    /// loads them.
+    /// </summary>
+    private void AddRunManagers()
+    {
+        var path = ScriptableObject.CreateInstance<PathSO>();
+        var blessing = ScriptableObject.CreateInstance<BlessingSO>();
+        blessing.name = blessing.BlessingName = "流星";
+        blessing.PathSO = path;
+        var blessings = ScriptableObject.CreateInstance<PathBlessingsSO>();
+        blessings.PathSO = path;
+        blessings.Blessings = new List<BlessingSO> { blessing };
+        var bird = ScriptableObject.CreateInstance<CurioSO>();
+        bird.name = bird.CurioName = "机械鸟";
+        bird.MaxUsageCount = 3;
+        bird.enhancementTemplates.Add(ScriptableObject.CreateInstance<MechanicalBirdSO>());
+        var curios = ScriptableObject.CreateInstance<CurioCollectionSO>();
+        curios.Curios = new List<CurioSO> { bird };
+
+        Persistent<AttributeManager>("AttributeManager");
+        Persistent<TemporaryPlayerInfoManager>("TemporaryPlayerInfoManager", m => m.playerInfo = playerInfo);
+        Persistent<TeamManager>("TeamManager");
+        Persistent<SceneNaviManager>("SceneNaviManager");
+        Persistent<GameProgressManager>("GameProgressManager");
+        Persistent<EnhancementManager>("EnhancementManager");
+        Persistent<BlessingManager>("BlessingManager", m => m.AllPathBlessings = new List<PathBlessingsSO> { blessings });
+        Persistent<CurioManager>("CurioManager", m => m.AllCurioCollections.Add(curios));
+        AddItemManager();
+        Persistent<GameSessionSaveManager>("GameSessionSaveManager");
+        Engine.Step();
+    }
+
+    /// <summary>
+    /// The world's one map (a rest island at the start, linked to a second one), the map screen, the
+    /// islands' way out, the interaction tabs and the player.
+    /// </summary>
+    private void AddWorldMapAndPlayer()
+    {
+        var config = ScriptableObject.CreateInstance<SceneNaviWorldConfig>();
+        config.startingCell = new Vector2Int(0, 0);
+        foreach (var (q, link) in new[] { (0, 1), (1, 0) })
+        {
+            var data = ScriptableObject.CreateInstance<SceneNaviData>();
+            data.sceneType = SceneNaviType.Rest;
+            var cell = new SceneNaviGridCell(q, 0) { sceneNaviData = data };
+            cell.connectedCells.Add(new Vector2Int(link, 0));
+            config.gridCells.Add(cell);
+        }
+        world.worldName = "草坪";
+        world.worldPlane = ScriptableObject.CreateInstance<WorldPlane>();
+        world.worldPlane.variants.Add(new WorldPlane.PlaneVariant { variantName = "雨林", sceneNaviConfig = config });
+        playerInfo.selectedWorld = world;
+        TeamManager.Instance.AddPlantToTeam(1);
+        Engine.RegisterScene(CellScene, scene => new GameObject("SceneDataReceiver").AddComponent<SceneDataReceiver>());
+
+        GameObject map = AddScreen(PrefabSceneType.SceneNavi, SceneLayer.World);
+        map.AddComponent<CanvasGroup>();
+        var ui = map.AddComponent<SceneNaviUIManager>();
+        var scroll = Part<ScrollRect>(map, "Scroll");
+        scroll.viewport = Child(scroll.gameObject, "Viewport").GetComponent<RectTransform>();
+        scroll.content = Child(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
+        GameObject cellUI = Template("NaviCell");
+        cellUI.AddComponent<CanvasGroup>();
+        cellUI.AddComponent<SceneNaviCellUI>();
+        GameObject line = Template("NaviLine");
+        line.AddComponent<Image>();
+        GameObject pigeon = Child(map, "Pigeon");
+        GameObject confirm = Child(map, "Confirm");
+        Engine.SetField(ui, "scrollRect", scroll);
+        Engine.SetField(ui, "contentContainer", scroll.content);
+        Engine.SetField(ui, "cellUIPrefab", cellUI);
+        Engine.SetField(ui, "connectionLinePrefab", line);
+        Engine.SetField(ui, "pigeonIcon", pigeon);
+        Engine.SetField(ui, "pigeonIconRect", pigeon.GetComponent<RectTransform>());
+        Engine.SetField(ui, "confirmButton", confirm.AddComponent<Button>());
+        Engine.SetField(ui, "confirmButtonCanvasGroup", confirm.AddComponent<CanvasGroup>());
+        Engine.SetField(ui, "TMPText_StepCountNumber", Text(map, "StepCount"));
+
+        GameObject exit = Template("NaviExit");
+        exit.AddComponent<BoxCollider2D>().isTrigger = true;
+        var point = exit.AddComponent<InteractionPoint>();
+        var triggered = new UnityEvent();
+        Engine.AddPersistentListener(triggered, exit.AddComponent<SceneNaviEquipment>(), nameof(SceneNaviEquipment.OnInteractionTriggered));
+        Engine.SetField(point, "OnInteractionTriggered", triggered);
+        var rest = ScriptableObject.CreateInstance<PrefabSpawnPreset>();
+        rest.spawnList.Add(new PrefabSpawnPreset.SpawnData { prefab = exit, customName = "NaviExit" });
+        Persistent<RestProgressController>("RestProgressController", c => Engine.SetField(c, "defaultRestPreset", rest));
+        GameObject tab = Template("InteractionTab");
+        tab.AddComponent<CanvasGroup>();
+        Engine.SetField(tab.AddComponent<InteractionTabButton>(), "imagePress", Part<Image>(tab, "Press"));
+        Persistent<InteractionManager>("InteractionManager", m =>
+        {
+            Engine.SetField(m, "tabButtonsTransform", PersistentObject("InteractionTabs", active: true).transform);
+            Engine.SetField(m, "tabButtonPrefab", tab);
+        });
+        var player = Persistent<PlayerMovement>("Player", p =>
+        {
+            p.gameObject.tag = "Player";
+            p.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        });
+        CameraFollowPlayer.Instance.target = player.transform;
+        CameraFollowPlayer.Instance.mainCamera = Camera.main;
+    }
+
+    private static bool OnAnIsland() => SceneManager.GetActiveScene().name == CellScene && GameObject.Find("NaviExit") != null;
+
+    /// <summary>Presses F by the island's way out to go back to the map, then clicks the cell and confirm, until its island is ready.</summary>
+    private static void MoveTo(int q)
+    {
+        Engine.SetKey(KeyCode.F, true);
+        Engine.Step();
+        Engine.SetKey(KeyCode.F, false);
+        StepUntil(() => Loaded(PrefabSceneType.SceneNavi)?.GetComponentInChildren<SceneNaviCellUI>()?.GetComponent<CanvasGroup>().interactable == true, 1200);
+        var ready = new List<SceneNaviGridCell>();
+        SceneNaviEventHandler.OnCellReady += ready.Add;
+        Loaded(PrefabSceneType.SceneNavi).GetComponentsInChildren<SceneNaviCellUI>().Single(c => c.GetCell().q == q).OnPointerClick(LeftClick());
+        Loaded(PrefabSceneType.SceneNavi).transform.Find("Confirm").GetComponent<Button>().onClick.Invoke();
+        StepUntil(() => ready.Count == 1, 1800);
+        SceneNaviEventHandler.OnCellReady -= ready.Add;
+    }
+
     [Fact]
-    public void ARunSavedInASlotIsRestoredAfterARestart()
+    public void ARunSavedOnReachingACellIsFoundAndRestoredAfterARestart()
     {
         Boot();
-        var fragment = ScriptableObject.CreateInstance<ItemSO>();
-        fragment.itemID = "Seedling";
-        var items = ScriptableObject.CreateInstance<ItemDatabaseSO>();
-        Engine.SetField(items, "allItems", new List<ItemSO> { fragment });
-        void AddRunManagers(int seed)
-        {
-            AddManager<SeedManager>("SeedManager", m => Engine.SetField(m, "gameSeed", seed));
-            AddManager<ItemManager>("ItemManager", m => Engine.SetField(m, "itemDatabase", items));
-            AddManager<GameSessionSaveManager>("GameSessionSaveManager");
-            Engine.Step();
-        }
-        AddRunManagers(4242);
-        Save.SaveToSlot(1);
-        SeedManager.Instance.CreateSystemRandom("Map");
-        SeedManager.Instance.CreateSystemRandom("Map");
-        SeedManager.Instance.CreateSystemRandom("Shop");
-        ItemManager.Instance.AddItem("Seedling", 3);
+        AddRunManagers();
+        AddWorldMapAndPlayer();
+        GameProgressManager.Instance.StartNewGame();
+        StepUntil(OnAnIsland, 1800);
+        Engine.Step(30);
+        BlessingManager.Instance.AddBlessingToPlayer(BlessingManager.Instance.GetAvailableBlessings()[0]);
+        CurioManager.Instance.AddCurioToPlayer(CurioManager.Instance.GetAvailableCurios()[0]);
+        MoveTo(1);
+        int steps = GameProgressManager.Instance.GetCurrentStepCount();
+        int fragments = ItemManager.Instance.GetItemCount(Settings.ItemName.cosmicFragmentName);
+        // Gained after the save: the bag keeps them, the saved run does not.
+        ItemManager.Instance.AddItem(Settings.ItemName.cosmicFragmentName, 5);
 
-        GameSessionSaveManager.Instance.SaveCurrentSession();
-        Assert.True(GameSessionSaveManager.Instance.HasValidSave());
         Restart();
-        AddRunManagers(7);
-        ItemManager.Instance.ClearInventory(ItemStorageType.Session);
+        AddRunManagers();
 
+        Assert.True(Save.gameProgress.GetSlot(0).HasGameData<GameSessionSaveData>());
         Assert.True(GameSessionSaveManager.Instance.HasValidSave(), "a saved run is found at start");
         Assert.True(GameSessionSaveManager.Instance.LoadSession());
-        Assert.Equal(4242, SeedManager.Instance.GameSeed);
-        Assert.Equal(2, SeedManager.Instance.GetSystemCounter("Map"));
-        Assert.Equal(1, SeedManager.Instance.GetSystemCounter("Shop"));
-        Assert.Equal(3, ItemManager.Instance.GetItemCount("Seedling"));
+        Assert.Equal(fragments, ItemManager.Instance.GetItemCount(Settings.ItemName.cosmicFragmentName));
+        Assert.Equal(new[] { "流星" }, BlessingManager.Instance.GetPlayerBlessings().Select(b => b.name));
+        Assert.Equal(2, CurioManager.Instance.GetPlayerCurios().Single().CurrentUsageCount);
+        Assert.Equal(steps, GameProgressManager.Instance.GetCurrentStepCount());
         Assert.Empty(Errors);
     }
 
