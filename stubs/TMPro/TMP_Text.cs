@@ -169,7 +169,5 @@ namespace TMPro
         internal int Length => linkText?.Length ?? 0;
 
         public string GetLinkID() => linkId ?? string.Empty;
-
-        public string GetLinkText() => linkText ?? string.Empty;
     }
 }

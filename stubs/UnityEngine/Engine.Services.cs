@@ -1,4 +1,4 @@
-// Stand-in only (no Unity counterpart): the host-side setters for input, paths, logs and resources.
+// Stand-in only (no Unity counterpart): the host-side setters for input, paths and logs.
 using System;
 
 namespace UnityEngine
@@ -19,9 +19,6 @@ namespace UnityEngine
 
         /// <summary>Points Application.persistentDataPath at the folder, creating it.</summary>
         public static void SetPersistentDataPath(string path) => Application.SetPersistentDataPath(path);
-
-        /// <summary>Makes the asset loadable through Resources under path (e.g. "Data_SO/World/Forest").</summary>
-        public static void RegisterResource(string path, Object asset) => Resources.Register(path, asset);
 
         internal static void RaiseLog(string text, LogType type) => LogReceived?.Invoke(text, type);
     }

@@ -12,10 +12,6 @@ namespace UnityEngine
         private bool active = true;
         internal SceneData sceneData;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, false, true)
         {
             SceneManager.AddNewRoot(this, true);

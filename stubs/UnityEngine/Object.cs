@@ -64,18 +64,6 @@ namespace UnityEngine
             Engine.DestroyNow(obj);
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (IsNull(go)) return;
-            if (go.transform.parent != null)
-            {
-                Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
-                return;
-            }
-            SceneManagement.SceneManager.MoveRoot(go, SceneManagement.SceneManager.DontDestroyScene);
-        }
-
         // ---- finding ----
 
         public static T FindObjectOfType<T>() where T : Object
@@ -135,9 +123,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => CloneInScene(original, null, position, rotation, true);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => CloneInScene(original, parent, position, rotation, true);
 
         private static GameObject GameObjectOf(Object o) => o as GameObject ?? (o as Component)?.gameObject;
 

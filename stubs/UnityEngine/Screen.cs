@@ -24,10 +24,10 @@ namespace UnityEngine
 
     public static partial class QualitySettings
     {
-        private static int qualityLevel;
-
         public static int vSyncCount { get; set; } = 1;
 
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => qualityLevel = index;
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges)
+        {
+        }
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time => (float)scaledTime;
         public static float unscaledTime => (float)realTime;
-        public static float realtimeSinceStartup => (float)realTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 

@@ -25,7 +25,6 @@ namespace UnityEngine.SceneManagement
         private static SceneData dontDestroyScene;
         private static int nextHandle;
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
 
         static SceneManager() => Reset();
@@ -57,8 +56,6 @@ namespace UnityEngine.SceneManagement
             pending.Add(op);
             return op.operation;
         }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
 
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
@@ -194,7 +191,6 @@ namespace UnityEngine.SceneManagement
                     Engine.EndDefer();
                 }
             }
-            Raise(sceneLoaded, data.Handle, mode);
         }
 
         private static void Unload(SceneData data)
