@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.Events: UnityAction, UnityEventBase, UnityEvent, UnityEvent<T0>.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Events
@@ -26,10 +27,12 @@ namespace UnityEngine.Events
         internal void AddPersistentCall(Object target, string methodName) =>
             persistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
 
+        // A listener's exception comes out as its own, not wrapped, as from a direct call.
         private protected void InvokePersistentCalls()
         {
             foreach (PersistentCall call in persistentCalls.ToArray())
-                if (call.target != null) call.target.GetType().GetMethod(call.methodName, Type.EmptyTypes)?.Invoke(call.target, null);
+                if (call.target != null)
+                    call.target.GetType().GetMethod(call.methodName, Type.EmptyTypes)?.Invoke(call.target, BindingFlags.DoNotWrapExceptions, null, null, null);
         }
 
         public void RemoveAllListeners() => listeners.Clear();
