@@ -12,7 +12,6 @@ namespace Spine
     public partial class Skeleton
     {
         internal readonly ExposedList<Bone> bones = new ExposedList<Bone>();
-        private Skin skin;
 
         internal Skeleton(SkeletonData data)
         {
@@ -22,6 +21,7 @@ namespace Spine
         public SkeletonData Data { get; }
         public ExposedList<Slot> Slots { get; } = new ExposedList<Slot>();
         public float A { get; set; } = 1f;
+        public Skin Skin { get; private set; }
 
         public Bone FindBone(string boneName)
         {
@@ -39,7 +39,7 @@ namespace Spine
 
         public void SetSkin(Skin newSkin)
         {
-            skin = newSkin;
+            Skin = newSkin;
         }
 
         // The stand-in keeps no attachments or setup pose, so there is nothing to reset.

@@ -1,13 +1,20 @@
-// Stand-in for Spine's Unity runtime (namespace Spine.Unity): SkeletonRenderer, SkeletonMecanim.
+// Stand-in for Spine's Unity runtime (namespace Spine.Unity): SkeletonDataAsset, SkeletonRenderer, SkeletonMecanim.
 using UnityEngine;
 
 namespace Spine.Unity
 {
+    /// <summary>An exported skeleton: its data holds the skins that Engine.SetSkins names.</summary>
+    public partial class SkeletonDataAsset : ScriptableObject
+    {
+        internal readonly SkeletonData data = new SkeletonData();
+    }
+
     public partial class SkeletonRenderer : MonoBehaviour
     {
+        [SerializeField] private SkeletonDataAsset skeletonDataAsset;
         private Skeleton skeleton;
 
-        // Built on first use with empty data, so lookups return null instead of throwing.
+        // Built on first use from the asset's data, or from empty data without an asset.
         public Skeleton Skeleton
         {
             get
@@ -20,7 +27,7 @@ namespace Spine.Unity
         public virtual void Initialize(bool overwrite, bool quiet)
         {
             if (skeleton != null && !overwrite) return;
-            skeleton = new Skeleton(new SkeletonData());
+            skeleton = new Skeleton(skeletonDataAsset != null ? skeletonDataAsset.data : new SkeletonData());
         }
     }
 

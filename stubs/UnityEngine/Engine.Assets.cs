@@ -1,4 +1,4 @@
-// Stand-in glue (no Unity counterpart): sets up what an animator controller, an animation clip or an Inspector-wired event would hold.
+// Stand-in glue (no Unity counterpart): sets up what an animator controller, an animation clip, a Spine export or an Inspector-wired event would hold.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -15,6 +15,14 @@ namespace UnityEngine
         {
             if (!animator.triggerEvents.TryGetValue(trigger, out var events)) animator.triggerEvents[trigger] = events = new List<(string, object)>();
             events.Add((function, parameter));
+        }
+
+        /// <summary>Gives the exported skeleton its skins, as Spine's export would; the one named "default" is its default skin.</summary>
+        public static void SetSkins(Spine.Unity.SkeletonDataAsset asset, params string[] skinNames)
+        {
+            asset.data.skins.Clear();
+            foreach (string name in skinNames) asset.data.skins.Add(new Spine.Skin(name));
+            asset.data.DefaultSkin = asset.data.FindSkin("default");
         }
 
         /// <summary>Wires a public method of target to the event as the Inspector does; a copy made by Instantiate calls the copy's target.</summary>

@@ -127,7 +127,14 @@ public class BattleTests : GameTest
         Engine.SetAnimatorParameters(animator,
             new AnimatorControllerParameter { name = "Walk", type = AnimatorControllerParameterType.Bool },
             new AnimatorControllerParameter { name = "Attack", type = AnimatorControllerParameterType.Bool });
-        go.AddComponent<SkeletonMecanim>();
+        // The exported skeleton has an intact and a one-armed skin; below half health it loses the arm.
+        var skeleton = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+        Engine.SetSkins(skeleton, "完好", "断臂");
+        Engine.SetField(go.AddComponent<SkeletonMecanim>(), "skeletonDataAsset", skeleton);
+        var skins = ScriptableObject.CreateInstance<HealthSkinConfigSO>();
+        skins.configs.Add(new HealthSkinConfig { minHealthPercent = 0.5f, maxHealthPercent = 1f, skinNames = new List<string> { "完好" } });
+        skins.configs.Add(new HealthSkinConfig { minHealthPercent = 0f, maxHealthPercent = 0.5f, skinNames = new List<string> { "断臂" } });
+        Engine.SetField(go.AddComponent<HealthSkinController>(), "configSO", skins);
         var body = go.AddComponent<Zombie>();
         Engine.SetField(body, "zombieData", zombie);
         Engine.SetField(body, "currentFaction", Faction.Zombie);
@@ -304,8 +311,8 @@ public class BattleTests : GameTest
     [Fact]
     public void APlantedPeashooterShootsTheWaveDownAndVictoryQueuesTheReward()
     {
-        var queued = new List<string>();
-        Action<string, LogType> onLog = (message, type) => { if (message.StartsWith("[事件队列] 添加事件")) queued.Add(message); };
+        var logged = new List<string>();
+        Action<string, LogType> onLog = (message, type) => logged.Add(message);
         Engine.LogReceived += onLog;
         Zombie walker = StartIslandBattle();
         SeedCard card = DealSeedCard();
@@ -320,8 +327,12 @@ public class BattleTests : GameTest
         Assert.Equal("剩余 1/2", card.remainingUsageTimesText.text);
         Assert.False(card.IsCardSelected);
 
+        Spine.Skeleton skeleton = walker.GetComponent<SkeletonMecanim>().Skeleton;
         StepUntil(() => walker.CurrentHealth < 100, 300);
         Assert.Equal(80, walker.CurrentHealth);
+        Assert.Equal("完好", skeleton.Skin.Name);
+        StepUntil(() => walker.CurrentHealth < 50, 300);
+        Assert.Equal("断臂", skeleton.Skin.Name);
         StepUntil(() => walker.IsDead, 900);
         StepUntil(() => !BattleManager.Instance.IsBattleActive() && SceneManager.GetActiveScene().name == CellScene, 900);
         Engine.Step(30);
@@ -329,7 +340,8 @@ public class BattleTests : GameTest
 
         Assert.Null(GameObject.Find("BattleSceneScreen(Clone)"));
         Assert.Equal(100, ItemManager.Instance.GetItemCount(Settings.ItemName.cosmicFragmentName));
-        Assert.Contains(queued, m => m.Contains("选择祝福"));
+        Assert.Contains(logged, m => m.StartsWith("[事件队列] 添加事件") && m.Contains("选择祝福"));
+        Assert.DoesNotContain(logged, m => m.Contains("未找到Skin"));
         // The blessing choice screen is not part of this scene (job 16), so the queued choice reports it.
         Assert.Equal(new[] { "[ChooseBlessingEvent] ChooseBlsManager.Instance 为空!" }, Errors);
     }
