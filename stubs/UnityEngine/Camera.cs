@@ -70,6 +70,21 @@ namespace UnityEngine
 
     public sealed partial class Canvas : Behaviour
     {
+        // Unity's default distance of a Screen Space - Camera canvas in front of its camera.
+        private const float PlaneDistance = 100f;
+
+        private static readonly List<Canvas> all = new List<Canvas>();
+
+        static Canvas()
+        {
+            EngineHooks.FrameEnd += FitToCameras;
+        }
+
+        public Canvas()
+        {
+            all.Add(this);
+        }
+
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
@@ -77,6 +92,25 @@ namespace UnityEngine
 
         public static void ForceUpdateCanvases()
         {
+        }
+
+        // As Unity does each frame: a root canvas in Screen Space - Camera mode takes the screen's
+        // size in pixels, scaled to fill its camera's view at the plane distance, centred on the view.
+        private static void FitToCameras()
+        {
+            all.RemoveAll(c => c == null);
+            foreach (Canvas canvas in all)
+            {
+                Transform parent = canvas.transform.parent;
+                Camera cam = canvas.worldCamera;
+                if (canvas.renderMode != RenderMode.ScreenSpaceCamera || cam == null || !canvas.isActiveAndEnabled) continue;
+                if (parent != null && parent.GetComponentInParent<Canvas>(true) != null) continue;
+                Vector3 centre = cam.ViewportToWorldPoint(new Vector3(0.5f, 0.5f, PlaneDistance));
+                float scale = 2f * (cam.ViewportToWorldPoint(new Vector3(0.5f, 1f, PlaneDistance)).y - centre.y) / cam.pixelHeight;
+                if (canvas.transform is RectTransform rect) rect.sizeDelta = new Vector2(cam.pixelWidth, cam.pixelHeight);
+                canvas.transform.position = centre;
+                canvas.transform.localScale = Transform.Divide(new Vector3(scale, scale, scale), parent != null ? parent.lossyScale : Vector3.one);
+            }
         }
     }
 

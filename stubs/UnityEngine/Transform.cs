@@ -212,7 +212,7 @@ namespace UnityEngine
 
         private static Vector3 Multiply(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
-        private static Vector3 Divide(Vector3 a, Vector3 b) => new Vector3(
+        internal static Vector3 Divide(Vector3 a, Vector3 b) => new Vector3(
             b.x == 0f ? 0f : a.x / b.x,
             b.y == 0f ? 0f : a.y / b.y,
             b.z == 0f ? 0f : a.z / b.z);

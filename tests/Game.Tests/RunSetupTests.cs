@@ -406,6 +406,7 @@ public class RunSetupTests : GameTest
         Persistent<TeamManager>("TeamManager");
 
         GameObject screen = AddScreen(PrefabSceneType.TeamScene);
+        screen.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceCamera;
         GameObject seed = Template("TeamSeed");
         var seedUI = seed.AddComponent<TeamSeedUI>();
         Engine.SetField(seedUI, "img_Seed", Part<Image>(seed, "Seed"));
@@ -450,9 +451,10 @@ public class RunSetupTests : GameTest
         SelectedPlantCardUI first = Card(1);
         var pointer = LeftClick();
         first.OnBeginDrag(pointer);
-        foreach (float x in new[] { -200f, -100f, 0f })
+        // The slots lie 150 px apart from 300 px left of the screen's centre: 810 px is the second.
+        foreach (float x in new[] { 700f, 810f })
         {
-            pointer.position = new Vector2(x, 0f);
+            pointer.position = new Vector2(x, Screen.height / 2f);
             first.OnDrag(pointer);
         }
         first.OnEndDrag(pointer);
@@ -462,11 +464,11 @@ public class RunSetupTests : GameTest
         Engine.RunSeconds(1f);
 
         Assert.Equal(new[] { 1, 2, 3 }, picked);
-        Assert.Equal(new[] { 2, 3, 1 }, dragged);
-        Assert.Equal(new[] { 3, 1 }, Team);
+        Assert.Equal(new[] { 2, 1, 3 }, dragged);
+        Assert.Equal(new[] { 1, 3 }, Team);
         Assert.False(Seed(2).IsSelected());
-        Assert.Equal("1", PositionShown(3));
-        Assert.Equal("2", PositionShown(1));
+        Assert.Equal("1", PositionShown(1));
+        Assert.Equal("2", PositionShown(3));
         Assert.Equal(2, TeamScreen.Find("SelectedCards").GetComponentsInChildren<SelectedPlantCardUI>().Length);
         Assert.Empty(Errors);
     }
