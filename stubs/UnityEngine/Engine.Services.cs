@@ -1,4 +1,4 @@
-// Stand-in only (no Unity counterpart): the host-side setters for input, paths and logs.
+// Stand-in only (no Unity counterpart): the host-side setters for input, GUI input, paths and logs.
 using System;
 
 namespace UnityEngine
@@ -16,6 +16,12 @@ namespace UnityEngine
 
         /// <summary>Moves the mouse (screen pixels, origin bottom left) from the next frame's start.</summary>
         public static void SetMousePosition(Vector3 position) => Input.SetPendingMousePosition(position);
+
+        /// <summary>Clicks a GUILayout control in the next GUI pass: a button by its label, or a text field by the name GUI.SetNextControlName gave it, which then has focus.</summary>
+        public static void ClickGuiControl(string labelOrName) => GUI.clickedControl = labelOrName;
+
+        /// <summary>Types the characters into the GUILayout text field that has focus in the next GUI pass.</summary>
+        public static void TypeGuiText(string characters) => GUI.typedText += characters;
 
         /// <summary>Points Application.persistentDataPath at the folder, creating it.</summary>
         public static void SetPersistentDataPath(string path) => Application.SetPersistentDataPath(path);

@@ -6,25 +6,34 @@ using Xunit;
 /// <summary>Job 29: a command typed into the debug console runs and its output is logged.</summary>
 public class ConsoleTests : GameTest
 {
-    private readonly DebugConsoleUI ui;
-
     public ConsoleTests()
     {
         var go = new GameObject("DebugConsole");
         go.AddComponent<DebugConsole>();
-        ui = go.AddComponent<DebugConsoleUI>();
+        go.AddComponent<DebugConsoleUI>();
         Engine.Step(30);
-        // The stand-in GUI cannot click the "cheat mode" button that opens the console window.
-        Engine.SetField(ui, "cheatModeEnabled", true);
+        // A click on the "cheat mode" button at the bottom left (30..250, 960..1030 from the top) opens the console.
+        Engine.SetMousePosition(new Vector3(140f, Screen.height - 995f, 0f));
+        Engine.SetMouseButton(0, true);
+        Engine.Step();
+        Engine.SetMouseButton(0, false);
+        Engine.Step();
     }
 
     private static List<string> Output => DebugConsole.Instance.GetOutputLines().ToList();
 
-    /// <summary>Types the line into the console's input field and presses Return.</summary>
-    private void Type(string line)
+    /// <summary>Clicks the console's input field, types the line and presses 执行, or Return.</summary>
+    private static void Type(string line, bool pressReturn = false)
     {
-        Engine.SetField(ui, "input", line);
-        GUI.FocusControl("调试输入");
+        Engine.ClickGuiControl("调试输入");
+        Engine.TypeGuiText(line);
+        Engine.Step();
+        if (!pressReturn)
+        {
+            Engine.ClickGuiControl("执行");
+            Engine.Step();
+            return;
+        }
         Engine.SetKey(KeyCode.Return, true);
         Engine.Step();
         Assert.Equal(EventType.Used, Event.current.type);
@@ -68,7 +77,7 @@ public class ConsoleTests : GameTest
         AddManager<TextExplanationManager>("TextExplanationManager", m => m.explanationConfig = ScriptableObject.CreateInstance<TextExplanationConfigSO>());
 
         Type("explain/add 坚果墙 \"挡住僵尸的墙\"");
-        Type("explain/get 坚果墙");
+        Type("explain/get 坚果墙", pressReturn: true);
 
         Assert.Equal("坚果墙 -> 挡住僵尸的墙", Output[^1]);
         Assert.Empty(Errors);
