@@ -1,4 +1,4 @@
-// Stand-in only (no Unity counterpart): the host-side setters for input, paths, logs and resources.
+// Stand-in only (no Unity counterpart): the host-side setters for input, GUI input, paths and logs.
 using System;
 
 namespace UnityEngine
@@ -17,11 +17,14 @@ namespace UnityEngine
         /// <summary>Moves the mouse (screen pixels, origin bottom left) from the next frame's start.</summary>
         public static void SetMousePosition(Vector3 position) => Input.SetPendingMousePosition(position);
 
+        /// <summary>Clicks a GUILayout control in the next GUI pass: a button by its label, or a text field by the name GUI.SetNextControlName gave it, which then has focus.</summary>
+        public static void ClickGuiControl(string labelOrName) => GUI.clickedControl = labelOrName;
+
+        /// <summary>Types the characters into the GUILayout text field that has focus in the next GUI pass.</summary>
+        public static void TypeGuiText(string characters) => GUI.typedText += characters;
+
         /// <summary>Points Application.persistentDataPath at the folder, creating it.</summary>
         public static void SetPersistentDataPath(string path) => Application.SetPersistentDataPath(path);
-
-        /// <summary>Makes the asset loadable through Resources under path (e.g. "Data_SO/World/Forest").</summary>
-        public static void RegisterResource(string path, Object asset) => Resources.Register(path, asset);
 
         internal static void RaiseLog(string text, LogType type) => LogReceived?.Invoke(text, type);
     }
