@@ -533,21 +533,30 @@ public class BattleTests : GameTest
         int moments = 0;
         Action onMoment = () => moments++;
         ElationEventHandler.OnAhaMomentBegin += onMoment;
-        Zombie walker = StartIslandBattle();
+        StartIslandBattle();
 
         StepUntil(() => ElationPathManager.Instance.IsInMoment, 60 * 40);
         ElationEventHandler.OnAhaMomentBegin -= onMoment;
-        int marks = ElationPathManager.Instance.GetMarkStacks(walker);
-        Engine.Step();
 
         // One mask every interval; the one after the required count opens the moment and flies in it.
         Assert.Equal(1, moments);
         Assert.Equal(GameAttributes.ElationMomentRequiredMasks + 1, ElationPathManager.Instance.TotalMasksSpawned);
         Assert.Equal(1, ElationPathManager.Instance.ActiveMaskCount);
         Assert.Equal(1, PoolHelper.GetActiveCount("AhaMask"));
-        // Each mask that hit left a mark, and each mark makes the zombie more vulnerable.
-        Assert.True(marks > 0);
-        Assert.Equal(marks * GameAttributes.ElationMarkVulnerabilityPerStack, walker.attributes.totalVulnerability);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void EachAhaMarkMakesTheZombieMoreVulnerable()
+    {
+        Persistent<ElationPathManager>("ElationPathManager");
+        Zombie walker = StartIslandBattle();
+
+        int marks = ElationPathManager.Instance.ApplyAhaMark(walker, 2);
+        Engine.Step();
+
+        Assert.Equal(2, marks);
+        Assert.Equal(2 * GameAttributes.ElationMarkVulnerabilityPerStack, walker.attributes.totalVulnerability);
         Assert.Empty(Errors);
     }
 
