@@ -52,6 +52,10 @@ public static class BootScene
         new GameObject("TimeScaleManager").AddComponent<TimeScaleManager>();
         // SceneLayerManager restarts the world's entities whenever the last screen closes.
         new GameObject("WorldEntityManager").AddComponent<WorldEntityManager_G>();
+        // The game's debug console lives for the whole session; managers register their commands in it.
+        var console = new GameObject("DebugConsole");
+        console.AddComponent<DebugConsole>();
+        console.AddComponent<DebugConsoleUI>();
 
         var introTexts = ScriptableObject.CreateInstance<IntroTextCollection>();
         foreach (string line in IntroLines)
@@ -88,7 +92,10 @@ public static class BootScene
         var layers = new GameObject("SceneLayerManager").AddComponent<SceneLayerManager>();
         layers.sceneConfig = SceneConfig;
         var prefabFade = Child(canvas.gameObject, "PrefabFade");
-        var prefabs = new GameObject("PrefabTransitionManager").AddComponent<PrefabTransitionManager>();
+        // The manager finds the shatter effect of battle transitions beside it when it wakes.
+        var prefabsObject = new GameObject("PrefabTransitionManager");
+        prefabsObject.AddComponent<ScreenShatterEffect>();
+        var prefabs = prefabsObject.AddComponent<PrefabTransitionManager>();
         prefabs.sceneConfig = SceneConfig;
         Engine.SetField(prefabs, "prefabFadeCanvasGroup", prefabFade.AddComponent<CanvasGroup>());
         Engine.SetField(prefabs, "prefabFadeCanvas", prefabFade.AddComponent<Canvas>());

@@ -51,7 +51,7 @@ public class BattleTests : GameTest
             [BulletPool] = bulletPrefab,
             [RoamerPool] = roamerPrefab,
         });
-        AddScreen(PrefabSceneType.BattleScene, SceneLayer.Battle, overlay: false, transition: false);
+        AddScreen(PrefabSceneType.BattleScene, SceneLayer.Battle, overlay: false);
         AddScreen(PrefabSceneType.BattleFail, SceneLayer.Popup, overlay: false, transition: false);
         Engine.RegisterScene(CellScene, scene => { });
         Engine.RegisterScene(LawnScene, scene => BuildLawn());

@@ -8,9 +8,8 @@ public class ConsoleTests : GameTest
 {
     public ConsoleTests()
     {
-        var go = new GameObject("DebugConsole");
-        go.AddComponent<DebugConsole>();
-        go.AddComponent<DebugConsoleUI>();
+        // The boot scene holds the game's console.
+        Boot();
         Engine.Step(30);
         // A click on the "cheat mode" button at the bottom left (30..250, 960..1030 from the top) opens the console.
         Engine.SetMousePosition(new Vector3(140f, Screen.height - 995f, 0f));

@@ -323,7 +323,6 @@ public class UiTests : GameTest
     public void TappingAKeywordOpensItsExplanationAndTheCloseButtonClosesIt()
     {
         Boot();
-        new GameObject("DebugConsole").AddComponent<DebugConsole>();
         var config = ScriptableObject.CreateInstance<TextExplanationConfigSO>();
         config.explanations.Add(new TextExplanationConfigSO.ExplanationPair { targetText = "护盾", explanation = "抵挡等量的伤害。" });
         AddManager<TextExplanationManager>("TextExplanationManager", m => m.explanationConfig = config);
