@@ -13,7 +13,6 @@ using Xunit;
 /// </summary>
 public class BattleTests : GameTest
 {
-    private const string CellScene = "Scene_CellScene";
     private const string LawnScene = "Scene_BG";
     private const string PeaPool = "Pool_Peashooter";
     private const string ZombiePool = "Pool_Zombie";

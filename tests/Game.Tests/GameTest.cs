@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -185,4 +186,107 @@ public abstract class GameTest : IDisposable
 
     protected static void ClickPopupButton(string label) =>
         Popup.Find("Buttons").GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<TMP_Text>().text == label).OnPointerClick(LeftClick());
+
+    // ---- the hex map and its islands ----
+
+    protected const string CellScene = "Scene_CellScene";
+
+    /// <summary>The hex map screen: a scroll view of cells, the pigeon, the step counter and the confirm button.</summary>
+    protected void AddMapScreen()
+    {
+        GameObject screen = AddScreen(PrefabSceneType.SceneNavi, SceneLayer.World);
+        screen.AddComponent<CanvasGroup>();
+        var ui = screen.AddComponent<SceneNaviUIManager>();
+        var scroll = Part<ScrollRect>(screen, "Scroll");
+        scroll.viewport = Child(scroll.gameObject, "Viewport").GetComponent<RectTransform>();
+        scroll.viewport.sizeDelta = new Vector2(1920f, 1080f);
+        scroll.content = Child(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
+        GameObject pigeon = Child(screen, "Pigeon");
+        GameObject confirm = Child(screen, "Confirm");
+        GameObject cell = Template("NaviCell");
+        cell.AddComponent<CanvasGroup>();
+        cell.AddComponent<SceneNaviCellUI>();
+        GameObject line = Template("NaviLine");
+        line.AddComponent<Image>();
+        Engine.SetField(ui, "scrollRect", scroll);
+        Engine.SetField(ui, "contentContainer", scroll.content);
+        Engine.SetField(ui, "cellUIPrefab", cell);
+        Engine.SetField(ui, "connectionLinePrefab", line);
+        Engine.SetField(ui, "pigeonIcon", pigeon);
+        Engine.SetField(ui, "pigeonIconRect", pigeon.GetComponent<RectTransform>());
+        Engine.SetField(ui, "confirmButton", confirm.AddComponent<Button>());
+        Engine.SetField(ui, "confirmButtonCanvasGroup", confirm.AddComponent<CanvasGroup>());
+        Engine.SetField(ui, "TMPText_StepCountNumber", Text(screen, "StepCount"));
+    }
+
+    protected GameObject TabButtonPrefab()
+    {
+        GameObject button = Template("InteractionTab");
+        button.AddComponent<CanvasGroup>();
+        var tab = button.AddComponent<InteractionTabButton>();
+        Engine.SetField(tab, "imagePress", Part<Image>(button, "Press"));
+        return button;
+    }
+
+    /// <summary>The interaction manager with its tab buttons, and the player that the camera follows.</summary>
+    protected PlayerMovement AddInteractionsAndPlayer()
+    {
+        Persistent<InteractionManager>("InteractionManager", m =>
+        {
+            Engine.SetField(m, "tabButtonsTransform", PersistentObject("InteractionTabs", active: true).transform);
+            Engine.SetField(m, "tabButtonPrefab", TabButtonPrefab());
+        });
+        var player = Persistent<PlayerMovement>("Player", p =>
+        {
+            p.gameObject.tag = "Player";
+            p.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
+        });
+        CameraFollowPlayer.Instance.target = player.transform;
+        CameraFollowPlayer.Instance.mainCamera = Camera.main;
+        return player;
+    }
+
+    protected static GameObject NaviExit(GameObject exit)
+    {
+        exit.AddComponent<BoxCollider2D>().isTrigger = true;
+        var point = exit.AddComponent<InteractionPoint>();
+        var device = exit.AddComponent<SceneNaviEquipment>();
+        var triggered = new UnityEvent();
+        Engine.AddPersistentListener(triggered, device, nameof(SceneNaviEquipment.OnInteractionTriggered));
+        Engine.SetField(point, "OnInteractionTriggered", triggered);
+        return exit;
+    }
+
+    protected static SceneNaviCellUI CellUI(int q, int r) =>
+        Loaded(PrefabSceneType.SceneNavi).GetComponentsInChildren<SceneNaviCellUI>().Single(c => c.GetCell().q == q && c.GetCell().r == r);
+
+    protected static bool InCellScene(string spawned) => SceneManager.GetActiveScene().name == CellScene && GameObject.Find(spawned) != null;
+
+    /// <summary>Presses F by the island's way out, as the player does to go back to the map.</summary>
+    protected static void LeaveIsland()
+    {
+        Engine.SetKey(KeyCode.F, true);
+        Engine.Step();
+        Engine.SetKey(KeyCode.F, false);
+        Engine.Step();
+    }
+
+    protected static bool MapReady() =>
+        Loaded(PrefabSceneType.SceneNavi) != null && CellUI(0, 0).GetComponent<CanvasGroup>().interactable;
+
+    protected static Button ConfirmButton => Loaded(PrefabSceneType.SceneNavi).transform.Find("Confirm").GetComponent<Button>();
+
+    /// <summary>From the start island: back to the map, then a click on the cell and on confirm, until its island is ready.</summary>
+    protected static void MoveTo(int q, int r)
+    {
+        LeaveIsland();
+        StepUntil(MapReady, 1200);
+        var ready = new List<SceneNaviGridCell>();
+        SceneNaviEventHandler.OnCellReady += ready.Add;
+        CellUI(q, r).OnPointerClick(LeftClick());
+        ConfirmButton.onClick.Invoke();
+        StepUntil(() => ready.Count == 1, 1800);
+        SceneNaviEventHandler.OnCellReady -= ready.Add;
+        Engine.Step(30);
+    }
 }

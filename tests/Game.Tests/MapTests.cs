@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -14,8 +13,6 @@ using Xunit;
 /// </summary>
 public class MapTests : GameTest
 {
-    private const string CellScene = "Scene_CellScene";
-
     private readonly WorldConfig world = ScriptableObject.CreateInstance<WorldConfig>();
     private readonly TemporaryPlayerInfo playerInfo = ScriptableObject.CreateInstance<TemporaryPlayerInfo>();
     private readonly PrefabSpawnPreset restPreset = ScriptableObject.CreateInstance<PrefabSpawnPreset>();
@@ -36,18 +33,7 @@ public class MapTests : GameTest
         Persistent<TeamManager>("TeamManager");
         Persistent<RestProgressController>("RestProgressController", c => Engine.SetField(c, "defaultRestPreset", restPreset));
         Persistent<MiniGameProgressController>("MiniGameProgressController", c => Engine.SetField(c, "defaultMiniGamePreset", miniGamePreset));
-        Persistent<InteractionManager>("InteractionManager", m =>
-        {
-            Engine.SetField(m, "tabButtonsTransform", PersistentObject("InteractionTabs", active: true).transform);
-            Engine.SetField(m, "tabButtonPrefab", TabButtonPrefab());
-        });
-        player = Persistent<PlayerMovement>("Player", p =>
-        {
-            p.gameObject.tag = "Player";
-            p.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
-        });
-        CameraFollowPlayer.Instance.target = player.transform;
-        CameraFollowPlayer.Instance.mainCamera = Camera.main;
+        player = AddInteractionsAndPlayer();
 
         TeamManager.Instance.AddPlantToTeam(1);
         playerInfo.selectedWorld = world;
@@ -59,56 +45,8 @@ public class MapTests : GameTest
 
     // ---- scene and prefab building ----
 
-    /// <summary>The hex map screen: a scroll view of cells, the pigeon, the step counter and the confirm button.</summary>
-    private void AddMapScreen()
-    {
-        GameObject screen = AddScreen(PrefabSceneType.SceneNavi, SceneLayer.World);
-        screen.AddComponent<CanvasGroup>();
-        var ui = screen.AddComponent<SceneNaviUIManager>();
-        var scroll = Part<ScrollRect>(screen, "Scroll");
-        scroll.viewport = Child(scroll.gameObject, "Viewport").GetComponent<RectTransform>();
-        scroll.viewport.sizeDelta = new Vector2(1920f, 1080f);
-        scroll.content = Child(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
-        GameObject pigeon = Child(screen, "Pigeon");
-        GameObject confirm = Child(screen, "Confirm");
-        GameObject cell = Template("NaviCell");
-        cell.AddComponent<CanvasGroup>();
-        cell.AddComponent<SceneNaviCellUI>();
-        GameObject line = Template("NaviLine");
-        line.AddComponent<Image>();
-        Engine.SetField(ui, "scrollRect", scroll);
-        Engine.SetField(ui, "contentContainer", scroll.content);
-        Engine.SetField(ui, "cellUIPrefab", cell);
-        Engine.SetField(ui, "connectionLinePrefab", line);
-        Engine.SetField(ui, "pigeonIcon", pigeon);
-        Engine.SetField(ui, "pigeonIconRect", pigeon.GetComponent<RectTransform>());
-        Engine.SetField(ui, "confirmButton", confirm.AddComponent<Button>());
-        Engine.SetField(ui, "confirmButtonCanvasGroup", confirm.AddComponent<CanvasGroup>());
-        Engine.SetField(ui, "TMPText_StepCountNumber", Text(screen, "StepCount"));
-    }
-
-    private GameObject TabButtonPrefab()
-    {
-        GameObject button = Template("InteractionTab");
-        button.AddComponent<CanvasGroup>();
-        var tab = button.AddComponent<InteractionTabButton>();
-        Engine.SetField(tab, "imagePress", Part<Image>(button, "Press"));
-        return button;
-    }
-
     /// <summary>The island's way out: an interaction point with the navigation device, where the player lands.</summary>
     private GameObject NaviExitPrefab() => NaviExit(Template("NaviExit"));
-
-    private static GameObject NaviExit(GameObject exit)
-    {
-        exit.AddComponent<BoxCollider2D>().isTrigger = true;
-        var point = exit.AddComponent<InteractionPoint>();
-        var device = exit.AddComponent<SceneNaviEquipment>();
-        var triggered = new UnityEvent();
-        Engine.AddPersistentListener(triggered, device, nameof(SceneNaviEquipment.OnInteractionTriggered));
-        Engine.SetField(point, "OnInteractionTriggered", triggered);
-        return exit;
-    }
 
     /// <summary>
     /// The mini-game island's arena: the dodge-box device where the player lands, its platform off to
@@ -209,44 +147,11 @@ public class MapTests : GameTest
         return cell;
     }
 
-    private static SceneNaviCellUI CellUI(int q, int r) =>
-        Loaded(PrefabSceneType.SceneNavi).GetComponentsInChildren<SceneNaviCellUI>().Single(c => c.GetCell().q == q && c.GetCell().r == r);
-
-    private static bool InCellScene(string spawned) => SceneManager.GetActiveScene().name == CellScene && GameObject.Find(spawned) != null;
-
     /// <summary>Starts a run as the start button does, and waits until the player stands on the start island.</summary>
     private void StartRun()
     {
         GameProgressManager.Instance.StartNewGame();
         StepUntil(() => InCellScene("NaviExit"), 1800);
-        Engine.Step(30);
-    }
-
-    /// <summary>Presses F by the island's way out, as the player does to go back to the map.</summary>
-    private static void LeaveIsland()
-    {
-        Engine.SetKey(KeyCode.F, true);
-        Engine.Step();
-        Engine.SetKey(KeyCode.F, false);
-        Engine.Step();
-    }
-
-    private static bool MapReady() =>
-        Loaded(PrefabSceneType.SceneNavi) != null && CellUI(0, 0).GetComponent<CanvasGroup>().interactable;
-
-    private static Button ConfirmButton => Loaded(PrefabSceneType.SceneNavi).transform.Find("Confirm").GetComponent<Button>();
-
-    /// <summary>From the start island: back to the map, then a click on the cell and on confirm, until its island is ready.</summary>
-    private static void MoveTo(int q, int r)
-    {
-        LeaveIsland();
-        StepUntil(MapReady, 1200);
-        var ready = new List<SceneNaviGridCell>();
-        SceneNaviEventHandler.OnCellReady += ready.Add;
-        CellUI(q, r).OnPointerClick(LeftClick());
-        ConfirmButton.onClick.Invoke();
-        StepUntil(() => ready.Count == 1, 1800);
-        SceneNaviEventHandler.OnCellReady -= ready.Add;
         Engine.Step(30);
     }
 

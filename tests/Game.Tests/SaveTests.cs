@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Job 28: the account, settings, progress slots and a run are written as JSON and read back after a restart.</summary>
@@ -46,8 +43,6 @@ public class SaveTests : GameTest
     }
 
     // ---- a run: what the persistent scene, the map screen and the islands hold ----
-
-    private const string CellScene = "Scene_CellScene";
 
     private readonly TemporaryPlayerInfo playerInfo = ScriptableObject.CreateInstance<TemporaryPlayerInfo>();
     private readonly WorldConfig world = ScriptableObject.CreateInstance<WorldConfig>();
@@ -108,71 +103,11 @@ public class SaveTests : GameTest
         playerInfo.selectedWorld = world;
         TeamManager.Instance.AddPlantToTeam(1);
         Engine.RegisterScene(CellScene, scene => new GameObject("SceneDataReceiver").AddComponent<SceneDataReceiver>());
-
-        GameObject map = AddScreen(PrefabSceneType.SceneNavi, SceneLayer.World);
-        map.AddComponent<CanvasGroup>();
-        var ui = map.AddComponent<SceneNaviUIManager>();
-        var scroll = Part<ScrollRect>(map, "Scroll");
-        scroll.viewport = Child(scroll.gameObject, "Viewport").GetComponent<RectTransform>();
-        scroll.content = Child(scroll.viewport.gameObject, "Content").GetComponent<RectTransform>();
-        GameObject cellUI = Template("NaviCell");
-        cellUI.AddComponent<CanvasGroup>();
-        cellUI.AddComponent<SceneNaviCellUI>();
-        GameObject line = Template("NaviLine");
-        line.AddComponent<Image>();
-        GameObject pigeon = Child(map, "Pigeon");
-        GameObject confirm = Child(map, "Confirm");
-        Engine.SetField(ui, "scrollRect", scroll);
-        Engine.SetField(ui, "contentContainer", scroll.content);
-        Engine.SetField(ui, "cellUIPrefab", cellUI);
-        Engine.SetField(ui, "connectionLinePrefab", line);
-        Engine.SetField(ui, "pigeonIcon", pigeon);
-        Engine.SetField(ui, "pigeonIconRect", pigeon.GetComponent<RectTransform>());
-        Engine.SetField(ui, "confirmButton", confirm.AddComponent<Button>());
-        Engine.SetField(ui, "confirmButtonCanvasGroup", confirm.AddComponent<CanvasGroup>());
-        Engine.SetField(ui, "TMPText_StepCountNumber", Text(map, "StepCount"));
-
-        GameObject exit = Template("NaviExit");
-        exit.AddComponent<BoxCollider2D>().isTrigger = true;
-        var point = exit.AddComponent<InteractionPoint>();
-        var triggered = new UnityEvent();
-        Engine.AddPersistentListener(triggered, exit.AddComponent<SceneNaviEquipment>(), nameof(SceneNaviEquipment.OnInteractionTriggered));
-        Engine.SetField(point, "OnInteractionTriggered", triggered);
+        AddMapScreen();
         var rest = ScriptableObject.CreateInstance<PrefabSpawnPreset>();
-        rest.spawnList.Add(new PrefabSpawnPreset.SpawnData { prefab = exit, customName = "NaviExit" });
+        rest.spawnList.Add(new PrefabSpawnPreset.SpawnData { prefab = NaviExit(Template("NaviExit")), customName = "NaviExit" });
         Persistent<RestProgressController>("RestProgressController", c => Engine.SetField(c, "defaultRestPreset", rest));
-        GameObject tab = Template("InteractionTab");
-        tab.AddComponent<CanvasGroup>();
-        Engine.SetField(tab.AddComponent<InteractionTabButton>(), "imagePress", Part<Image>(tab, "Press"));
-        Persistent<InteractionManager>("InteractionManager", m =>
-        {
-            Engine.SetField(m, "tabButtonsTransform", PersistentObject("InteractionTabs", active: true).transform);
-            Engine.SetField(m, "tabButtonPrefab", tab);
-        });
-        var player = Persistent<PlayerMovement>("Player", p =>
-        {
-            p.gameObject.tag = "Player";
-            p.gameObject.AddComponent<BoxCollider2D>().isTrigger = true;
-        });
-        CameraFollowPlayer.Instance.target = player.transform;
-        CameraFollowPlayer.Instance.mainCamera = Camera.main;
-    }
-
-    private static bool OnAnIsland() => SceneManager.GetActiveScene().name == CellScene && GameObject.Find("NaviExit") != null;
-
-    /// <summary>Presses F by the island's way out to go back to the map, then clicks the cell and confirm, until its island is ready.</summary>
-    private static void MoveTo(int q)
-    {
-        Engine.SetKey(KeyCode.F, true);
-        Engine.Step();
-        Engine.SetKey(KeyCode.F, false);
-        StepUntil(() => Loaded(PrefabSceneType.SceneNavi)?.GetComponentInChildren<SceneNaviCellUI>()?.GetComponent<CanvasGroup>().interactable == true, 1200);
-        var ready = new List<SceneNaviGridCell>();
-        SceneNaviEventHandler.OnCellReady += ready.Add;
-        Loaded(PrefabSceneType.SceneNavi).GetComponentsInChildren<SceneNaviCellUI>().Single(c => c.GetCell().q == q).OnPointerClick(LeftClick());
-        Loaded(PrefabSceneType.SceneNavi).transform.Find("Confirm").GetComponent<Button>().onClick.Invoke();
-        StepUntil(() => ready.Count == 1, 1800);
-        SceneNaviEventHandler.OnCellReady -= ready.Add;
+        AddInteractionsAndPlayer();
     }
 
     [Fact]
@@ -182,11 +117,11 @@ public class SaveTests : GameTest
         AddRunManagers();
         AddWorldMapAndPlayer();
         GameProgressManager.Instance.StartNewGame();
-        StepUntil(OnAnIsland, 1800);
+        StepUntil(() => InCellScene("NaviExit"), 1800);
         Engine.Step(30);
         BlessingManager.Instance.AddBlessingToPlayer(BlessingManager.Instance.GetAvailableBlessings()[0]);
         CurioManager.Instance.AddCurioToPlayer(CurioManager.Instance.GetAvailableCurios()[0]);
-        MoveTo(1);
+        MoveTo(1, 0);
         int steps = GameProgressManager.Instance.GetCurrentStepCount();
         int fragments = ItemManager.Instance.GetItemCount(Settings.ItemName.cosmicFragmentName);
         // Gained after the save: the bag keeps them, the saved run does not.
