@@ -7,19 +7,8 @@ using UnityEngine;
 /// </summary>
 public class BlessingSelectionProvider : ISelectionProvider
 {
-    /// <summary>
-    /// 上一次生成的卡片，重置或下一轮时尽量避开
-    /// </summary>
-    private List<ISelectableItem> lastItems = new List<ISelectableItem>();
-    private ISelectionConfig lastConfig;
-
     public List<ISelectableItem> GenerateItems(ISelectionConfig config, bool forceRefresh)
     {
-        if (!forceRefresh && config == lastConfig && lastItems.Count > 0)
-        {
-            return new List<ISelectableItem>(lastItems);
-        }
-
         var items = new List<ISelectableItem>();
         var blessingConfig = config as BlessingSelectionConfig;
         var generation = blessingConfig?.GenerationConfig;
@@ -29,23 +18,18 @@ public class BlessingSelectionProvider : ISelectionProvider
             return items;
         }
 
-        var previous = new HashSet<BlessingSO>(lastItems
-            .OfType<BlessingSelectableItem>()
-            .Select(i => i.GetBlessing())
-            .Where(b => b != null));
-
         int delta = GetChoiceCountDelta();
         List<BlessingSO> blessings;
         switch (generation.Type)
         {
             case GenerationType.SpecificRarity:
-                blessings = Draw(Mathf.Max(1, generation.Count + delta), generation.Rarity, previous, new HashSet<BlessingSO>());
+                blessings = Draw(Mathf.Max(1, generation.Count + delta), generation.Rarity, new HashSet<BlessingSO>());
                 break;
             case GenerationType.RarityDistribution:
-                blessings = DrawByDistribution(generation, delta, previous);
+                blessings = DrawByDistribution(generation, delta);
                 break;
             default:
-                blessings = Draw(Mathf.Max(1, generation.Count + delta), null, previous, new HashSet<BlessingSO>());
+                blessings = Draw(Mathf.Max(1, generation.Count + delta), null, new HashSet<BlessingSO>());
                 break;
         }
 
@@ -54,8 +38,6 @@ public class BlessingSelectionProvider : ISelectionProvider
             items.Add(new BlessingSelectableItem(blessing, blessingConfig.ShowEnhanced));
         }
 
-        lastConfig = config;
-        lastItems = new List<ISelectableItem>(items);
         return items;
     }
 
@@ -87,7 +69,7 @@ public class BlessingSelectionProvider : ISelectionProvider
         Debug.Log($"[BlessingSelectionProvider] 玩家选择了祝福: {blessing.BlessingName}");
     }
 
-    private List<BlessingSO> DrawByDistribution(BlessingGenerationConfig generation, int delta, HashSet<BlessingSO> previous)
+    private List<BlessingSO> DrawByDistribution(BlessingGenerationConfig generation, int delta)
     {
         var result = new List<BlessingSO>();
         var requirements = generation.Distribution?.Requirements?
@@ -110,7 +92,7 @@ public class BlessingSelectionProvider : ISelectionProvider
         foreach (var requirement in requirements)
         {
             if (requirement.Count <= 0) continue;
-            var drawn = Draw(requirement.Count, requirement.Rarity, previous, chosen);
+            var drawn = Draw(requirement.Count, requirement.Rarity, chosen);
             result.AddRange(drawn);
             chosen.UnionWith(drawn);
         }
@@ -118,37 +100,27 @@ public class BlessingSelectionProvider : ISelectionProvider
         // 选择数量增加时补充任意稀有度的祝福
         if (delta > 0)
         {
-            result.AddRange(Draw(delta, null, previous, chosen));
+            result.AddRange(Draw(delta, null, chosen));
         }
 
         return result;
     }
 
     /// <summary>
-    /// 抽取未拥有的祝福，排除 exclude，优先避开上一次出现过的
+    /// 抽取未拥有的祝福，排除 exclude
     /// </summary>
-    private List<BlessingSO> Draw(int count, BlsRarity? rarity, HashSet<BlessingSO> previous, HashSet<BlessingSO> exclude)
+    private List<BlessingSO> Draw(int count, BlsRarity? rarity, HashSet<BlessingSO> exclude)
     {
-        var result = new List<BlessingSO>();
-        if (count <= 0) return result;
+        if (count <= 0) return new List<BlessingSO>();
 
         var manager = BlessingManager.Instance;
-        int drawCount = count + previous.Count + exclude.Count;
+        int drawCount = count + exclude.Count;
         var drawn = rarity.HasValue
             ? manager.GetRandomNewBlessings(drawCount, rarity.Value)
             : manager.GetRandomNewBlessings(drawCount);
-        if (drawn == null) return result;
+        if (drawn == null) return new List<BlessingSO>();
 
-        var candidates = drawn.Where(b => b != null && !exclude.Contains(b)).Distinct().ToList();
-
-        // 抽取顺序已随机，先取未在上一次出现的，不够再用出现过的补足
-        result.AddRange(candidates.Where(b => !previous.Contains(b)).Take(count));
-        if (result.Count < count)
-        {
-            result.AddRange(candidates.Where(b => previous.Contains(b)).Take(count - result.Count));
-        }
-
-        return result;
+        return drawn.Where(b => b != null && !exclude.Contains(b)).Distinct().Take(count).ToList();
     }
 
     /// <summary>

@@ -7,19 +7,8 @@ using UnityEngine;
 /// </summary>
 public class CurioSelectionProvider : ISelectionProvider
 {
-    /// <summary>
-    /// 上一次生成的卡片，重置或下一轮时尽量避开
-    /// </summary>
-    private List<ISelectableItem> lastItems = new List<ISelectableItem>();
-    private ISelectionConfig lastConfig;
-
     public List<ISelectableItem> GenerateItems(ISelectionConfig config, bool forceRefresh)
     {
-        if (!forceRefresh && config == lastConfig && lastItems.Count > 0)
-        {
-            return new List<ISelectableItem>(lastItems);
-        }
-
         var items = new List<ISelectableItem>();
         var curioConfig = config as CurioSelectionConfig;
         var manager = CurioManager.Instance;
@@ -32,25 +21,12 @@ public class CurioSelectionProvider : ISelectionProvider
         int count = Mathf.Max(1, curioConfig.Count);
         CurioType type = curioConfig.SpecificType ?? RollType(manager);
 
-        var previous = new HashSet<CurioSO>(lastItems
-            .OfType<CurioSelectableItem>()
-            .Select(i => i.GetCurio())
-            .Where(c => c != null));
-
-        var drawn = manager.GetRandomNewCurios(count + previous.Count, type) ?? new List<CurioSO>();
-        var curios = drawn.Where(c => c != null && !previous.Contains(c)).Take(count).ToList();
-        if (curios.Count < count)
-        {
-            curios.AddRange(drawn.Where(c => c != null && previous.Contains(c)).Take(count - curios.Count));
-        }
-
-        foreach (var curio in curios)
+        var curios = manager.GetRandomNewCurios(count, type) ?? new List<CurioSO>();
+        foreach (var curio in curios.Where(c => c != null))
         {
             items.Add(new CurioSelectableItem(curio));
         }
 
-        lastConfig = config;
-        lastItems = new List<ISelectableItem>(items);
         return items;
     }
 

@@ -385,14 +385,17 @@ public class RewardTests : GameTest
         Engine.Step(30);
         Assert.True(IsOpen(PrefabSceneType.ChooseBlessing), "confirm with nothing chosen is refused");
 
+        var firstCards = Cards(PrefabSceneType.ChooseBlessing);
         Click(Part(PrefabSceneType.ChooseBlessing, "Reset"));
         Engine.Step(2);
-        var rerolled = Names(Part(PrefabSceneType.ChooseBlessing, "Cards"));
-        Assert.NotEqual(offered, rerolled);
+        var rerolledCards = Cards(PrefabSceneType.ChooseBlessing);
+        Assert.Equal(3, rerolledCards.Count);
+        Assert.All(firstCards, c => Assert.True(c == null, "the first cards are cleared"));
         Assert.Equal("0/1", Part(PrefabSceneType.ChooseBlessing, "Reset").GetComponentInChildren<TMP_Text>().text);
         Click(Part(PrefabSceneType.ChooseBlessing, "Reset"));
         Engine.Step(2);
-        Assert.Equal(rerolled, Names(Part(PrefabSceneType.ChooseBlessing, "Cards")));
+        Assert.Equal(rerolledCards, Cards(PrefabSceneType.ChooseBlessing));
+        var rerolled = Names(Part(PrefabSceneType.ChooseBlessing, "Cards"));
 
         var chosen = Cards(PrefabSceneType.ChooseBlessing)[1];
         Click(chosen);
