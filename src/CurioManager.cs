@@ -5,8 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// 奇物管理器：管理奇物目录、本局可获取池与玩家已拥有的奇物。
-/// 获得、失去、修复奇物时同步更新数据与效果，并按 EffectMode 将展示动画排入事件队列；
-/// 同时跟踪可修复（使用次数未满）的奇物。
+/// 获得、失去、修复奇物时同步更新数据与效果，并按 EffectMode 将展示动画排入事件队列。
 /// </summary>
 public class CurioManager : Singleton<CurioManager>
 {
@@ -20,7 +19,6 @@ public class CurioManager : Singleton<CurioManager>
 
     private readonly List<CurioSO> playerCurios = new List<CurioSO>();
     private readonly List<CurioSO> availableCurios = new List<CurioSO>();
-    private readonly List<CurioSO> repairableCurios = new List<CurioSO>();
     private bool poolInitialized = false;
 
     #region 奇物池
@@ -79,7 +77,6 @@ public class CurioManager : Singleton<CurioManager>
     {
         var owned = new List<CurioSO>(playerCurios);
         playerCurios.Clear();
-        repairableCurios.Clear();
         foreach (var curio in owned)
         {
             ResetCurioState(curio);
@@ -161,7 +158,6 @@ public class CurioManager : Singleton<CurioManager>
                 curio.ActivateEnhancements();
             }
 
-            RefreshRepairable(curio);
             added.Add(curio);
         }
 
@@ -190,7 +186,6 @@ public class CurioManager : Singleton<CurioManager>
                 continue;
 
             playerCurios.Remove(curio);
-            repairableCurios.Remove(curio);
             ResetCurioState(curio);
             if (catalogue.Contains(curio) && !availableCurios.Contains(curio))
             {
@@ -222,7 +217,6 @@ public class CurioManager : Singleton<CurioManager>
                 continue;
 
             curio.Repair();
-            RefreshRepairable(curio);
             repaired.Add(curio);
         }
 
@@ -234,28 +228,13 @@ public class CurioManager : Singleton<CurioManager>
     }
 
     /// <summary>
-    /// 奇物使用次数变化时由 CurioSO 调用，更新可修复列表
+    /// 奇物使用次数变化时由 CurioSO 调用，次数显示随之变化
     /// </summary>
     public void UpdateRepairableState(CurioSO curio)
     {
         if (curio == null || !playerCurios.Contains(curio)) return;
 
-        RefreshRepairable(curio);
-        // 次数显示随之变化
         RaisePoolChanged();
-    }
-
-    private void RefreshRepairable(CurioSO curio)
-    {
-        bool repairable = playerCurios.Contains(curio) && curio.IsRepairable;
-        if (repairable && !repairableCurios.Contains(curio))
-        {
-            repairableCurios.Add(curio);
-        }
-        else if (!repairable)
-        {
-            repairableCurios.Remove(curio);
-        }
     }
 
     private void QueueEffect(List<CurioSO> curios, bool isLoss, CurioEffectEvent.EffectMode mode)
@@ -330,12 +309,7 @@ public class CurioManager : Singleton<CurioManager>
     /// </summary>
     public List<CurioSO> GetRepairableCurios()
     {
-        // 激活时次数会被直接刷新而不通知，取用前按当前次数重新核对
-        foreach (var curio in playerCurios)
-        {
-            RefreshRepairable(curio);
-        }
-        return playerCurios.Where(c => repairableCurios.Contains(c)).ToList();
+        return playerCurios.Where(c => c.IsRepairable).ToList();
     }
 
     public int GetRepairableCurioCount()
