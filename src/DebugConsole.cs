@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
-using System.Text;
 using UnityEngine;
 
 /// <summary>
@@ -13,9 +12,6 @@ using UnityEngine;
 /// </summary>
 public class DebugConsole : Singleton<DebugConsole>
 {
-    [Header("输出")]
-    [SerializeField] private int maxBufferedLines = 1000;
-
     /// <summary>
     /// Command names are matched ignoring case; a later registration under the same name replaces
     /// the earlier one.
@@ -38,11 +34,6 @@ public class DebugConsole : Singleton<DebugConsole>
     public void Log(string message)
     {
         outputLines.Add(message ?? "");
-        // The buffer keeps the newest lines; the UI shows only its own tail of them.
-        if (outputLines.Count > maxBufferedLines)
-        {
-            outputLines.RemoveRange(0, outputLines.Count - maxBufferedLines);
-        }
     }
 
     public IEnumerable<string> GetOutputLines() => outputLines;
@@ -93,10 +84,9 @@ public class DebugConsole : Singleton<DebugConsole>
                 if (attr == null || method.IsGenericMethodDefinition) continue;
 
                 string name = string.IsNullOrWhiteSpace(attr.Name) ? method.Name : attr.Name.Trim();
-                string description = attr.Description ?? BuildUsage(name, method);
                 // Instance targets are looked up when the command runs, since the objects come and
                 // go with scenes.
-                commands[name] = new CommandInfo(name, method, null, description);
+                commands[name] = new CommandInfo(name, method, null, attr.Description);
             }
         }
     }
@@ -156,37 +146,11 @@ public class DebugConsole : Singleton<DebugConsole>
     }
 
     /// <summary>
-    /// Splits on whitespace; double quotes group words into one argument.
+    /// Splits on whitespace.
     /// </summary>
     private static List<string> Tokenize(string input)
     {
-        var tokens = new List<string>();
-        if (string.IsNullOrWhiteSpace(input)) return tokens;
-
-        var current = new StringBuilder();
-        bool inQuotes = false;
-        bool hasToken = false;
-        foreach (char c in input)
-        {
-            if (c == '"')
-            {
-                inQuotes = !inQuotes;
-                hasToken = true;
-            }
-            else if (char.IsWhiteSpace(c) && !inQuotes)
-            {
-                if (hasToken) tokens.Add(current.ToString());
-                current.Clear();
-                hasToken = false;
-            }
-            else
-            {
-                current.Append(c);
-                hasToken = true;
-            }
-        }
-        if (hasToken) tokens.Add(current.ToString());
-        return tokens;
+        return (input ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries).ToList();
     }
 
     private static object ResolveTarget(CommandInfo command)
@@ -204,19 +168,7 @@ public class DebugConsole : Singleton<DebugConsole>
         }
 
         object found = null;
-        for (Type t = type; t != null && found == null; t = t.BaseType)
-        {
-            PropertyInfo instanceProp = t.GetProperty("Instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
-            if (instanceProp == null || instanceProp.GetIndexParameters().Length > 0) continue;
-
-            object value = instanceProp.GetValue(null);
-            if (type.IsInstanceOfType(value) && !(value is UnityEngine.Object obj && obj == null))
-            {
-                found = value;
-            }
-        }
-
-        if (found == null && typeof(MonoBehaviour).IsAssignableFrom(type))
+        if (typeof(MonoBehaviour).IsAssignableFrom(type))
         {
             found = FindObjectsOfType<MonoBehaviour>().FirstOrDefault(type.IsInstanceOfType);
         }
@@ -227,8 +179,7 @@ public class DebugConsole : Singleton<DebugConsole>
 
     /// <summary>
     /// Converts the string arguments to the method's parameter types. A lone string[] parameter
-    /// takes the arguments as they are; surplus words go into a last string parameter; missing
-    /// ones fall back to the parameter's default value.
+    /// takes the arguments as they are; surplus words go into a last string parameter.
     /// </summary>
     private static bool TryBuildArguments(MethodInfo method, string[] args, out object[] values, out string error)
     {
@@ -261,13 +212,8 @@ public class DebugConsole : Singleton<DebugConsole>
             ParameterInfo p = parameters[i];
             if (i >= args.Length)
             {
-                if (!p.HasDefaultValue)
-                {
-                    error = $"参数不足: 缺少参数 {p.Name} ({p.ParameterType.Name})";
-                    return false;
-                }
-                values[i] = p.DefaultValue;
-                continue;
+                error = $"参数不足: 缺少参数 {p.Name} ({p.ParameterType.Name})";
+                return false;
             }
 
             if (!TryParseValue(args[i], p.ParameterType, out values[i]))
@@ -282,66 +228,16 @@ public class DebugConsole : Singleton<DebugConsole>
     private static bool TryParseValue(string text, Type type, out object value)
     {
         value = null;
-        CultureInfo inv = CultureInfo.InvariantCulture;
-
         if (type == typeof(string))
         {
             value = text;
             return true;
         }
-        if (type.IsEnum)
+        if (type == typeof(float) && float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float f))
         {
-            // A number is accepted only when it is one of the enum's members.
-            if (Enum.TryParse(type, text, true, out object enumValue) &&
-                (Enum.IsDefined(type, enumValue) || !long.TryParse(text, out _)))
-            {
-                value = enumValue;
-                return true;
-            }
-            return false;
-        }
-        if (type == typeof(bool))
-        {
-            switch (text.ToLowerInvariant())
-            {
-                case "true": case "1": case "on": case "yes": value = true; return true;
-                case "false": case "0": case "off": case "no": value = false; return true;
-                default: return false;
-            }
-        }
-        if (type == typeof(int))
-        {
-            if (!int.TryParse(text, NumberStyles.Integer, inv, out int i)) return false;
-            value = i;
-            return true;
-        }
-        if (type == typeof(float))
-        {
-            if (!float.TryParse(text, NumberStyles.Float, inv, out float f)) return false;
             value = f;
             return true;
         }
-        try
-        {
-            value = Convert.ChangeType(text, type, inv);
-            return true;
-        }
-        catch (Exception)
-        {
-            return false;
-        }
-    }
-
-    /// <summary>
-    /// Description used when the attribute gives none, e.g. "用法: sun/spawn &lt;sunTypeStr&gt; &lt;x&gt;".
-    /// </summary>
-    private static string BuildUsage(string name, MethodInfo method)
-    {
-        var sb = new StringBuilder("用法: ").Append(name);
-        foreach (ParameterInfo p in method.GetParameters())
-        {
-            sb.Append(p.HasDefaultValue ? $" [{p.Name}]" : $" <{p.Name}>");
-        }
-        return sb.ToString();
+        return false;
     }
 }

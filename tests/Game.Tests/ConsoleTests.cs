@@ -67,7 +67,7 @@ public class ConsoleTests : GameTest
     {
         AddManager<TextExplanationManager>("TextExplanationManager", m => m.explanationConfig = ScriptableObject.CreateInstance<TextExplanationConfigSO>());
 
-        Type("explain/add 坚果墙 \"挡住僵尸的墙\"");
+        Type("explain/add 坚果墙 挡住僵尸的墙");
         Type("explain/get 坚果墙");
 
         Assert.Equal("坚果墙 -> 挡住僵尸的墙", Output[^1]);
