@@ -11,10 +11,6 @@ public class AhaMask : MonoBehaviour, IPoolable, IPoolNameInitializable
     [Header("碰撞")]
     [SerializeField] private float collisionRadius = 0.5f;
 
-    [Header("寿命")]
-    [Tooltip("非时刻面具的最长飞行时间（秒），防止速度为 0 时永不回收")]
-    [SerializeField] private float maxLifetime = 15f;
-
     private const int HitBufferSize = 32;
     private readonly Collider2D[] hitBuffer = new Collider2D[HitBufferSize];
     private readonly HashSet<Entity> hitTargets = new HashSet<Entity>();
@@ -29,7 +25,6 @@ public class AhaMask : MonoBehaviour, IPoolable, IPoolNameInitializable
     private bool isMoment;
     private Vector2 direction;
     private Vector2 targetPosition;
-    private float lifetime;
 
     private float boundLeft;
     private float boundRight;
@@ -52,10 +47,10 @@ public class AhaMask : MonoBehaviour, IPoolable, IPoolNameInitializable
         float targetXMin, float targetXMax, float targetYMin, float targetYMax,
         float boundLeft, float boundRight, float boundBottom, float boundTop)
     {
-        remainingPenetration = Mathf.Max(1, penetration);
-        this.trueDamage = Mathf.Max(0, trueDamage);
-        this.atkDamage = Mathf.Max(0, atkDamage);
-        this.speed = Mathf.Max(0f, speed);
+        remainingPenetration = penetration;
+        this.trueDamage = trueDamage;
+        this.atkDamage = atkDamage;
+        this.speed = speed;
         this.isMoment = isMoment;
         SetBounds(boundLeft, boundRight, boundBottom, boundTop);
 
@@ -69,7 +64,6 @@ public class AhaMask : MonoBehaviour, IPoolable, IPoolNameInitializable
         direction = direction.sqrMagnitude > 1e-6f ? direction.normalized : Vector2.right;
 
         hitTargets.Clear();
-        lifetime = 0f;
         isFlying = true;
     }
 
@@ -125,11 +119,6 @@ public class AhaMask : MonoBehaviour, IPoolable, IPoolNameInitializable
         else
         {
             PoolHelper.Return(gameObject);
-            // 不属于任何对象池时对象仍处于激活状态，直接销毁
-            if (gameObject.activeSelf)
-            {
-                Destroy(gameObject);
-            }
         }
     }
 
@@ -165,12 +154,10 @@ public class AhaMask : MonoBehaviour, IPoolable, IPoolNameInitializable
     }
 
     /// <summary>
-    /// 朝目标点直线飞行，返回是否已到达（或超时）
+    /// 朝目标点直线飞行，返回是否已到达
     /// </summary>
     private bool MoveTowardTarget(float deltaTime)
     {
-        lifetime += deltaTime;
-
         Vector2 position = transform.position;
         Vector2 toTarget = targetPosition - position;
         float step = speed * deltaTime;
@@ -179,7 +166,7 @@ public class AhaMask : MonoBehaviour, IPoolable, IPoolNameInitializable
         position = arrived ? targetPosition : position + direction * step;
         transform.position = new Vector3(position.x, position.y, transform.position.z);
 
-        return arrived || (maxLifetime > 0f && lifetime >= maxLifetime);
+        return arrived;
     }
 
     /// <summary>

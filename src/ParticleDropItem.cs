@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// 怪物受损掉落的碎片：从掉落点弹起后受重力落到地面（可小幅弹跳），
+/// 怪物受损掉落的碎片：从掉落点受重力落到地面，
 /// 停留片刻后淡出并回到对象池
 /// </summary>
 public class ParticleDropItem : MonoBehaviour, IPoolable, IPoolNameInitializable
@@ -19,20 +19,6 @@ public class ParticleDropItem : MonoBehaviour, IPoolable, IPoolNameInitializable
 
     [Header("下落")]
     [SerializeField] private float gravity = 20f;
-    [Tooltip("初始水平速度范围（随机方向）")]
-    [SerializeField] private Vector2 horizontalSpeedRange = new Vector2(0.5f, 2f);
-    [Tooltip("初始向上速度范围")]
-    [SerializeField] private Vector2 upwardSpeedRange = new Vector2(2f, 4f);
-    [Tooltip("旋转速度范围（度/秒，随机方向）")]
-    [SerializeField] private Vector2 spinSpeedRange = new Vector2(90f, 360f);
-    [Tooltip("落地高度的随机偏移（±）")]
-    [SerializeField] private float groundYJitter = 0.2f;
-
-    [Header("弹跳")]
-    [Range(0f, 1f)]
-    [SerializeField] private float bounciness = 0.3f;
-    [Tooltip("落地竖直速度低于此值时不再弹跳")]
-    [SerializeField] private float minBounceSpeed = 1f;
 
     [Header("消失")]
     [SerializeField] private float restDuration = 1.5f;
@@ -40,8 +26,7 @@ public class ParticleDropItem : MonoBehaviour, IPoolable, IPoolNameInitializable
 
     private string poolName;
     private DropState state = DropState.Idle;
-    private Vector2 velocity;
-    private float spinSpeed;
+    private float fallSpeed;
     private float groundY;
     private float stateTimer;
     private Color baseColor = Color.white;
@@ -81,16 +66,10 @@ public class ParticleDropItem : MonoBehaviour, IPoolable, IPoolNameInitializable
         }
 
         transform.position = new Vector3(position.x, position.y, transform.position.z);
-        transform.rotation = Quaternion.identity;
 
         // 起点已在地面以下时直接落在起点高度
-        this.groundY = Mathf.Min(groundY + Random.Range(-groundYJitter, groundYJitter), position.y);
-
-        float direction = Random.value < 0.5f ? -1f : 1f;
-        velocity = new Vector2(
-            direction * Random.Range(horizontalSpeedRange.x, horizontalSpeedRange.y),
-            Random.Range(upwardSpeedRange.x, upwardSpeedRange.y));
-        spinSpeed = -direction * Random.Range(spinSpeedRange.x, spinSpeedRange.y);
+        this.groundY = Mathf.Min(groundY, position.y);
+        fallSpeed = 0f;
 
         state = DropState.Falling;
         stateTimer = 0f;
@@ -121,28 +100,16 @@ public class ParticleDropItem : MonoBehaviour, IPoolable, IPoolNameInitializable
 
     private void UpdateFalling(float deltaTime)
     {
-        velocity.y -= gravity * deltaTime;
+        fallSpeed += gravity * deltaTime;
 
         Vector3 pos = transform.position;
-        pos.x += velocity.x * deltaTime;
-        pos.y += velocity.y * deltaTime;
-        transform.Rotate(0f, 0f, spinSpeed * deltaTime);
+        pos.y -= fallSpeed * deltaTime;
 
-        if (pos.y <= groundY && velocity.y < 0f)
+        if (pos.y <= groundY)
         {
             pos.y = groundY;
-            float bounceSpeed = -velocity.y * bounciness;
-            if (bounceSpeed >= minBounceSpeed)
-            {
-                velocity = new Vector2(velocity.x * 0.5f, bounceSpeed);
-                spinSpeed *= 0.5f;
-            }
-            else
-            {
-                velocity = Vector2.zero;
-                state = DropState.Resting;
-                stateTimer = restDuration;
-            }
+            state = DropState.Resting;
+            stateTimer = restDuration;
         }
 
         transform.position = pos;
@@ -169,7 +136,6 @@ public class ParticleDropItem : MonoBehaviour, IPoolable, IPoolNameInitializable
     private void ReturnToPool()
     {
         state = DropState.Idle;
-
         if (!string.IsNullOrEmpty(poolName))
         {
             PoolHelper.Return(poolName, gameObject);
@@ -177,11 +143,6 @@ public class ParticleDropItem : MonoBehaviour, IPoolable, IPoolNameInitializable
         else
         {
             PoolHelper.Return(gameObject);
-            // 不属于任何对象池时对象仍处于激活状态，直接销毁
-            if (gameObject.activeSelf)
-            {
-                Destroy(gameObject);
-            }
         }
     }
 
@@ -200,7 +161,6 @@ public class ParticleDropItem : MonoBehaviour, IPoolable, IPoolNameInitializable
     public void OnPoolReturn()
     {
         state = DropState.Idle;
-        velocity = Vector2.zero;
         if (spriteRenderer != null)
         {
             Color c = spriteRenderer.color;
