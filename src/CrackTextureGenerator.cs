@@ -1,10 +1,9 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// 程序化屏幕裂纹生成器：生成 1~3 级逐渐加深的裂纹 Sprite（透明底上的裂纹线），
 /// 以及供碎片切割使用的裂缝掩码贴图（只看 Alpha 通道）。
-/// 同一实例的裂纹共用中心与随机种子，高等级裂纹沿着低等级裂纹延伸，掩码与可见裂纹走向一致。
+/// 裂纹从画面中心均匀放射，分支在裂纹上均匀分布、左右交替伸出。
 /// </summary>
 public class CrackTextureGenerator : MonoBehaviour
 {
@@ -13,25 +12,6 @@ public class CrackTextureGenerator : MonoBehaviour
     [SerializeField] private int textureHeight = 288;
     [SerializeField] private float pixelsPerUnit = 100f;
     [SerializeField] private Color crackColor = Color.white;
-
-    [Header("裂纹形状")]
-    [Tooltip("随机种子，0 表示每个实例随机")]
-    [SerializeField] private int seed = 0;
-    [Tooltip("裂纹中心偏离画面中心的最大比例")]
-    [Range(0f, 0.4f)]
-    [SerializeField] private float centerJitter = 0.1f;
-    [Tooltip("每段折线长度范围（像素）")]
-    [SerializeField] private Vector2 segmentLengthRange = new Vector2(10f, 26f);
-    [Tooltip("每段折线的最大偏转角（度）")]
-    [SerializeField] private float maxBendAngle = 25f;
-    [Tooltip("分支与主裂纹的夹角范围（度）")]
-    [SerializeField] private Vector2 branchAngleRange = new Vector2(25f, 60f);
-
-    private const float GoldenAngle = 137.508f;
-
-    private bool initialized;
-    private int baseSeed;
-    private Vector2 crackCenter;
 
     /// <summary>
     /// 生成指定等级（1~3）的裂纹 Sprite：等级越高裂纹越多、越长、越粗、分支越多
@@ -76,29 +56,13 @@ public class CrackTextureGenerator : MonoBehaviour
             return null;
         }
 
-        EnsureInitialized();
-
-        float[] alpha = new float[textureWidth * textureHeight];
+        var pixels = new Color[textureWidth * textureHeight];
         float halfDiagonal = 0.5f * Mathf.Sqrt(textureWidth * textureWidth + textureHeight * textureHeight);
-        float maxLength = halfDiagonal * lengthFraction;
-        float width = Mathf.Max(0.5f, lineWidth);
+        var center = new Vector2(textureWidth * 0.5f, textureHeight * 0.5f);
 
-        for (int i = 0; i < Mathf.Max(0, crackCount); i++)
+        for (int i = 0; i < crackCount; i++)
         {
-            // 每条裂纹使用独立的随机序列，裂纹数量变化时前面的裂纹走向不变
-            var pathRng = new System.Random(baseSeed + i * 7919);
-            var branchRng = new System.Random(baseSeed + i * 7919 + 104729);
-            float angle = i * GoldenAngle + RandomRange(pathRng, -15f, 15f);
-
-            DrawCrack(alpha, crackCenter, angle, maxLength, width, branchCount, branchDepth, pathRng, branchRng);
-        }
-
-        var pixels = new Color[alpha.Length];
-        for (int p = 0; p < alpha.Length; p++)
-        {
-            Color c = crackColor;
-            c.a = crackColor.a * alpha[p];
-            pixels[p] = c;
+            DrawCrack(pixels, center, 360f * i / crackCount, halfDiagonal * lengthFraction, lineWidth, branchCount, branchDepth);
         }
 
         var texture = new Texture2D(textureWidth, textureHeight, TextureFormat.RGBA32, false);
@@ -107,90 +71,43 @@ public class CrackTextureGenerator : MonoBehaviour
         return texture;
     }
 
-    private void EnsureInitialized()
-    {
-        if (initialized)
-        {
-            return;
-        }
-
-        baseSeed = seed != 0 ? seed : Random.Range(1, int.MaxValue / 2);
-        var rng = new System.Random(baseSeed);
-        crackCenter = new Vector2(
-            textureWidth * (0.5f + RandomRange(rng, -centerJitter, centerJitter)),
-            textureHeight * (0.5f + RandomRange(rng, -centerJitter, centerJitter)));
-        initialized = true;
-    }
-
     /// <summary>
-    /// 画一条从 start 出发的折线裂纹，并在其上递归生成分支
+    /// 画一条从 start 出发的直线裂纹，并在其上递归生成分支
     /// </summary>
-    private void DrawCrack(float[] alpha, Vector2 start, float angle, float maxLength, float width,
-        int branchCount, int depth, System.Random pathRng, System.Random branchRng)
+    private void DrawCrack(Color[] pixels, Vector2 start, float angle, float length, float width, int branchCount, int depth)
     {
-        var points = new List<Vector2> { start };
-        var angles = new List<float> { angle };
-        Vector2 current = start;
-        float travelled = 0f;
+        float rad = angle * Mathf.Deg2Rad;
+        var direction = new Vector2(Mathf.Cos(rad), Mathf.Sin(rad));
+        DrawSegment(pixels, start, start + direction * length, width);
 
-        while (travelled < maxLength && IsInsideTexture(current, 2f))
-        {
-            float segment = Mathf.Min(RandomRange(pathRng, segmentLengthRange.x, segmentLengthRange.y), maxLength - travelled);
-            if (segment <= 0.01f)
-            {
-                break;
-            }
-
-            angle += RandomRange(pathRng, -maxBendAngle, maxBendAngle);
-            float rad = angle * Mathf.Deg2Rad;
-            Vector2 next = current + new Vector2(Mathf.Cos(rad), Mathf.Sin(rad)) * segment;
-
-            // 线宽从起点到末端逐渐收窄到 40%
-            float w0 = width * Mathf.Lerp(1f, 0.4f, travelled / maxLength);
-            float w1 = width * Mathf.Lerp(1f, 0.4f, (travelled + segment) / maxLength);
-            DrawSegment(alpha, current, next, w0, w1);
-
-            travelled += segment;
-            current = next;
-            points.Add(current);
-            angles.Add(angle);
-        }
-
-        if (depth <= 0 || points.Count < 3)
+        if (depth <= 0)
         {
             return;
         }
 
         for (int b = 0; b < branchCount; b++)
         {
-            int index = branchRng.Next(1, points.Count - 1);
-            float side = branchRng.NextDouble() < 0.5 ? -1f : 1f;
-            float branchAngle = angles[index] + side * RandomRange(branchRng, branchAngleRange.x, branchAngleRange.y);
-            float branchLength = maxLength * RandomRange(branchRng, 0.2f, 0.4f);
-            float branchWidth = width * Mathf.Lerp(1f, 0.4f, (float)index / points.Count) * 0.6f;
-
-            DrawCrack(alpha, points[index], branchAngle, branchLength, branchWidth, branchCount, depth - 1, branchRng, branchRng);
+            Vector2 origin = start + direction * (length * (b + 1) / (branchCount + 1));
+            float side = b % 2 == 0 ? 1f : -1f;
+            DrawCrack(pixels, origin, angle + side * 40f, length * 0.3f, width * 0.6f, branchCount, depth - 1);
         }
     }
 
     /// <summary>
-    /// 以圆形笔刷沿线段描边（边缘 1 像素抗锯齿），线宽从 w0 线性变到 w1
+    /// 以圆形笔刷沿线段描边
     /// </summary>
-    private void DrawSegment(float[] alpha, Vector2 from, Vector2 to, float w0, float w1)
+    private void DrawSegment(Color[] pixels, Vector2 from, Vector2 to, float width)
     {
-        float length = (to - from).magnitude;
-        int steps = Mathf.Max(1, Mathf.FloorToInt(length * 2f) + 1);
+        float radius = Mathf.Max(0.5f, width * 0.5f);
+        int steps = Mathf.Max(1, Mathf.FloorToInt((to - from).magnitude * 2f) + 1);
 
         for (int s = 0; s <= steps; s++)
         {
-            float t = (float)s / steps;
-            Vector2 p = from + (to - from) * t;
-            float radius = Mathf.Max(0.5f, Mathf.Lerp(w0, w1, t) * 0.5f);
-
-            int xMin = Mathf.Max(0, Mathf.FloorToInt(p.x - radius - 1f));
-            int xMax = Mathf.Min(textureWidth - 1, Mathf.FloorToInt(p.x + radius + 2f));
-            int yMin = Mathf.Max(0, Mathf.FloorToInt(p.y - radius - 1f));
-            int yMax = Mathf.Min(textureHeight - 1, Mathf.FloorToInt(p.y + radius + 2f));
+            Vector2 p = from + (to - from) * ((float)s / steps);
+            int xMin = Mathf.Max(0, Mathf.FloorToInt(p.x - radius));
+            int xMax = Mathf.Min(textureWidth - 1, Mathf.FloorToInt(p.x + radius));
+            int yMin = Mathf.Max(0, Mathf.FloorToInt(p.y - radius));
+            int yMax = Mathf.Min(textureHeight - 1, Mathf.FloorToInt(p.y + radius));
 
             for (int y = yMin; y <= yMax; y++)
             {
@@ -198,24 +115,12 @@ public class CrackTextureGenerator : MonoBehaviour
                 {
                     float dx = x + 0.5f - p.x;
                     float dy = y + 0.5f - p.y;
-                    float coverage = Mathf.Clamp01(radius + 0.5f - Mathf.Sqrt(dx * dx + dy * dy));
-                    int index = y * textureWidth + x;
-                    if (coverage > alpha[index])
+                    if (dx * dx + dy * dy <= radius * radius)
                     {
-                        alpha[index] = coverage;
+                        pixels[y * textureWidth + x] = crackColor;
                     }
                 }
             }
         }
-    }
-
-    private bool IsInsideTexture(Vector2 p, float margin)
-    {
-        return p.x >= -margin && p.y >= -margin && p.x <= textureWidth + margin && p.y <= textureHeight + margin;
-    }
-
-    private static float RandomRange(System.Random rng, float min, float max)
-    {
-        return min + (float)rng.NextDouble() * (max - min);
     }
 }
