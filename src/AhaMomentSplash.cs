@@ -2,27 +2,20 @@ using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
-/// 阿哈时刻全屏立绘：Play 时激活并淡入（立绘从一侧滑入），短暂停留后淡出并隐藏。
+/// 阿哈时刻全屏立绘：Play 时激活并淡入，短暂停留后淡出并隐藏。
 /// 使用真实时间播放，不受时间缩放影响；不拦截点击。
 /// </summary>
 public class AhaMomentSplash : MonoBehaviour
 {
     [Header("组件引用")]
     [SerializeField] private CanvasGroup canvasGroup;
-    [Tooltip("立绘（可选），播放时从右侧滑入")]
-    [SerializeField] private RectTransform portrait;
 
     [Header("时长（秒，真实时间）")]
     [SerializeField] private float fadeInDuration = 0.2f;
     [SerializeField] private float holdDuration = 1f;
     [SerializeField] private float fadeOutDuration = 0.3f;
 
-    [Header("立绘滑入")]
-    [SerializeField] private float portraitSlideDistance = 300f;
-
     private Sequence sequence;
-    private Vector2 portraitHomePosition;
-    private bool portraitHomeCached;
 
     /// <summary>
     /// 播放立绘（播放中再次调用会从头重播）
@@ -32,11 +25,6 @@ public class AhaMomentSplash : MonoBehaviour
         if (canvasGroup == null)
         {
             canvasGroup = GetComponent<CanvasGroup>();
-        }
-        if (portrait != null && !portraitHomeCached)
-        {
-            portraitHomePosition = portrait.anchoredPosition;
-            portraitHomeCached = true;
         }
 
         sequence?.Kill();
@@ -53,12 +41,6 @@ public class AhaMomentSplash : MonoBehaviour
         else
         {
             sequence.AppendInterval(fadeInDuration);
-        }
-
-        if (portrait != null)
-        {
-            portrait.anchoredPosition = portraitHomePosition + new Vector2(portraitSlideDistance, 0f);
-            sequence.Join(portrait.DOAnchorPos(portraitHomePosition, fadeInDuration).SetEase(Ease.OutBack));
         }
 
         sequence.AppendInterval(holdDuration);
@@ -78,10 +60,6 @@ public class AhaMomentSplash : MonoBehaviour
     private void Hide()
     {
         sequence = null;
-        if (portrait != null && portraitHomeCached)
-        {
-            portrait.anchoredPosition = portraitHomePosition;
-        }
         gameObject.SetActive(false);
     }
 
