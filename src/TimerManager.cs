@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// 计时器管理器：按游戏时间（受时间缩放影响）在 Update 中驱动延时与重复回调。
-/// AddTimer 返回大于 0 的 ID（0 表示没有计时器）；绑定的拥有者被销毁后计时器自动停止。
+/// AddTimer 返回大于 0 的 ID；绑定的拥有者被销毁后计时器自动停止。
 /// </summary>
 public class TimerManager : Singleton<TimerManager>
 {
@@ -35,18 +35,12 @@ public class TimerManager : Singleton<TimerManager>
     /// <param name="repeat">是否重复</param>
     /// <param name="interval">重复间隔（秒），不大于 0 时使用 delay</param>
     /// <param name="owner">拥有者，销毁后计时器自动移除；为 null 表示不绑定</param>
-    /// <returns>计时器 ID（&gt; 0），回调为空时返回 0</returns>
-    public int AddTimer(float delay, Action callback, bool repeat = false, float interval = 0f, UnityEngine.Object owner = null)
+    /// <returns>计时器 ID（&gt; 0）</returns>
+    public int AddTimer(float delay, Action callback, bool repeat, float interval, UnityEngine.Object owner)
     {
-        if (callback == null)
-        {
-            Debug.LogWarning("[TimerManager] 回调为空，未添加计时器");
-            return 0;
-        }
-
         var timer = new Timer
         {
-            id = NextId(),
+            id = nextId++,
             remaining = Mathf.Max(0f, delay),
             interval = interval > 0f ? interval : Mathf.Max(0f, delay),
             repeat = repeat,
@@ -77,18 +71,6 @@ public class TimerManager : Singleton<TimerManager>
             timer.removed = true;
             timers.Remove(id);
         }
-    }
-
-    private int NextId()
-    {
-        int id = nextId;
-        nextId = nextId == int.MaxValue ? 1 : nextId + 1;
-        while (timers.ContainsKey(id))
-        {
-            id = nextId;
-            nextId = nextId == int.MaxValue ? 1 : nextId + 1;
-        }
-        return id;
     }
 
     private void Update()
@@ -136,14 +118,7 @@ public class TimerManager : Singleton<TimerManager>
                 RemoveTimer(timer.id);
             }
 
-            try
-            {
-                timer.callback();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
+            timer.callback();
         }
 
         isUpdating = false;
