@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// 游戏会话数据：一局游戏的结果、世界/难度/位面与统计信息
+/// 游戏会话数据：一局游戏的结果、世界/难度与位面
 /// 通过脏标记只在数据变化后同步（返回地图时），结算时全量同步
 /// </summary>
 [Serializable]
@@ -21,20 +21,16 @@ public class GameSessionData
     public WorldPlane.PlaneVariant currrentPlaneVariant;    // 当前位面变体
     public int currentVariantIndex;                         // 当前变体索引
 
-    [Header("统计")]
-    public int currentStepCount;                            // 当前剩余步数
-
     [NonSerialized] private bool statsDirty;
     [NonSerialized] private bool planeDirty;
 
     /// <summary>
-    /// 游戏开始：重置结果与统计，并从游戏中读取世界与难度
+    /// 游戏开始：重置结果，并从游戏中读取世界与难度
     /// </summary>
     public void OnGameStart()
     {
         isVictory = false;
         endReason = GameEndReason.Error;
-        currentStepCount = 0;
 
         SyncAllFromGame();
     }
@@ -71,11 +67,7 @@ public class GameSessionData
         GameProgressManager progress = GameProgressManager.Instance;
         if (progress == null) return;
 
-        if (statsDirty)
-        {
-            SyncStats(progress);
-        }
-
+        statsDirty = false;
         if (planeDirty)
         {
             SyncPlane(progress);
@@ -83,7 +75,7 @@ public class GameSessionData
     }
 
     /// <summary>
-    /// 全量同步（世界、难度、统计、位面）
+    /// 全量同步（世界、难度、位面）
     /// </summary>
     public void SyncAllFromGame()
     {
@@ -102,14 +94,8 @@ public class GameSessionData
 
         if (progress == null) return;
 
-        SyncStats(progress);
-        SyncPlane(progress);
-    }
-
-    private void SyncStats(GameProgressManager progress)
-    {
-        currentStepCount = progress.GetCurrentStepCount();
         statsDirty = false;
+        SyncPlane(progress);
     }
 
     private void SyncPlane(GameProgressManager progress)
