@@ -22,14 +22,6 @@ public class ChooseCurioManager : GenericSelectionManager<CurioCard>
 
         base.Awake();
     }
-
-    private void OnDestroy()
-    {
-        if (Instance == this)
-        {
-            Instance = null;
-        }
-    }
     #endregion
 
     #region 抽象方法实现

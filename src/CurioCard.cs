@@ -22,9 +22,7 @@ public class CurioCard : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
     public Image highlight;
 
     [Header("使用次数")]
-    public GameObject usageCountRoot;
     public TMP_Text usageCountText;
-    public GameObject exhaustedMark;   // 次数用完时显示
 
     public List<CurioRarityPair> rarityBackgrounds = new List<CurioRarityPair>();
 
@@ -139,11 +137,6 @@ public class CurioCard : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
     {
         bool visible = show && currentCurioSO != null && currentCurioSO.HasUsageLimit;
 
-        if (usageCountRoot != null)
-        {
-            usageCountRoot.SetActive(visible);
-        }
-
         if (usageCountText != null)
         {
             usageCountText.gameObject.SetActive(visible);
@@ -152,11 +145,6 @@ public class CurioCard : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
                 int current = Mathf.Clamp(currentCurioSO.CurrentUsageCount, 0, currentCurioSO.MaxUsageCount);
                 usageCountText.SetText($"{current}/{currentCurioSO.MaxUsageCount}");
             }
-        }
-
-        if (exhaustedMark != null)
-        {
-            exhaustedMark.SetActive(visible && currentCurioSO.IsUsageExhausted);
         }
     }
 
