@@ -378,11 +378,8 @@ public class BlessingManager : Singleton<BlessingManager>
         var result = new List<BlessingSO>();
         if (candidates == null || candidates.Count == 0 || count <= 0) return result;
 
-        int stateHash = 0;
-        foreach (var name in candidates.Select(b => b.name).OrderBy(n => n))
-            stateHash ^= name.GetHashCode();
         System.Random random = SeedManager.Instance != null
-            ? SeedManager.Instance.CreateSystemRandom("BlessingDraw", stateHash)
+            ? SeedManager.Instance.CreateSystemRandom("BlessingDraw", SeedManager.Instance.GetListHash(candidates, b => b.name))
             : new System.Random();
 
         var pool = new List<BlessingSO>(candidates);
