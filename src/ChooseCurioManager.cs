@@ -25,11 +25,17 @@ public class ChooseCurioManager : GenericSelectionManager<CurioCard>
     #endregion
 
     #region 抽象方法实现
+    /// <summary>
+    /// 初始化奇物选择提供者
+    /// </summary>
     protected override void InitializeProvider()
     {
         itemProvider = new CurioSelectionProvider();
     }
 
+    /// <summary>
+    /// 初始化奇物UI事件
+    /// </summary>
     protected override void InitializeUIEvents()
     {
         uiEvents = new CurioUIEvents();
@@ -57,6 +63,9 @@ public class ChooseCurioManager : GenericSelectionManager<CurioCard>
     #endregion
 
     #region 选择会话回调实现
+    /// <summary>
+    /// 开始选择会话时的初始化
+    /// </summary>
     protected override void OnSessionStart()
     {
         Debug.Log("选择奇物会话开始，加载中...");
@@ -83,6 +92,9 @@ public class ChooseCurioManager : GenericSelectionManager<CurioCard>
         Debug.Log($"[{GetType().Name}] 选择奇物预制体加载完成，开始生成卡片");
     }
 
+    /// <summary>
+    /// 预制体卸载后的处理
+    /// </summary>
     private void OnAfterPrefabUnload(PrefabSceneType prefabType)
     {
         if (prefabType != PrefabSceneType.ChooseCurio) return;
@@ -91,6 +103,9 @@ public class ChooseCurioManager : GenericSelectionManager<CurioCard>
         Debug.Log($"[{GetType().Name}] 选择奇物预制体卸载完成，会话结束");
     }
 
+    /// <summary>
+    /// 处理清除卡片事件
+    /// </summary>
     private void OnClearCards()
     {
         currentlySelectedCard = null;

@@ -305,7 +305,7 @@ public class DestructionPathManager : Singleton<DestructionPathManager>
         // 初始化爆炸效果（传入属性覆盖确保正确的伤害计算）
         explosionEffect.Initialize(
             effectData: effectSO,
-            explosionDamage: 0, // 默认事件类型
+            explosionDamage: 0, // 有攻击单位时伤害按其属性计算
             explosionFaction: explosionFaction,  // 使用攻击单位的阵营
             centerPosition: explosionPosition,
             visualPos: visualPosition, // 传递视觉位置（屏幕世界坐标）

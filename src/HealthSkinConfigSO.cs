@@ -24,7 +24,10 @@ public class HealthSkinConfigSO : ScriptableObject
     /// </summary>
     public List<string> GetActiveSkins(float healthPercent)
     {
-        activeSkinsBuffer ??= new List<string>(8);
+        if (activeSkinsBuffer == null)
+        {
+            activeSkinsBuffer = new List<string>(8);
+        }
         activeSkinsBuffer.Clear();
 
         if (configs == null)
@@ -56,7 +59,10 @@ public class HealthSkinConfigSO : ScriptableObject
     /// </summary>
     public List<DropItemConfig> GetTriggeredDropItems(float previousPercent, float currentPercent)
     {
-        triggeredDropsBuffer ??= new List<DropItemConfig>(4);
+        if (triggeredDropsBuffer == null)
+        {
+            triggeredDropsBuffer = new List<DropItemConfig>(4);
+        }
         triggeredDropsBuffer.Clear();
 
         if (dropItems == null || currentPercent >= previousPercent)

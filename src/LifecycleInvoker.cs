@@ -13,7 +13,7 @@ public static class LifecycleInvoker
 
         foreach (GameObject root in scene.GetRootGameObjects())
         {
-            Invoke(root, (int)phase);
+            Invoke(root, phase);
         }
         yield return null;
     }
@@ -22,22 +22,22 @@ public static class LifecycleInvoker
     {
         if (root == null) yield break;
 
-        Invoke(root, (int)phase);
+        Invoke(root, (SceneLifecyclePhase)phase);
         yield return null;
     }
 
-    // The two phase enums share their order, so one index serves both.
-    private static void Invoke(GameObject root, int phase)
+    // The two phase enums share their order, so a prefab phase casts to its scene phase.
+    private static void Invoke(GameObject root, SceneLifecyclePhase phase)
     {
         foreach (ISceneLifecycle lifecycle in root.GetComponentsInChildren<ISceneLifecycle>(true))
         {
             switch (phase)
             {
-                case 0: lifecycle.OnSceneLoaded(); break;
-                case 1: lifecycle.OnSceneReady(); break;
-                case 2: lifecycle.OnSceneUnloading(); break;
-                case 3: lifecycle.OnSceneResumed(); break;
-                case 4: lifecycle.OnScenePaused(); break;
+                case SceneLifecyclePhase.Loaded: lifecycle.OnSceneLoaded(); break;
+                case SceneLifecyclePhase.Ready: lifecycle.OnSceneReady(); break;
+                case SceneLifecyclePhase.Unloading: lifecycle.OnSceneUnloading(); break;
+                case SceneLifecyclePhase.Resumed: lifecycle.OnSceneResumed(); break;
+                case SceneLifecyclePhase.Paused: lifecycle.OnScenePaused(); break;
             }
         }
     }
