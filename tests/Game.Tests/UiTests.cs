@@ -155,11 +155,15 @@ public class UiTests : GameTest
     {
         Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
         File.WriteAllText(SettingsFile, JsonUtility.ToJson(new PlayerSettings { resolutionIndex = 9, windowMode = 1 }));
+        // The machine's screen before the game starts.
+        Screen.SetResolution(1280, 720, FullScreenMode.FullScreenWindow);
 
         Boot();
 
+        // The index is out of range, so the default 1920x1080 stands.
         Assert.Equal((1920, 1080), (Screen.width, Screen.height));
         Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+        Assert.Empty(Errors);
     }
 
     // ---- jobs 24, 25, 27: tutorials and popups ----
