@@ -304,9 +304,7 @@ public class BattleTests : GameTest
     [Fact]
     public void APlantedPeashooterShootsTheWaveDownAndVictoryQueuesTheReward()
     {
-        var queued = new List<string>();
-        Action<string, LogType> onLog = (message, type) => { if (message.StartsWith("[事件队列] 添加事件")) queued.Add(message); };
-        Engine.LogReceived += onLog;
+        Persistent<ChooseBlsManager>("ChooseBlsManager");
         Zombie walker = StartIslandBattle();
         SeedCard card = DealSeedCard();
 
@@ -325,13 +323,14 @@ public class BattleTests : GameTest
         StepUntil(() => walker.IsDead, 900);
         StepUntil(() => !BattleManager.Instance.IsBattleActive() && SceneManager.GetActiveScene().name == CellScene, 900);
         Engine.Step(30);
-        Engine.LogReceived -= onLog;
 
         Assert.Null(GameObject.Find("BattleSceneScreen(Clone)"));
         Assert.Equal(100, ItemManager.Instance.GetItemCount(Settings.ItemName.cosmicFragmentName));
-        Assert.Contains(queued, m => m.Contains("选择祝福"));
-        // The blessing choice screen is not part of this scene (job 16), so the queued choice reports it.
-        Assert.Equal(new[] { "[ChooseBlessingEvent] ChooseBlsManager.Instance 为空!" }, Errors);
+        var reward = Assert.IsType<ChooseBlessingEvent>(EventQueueManager.Instance.CurrentEvent);
+        Assert.Equal("RarityDistribution", reward.GetProperty<string>("Type"));
+        Assert.Equal(2, reward.GetProperty<int>("Rounds"));
+        Assert.True(ChooseBlsManager.Instance.IsChoosingActive());
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -423,18 +422,27 @@ public class BattleTests : GameTest
         Assert.Empty(Errors);
     }
 
+    /// <summary>A blessing of the path as its assets hold it, with the blessing managers, given to the player.</summary>
+    private static void GiveBlessing(Paths pathEnum, string name, Action<BlessingSO> fields = null)
+    {
+        var pathSO = ScriptableObject.CreateInstance<PathSO>();
+        pathSO.PathName = pathEnum.ToString();
+        pathSO.PathEnum = pathEnum;
+        var blessing = ScriptableObject.CreateInstance<BlessingSO>();
+        blessing.BlessingName = name;
+        blessing.PathSO = pathSO;
+        fields?.Invoke(blessing);
+        var path = ScriptableObject.CreateInstance<PathBlessingsSO>();
+        path.PathSO = pathSO;
+        path.Blessings.Add(blessing);
+        Persistent<EnhancementManager>("EnhancementManager");
+        Persistent<BlessingManager>("BlessingManager", m => m.AllPathBlessings.Add(path));
+        BlessingManager.Instance.AddBlessingToPlayer(blessing);
+    }
+
     [Fact]
     public void ADestructionBlessingMakesEachPeaHitExplode()
     {
-        var destruction = ScriptableObject.CreateInstance<PathSO>();
-        destruction.PathName = "毁灭";
-        destruction.PathEnum = Paths.毁灭;
-        var blessing = ScriptableObject.CreateInstance<BlessingSO>();
-        blessing.BlessingName = "毁灭之始";
-        blessing.PathSO = destruction;
-        var path = ScriptableObject.CreateInstance<PathBlessingsSO>();
-        path.PathSO = destruction;
-        path.Blessings.Add(blessing);
         var bomb = ScriptableObject.CreateInstance<ExplosionEffectSO>();
         bomb.effectType = EffectType.Bomb_Small;
         bomb.poolName = "Pool_Bomb";
@@ -450,9 +458,7 @@ public class BattleTests : GameTest
         Persistent<CameraShakeManager>("CameraShakeManager");
         Persistent<ExplosionEffectManager>("ExplosionEffectManager", m => Engine.SetField(m, "explosionDatabase", explosions));
         Persistent<DestructionPathManager>("DestructionPathManager");
-        Persistent<EnhancementManager>("EnhancementManager");
-        Persistent<BlessingManager>("BlessingManager", m => m.AllPathBlessings.Add(path));
-        BlessingManager.Instance.AddBlessingToPlayer(blessing);
+        GiveBlessing(Paths.毁灭, "毁灭之始");
         var blasts = new List<ExplosionEventData>();
         Action<ExplosionEventData> onBlast = blasts.Add;
         EventHandler.OnExplosionEvent += onBlast;
@@ -487,23 +493,11 @@ public class BattleTests : GameTest
     [Fact]
     public void AnElationBlessingSummonsAhaMasksUntilAnAhaMomentBegins()
     {
-        var elation = ScriptableObject.CreateInstance<PathSO>();
-        elation.PathName = "欢愉";
-        elation.PathEnum = Paths.欢愉;
-        var blessing = ScriptableObject.CreateInstance<BlessingSO>();
-        blessing.BlessingName = "阿哈时刻";
-        blessing.PathSO = elation;
-        blessing.SpecialEffectType = BlessingEffectType.阿哈时刻;
-        var path = ScriptableObject.CreateInstance<PathBlessingsSO>();
-        path.PathSO = elation;
-        path.Blessings.Add(blessing);
         GameObject maskPrefab = Template("AhaMask");
         maskPrefab.AddComponent<AhaMask>();
         PoolManager.Instance.CreateGameObjectPool("AhaMask", maskPrefab);
         Persistent<ElationPathManager>("ElationPathManager");
-        Persistent<EnhancementManager>("EnhancementManager");
-        Persistent<BlessingManager>("BlessingManager", m => m.AllPathBlessings.Add(path));
-        BlessingManager.Instance.AddBlessingToPlayer(blessing);
+        GiveBlessing(Paths.欢愉, "阿哈时刻", b => b.SpecialEffectType = BlessingEffectType.阿哈时刻);
         // A tough zombie keeps the battle going while the masks gather.
         zombie.ZombieAttributes.entityAttributes.baseHealth = 100000;
         int moments = 0;
@@ -528,12 +522,6 @@ public class BattleTests : GameTest
         var compensation = ScriptableObject.CreateInstance<PreservationCompensationEnhancementSO>();
         compensation.enhancementName = "构筑•补偿";
         compensation.shieldPercentOfMaxHP = 20f;
-        var preservation = ScriptableObject.CreateInstance<PathSO>();
-        preservation.PathEnum = Paths.存护;
-        var blessing = ScriptableObject.CreateInstance<BlessingSO>();
-        blessing.BlessingName = "构筑•补偿";
-        blessing.PathSO = preservation;
-        blessing.enhancementTemplates.Add(compensation);
         var shieldSO = ScriptableObject.CreateInstance<ShieldSO>();
         shieldSO.shieldType = ShieldType.PreservationShield;
         shieldSO.poolName = "Pool_Shield";
@@ -545,9 +533,7 @@ public class BattleTests : GameTest
         shieldPrefab.AddComponent<Shield>();
         PoolManager.Instance.CreateGameObjectPool(shieldSO.poolName, shieldPrefab);
         Persistent<ShieldManager>("ShieldManager", m => Engine.SetField(m, "database", shields));
-        Persistent<EnhancementManager>("EnhancementManager");
-        Persistent<BlessingManager>("BlessingManager");
-        BlessingManager.Instance.AddBlessingToPlayer(blessing);
+        GiveBlessing(Paths.存护, "构筑•补偿", b => b.enhancementTemplates.Add(compensation));
         Zombie walker = StartIslandBattle();
 
         ShootOnce(walker);
