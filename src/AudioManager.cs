@@ -28,6 +28,8 @@ public class AudioManager : MonoBehaviour
     private List<AudioClipData> indexedAudioClips = new List<AudioClipData>(); // 按索引存储的音效列表
     private List<AudioSource> audioSourcePool = new List<AudioSource>(); // AudioSource对象池
     private Dictionary<string, VolumeSlotManager> volumeSlotManagers = new Dictionary<string, VolumeSlotManager>(); // 每个音效独立的音量槽管理器
+    private Dictionary<AudioSource, Coroutine> delayedRecycles = new Dictionary<AudioSource, Coroutine>(); // 每个AudioSource当前的延迟回收协程
+    private Dictionary<AudioSource, float> sourceBaseVolumes = new Dictionary<AudioSource, float>(); // 每个AudioSource未乘全局音量前的音量
 
     #region 生命周期管理
 
@@ -101,6 +103,7 @@ public class AudioManager : MonoBehaviour
     private AudioSource GetAudioSourceFromPool()
     {
         // 遍历池查找未激活的AudioSource
+        audioSourcePool.RemoveAll(s => s == null);
         foreach (var source in audioSourcePool)
         {
             if (!source.gameObject.activeInHierarchy)
@@ -255,6 +258,7 @@ public class AudioManager : MonoBehaviour
         }
         
         // 2. 应用全局音效音量
+        float volumeBeforeGlobal = originalVolume;
         if (SaveSystem.Instance != null && SaveSystem.Instance.playerSettings != null)
         {
             originalVolume *= SaveSystem.Instance.playerSettings.sfxVolume;
@@ -271,6 +275,7 @@ public class AudioManager : MonoBehaviour
         // 4. 设置音效参数
         audioSource.clip = clipData.audioClip;
         audioSource.volume = originalVolume;
+        sourceBaseVolumes[audioSource] = volumeBeforeGlobal;
         audioSource.pitch = clipData.pitch;
         audioSource.loop = clipData.loop;
         // 设置音效的优先级
@@ -302,7 +307,7 @@ public class AudioManager : MonoBehaviour
             float defaultLength = clipData.audioClip.length;
             // 音频时长 = 原始时长 / |pitch|（负pitch不影响速度）
             float actualDuration = defaultLength / Mathf.Max(0.01f, Mathf.Abs(audioSource.pitch));
-            StartCoroutine(DisableAfterDelay(audioSource, clipData.clipName, slotIndex, actualDuration + 0.1f));
+            delayedRecycles[audioSource] = StartCoroutine(DisableAfterDelay(audioSource, clipData.clipName, slotIndex, actualDuration + 0.1f));
         }
     }
 
@@ -316,6 +321,7 @@ public class AudioManager : MonoBehaviour
     private System.Collections.IEnumerator DisableAfterDelay(AudioSource source, string clipName, int slotIndex, float delay)
     {
         yield return new WaitForSecondsRealtime(delay);
+        delayedRecycles.Remove(source);
         // Skips recycling if the source was already recycled by a stop call or switched to
         // looping.
         if (source != null && source.gameObject.activeInHierarchy && !source.loop)
@@ -335,6 +341,11 @@ public class AudioManager : MonoBehaviour
     /// <param name="source">需回收的AudioSource</param>
     private void RecycleAudioSource(AudioSource source)
     {
+        if (delayedRecycles.TryGetValue(source, out var pending))
+        {
+            delayedRecycles.Remove(source);
+            StopCoroutine(pending);
+        }
         source.Stop();
         source.clip = null;
         if (poolRoot != null)
@@ -353,6 +364,7 @@ public class AudioManager : MonoBehaviour
     {
         // 停止所有延迟回收协程
         StopAllCoroutines();
+        delayedRecycles.Clear();
         
         // 重置所有音效的音量槽管理器
         foreach (var slotManager in volumeSlotManagers.Values)
@@ -409,8 +421,8 @@ public class AudioManager : MonoBehaviour
         }
 
         float globalVolume = SaveSystem.Instance.playerSettings.sfxVolume;
-        // The previous global volume is always taken as 1, so each call multiplies the current
-        // volume by sfxVolume again. Example: 0.5 applied twice gives 0.25.
+        // Used only for sources without a recorded base volume; the previous global volume is
+        // then taken as 1.
         float previousGlobalVolume = 1f;
 
         // 遍历所有激活中的AudioSource，重新计算音量
@@ -424,7 +436,7 @@ public class AudioManager : MonoBehaviour
                     if (kvp.Value.audioClip == source.clip)
                     {
                         // 重新计算音量（除以原全局音量，再乘以新的全局音量）
-                        float baseVolume = source.volume / Mathf.Max(0.001f, previousGlobalVolume);
+                        float baseVolume = sourceBaseVolumes.TryGetValue(source, out var storedBase) ? storedBase : source.volume / Mathf.Max(0.001f, previousGlobalVolume);
                         source.volume = baseVolume * globalVolume;
                         break;
                     }

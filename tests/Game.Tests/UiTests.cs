@@ -151,6 +151,26 @@ public class UiTests : GameTest
     }
 
     [Fact]
+    public void MovingTheSoundVolumeSliderSetsAPlayingSoundToTheChosenVolume()
+    {
+        Boot();
+        var sounds = ScriptableObject.CreateInstance<AudioClipDataSO>();
+        sounds.audioClips.Add(new AudioClipData { clipName = "Rain", audioClip = new AudioClip(), loop = true, volume = 0.8f });
+        Persistent<AudioManager>("AudioManager", m => Engine.SetField(m, "audioDataSOs", new List<AudioClipDataSO> { sounds }));
+        AddSettingsScreen();
+        AudioManager.Instance.PlaySound("Rain");
+        AudioSource rain = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(s => s.clip != null);
+
+        SceneLayerManager.Instance.OpenScene(PrefabSceneType.Settings);
+        StepUntil(() => Control<Slider>("音效音量") != null);
+        Control<Slider>("音效音量").value = 0.6f;
+        Control<Slider>("音效音量").value = 0.5f;
+
+        Assert.Equal(0.4f, rain.volume, 3);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void ASavedResolutionOutOfRangeIsIgnoredWhileTheOtherSettingsApply()
     {
         Directory.CreateDirectory(Path.GetDirectoryName(SettingsFile));
