@@ -452,8 +452,10 @@ public class BattleManager : Singleton<BattleManager>
         var waveConfig = modifiedBattleConfig.waves[currentWaveIndex];
         Debug.Log($"[BattleManager] 第 {currentWaveIndex + 1} 波完成");
         
-        // The battle can end during this wait, and the index still advances afterwards.
+        // The battle can end during this wait; if it did, or another battle replaced it, stop here.
+        var waitingBattleConfig = modifiedBattleConfig;
         yield return new WaitForSeconds(waveConfig.waveCompleteDelay);
+        if (!isBattleActive || modifiedBattleConfig != waitingBattleConfig) yield break;
         
         // Advances the index. Once it reaches the wave count, StartNextWave declares victory.
         currentWaveIndex++;
