@@ -23,7 +23,7 @@ public class BlessingEffectEvent : BaseQueuedEvent
     
     // 提供一个不带enhanced的构造函数
     public BlessingEffectEvent(BlessingSO blessing, BlessingUIEffectType effectType, System.Action<BlessingSO> action = null)
-        : this(new List<BlessingSO> { blessing }, effectType, EffectMode.Unified, action, null)
+        : this(new List<BlessingSO> { blessing }, effectType, EffectMode.Unified, action, list => action?.Invoke(list[0]))
     {
     }
     
