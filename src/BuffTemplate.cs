@@ -32,7 +32,8 @@ public class Buff
             maxStacks = maxStacks,
             stackType = stackType,
             expireType = expireType,
-            modifiers = new System.Collections.Generic.List<AttributeModifier>(modifiers)
+            modifiers = new System.Collections.Generic.List<AttributeModifier>(modifiers),
+            buffType = buffType
         };
     }
 }
