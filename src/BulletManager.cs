@@ -64,6 +64,8 @@ public class BulletManager : Singleton<BulletManager>
     // 缓存：避免频繁 GetComponent
     private Dictionary<GameObject, IDamageable> damageableCache;
     private Dictionary<GameObject, ICanAttacked> canAttackedCache;
+    // 穿透子弹已命中的目标，避免同一目标被重复伤害
+    private Dictionary<Bullet, HashSet<GameObject>> pierceHitTargets;
 
     // 范围边界缓存
     private Vector2 boundsMin;
@@ -83,6 +85,7 @@ public class BulletManager : Singleton<BulletManager>
 
         damageableCache = new Dictionary<GameObject, IDamageable>(256);
         canAttackedCache = new Dictionary<GameObject, ICanAttacked>(256);
+        pierceHitTargets = new Dictionary<Bullet, HashSet<GameObject>>(initialCapacity);
 
         plantContactFilter = new ContactFilter2D
         {
@@ -142,12 +145,23 @@ public class BulletManager : Singleton<BulletManager>
         if (!activeBullets.Contains(bullet))
         {
             activeBullets.Add(bullet);
+            ClearPierceHits(bullet);
         }
     }
 
     public void UnregisterBullet(Bullet bullet)
     {
         activeBullets.Remove(bullet);
+        ClearPierceHits(bullet);
+    }
+
+    private void ClearPierceHits(Bullet bullet)
+    {
+        if (ReferenceEquals(bullet, null)) return;
+        if (pierceHitTargets.TryGetValue(bullet, out HashSet<GameObject> hitSet))
+        {
+            hitSet.Clear();
+        }
     }
 
     private void Update()
@@ -198,6 +212,7 @@ public class BulletManager : Singleton<BulletManager>
             {
                 bulletsToRemove[i].ReturnToPool();
             }
+            ClearPierceHits(bulletsToRemove[i]);
         }
     }
 
@@ -236,6 +251,11 @@ public class BulletManager : Singleton<BulletManager>
             for (int i = 0; i < hitCount; i++)
             {
                 GameObject target = hitBuffer[i].gameObject;
+                if (pierceHitTargets.TryGetValue(bullet, out HashSet<GameObject> alreadyHit) &&
+                    alreadyHit.Contains(target))
+                {
+                    continue;
+                }
 
                 ICanAttacked canAttacked = GetCachedCanAttacked(target);
                 if (canAttacked != null && canAttacked.CanAttacked())
@@ -260,6 +280,12 @@ public class BulletManager : Singleton<BulletManager>
                         // this frame, so it damages at most one target per update.
                         if (bullet.CheckPierce())
                         {
+                            if (!pierceHitTargets.TryGetValue(bullet, out HashSet<GameObject> hitSet))
+                            {
+                                hitSet = new HashSet<GameObject>();
+                                pierceHitTargets[bullet] = hitSet;
+                            }
+                            hitSet.Add(target);
                             break;
                         }
 
@@ -351,6 +377,7 @@ public class BulletManager : Singleton<BulletManager>
             }
         }
         activeBullets.Clear();
+        pierceHitTargets.Clear();
     }
 
     public int GetActiveBulletCount()

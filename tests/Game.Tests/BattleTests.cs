@@ -31,6 +31,7 @@ public class BattleTests : GameTest
         waveConfigs = new List<BattleWaveConfig> { new BattleWaveConfig { waveIndex = 0, zombieCount = 1, waveCompleteDelay = 0f } },
     };
     private readonly SceneNaviGridCell foeCell = new SceneNaviGridCell(1, 0);
+    private readonly BulletSO pea = ScriptableObject.CreateInstance<BulletSO>();
     private readonly GameObject seedCardPrefab;
     private PlayerMovement player;
 
@@ -97,7 +98,6 @@ public class BattleTests : GameTest
 
     private GameObject PlantPrefab()
     {
-        var pea = ScriptableObject.CreateInstance<BulletSO>();
         pea.attributes = new BulletAttributes { bulletName = "Pea", speed = 10f, poolName = BulletPool, lifetime = 5f, explosionSoundNames = new List<string>() };
 
         GameObject go = Template("Peashooter", "Plant");
@@ -421,6 +421,20 @@ public class BattleTests : GameTest
         ClickCard(card);
         ClickCell(walker.GridRow, 0);
         StepUntil(() => walker.CurrentHealth < walker.attributes.totalHealth, 300);
+    }
+
+    [Fact]
+    public void APiercingPeaHitsTheZombieItPassesThroughOnce()
+    {
+        pea.attributes.isPiercing = true;
+        pea.attributes.maxPierceCount = 3;
+        Zombie walker = StartIslandBattle();
+
+        ShootOnce(walker);
+        Engine.Step(20);
+
+        Assert.Equal(80, walker.CurrentHealth);
+        Assert.Empty(Errors);
     }
 
     [Fact]
