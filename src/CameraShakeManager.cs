@@ -2,8 +2,9 @@ using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
-/// Camera shake service; shakes the main camera with DOTween and always restores its pre-shake
-/// local position when a shake ends or is stopped.
+/// Camera shake service; shakes the main camera with DOTween and restores its pre-shake local
+/// position when a shake is stopped, or when it ends unless a follow component with a target moves
+/// the camera.
 /// </summary>
 public class CameraShakeManager : Singleton<CameraShakeManager>
 {
@@ -146,7 +147,10 @@ public class CameraShakeManager : Singleton<CameraShakeManager>
             .SetEase(Ease.OutQuad)
             .OnComplete(() =>
             {
-                mainCamera.transform.localPosition = originalLocalPosition;
+                if (cameraFollow == null || cameraFollow.target == null)
+                {
+                    mainCamera.transform.localPosition = originalLocalPosition;
+                }
                 isShaking = false;
                 currentShakeTween = null;
             });
