@@ -22,7 +22,7 @@ public class CurioEffectEvent : BaseQueuedEvent
     public bool IsLoss { get; private set; }
     
     public CurioEffectEvent(CurioSO curio, bool isLoss, System.Action<CurioSO> action = null)
-        : this(new List<CurioSO> { curio }, isLoss, EffectMode.Unified, action, null)
+        : this(new List<CurioSO> { curio }, isLoss, EffectMode.Unified, action, list => action?.Invoke(list[0]))
     {
     }
     
