@@ -126,9 +126,9 @@ public class DodgeBoxGameEquipment : SimulatedUniverseEquipment
 
     private void StartGame()
     {
-        // isGameRunning only becomes true after the teleport and setup, so a second StartGame
-        // during that window would start another sequence.
-        if (isGameRunning)
+        // isGameRunning only becomes true after the teleport and setup, so the coroutine handle
+        // also guards that window against a second sequence.
+        if (isGameRunning || gameCoroutine != null)
         {
             return;
         }

@@ -310,6 +310,28 @@ public class MapTests : GameTest
         Assert.Empty(Errors);
     }
 
+    [Fact]
+    public void StartingTheDodgeBoxGameAgainDuringItsTransitionRunsItOnce()
+    {
+        AddVariant("雨林", SceneNaviType.Game);
+        AddMiniGameParts();
+        StartRun();
+        MoveTo(1, 0);
+        var device = GameObject.Find("DodgeBox").GetComponent<DodgeBoxGameEquipment>();
+
+        for (int i = 0; i < 2; i++)
+        {
+            LeaveIsland();
+            StepUntil(() => Loaded(PrefabSceneType.SystemPopup)?.GetComponentsInChildren<Button>().Length == 3);
+            ClickPopupButton("开始");
+        }
+        StepUntil(() => device.IsCompleted, 900);
+        Engine.Step(60);
+
+        Assert.Equal(3, TreasureChestManager.Instance.GetActiveChests().Count);
+        Assert.Empty(Errors);
+    }
+
     // ---- job 20 ----
 
     [Fact]
