@@ -115,8 +115,7 @@ public class DynamicAttributeBuff : MonoBehaviour
         float increasePercent = increaseCount * increasePerThreshold;
         
         // 应用上限
-        float maxAllowedIncrease = baseWatchedValue * (maxIncreasePercent / 100f);
-        increasePercent = Mathf.Min(increasePercent, maxAllowedIncrease);
+        increasePercent = Mathf.Min(increasePercent, maxIncreasePercent);
         
         // 清除旧的修改器
         dynamicBuff.modifiers.Clear();
