@@ -678,11 +678,10 @@ public class Entity : MonoBehaviour, IDamageable, IPoolable, ICanAttacked
     protected virtual void RecalculateHealth()
     {
         // 如果currentHealth小于等于0（可能是初始化状态），设置为最大血量
-        if (currentHealth <= 0)
+        if (currentHealth <= 0 && !isDead)
         {
-            // Any value of 0 or below is treated as uninitialised and refilled to max. A
-            // recalculation while currentHealth is 0 therefore restores full health without
-            // clearing isDead.
+            // Any value of 0 or below on a living entity is treated as uninitialised and refilled
+            // to max. A dead entity keeps its 0 health.
             currentHealth = attributes.totalHealth;
         }
         else
@@ -963,6 +962,7 @@ public class Entity : MonoBehaviour, IDamageable, IPoolable, ICanAttacked
         {
             isDead = true;
             currentHealth = 0;
+            CompleteSkillExecution();
             EventHandler.CallEntityKilledEvent(this, result.Source, result);
             OnDeath();
         }
