@@ -106,9 +106,8 @@ public class EventDrawUIManager : MonoBehaviour
                 StartScrollAnimation(() =>
                 {
                     Debug.Log("滚动动画完成");
-                    // The busy flag is cleared as soon as scrolling stops, so a new request is
-                    // accepted while the reveal and fade-out are still playing.
-                    isDrawing = false;
+                    // The busy flag stays set until the fade-out has finished and the cards are
+                    // cleared, so a new request cannot overlap the reveal or fade-out.
                     
                     RevealSelectedCard(() =>
                     {
@@ -117,7 +116,7 @@ public class EventDrawUIManager : MonoBehaviour
                         // seconds later.
                         onComplete?.Invoke(this.selectedEvent);
                         DOVirtual.DelayedCall(0.5f, () => {
-                            HideDrawUI();
+                            HideDrawUI(() => isDrawing = false);
                         }).SetUpdate(true);
                     });
                 });
