@@ -105,8 +105,6 @@ public class EventFrameEquipment : SimulatedUniverseEquipment
         {
             EventManager.Instance.StartRandomEvent(OnEventCompleted);
         }
-        
-        interactionPoint.SetCanInteract(false);
     }
     
     /// <summary>
