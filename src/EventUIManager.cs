@@ -365,7 +365,7 @@ public class EventUIManager : MonoBehaviour, ISceneLifecycle
         // 计算父容器新高度：当前高度 + 新对话高度（第一个对话时为0+对话高度）
         float currentHeight = targetParentHeight > 0 ? targetParentHeight : dialogParent.rect.height;
         // Adds the full height each time. For example, dialogs of 80 and 60 give a target of 140.
-        targetParentHeight = currentHeight + newDialogHeight;
+        targetParentHeight += newDialogHeight;
         
         DOTween.To(
             () => currentHeight,
@@ -421,7 +421,7 @@ public class EventUIManager : MonoBehaviour, ISceneLifecycle
                 },
                 0,
                 transitionDuration
-            ).SetEase(Ease.OutCubic).SetUpdate(true);
+            ).SetEase(Ease.OutCubic).SetUpdate(true).SetTarget(dialogParent);
         }
 
         SetContinueRecommendVisible(false);
