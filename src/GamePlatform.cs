@@ -11,7 +11,7 @@ using UnityEngine;
 public class GamePlatform : MonoBehaviour
 {
     [Header("掉落检测")]
-    [SerializeField] private float fallThreshold = -5f; // 掉落阈值（相对平台的Z轴偏移）
+    [SerializeField] private float fallThreshold = 5f; // 掉落阈值（相对平台的Z轴偏移）
 
     private DodgeBoxGameEquipment gameEquipment;
     private Transform playerTransform;
