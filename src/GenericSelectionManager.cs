@@ -152,21 +152,8 @@ public abstract class GenericSelectionManager<TCard> : MonoBehaviour where TCard
         // 调用子类的会话结束回调
         OnSessionEnd();
         
-        // 执行结束回调
-        try
-        {
-            // onEnd is cleared in finally, so it runs at most once even when it throws, and an
-            // exception never stops the state reset below.
-            onEndCallback?.Invoke();
-        }
-        catch (Exception e)
-        {
-            Debug.LogError($"[{GetType().Name}] 执行 onEnd 回调时发生异常: {e}");
-        }
-        finally
-        {
-            onEndCallback = null;
-        }
+        var endCallback = onEndCallback;
+        onEndCallback = null;
         
         // 重置会话状态
         sessionState.IsActive = false;
@@ -181,6 +168,18 @@ public abstract class GenericSelectionManager<TCard> : MonoBehaviour where TCard
         sessionState.RoundsRemaining = 1;
         sessionState.RoundsTotal = 1;
         sessionState.IsConfirmInProgress = false;
+        
+        // 执行结束回调
+        try
+        {
+            // onEnd is cleared and the state reset before it runs, so it runs at most once even
+            // when it throws, and it may start a new session.
+            endCallback?.Invoke();
+        }
+        catch (Exception e)
+        {
+            Debug.LogError($"[{GetType().Name}] 执行 onEnd 回调时发生异常: {e}");
+        }
     }
     
     /// <summary>
@@ -335,6 +334,7 @@ public abstract class GenericSelectionManager<TCard> : MonoBehaviour where TCard
         
         // 清理当前卡片
         uiEvents.TriggerClearCards();
+        currentlySelectedCard = null;
         
         // 重新生成选择项（强制刷新）
         var newItems = itemProvider.GenerateItems(currentConfig, true);
