@@ -96,9 +96,8 @@ public class GenreBuffBlessingUIManager : MonoBehaviour
         if (!isActiveAndEnabled || (contentContainer != null && !contentContainer.gameObject.activeInHierarchy))
         {
             pendingGenerateBlessings = true;
-            // Sorting is done now so that OnEnable can start generating at once, but the list is a
-            // snapshot and will not reflect changes made while disabled.
-            pendingBlessings = SortBlessings(BlessingManager.Instance?.GetPlayerBlessings() ?? new System.Collections.Generic.List<BlessingSO>());
+            // The list is read again on enable, so changes made while disabled are included.
+            pendingBlessings = null;
             return;
         }
 
