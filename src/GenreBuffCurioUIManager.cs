@@ -100,9 +100,8 @@ public class GenreBuffCurioUIManager : MonoBehaviour
         if (!isActiveAndEnabled || (contentContainer != null && !contentContainer.gameObject.activeInHierarchy))
         {
             pendingGenerateCurios = true;
-            // Sorting is done now so that OnEnable can start generating at once, but the list is a
-            // snapshot taken while disabled.
-            pendingCurios = SortCurios(CurioManager.Instance?.GetPlayerCurios() ?? new List<CurioSO>());
+            // The list is read again on enable, so changes made while disabled are included.
+            pendingCurios = null;
             return;
         }
         
