@@ -461,12 +461,12 @@ public class GenreBuffNaviUIManager : MonoBehaviour
     /// </summary>
     private string GetConnectionKey(int q1, int r1, int q2, int r2)
     {
-        int minQ = Mathf.Min(q1, q2);
-        // If q1 equals q2, r1 is chosen for both ends, so two cells in the same column produce an
-        // r pair that does not match the coordinates.
-        int minR = minQ == q1 ? r1 : r2;
-        int maxQ = Mathf.Max(q1, q2);
-        int maxR = maxQ == q1 ? r1 : r2;
+        // Ends are ordered by q, then by r, so both directions give the same key.
+        bool firstIsMin = q1 < q2 || (q1 == q2 && r1 <= r2);
+        int minQ = firstIsMin ? q1 : q2;
+        int minR = firstIsMin ? r1 : r2;
+        int maxQ = firstIsMin ? q2 : q1;
+        int maxR = firstIsMin ? r2 : r1;
 
         return $"{minQ},{minR}-{maxQ},{maxR}";
     }
