@@ -85,7 +85,8 @@ public class GhostEffect : MonoBehaviour
     {
         // --- 实时同步 Inspector 与材质状态 ---
         // 如果在编辑器模式下未进入 Play 模式，materialInstances 可能为空
-        if (materialInstances == null || materialInstances.Length == 0)
+        var mats = materialInstances;
+        if (mats == null || mats.Length == 0)
         {
             // Before Start runs, and in the editor, sharedMaterials is read, which does not create
             // material copies.
@@ -93,14 +94,14 @@ public class GhostEffect : MonoBehaviour
             if (targetRenderer != null)
             {
                 // 使用 sharedMaterials 以避免在编辑器中产生泄漏的材质实例
-                materialInstances = targetRenderer.sharedMaterials;
+                mats = targetRenderer.sharedMaterials;
             }
         }
 
         // 从第一个材质读取状态（如果有的话）
-        if (materialInstances != null && materialInstances.Length > 0)
+        if (mats != null && mats.Length > 0)
         {
-            var mat = materialInstances[0];
+            var mat = mats[0];
             if (mat != null && mat.HasProperty("_EnableGhost"))
             {
                 // The float is treated as on above 0.5, and only the first material is checked.
