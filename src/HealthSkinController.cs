@@ -434,7 +434,9 @@ public class HealthSkinController : MonoBehaviour, IPoolable
         // 若已记录最后一次血量，则基于此血量重新计算
         if (lastMaxHealth > 0)
         {
-            UpdateHealth(lastCurrentHealth, lastMaxHealth);
+            int health = lastCurrentHealth;
+            lastCurrentHealth = -1;
+            UpdateHealth(health, lastMaxHealth);
         }
         else
         {
@@ -626,7 +628,7 @@ public class HealthSkinController : MonoBehaviour, IPoolable
 
         // 比较是否与上一次一致（基于最终 reusableFinalList）
         bool same = false;
-        if (reusableFinalList.Count == previousActiveSkins.Count)
+        if (reusableFinalList.Count == previousActiveSkins.Count && previousActiveSkins.Count > 0)
         {
             same = true;
             for (int i = 0; i < reusableFinalList.Count; i++)
