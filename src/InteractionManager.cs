@@ -484,6 +484,11 @@ public class InteractionManager : Singleton<InteractionManager>
         {
             UpdateBlockState();
         }
+        else if (isBlocked)
+        {
+            isBlocked = false;
+            UpdateVisibility();
+        }
     }
 
     public void ForceRefreshVisibility()
