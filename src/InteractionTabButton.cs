@@ -94,8 +94,8 @@ public class InteractionTabButton : MonoBehaviour, IPointerEnterHandler, IPointe
             UpdateInteractableState(interactionPoint.CanInteract);
         }
         
-        // Runs even when interactionPoint is null. PlayAppearAnimation then reads
-        // linkedInteractionPoint.CanInteract without a null check.
+        // Runs even when interactionPoint is null. PlayAppearAnimation then fades to the
+        // disabled look.
         PlayAppearAnimation();
     }
     
@@ -242,7 +242,7 @@ public class InteractionTabButton : MonoBehaviour, IPointerEnterHandler, IPointe
         
         appearSequence.Append(rectTransform.DOScale(Vector3.one, appearDuration).SetEase(appearEase));
         // The target alpha matches UpdateInteractableState: 1 when interactable, 0.4 when not.
-        appearSequence.Join(canvasGroup.DOFade(linkedInteractionPoint.CanInteract ? 1f : 0.4f, appearDuration));
+        appearSequence.Join(canvasGroup.DOFade((linkedInteractionPoint != null && linkedInteractionPoint.CanInteract) ? 1f : 0.4f, appearDuration));
         
         appearSequence.OnComplete(() =>
         {
