@@ -74,7 +74,7 @@ public class ItemDatabaseSO : ScriptableObject
     /// </summary>
     public ItemSO GetItem(string itemID)
     {
-        if (!isInitialized)
+        if (!isInitialized || itemDict == null)
             Initialize();
 
         // A null itemID makes TryGetValue throw ArgumentNullException.
@@ -92,7 +92,7 @@ public class ItemDatabaseSO : ScriptableObject
     /// </summary>
     public bool ContainsItem(string itemID)
     {
-        if (!isInitialized)
+        if (!isInitialized || itemDict == null)
             Initialize();
 
         return itemDict.ContainsKey(itemID);
