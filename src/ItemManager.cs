@@ -256,6 +256,12 @@ public class ItemManager : Singleton<ItemManager>
             return false;
         }
 
+        if (!HasItem(itemID, count))
+        {
+            Debug.Log($"[ItemManager] 道具数量不足: {itemID}");
+            return false;
+        }
+
         // The use event fires before the item is removed, and even when it is consumed.
         ItemEventHandler.CallItemUsed(itemID, count);
 
