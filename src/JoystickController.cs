@@ -205,6 +205,12 @@ public class JoystickController : MonoBehaviour, IPointerDownHandler, IDragHandl
     
     public void SetHideWhenBlocked(bool hide)
     {
+        if (!hide && hideWhenBlocked && isBlocked && joystickCanvasGroup != null)
+        {
+            joystickCanvasGroup.alpha = 1f;
+            joystickCanvasGroup.interactable = true;
+            joystickCanvasGroup.blocksRaycasts = true;
+        }
         hideWhenBlocked = hide;
         UpdateUIVisibility();
     }
