@@ -20,8 +20,8 @@ public class MusicManager : MonoBehaviour
     [SerializeField] private float defaultFadeInDuration = 1.0f;
     [SerializeField] private float defaultFadeOutDuration = 1.0f;
     [SerializeField] private int maxConcurrentMusic = 3; // 最大同时播放音乐数
-    [SerializeField, Tooltip("音乐的AudioSource优先级(0-256)，256最高，用于防止被音效覆盖")]
-    private int musicPriority = 256; // 音乐AudioSource优先级
+    [SerializeField, Tooltip("音乐的AudioSource优先级(0-256)，0最高，用于防止被音效覆盖")]
+    private int musicPriority = 0; // 音乐AudioSource优先级
 
     private List<MusicTrack> activeTracks = new List<MusicTrack>();
     private Dictionary<AudioClip, MusicTrack> trackDictionary = new Dictionary<AudioClip, MusicTrack>();
