@@ -50,8 +50,8 @@ namespace ObjectPoolSystem
             
             // 确保创建的对象在正确的场景中
             var currentScene = SceneManager.GetActiveScene();
-            // New instances are forced into the active scene regardless of where the parent lives.
-            SceneManager.MoveGameObjectToScene(obj, currentScene);
+            // Root instances are moved into the active scene; parented ones stay in the parent's scene.
+            if (obj.transform.parent == null) SceneManager.MoveGameObjectToScene(obj, currentScene);
             
             // 跟踪创建的对象
             createdObjects.Add(obj);
