@@ -251,12 +251,12 @@ namespace ObjectPoolSystem
         /// 通用异步获取对象（返回类型为 T）。
         /// 内部使用原有的同步 Get() 包装为异步操作，便于上层以 await 风格调用。
         /// </summary>
-        public async Task<T> GetAsync() { return await Task.Run(() => Get()); }
+        public Task<T> GetAsync() { return Task.FromResult(Get()); }
 
         /// <summary>
         /// 通用异步归还对象。
         /// </summary>
-        public void ReturnAsync(T obj) { Task.Run(() => Return(obj)); }
+        public void ReturnAsync(T obj) { Return(obj); }
 
         /// <summary>
         /// Each element goes through a full Get with its callbacks and statistics; a count of 0
@@ -375,8 +375,19 @@ namespace ObjectPoolSystem
             // receive an object already handed to Destroy.
             if (obj is IPoolable p) p.OnPoolDestroy();
             factory.Destroy(obj);
-            activeObjects.Remove(obj);
-            statistics.TotalDestroyed++;
+            if (config.threadSafe)
+            {
+                lock (lockObject)
+                {
+                    activeObjects.Remove(obj);
+                    statistics.TotalDestroyed++;
+                }
+            }
+            else
+            {
+                activeObjects.Remove(obj);
+                statistics.TotalDestroyed++;
+            }
 
             monitor?.OnObjectDestroyed(poolName, obj);
             PoolEventInvoker.InvokeObjectDestroyed(poolName, obj);
@@ -394,11 +405,18 @@ namespace ObjectPoolSystem
 
             // The shrink size comes from the idle count. Example: 6 idle with minimum 0 removes 3.
             var shrinkCount = strategy.GetShrinkCount(AvailableCount);
-            for (var i = 0; i < shrinkCount && availableObjects.Count > 0; i++)
+            for (var i = 0; i < shrinkCount; i++)
             {
-                var obj = availableObjects.Pop();
+                var obj = PopAvailable();
+                if (obj == null) break;
                 DestroyObject(obj);
             }
+        }
+
+        private T PopAvailable()
+        {
+            if (!config.threadSafe) return availableObjects.Count > 0 ? availableObjects.Pop() : null;
+            lock (lockObject) return availableObjects.Count > 0 ? availableObjects.Pop() : null;
         }
 
         private void UpdateGetStatistics()
