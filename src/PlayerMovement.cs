@@ -148,7 +148,10 @@ public class PlayerMovement : Singleton<PlayerMovement>
         // and boundary checks are skipped.
         if (isMovementBlocked)
         {
-            bounceSequence?.Kill();
+            if (wasMoving)
+            {
+                bounceSequence?.Kill();
+            }
             currentMoveDirection = Vector2.zero;
             joystickDirection = Vector2.zero;
             keyboardDirection = Vector2.zero;
