@@ -172,14 +172,14 @@ public class PlayerSettings : ISaveable
         Screen.SetResolution(resolutionWidth, resolutionHeight, fullscreenMode);
         Debug.Log($"已在电脑端编译环境应用分辨率: {resolutionWidth}x{resolutionHeight}, 窗口模式={windowMode}");
 
-        // 应用垂直同步
-        QualitySettings.vSyncCount = vSync ? 1 : 0;
-
         // 应用目标帧率
         Application.targetFrameRate = targetFrameRate;
 
         // 应用画质等级
         QualitySettings.SetQualityLevel(qualityLevel, true);
+
+        // 应用垂直同步（画质等级会重置垂直同步，所以在其后设置）
+        QualitySettings.vSyncCount = vSync ? 1 : 0;
 
         // 应用音频设置
         AudioListener.volume = mute ? 0 : masterVolume;
