@@ -87,6 +87,7 @@ public class PrefabTransitionManager : Singleton<PrefabTransitionManager>
         // 检查预制体是否已经加载,若已经加载则跳过
         if (IsPrefabLoaded(prefabType))
         {
+            try { onEnd?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
             return;
         }
 
@@ -286,7 +287,8 @@ public class PrefabTransitionManager : Singleton<PrefabTransitionManager>
         }
         else if (shouldTransition && transitionType == PrefabTransitionType.Fade && instanceToUnload != null)
         {
-            var cg = instanceToUnload.GetComponent<CanvasGroup>() ?? instanceToUnload.AddComponent<CanvasGroup>();
+            var cg = instanceToUnload.GetComponent<CanvasGroup>();
+            if (cg == null) cg = instanceToUnload.AddComponent<CanvasGroup>();
             DOTween.Kill(cg);
             yield return PrefabFade(0, cg, prefabType, instanceToUnload);
             yield return UnloadPrefabAsync(prefabType);
@@ -511,9 +513,10 @@ public class PrefabTransitionManager : Singleton<PrefabTransitionManager>
 
         // 如果需要淡入动画
         // 添加 CanvasGroup 用于控制 Alpha
-        if (GetTransitionType(prefabType) == PrefabTransitionType.Fade)
+        if (GetTransitionType(prefabType, true) == PrefabTransitionType.Fade)
         {
-            CanvasGroup canvasGroup = instantiatedPrefab.GetComponent<CanvasGroup>() ?? instantiatedPrefab.AddComponent<CanvasGroup>();
+            CanvasGroup canvasGroup = instantiatedPrefab.GetComponent<CanvasGroup>();
+            if (canvasGroup == null) canvasGroup = instantiatedPrefab.AddComponent<CanvasGroup>();
             DOTween.Kill(canvasGroup);
             canvasGroup.alpha = 0;
         }

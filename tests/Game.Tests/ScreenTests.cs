@@ -95,6 +95,23 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
+    public void AFadingScreenOpenedWithABlackScreenOverrideShowsFully()
+    {
+        AddScreen(PrefabSceneType.Settings, SceneLayer.Popup, SceneOpenMode.Additive, pause: false);
+        var button = new GameObject("SettingsButton").AddComponent<PrefabTransition>();
+        button.targetPrefabType = PrefabSceneType.Settings;
+        button.useTransitionOverride = true;
+
+        button.Invoke();
+        StepUntil(() => Layers.IsSceneActive("Settings"));
+        Engine.Step(60);
+
+        CanvasGroup group = Instance(PrefabSceneType.Settings).GetComponent<CanvasGroup>();
+        Assert.True(group == null || group.alpha == 1f);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void AButtonWithASceneUIHelperTogglesItsScreen()
     {
         AddScreen(PrefabSceneType.Settings, SceneLayer.Popup, SceneOpenMode.Additive, pause: false);
