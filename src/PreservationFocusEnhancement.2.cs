@@ -37,7 +37,12 @@ public class PreservationFocusEnhancement : Enhancement
         EventHandler.OnShieldGainedEvent -= OnShieldGained;
         EventHandler.OnShieldBrokenEvent -= OnShieldBroken;
         
-        // Clears only the tracking set; buffs already applied to plants are not removed here.
+        // Removes the buff from every tracked plant before clearing the set.
+        foreach (Entity entity in entitiesWithBuff)
+        {
+            if (entity is Plant plant && plant != null)
+                plant.RemoveBuffByName("构筑•专注");
+        }
         entitiesWithBuff.Clear();
         
         Debug.Log("[构筑•专注] 停用");

@@ -34,8 +34,12 @@ public class PreservationFocusEnhancement : Enhancement
         // 取消监听事件
         EventHandler.OnShieldGainedEvent -= OnShieldGained;
         EventHandler.OnShieldBrokenEvent -= OnShieldBroken;
-        // Clearing the set does not remove buffs already applied, so those plants keep the buff
-        // after deactivation.
+        // Remove the buff from every tracked plant before clearing the set.
+        foreach (Entity entity in entitiesWithBuff)
+        {
+            if (entity is Plant plant && plant != null)
+                plant.RemoveBuffByName("构筑•专注");
+        }
         entitiesWithBuff.Clear();
         Debug.Log($"[构筑•专注] 停用");
     }
