@@ -538,7 +538,8 @@ public class SaveSystem : Singleton<SaveSystem>
     public bool DeleteAccount(string accountID)
     {
         // Protects the live folder, whose files are still being written.
-        if (accountData.accountID == accountID)
+        if (accountData.accountID == accountID ||
+            string.Equals(Path.GetFullPath(Path.Combine(baseSavePath, accountID)), Path.GetFullPath(currentAccountPath), StringComparison.Ordinal))
         {
             Debug.LogError("无法删除当前正在使用的账户！");
             return false;
