@@ -17,6 +17,7 @@ public class SceneLayerManager : Singleton<SceneLayerManager>
     [Header("背景遮罩")]
     [SerializeField] private CanvasGroup dimBackgroundCanvasGroup;
     private bool isDimming;
+    private float dimTargetAlpha;
 
     [SerializeField]
     [Header("Canvas管理")]
@@ -343,6 +344,12 @@ public class SceneLayerManager : Singleton<SceneLayerManager>
 
         UpdateDimBackground();
         UpdateTimeScale();
+
+        if (!transitioningScenes.Contains(sceneName) && pendingLoadQueue.TryGetValue(sceneName, out var pending) && pending.Count > 0)
+        {
+            var request = pending.Dequeue();
+            StartCoroutine(OpenSceneCoroutine(request.info, request.onEnd, request.overrideTransition));
+        }
 
         if (debugMode)
         {
@@ -711,9 +718,9 @@ public class SceneLayerManager : Singleton<SceneLayerManager>
 
     private void ShowDimBackground(SceneInstance sceneInstance)
     {
-        // While a fade is running, another show is ignored, so a second dimming panel does not
+        // While a fade-in is running, another show is ignored, so a second dimming panel does not
         // change the order or amount until the current fade ends.
-        if (isDimming) return;
+        if (isDimming && dimTargetAlpha > 0) return;
 
         dimBackgroundCanvasGroup.gameObject.SetActive(true);
         dimBackgroundCanvasGroup.blocksRaycasts = true; // 遮罩会拦截点击
@@ -744,6 +751,7 @@ public class SceneLayerManager : Singleton<SceneLayerManager>
     private IEnumerator FadeDimBackground(float targetAlpha, float duration)
     {
         isDimming = true;
+        dimTargetAlpha = targetAlpha;
 
         dimBackgroundCanvasGroup.DOKill();
         var tween = dimBackgroundCanvasGroup.DOFade(targetAlpha, duration)
@@ -754,7 +762,7 @@ public class SceneLayerManager : Singleton<SceneLayerManager>
 
         // The mask is turned off and stops blocking clicks only after a fade to zero, so it never
         // blocks input while it cannot be seen.
-        if (Mathf.Approximately(targetAlpha, 0))
+        if (Mathf.Approximately(dimTargetAlpha, 0))
         {
             dimBackgroundCanvasGroup.blocksRaycasts = false;
             dimBackgroundCanvasGroup.gameObject.SetActive(false);

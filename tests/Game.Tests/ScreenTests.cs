@@ -95,6 +95,29 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
+    public void ADimmingScreenOpenedWhileTheMaskFadesOutKeepsTheMask()
+    {
+        var mask = new GameObject("DimBackground").AddComponent<CanvasGroup>();
+        mask.gameObject.SetActive(false);
+        Engine.SetField(Layers, "dimBackgroundCanvasGroup", mask);
+        AddScreen(PrefabSceneType.Settings, SceneLayer.Popup, SceneOpenMode.Additive, pause: false);
+        AddScreen(PrefabSceneType.MainMenu, SceneLayer.Popup, SceneOpenMode.Additive, pause: false, transition: false);
+        BootScene.SceneConfig.sceneInfos.ForEach(info => info.dimBackground = true);
+        Layers.OpenScene(PrefabSceneType.Settings);
+        StepUntil(() => Layers.IsSceneActive("Settings") && mask.alpha > 0.49f);
+
+        Layers.CloseScene(PrefabSceneType.Settings);
+        StepUntil(() => !Layers.IsSceneActive("Settings"));
+        Layers.OpenScene(PrefabSceneType.MainMenu);
+        Engine.Step(60);
+
+        Assert.True(Layers.IsSceneActive("MainMenu"));
+        Assert.True(mask.gameObject.activeSelf);
+        Assert.Equal(0.5f, mask.alpha);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void AFadingScreenOpenedWithABlackScreenOverrideShowsFully()
     {
         AddScreen(PrefabSceneType.Settings, SceneLayer.Popup, SceneOpenMode.Additive, pause: false);
