@@ -113,6 +113,7 @@ public class SceneMusicPlayer : MonoBehaviour
     /// </summary>
     private void OnDisable()
     {
+        CancelInvoke(nameof(Play));
         Stop();
     }
 
