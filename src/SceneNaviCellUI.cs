@@ -720,6 +720,13 @@ public class SceneNaviCellUI : MonoBehaviour, IPointerClickHandler
         {
             lockSequence.Kill();
             lockSequence = null;
+            // 将锁图标直接置为与 isLockVisible 一致的最终状态
+            if (lockedOverlay != null)
+            {
+                lockedOverlay.SetActive(isLockVisible);
+                if (lockCanvasGroup != null) lockCanvasGroup.alpha = isLockVisible ? 1f : 0f;
+                if (lockImage != null) lockImage.transform.localScale = Vector3.one * (isLockVisible ? 1f : 0.6f);
+            }
         }
         if (introSequence != null)
         {
