@@ -1173,12 +1173,13 @@ public class SceneNaviUIManager : MonoBehaviour, ISceneLifecycle
     
     private string GetConnectionKey(int q1, int r1, int q2, int r2)
     {
-        // The endpoint with the smaller q comes first, so A→B and B→A share a key when their q
-        // values differ. Example: (2,0) with (1,3) gives "1,3-2,0".
-        int minQ = Mathf.Min(q1, q2);
-        int minR = (minQ == q1) ? r1 : r2;
-        int maxQ = Mathf.Max(q1, q2);
-        int maxR = (maxQ == q1) ? r1 : r2;
+        // The endpoint with the smaller q comes first, the smaller r breaking a tie, so A→B and
+        // B→A always share a key. Example: (2,0) with (1,3) gives "1,3-2,0".
+        bool firstIsMin = q1 < q2 || (q1 == q2 && r1 <= r2);
+        int minQ = firstIsMin ? q1 : q2;
+        int minR = firstIsMin ? r1 : r2;
+        int maxQ = firstIsMin ? q2 : q1;
+        int maxR = firstIsMin ? r2 : r1;
         return $"{minQ},{minR}-{maxQ},{maxR}";
     }
     
