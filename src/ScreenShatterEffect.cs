@@ -635,6 +635,10 @@ public class ScreenShatterEffect : Singleton<ScreenShatterEffect>
         // Needs a screenshot; called right after CaptureScreen.
         if (mainCamera == null || screenTexture == null) return;
 
+        if (freezeFrameObject != null)
+        {
+            Destroy(freezeFrameObject);
+        }
         freezeFrameObject = new GameObject("FreezeFrame");
         freezeFrameObject.transform.SetParent(mainCamera.transform);
 
