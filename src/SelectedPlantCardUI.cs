@@ -174,16 +174,16 @@ public class SelectedPlantCardUI : MonoBehaviour, IBeginDragHandler, IDragHandle
         {
             Vector2 localPoint;
             // worldCamera is null on a Screen Space - Overlay canvas, which this utility accepts.
-            // The point is local to the root canvas, so it equals anchoredPosition only if the
-            // card's parent shares that space and anchors.
+            // The point is local to the card's parent, so it is applied as localPosition and
+            // anchoredPosition then follows the parent's own anchors.
             RectTransformUtility.ScreenPointToLocalPointInRectangle(
-                canvas.transform as RectTransform,
+                rectTransform.parent as RectTransform,
                 eventData.position,
                 canvas.worldCamera,
                 out localPoint
             );
             
-            rectTransform.anchoredPosition = localPoint;
+            rectTransform.localPosition = new Vector3(localPoint.x, localPoint.y, rectTransform.localPosition.z);
         }
         
         // 通知父组件进行排序
