@@ -231,9 +231,9 @@ public class SpriteRendererGroup : MonoBehaviour
             // Only the first value seen is kept, so a refresh during a fade does not record faded
             // colours as originals.
             if (!originalSpriteColors.ContainsKey(sr)) { originalSpriteColors[sr] = sr.color; }
-            // Sprite renderers are also stored here, so RestoreColors writes a _Color property
-            // block on them as well as resetting sprite colour.
-            if (!originalColors.ContainsKey(sr)) { originalColors[sr] = sr.color; }
+            // Sprite renderers are also stored here with their material colour, so RestoreColors
+            // writes that _Color property block on them as well as resetting sprite colour.
+            if (!originalColors.ContainsKey(sr)) { originalColors[sr] = (sr.sharedMaterial != null && sr.sharedMaterial.HasProperty("_Color")) ? sr.sharedMaterial.color : Color.white; }
         }
 
         foreach (var renderer in cachedOtherRenderers)
