@@ -27,6 +27,7 @@ public class TeamSeedUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
     private Tweener scaleTweener;
     private Tweener positionTweener;
     private Tweener positionGroupTweener; // 专门针对右下角序号组的Tweener
+    private Vector2 shakeOriginalPosition;
     
     [Header("音效设置")]
     [SerializeField] private AudioClip clickSoundClip; // 点击音效
@@ -252,9 +253,11 @@ public class TeamSeedUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandl
     /// </summary>
     public void PlayShakeAnimation()
     {
-        // The position is captured before shaking; the tween then returns to it, which undoes the
-        // drift the shake leaves behind.
-        Vector2 originalPosition = rectTransform.anchoredPosition;
+        // The position is captured before the first of several quick shakes; the tween then returns
+        // to it, which undoes the drift the shake leaves behind.
+        if (positionTweener == null || !positionTweener.IsActive())
+            shakeOriginalPosition = rectTransform.anchoredPosition;
+        Vector2 originalPosition = shakeOriginalPosition;
         
         positionTweener?.Kill();
         // Unlike the other tweens here, the shake has no SetUpdate(true), so it runs on scaled
