@@ -663,7 +663,7 @@ public class TransitionManager : Singleton<TransitionManager>
             Debug.Log($"跳过卸载已缓存场景: {current.name}");
         }
         
-        // 卸载所有已缓存的场景
+        // 卸载所有未缓存的其他场景
         yield return ClearAllScenes();
         
         // === 清理菜单相关状态 ===
@@ -736,7 +736,7 @@ public class TransitionManager : Singleton<TransitionManager>
         for (int i = SceneManager.sceneCount - 1; i > 0; i--)
         {
             Scene scene = SceneManager.GetSceneAt(i);
-            if (scene.isLoaded && scene != SceneManager.GetActiveScene())
+            if (scene.isLoaded && scene != SceneManager.GetActiveScene() && !cachedScenes.Exists(e => e.scene == scene))
             {
                 yield return SceneManager.UnloadSceneAsync(scene);
             }
