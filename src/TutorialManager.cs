@@ -343,6 +343,7 @@ public class TutorialManager : Singleton<TutorialManager>
         // Time is paused through the time-scale modifier, so every tween here must run on unscaled
         // time or it would never advance while the tutorial is open.
         showSequence.SetUpdate(true); // 不受时间暂停影响
+        showSequence.SetTarget(this);
 
         // 淡入动画
         if (canvasGroup != null)
@@ -395,6 +396,7 @@ public class TutorialManager : Singleton<TutorialManager>
         // 创建动画序列
         Sequence hideSequence = DOTween.Sequence();
         hideSequence.SetUpdate(true); // 不受时间暂停影响
+        hideSequence.SetTarget(this);
 
         // 缩放消失
         if (dialoguePanelParent != null)
@@ -545,6 +547,7 @@ public class TutorialManager : Singleton<TutorialManager>
         // 创建对话切换动画
         Sequence transitionSequence = DOTween.Sequence();
         transitionSequence.SetUpdate(true); // 不受时间暂停影响
+        transitionSequence.SetTarget(this);
 
         // 轻微的缩放反馈
         if (dialoguePanelParent != null)
@@ -708,6 +711,9 @@ public class TutorialManager : Singleton<TutorialManager>
     /// </summary>
     private void KillAllTweens()
     {
+        // 杀死本管理器创建的动画序列
+        DOTween.Kill(this, false);
+
         // 杀死当前淡入淡出动画
         if (currentFadeTween != null)
         {
