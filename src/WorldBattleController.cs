@@ -267,9 +267,9 @@ public class WorldBattleController : Singleton<WorldBattleController>
             GameProgressManager.Instance.GetCurrentPlaneIndex(), 
             cell.sceneNaviData.naviName);
 
-        // If GetBattleConfig returned null, this line would throw before the null check below is
-        // reached. Boss battles get no victory reward set here.
-        switch (battleConfigBase.battleType)
+        // If GetBattleConfig returned null, no case matches and the null check below handles it.
+        // Boss battles get no victory reward set here.
+        switch (battleConfigBase?.battleType)
         {
             case BattleType.Normal:
                 battleConfigBase.OnVictory = () =>
