@@ -81,10 +81,12 @@ public class WorldConfig : ScriptableObject
     /// <returns>是否已解锁</returns>
     public bool IsDifficultyUnlocked(int difficultyNum)
     {
-        // GetDifficultyByNumber returns null for a number that is not configured, and the
-        // requirePlayerLevel access would then throw.
+        // GetDifficultyByNumber returns null for a number that is not configured, and such a
+        // number is reported as not unlocked.
+        var difficulty = GetDifficultyByNumber(difficultyNum);
+        if (difficulty == null) return false;
         return Singleton<SaveSystem>.Instance.accountData.playerLevel >=
-               GetDifficultyByNumber(difficultyNum).requirePlayerLevel;
+               difficulty.requirePlayerLevel;
     }
     
     /// <summary>
