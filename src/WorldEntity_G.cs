@@ -79,13 +79,13 @@ public class WorldEntity_G : MonoBehaviour, IPoolable
         
         // Reuses an existing collider and trigger on the detector or adds them, so Awake works
         // both with a prefab that already has these components and with a bare child object.
-        perceptionCollider = perceptionDetector.GetComponent<CircleCollider2D>() 
-                             ?? perceptionDetector.AddComponent<CircleCollider2D>();
+        perceptionCollider = perceptionDetector.GetComponent<CircleCollider2D>();
+        if (perceptionCollider == null) perceptionCollider = perceptionDetector.AddComponent<CircleCollider2D>();
         perceptionCollider.isTrigger = true;
         perceptionCollider.radius = perceptionRange;
         
-        var trigger = perceptionDetector.GetComponent<EntityPerceptionTrigger_G>() 
-                      ?? perceptionDetector.AddComponent<EntityPerceptionTrigger_G>();
+        var trigger = perceptionDetector.GetComponent<EntityPerceptionTrigger_G>();
+        if (trigger == null) trigger = perceptionDetector.AddComponent<EntityPerceptionTrigger_G>();
         trigger.Initialize(this);
     }
 
@@ -379,6 +379,7 @@ public class WorldEntity_G : MonoBehaviour, IPoolable
     {
         Initialize();
         gameObject.SetActive(true);
+        SetActivity(true);
     }
 
 
