@@ -432,7 +432,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
             
             // 计算最终缩放和透明度
             float distanceFromCenter = (float)Mathf.Min(relativeIndex,
-                worldCount - relativeIndex) / (worldCount / 2);
+                worldCount - relativeIndex) / Mathf.Max(1, worldCount / 2);
             // The selected world (distance 0) gets alpha 1; the farthest gets 0.3. Scale follows
             // the same curve, from 1 down to 0.8.
             float targetAlpha = Mathf.Lerp(1f, 0.3f, distanceFromCenter);
@@ -656,7 +656,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
             
             // 计算最终缩放和透明度
             float distanceFromCenter = (float)Mathf.Min(relativeIndex,
-                worldCount - relativeIndex) / (worldCount / 2);
+                worldCount - relativeIndex) / Mathf.Max(1, worldCount / 2);
             float targetAlpha = Mathf.Lerp(1f, 0.3f, distanceFromCenter);
             float targetScale = Mathf.Lerp(1f, 0.8f, distanceFromCenter);
             
@@ -1080,7 +1080,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
     {
         // 计算距离中心的距离（决定透明度和缩放）
         float distanceFromCenter = (float)Mathf.Min(relativeIndex,
-            worldCount - relativeIndex) / (worldCount / 2);
+            worldCount - relativeIndex) / Mathf.Max(1, worldCount / 2);
 
         // 设置透明度（最底部完全透明）
         float alpha = Mathf.Lerp(1f, 0.3f, distanceFromCenter);
@@ -1139,7 +1139,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
     {
         // 计算最终状态
         float distanceFromCenter = (float)Mathf.Min(relativeIndex,
-            worldCount - relativeIndex) / (worldCount / 2);
+            worldCount - relativeIndex) / Mathf.Max(1, worldCount / 2);
 
         float alpha = Mathf.Lerp(1f, 0.3f, distanceFromCenter);
         float scale = Mathf.Lerp(1f, 0.8f, distanceFromCenter);

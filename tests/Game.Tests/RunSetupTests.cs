@@ -144,6 +144,18 @@ public class RunSetupTests : GameTest
         Assert.Empty(Errors);
     }
 
+    [Fact]
+    public void ASingleWorldShowsItsButtonWhole()
+    {
+        AddWorldSelectMenu(World("草原", 1));
+
+        Transform button = WorldButtonOf(OpenWorldSelectMenu(), 0).transform;
+
+        Assert.Equal(1f, button.GetComponent<CanvasGroup>().alpha);
+        Assert.Equal(Vector3.one, button.localScale);
+        Assert.Empty(Errors);
+    }
+
     // ---- job 4 ----
 
     private void AddWorldDetailMenu()
