@@ -712,9 +712,9 @@ public class Zombie : Entity, IGridInitializable, IPoolable, ICreateSun
     /// </summary>
     public Vector2 GetCurrentPosition()
     {
-        // The x position is added to itself, while y gets the cell offset added on top of the
+        // The x position is kept as is, while y gets the cell offset added on top of the
         // current height.
-        return (Vector2)transform.position + new Vector2(gameObject.transform.position.x, Singleton<PlantingManager>.Instance.sceneConfig.cellOffset.y);
+        return (Vector2)transform.position + new Vector2(0f, Singleton<PlantingManager>.Instance.sceneConfig.cellOffset.y);
     }
     #endregion
 
