@@ -537,9 +537,9 @@ public class ZombieBoss : Zombie
     /// </summary>
     private bool OnFatalDamage(Entity target, DamageResult damageInfo)
     {
-        // Runs for every fatal hit in the game, before the target check, so leftover cracks are
-        // cleared whichever entity died.
-        Singleton<ScreenShatterEffect>.Instance.ClearCracks(); //踩地的技能打死boss的话 手机裂纹会一直存在 所以要在这里消除
+        // Leftover cracks are cleared only when the fatal hit lands on this boss.
+        if (target == this && Singleton<ScreenShatterEffect>.Instance != null)
+            Singleton<ScreenShatterEffect>.Instance.ClearCracks(); //踩地的技能打死boss的话 手机裂纹会一直存在 所以要在这里消除
         
         // 如果不是本体或已经复活过，不拦截
         if (target != this || hasRevived)
