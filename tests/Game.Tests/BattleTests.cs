@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 9, 10, 11 and 18: the battle island, the fight on the lawn, moving planted plants, and what
+/// The battle island, the fight on the lawn, moving planted plants, and what
 /// blessings, curios and paths change in battle.
 /// </summary>
 public class BattleTests : GameTest
@@ -238,7 +238,7 @@ public class BattleTests : GameTest
         new GameObject("BattleZoneDetector").AddComponent<BattleZoneDetector>();
     }
 
-    // ---- jobs ----
+    // ---- the battle ----
 
     private GameObject EnterIslandAndMeetRoamer()
     {

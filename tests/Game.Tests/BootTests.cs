@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Job 1: the boot plays the intro lines, then loads the start scene.</summary>
+/// <summary>The boot plays the intro lines, then loads the start scene.</summary>
 public class BootTests : GameTest
 {
     private static TMP_Text IntroText => GameObject.Find("IntroText").GetComponent<TMP_Text>();

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 29: a command typed into the debug console runs and its output is logged.</summary>
+/// <summary>A command typed into the debug console runs and its output is logged.</summary>
 public class ConsoleTests : GameTest
 {
     public ConsoleTests()

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs 8, 13, 15, 20 and 21: moving on the hex map, leaving an island, the mini-game cell, losing or
+/// Moving on the hex map, leaving an island, the mini-game cell, losing or
 /// finishing a run and abandoning one.
 /// </summary>
 public class MapTests : GameTest
@@ -197,7 +197,7 @@ public class MapTests : GameTest
     private static string ReportText(string name) =>
         Loaded(PrefabSceneType.EndGameReport).transform.Find(name).GetComponent<TMP_Text>().text;
 
-    // ---- job 8 ----
+    // ---- moving on the map ----
 
     [Fact]
     public void ConfirmingAnUnlockedCellSpendsAStepAndEntersItsIsland()
@@ -230,7 +230,7 @@ public class MapTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 13 ----
+    // ---- leaving an island ----
 
     [Fact]
     public void LeavingTheEndCellsIslandCompletesTheVariantAndTheMapShowsTheNext()
@@ -272,7 +272,7 @@ public class MapTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 15 ----
+    // ---- the mini-game cell ----
 
     [Fact]
     public void TheDodgeBoxGameCostsALifePerHitOrFallThenItsChestGivesTheReward()
@@ -332,7 +332,7 @@ public class MapTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 20 ----
+    // ---- losing a run and its report ----
 
     [Fact]
     public void ConfirmingADefeatEndsTheRunReportsItAndTheReportReturnsHome()
@@ -414,7 +414,7 @@ public class MapTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 21 ----
+    // ---- abandoning a run ----
 
     [Fact]
     public void AbandoningARunOnAnIslandEndsItWithoutGoingBackToTheMap()

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 12, 14, 16, 17 and 19: events, the shop, reward choices, gain/loss cards and the owned-buffs screen.</summary>
+/// <summary>Events, the shop, reward choices, gain/loss cards and the owned-buffs screen.</summary>
 public class RewardTests : GameTest
 {
     private static string Fragment => Settings.ItemName.cosmicFragmentName;
@@ -122,7 +122,7 @@ public class RewardTests : GameTest
         screen.GetComponentsInChildren<BlessingCard>().Select(c => c.blsName.text)
             .Concat(screen.GetComponentsInChildren<CurioCard>().Select(c => c.curioName.text)).ToList();
 
-    // ---- job 12: the event island ----
+    // ---- the event island ----
 
     private static TNode Node<TNode>(EventSO evt, string id) where TNode : NodeSO
     {
@@ -253,7 +253,7 @@ public class RewardTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 14: the shop ----
+    // ---- the shop ----
 
     /// <summary>A shop screen: the product list, the product row template, the info panel and the confirm button.</summary>
     private void AddShopScreen(PrefabSceneType type)
@@ -356,7 +356,7 @@ public class RewardTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 16: choose a blessing or a curio ----
+    // ---- choose a blessing or a curio ----
 
     /// <summary>The choice screen: a card group under the screen, and confirm, reset and cancel buttons.</summary>
     private void AddChoiceScreen<TGroup, TCard, TConfirm, TReset, TCancel>(PrefabSceneType type, TCard cardPrefab)
@@ -460,7 +460,7 @@ public class RewardTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 17: gain, loss and enhance cards ----
+    // ---- gain, loss and enhance cards ----
 
     [Fact]
     public void GainLossAndEnhanceCardsShowInQueueOrderAndEachClickClosesOne()
@@ -497,7 +497,7 @@ public class RewardTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 19: the owned buffs ----
+    // ---- the owned buffs ----
 
     /// <summary>One tab of the buffs screen: its toggle and its content panel.</summary>
     private static TabConfig Tab(GameObject screen, GenreBuffTabType type) => new TabConfig

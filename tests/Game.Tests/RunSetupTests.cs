@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 3-7: choose a world and a difficulty, start a run, build the team, preview a world's zombies.</summary>
+/// <summary>Choose a world and a difficulty, start a run, build the team, preview a world's zombies.</summary>
 public class RunSetupTests : GameTest
 {
     private readonly TemporaryPlayerInfo playerInfo = ScriptableObject.CreateInstance<TemporaryPlayerInfo>();
@@ -51,7 +51,7 @@ public class RunSetupTests : GameTest
 
     private static string PopupTitle => Popup.Find("Title").GetComponent<TMP_Text>().text;
 
-    // ---- job 3 ----
+    // ---- choosing a world ----
 
     private void AddWorldSelectMenu(params WorldConfig[] worlds)
     {
@@ -156,7 +156,7 @@ public class RunSetupTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 4 ----
+    // ---- choosing a difficulty ----
 
     private void AddWorldDetailMenu()
     {
@@ -287,7 +287,7 @@ public class RunSetupTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 5 ----
+    // ---- starting a run ----
 
     private CurioSO ownedCurio;
 
@@ -412,7 +412,7 @@ public class RunSetupTests : GameTest
         Assert.False(SceneLayerManager.Instance.IsSceneActive(PrefabSceneType.SceneNavi));
     }
 
-    // ---- job 6 ----
+    // ---- building the team ----
 
     private void AddTeamScreen(int plants)
     {
@@ -510,7 +510,7 @@ public class RunSetupTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 7 ----
+    // ---- previewing a world's zombies ----
 
     private static ZombieSO Zombie(string name)
     {

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 28: the account, settings, progress slots and a run are written as JSON and read back after a restart.</summary>
+/// <summary>The account, settings, progress slots and a run are written as JSON and read back after a restart.</summary>
 public class SaveTests : GameTest
 {
     private static SaveSystem Save => SaveSystem.Instance;

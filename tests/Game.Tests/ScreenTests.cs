@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Job 2: screens ("prefab scenes") open on their layer, pause the game, close and go back.</summary>
+/// <summary>Screens ("prefab scenes") open on their layer, pause the game, close and go back.</summary>
 public class ScreenTests : GameTest
 {
     private static SceneLayerManager Layers => SceneLayerManager.Instance;

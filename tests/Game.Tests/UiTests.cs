@@ -7,10 +7,10 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 22-27: the collections, settings, credits, tutorials, keyword explanations and system popups.</summary>
+/// <summary>The collections, settings, credits, tutorials, keyword explanations and system popups.</summary>
 public class UiTests : GameTest
 {
-    // ---- job 22 ----
+    // ---- collections ----
 
     private T AddCodex<T>(PrefabSceneType type) where T : BaseCollectionUIManager
     {
@@ -87,7 +87,7 @@ public class UiTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 23 ----
+    // ---- settings ----
 
     private SettingsUIManager AddSettingsScreen()
     {
@@ -186,7 +186,7 @@ public class UiTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- jobs 24, 25, 27: tutorials and popups ----
+    // ---- tutorials and popups ----
 
     /// <summary>The tutorial manager with its dialogue group, in the persistent scene as the boot scene would hold it.</summary>
     private static void AddTutorialManager()
@@ -224,7 +224,7 @@ public class UiTests : GameTest
     private static List<string> PopupButtons() =>
         Popup.Find("Buttons").GetComponentsInChildren<Button>().Select(b => b.GetComponentInChildren<TMP_Text>().text).ToList();
 
-    // ---- job 24 ----
+    // ---- credits ----
 
     [Fact]
     public void TheCreditGuideTalksAsksThenTheCreditsScrollToTheEndAndClose()
@@ -270,7 +270,7 @@ public class UiTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 25 ----
+    // ---- tutorials ----
 
     /// <summary>The tutorial manager and the prologue in the persistent scene, as the boot scene would hold them.</summary>
     private static void AddPrologue()
@@ -341,7 +341,7 @@ public class UiTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 26 ----
+    // ---- keyword explanations ----
 
     [Fact]
     public void TappingAKeywordOpensItsExplanationAndTheCloseButtonClosesIt()
@@ -385,7 +385,7 @@ public class UiTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- job 27 ----
+    // ---- system popups ----
 
     [Fact]
     public void AConfirmPopupShowsItsTextAndRunsOnlyTheChosenButtonsAction()
