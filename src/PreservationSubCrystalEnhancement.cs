@@ -41,16 +41,16 @@ public class PreservationSubCrystalEnhancement : Enhancement
             return;
 
         // 计算额外护盾量：原护盾量 × 自身护盾百分比
-        int temp = Mathf.RoundToInt(shieldAmount * selfShieldPercent / 100f);
+        int selfShieldAmount = Mathf.RoundToInt(shieldAmount * selfShieldPercent / 100f);
 
         // Only a plant shielding another entity earns the bonus; shielding itself gives nothing.
         // The amount is rounded to the nearest integer, so 40 shield at 15% gives 6, and results
         // under half a point grant nothing.
-        if (temp > 0 && provider != null && provider != entity)
+        if (selfShieldAmount > 0 && provider != null && provider != entity)
         {
             // 为提供者自身增加护盾
-            provider.AddShield(shieldType, temp, null);
-            Debug.Log($"[星间构筑•亚共晶体] {provider} 提供护盾时自身获得{temp}护盾");
+            provider.AddShield(shieldType, selfShieldAmount, null);
+            Debug.Log($"[星间构筑•亚共晶体] {provider} 提供护盾时自身获得{selfShieldAmount}护盾");
         }
     }
 }

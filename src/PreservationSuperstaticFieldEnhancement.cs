@@ -71,14 +71,14 @@ public class PreservationSuperstaticFieldEnhancement : Enhancement
      
 
         //调整系数
-        float temp1 = Singleton<AttributeManager>.Instance.GetFloatAttribute("CounterDamageMultiplier");
+        float counterDamageMultiplier = Singleton<AttributeManager>.Instance.GetFloatAttribute("CounterDamageMultiplier");
         // The multiplier is read as a percentage, so 100 leaves the shield part unchanged and 0
         // removes it before the defence share is added.
-        counterDamage *= temp1 / 100f;
+        counterDamage *= counterDamageMultiplier / 100f;
 
         //叠加基础值
-        float temp2 = Singleton<AttributeManager>.Instance.GetFloatAttribute("CounterDamageFromDefensePercent");
-        counterDamage += temp2 / 100f * target.attributes.totalDefense;
+        float counterDamageFromDefensePercent = Singleton<AttributeManager>.Instance.GetFloatAttribute("CounterDamageFromDefensePercent");
+        counterDamage += counterDamageFromDefensePercent / 100f * target.attributes.totalDefense;
 
         if (counterDamage > 0)
         {
