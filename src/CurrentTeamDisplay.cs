@@ -15,7 +15,7 @@ public class CurrentTeamDisplay : MonoBehaviour , ISceneLifecycle
     [SerializeField] private Transform teamSeedUIContainer;
     
     [Header("设置")]
-    [SerializeField] private int maxTeamSize = 4;
+    [SerializeField] private int maxTeamSize = Settings.Team.maxTeamSize;
     
     [Header("按钮引用")]
     [SerializeField] private Button Btn_Team;

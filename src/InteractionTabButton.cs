@@ -195,7 +195,7 @@ public class InteractionTabButton : MonoBehaviour, IPointerEnterHandler, IPointe
         
         // The 0.5 s cooldown uses unscaled time (the true argument and SetUpdate), so it still
         // expires while timeScale is 0.
-        DOVirtual.DelayedCall(0.5f, () =>
+        DOVirtual.DelayedCall(Settings.InteractionButton.clickCooldownDuration, () =>
         {
             isInClickCooldown = false;
         }, true).SetUpdate(true);

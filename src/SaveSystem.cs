@@ -408,7 +408,7 @@ public class SaveSystem : Singleton<SaveSystem>
     {
         // Slot indices run 0 to 4; the limit is written out in all three slot methods and must
         // change in all of them together.
-        if (slotIndex < 0 || slotIndex >= 5)
+        if (slotIndex < 0 || slotIndex >= GameProgress.MAX_SAVE_SLOTS)
         {
             Debug.LogError($"无效的存档槽位: {slotIndex}");
             return;
@@ -428,7 +428,7 @@ public class SaveSystem : Singleton<SaveSystem>
     /// </summary>
     public void LoadFromSlot(int slotIndex)
     {
-        if (slotIndex < 0 || slotIndex >= 5)
+        if (slotIndex < 0 || slotIndex >= GameProgress.MAX_SAVE_SLOTS)
         {
             Debug.LogError($"无效的存档槽位: {slotIndex}");
             return;
@@ -448,7 +448,7 @@ public class SaveSystem : Singleton<SaveSystem>
     /// </summary>
     public void DeleteSlot(int slotIndex)
     {
-        if (slotIndex < 0 || slotIndex >= 5)
+        if (slotIndex < 0 || slotIndex >= GameProgress.MAX_SAVE_SLOTS)
         {
             Debug.LogError($"无效的存档槽位: {slotIndex}");
             return;

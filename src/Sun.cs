@@ -16,7 +16,7 @@ public class Sun : MonoBehaviour, IPoolable
     private Sequence lifeSequence;
 
     [Header("移动动画")]
-    [SerializeField] private float collectMoveDuration = 0.5f;
+    [SerializeField] private float collectMoveDuration = Settings.sunCollectMoveDuration;
     [SerializeField] private Ease startEase = Ease.InQuad;
     [SerializeField] private Ease middleEase = Ease.Linear;
     [SerializeField] private Ease endEase = Ease.OutQuad;
@@ -24,7 +24,7 @@ public class Sun : MonoBehaviour, IPoolable
     [SerializeField, Range(0f, 0.4f)] private float endSlowRatio = 0.15f;
 
     [Header("生成动画参数")]
-    [SerializeField] private float popDuration = 0.7f;
+    [SerializeField] private float popDuration = Settings.sunPopDuration;
     [SerializeField] private float popMinHorizontal = 0.5f;
     [SerializeField] private float popMaxHorizontal = 1.2f;
     [SerializeField] private float popApexHeight = 1f;
@@ -33,10 +33,10 @@ public class Sun : MonoBehaviour, IPoolable
     [SerializeField] private Ease moveEase = Ease.Linear;
 
     [Header("自动消失面板")]
-    [SerializeField] private float autoDisappearDelay = 8f;
-    [SerializeField] private float flashDuration = 4f;
-    [SerializeField] private float flashInterval = 0.3f;
-    [SerializeField] private float finalFadeOutDuration = 0.25f;
+    [SerializeField] private float autoDisappearDelay = Settings.sunDisappearTime;
+    [SerializeField] private float flashDuration = Settings.sunFlashDuration;
+    [SerializeField] private float flashInterval = Settings.sunFlashInterval;
+    [SerializeField] private float finalFadeOutDuration = Settings.sunFinalFadeDuration;
 
     /// <summary>读取生成时绑定的阳光配置。</summary>
     public SunConfigSO Config => config;
@@ -224,7 +224,7 @@ public class Sun : MonoBehaviour, IPoolable
 
         float waitTime = Mathf.Max(0f, autoDisappearDelay - flashDuration);
 
-        float interval = flashInterval > 0f ? flashInterval : 0.3f;
+        float interval = flashInterval > 0f ? flashInterval : Settings.sunFlashInterval;
         int loopCount = Mathf.Max(1, Mathf.FloorToInt(flashDuration / (interval * 2f)));
 
         lifeSequence = DOTween.Sequence().SetUpdate(true);

@@ -27,7 +27,7 @@ public class TeamData : ISaveable
     {
         // Uses >= 4 rather than == 4, so a list that already holds more than four entries still
         // counts as full.
-        return teamPlantIds.Count >= 4;
+        return teamPlantIds.Count >= Settings.Team.maxTeamSize;
     }
     
     /// <summary>

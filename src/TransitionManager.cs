@@ -811,14 +811,14 @@ public class TransitionManager : Singleton<TransitionManager>
         float elapsed = 0f;
         // With waits of 0.02–0.3 s the bar usually completes after one to a few steps; for example
         // a wait of 0.15 already exceeds 0.1 and sets the bar to 1.
-        float duration = 0.1f;
+        float duration = Settings.transitionLoadingDuration;
 
         while (loadingSlider.value < 1f)
         {
-            float increment = Random.Range(0.2f, 0.4f);
+            float increment = Random.Range(Settings.transitionSliderPerStepMin, Settings.transitionSliderPerStepMax);
             loadingSlider.value = Mathf.Min(loadingSlider.value + increment, 1f);
 
-            float waitTime = Random.Range(0.02f, 0.3f);
+            float waitTime = Random.Range(Settings.transitionSliderPerStepWaitTimeMin, Settings.transitionSliderPerStepWaitTimeMax);
             yield return new WaitForSecondsRealtime(waitTime);
             elapsed += waitTime;
 
@@ -838,7 +838,7 @@ public class TransitionManager : Singleton<TransitionManager>
         isFade = true;
         // Speed is fixed from the starting gap, so every fade takes about 0.2 s: from 0 to 1 this
         // is 5 alpha per second.
-        float speed = Mathf.Abs(fadeCanvasGroup.alpha - targetAlpha) / 0.2f;
+        float speed = Mathf.Abs(fadeCanvasGroup.alpha - targetAlpha) / Settings.transitionFadeDuration;
         // isFade is true for the whole fade; new transition requests made during it are ignored.
         while (!Mathf.Approximately(fadeCanvasGroup.alpha, targetAlpha))
         {

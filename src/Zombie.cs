@@ -621,7 +621,7 @@ public class Zombie : Entity, IGridInitializable, IPoolable, ICreateSun
     {
         // The fade waits 1.5 s and then lasts 1 s, so the object returns to the pool about 2.5 s
         // after death. It uses zombieData.PoolName, so zombieData must still be set at that point.
-        spriteRendererGroup.FadeOutToZero(duration: 1f, delay: 1.5f, onComplete: () =>
+        spriteRendererGroup.FadeOutToZero(duration: Settings.Zombie.zombieDisappearDuration, delay: Settings.Zombie.zombieDisappearDelayTime, onComplete: () =>
         {
             // 返回到对象池
             PoolHelper.Return(zombieData.PoolName, this.gameObject);
