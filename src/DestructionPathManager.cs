@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 
 /// <summary>
-/// 毁灭途径管理器（重构版）
+/// 毁灭途径管理器
 /// 
 /// 【核心机制】
 /// 1. 爆破——UI显示，効果已存在，等待后续生效
@@ -250,11 +250,11 @@ public class DestructionPathManager : Singleton<DestructionPathManager>
         // 选择当前激活的爆炸效果类型（基础或强化）
         EffectType currentExplosionType = isExplosionEnhanced ? enhancedExplosionType : baseExplosionType;
         
-        // 创建伤害属性覆盖（遵循规范六.三）：攻击力倍率0.5，火焰伤害
+        // 创建伤害属性覆盖：攻击力倍率0.5，火焰伤害
         DamageCalculator.AttributeOverride attributeOverride = new DamageCalculator.AttributeOverride
         {
-            attackMultiplier = 0.5f,  // 基于规范六.三
-            damageTypeOverride = DamageType.Ash  // 基于规范六.三
+            attackMultiplier = 0.5f,
+            damageTypeOverride = DamageType.Ash
         };
         
         // 触发实际爆炸（真实伤害计算）

@@ -28,7 +28,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     private bool isForceUnlocked; // 是否被强制解锁
     private DifficultySelectionSystem parentSystem;
 
-    // [新增] 连续点击计数器
+    // 连续点击计数器
     private int consecutiveClickCount;
     private float lastClickTime;
     private const float clickTimeWindow = 1.5f; // 连续点击的时间窗口
@@ -91,7 +91,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
         isUnlocked = unlocked;
         isForceUnlocked = false;
 
-        // [新增] 重置连续点击计数
+        // 重置连续点击计数
         consecutiveClickCount = 0;
 
         // 设置罗马数字
@@ -181,7 +181,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     }
 
     /// <summary>
-    /// [优化点 3] 处理锁定难度的连续点击
+    /// 处理锁定难度的连续点击
     /// </summary>
     private void HandleLockedClick()
     {
@@ -221,7 +221,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     }
 
     /// <summary>
-    /// [优化点 3] 播放抖动动画提示
+    /// 播放抖动动画提示
     /// </summary>
     private void PlayShakeAnimation()
     {
@@ -249,7 +249,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     }
 
     /// <summary>
-    /// [优化点 3] 显示强制解锁确认弹窗
+    /// 显示强制解锁确认弹窗
     /// </summary>
     private void ShowForceUnlockConfirmation()
     {
@@ -268,7 +268,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     }
 
     /// <summary>
-    /// [优化点 3] 强制解锁确认回调
+    /// 强制解锁确认回调
     /// </summary>
     private void OnForceUnlockConfirmed()
     {
@@ -330,7 +330,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     }
 
     /// <summary>
-    /// [优化点 2] 使用 DOTween 平滑更新视觉状态
+    /// 使用 DOTween 平滑更新视觉状态
     /// </summary>
     private void UpdateVisualState()
     {
@@ -420,7 +420,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     }
     
     /// <summary>
-    /// [优化点 2] 过渡到常态状态
+    /// 过渡到常态状态
     /// </summary>
     private void TransitionToNormalState()
     {
@@ -452,7 +452,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     }
 
     /// <summary>
-    /// [优化点 2] 过渡到高亮状态
+    /// 过渡到高亮状态
     /// </summary>
     private void TransitionToHighlightedState()
     {
@@ -484,7 +484,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     }
 
     /// <summary>
-    /// [优化点 2] 过渡到选中状态
+    /// 过渡到选中状态
     /// </summary>
     private void TransitionToSelectedState()
     {
@@ -516,7 +516,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     }
     
     /// <summary>
-    /// [优化点 2] 过渡到锁定状态
+    /// 过渡到锁定状态
     /// </summary>
     private void TransitionToLockedState()
     {
@@ -557,7 +557,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     }
 
     /// <summary>
-    /// [优化点 2] 过渡到强制解锁状态
+    /// 过渡到强制解锁状态
     /// </summary>
     private void TransitionToForceUnlockedState()
     {
@@ -622,7 +622,7 @@ public class DifficultyToggle : MonoBehaviour, IPointerEnterHandler, IPointerExi
     }
 
     /// <summary>
-    /// [优化点 1] 组件销毁时杀死所有相关动画
+    /// 组件销毁时杀死所有相关动画
     /// </summary>
     private void OnDestroy()
     {

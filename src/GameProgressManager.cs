@@ -20,16 +20,16 @@ public class GameProgressManager : Singleton<GameProgressManager>
     [SerializeField] private int currentVariantIndex;        // 当前变体索引
     private WorldPlane.PlaneVariant currentVariant;          // 当前加载的变体
 
-    // ⭐ 新增：游戏开始队伍（只在游戏开始时配对一次）
+    // 游戏开始队伍（只在游戏开始时配对一次）
     private List<int> gameStartTeam;                        // 游戏开始时的植物ID列表
 
-    // ⭐ 新增：游戏使用队伍（记录使用次数）
+    // 游戏使用队伍（记录使用次数）
     private GameTeamData currentGameTeam;                   // 当前游戏队伍数据
 
-    // ⭐ 新增：进度数据记录类
+    // 进度数据记录类
     private GameSessionData currentSessionData;            // 当前局游戏会话数据
 
-    // ⭐ 新增 - 岛屿内容完成标志（由 ForceEndActiveIsland / NotifyIslandFinished 设置）
+    // 岛屿内容完成标志（由 ForceEndActiveIsland / NotifyIslandFinished 设置）
     private bool islandCompleted = false;
     // 当前正在处理的岛屿 cell（由 EnterIsland 设置）
     private SceneNaviGridCell activeIslandCell = null;
@@ -38,11 +38,11 @@ public class GameProgressManager : Singleton<GameProgressManager>
     private int currentStepCount;
     private int initialStepCount = Settings.Step.initialStepCount;
 
-    // ⭐ 新增 - 岛屿事件
+    // 岛屿事件
     public event Action<SceneNaviGridCell> OnIslandStarted;    // 岛屿内容开始时触发（参数：当前岛屿格子）
     public event Action<SceneNaviGridCell> OnIslandEnded;      // 岛屿内容结束时触发（参数：当前岛屿格子）
 
-    // ⭐ 新增：游戏队伍事件
+    // 游戏队伍事件
     public event Action<GameTeamData> OnGameTeamChanged;
 
     // ⭐ 步数变化事件
@@ -116,7 +116,6 @@ public class GameProgressManager : Singleton<GameProgressManager>
     /// 检查当前位面是否是首次进入
     /// </summary>
     /// <returns>true=首次进入，false=已进入过（刷新或重开）</returns>
-    // ⭐ 新增 - 查询当前位面首次进入
     public bool IsCurrentPlaneFirstEntry()
     {
         if (currentPlane == null)
@@ -129,7 +128,6 @@ public class GameProgressManager : Singleton<GameProgressManager>
     /// <summary>
     /// 标记当前位面已被进入
     /// </summary>    
-    // ⭐ 新增 - 标记 
     public void MarkCurrentPlaneEntered()
     {
         if (currentPlane != null)

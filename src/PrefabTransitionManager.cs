@@ -31,12 +31,11 @@ public class PrefabTransitionManager : Singleton<PrefabTransitionManager>
     private Dictionary<PrefabSceneType, PrefabTransitionType?> loadTransitionOverrides = new Dictionary<PrefabSceneType, PrefabTransitionType?>();
     private Dictionary<PrefabSceneType, PrefabTransitionType?> unloadTransitionOverrides = new Dictionary<PrefabSceneType, PrefabTransitionType?>();
 
-    // --- 添加当前加载/缓存的游戏对象的引用 ---
+    // 当前加载/缓存的游戏对象的引用
     private GameObject currentLoadGameObject;
     // 标记当前是否正在进行淡入淡出
     private bool isPrefabFade = false;
     private bool isProcessingTransitionSequence = false;
-    // --- End 添加当前加载/缓存的游戏对象的引用 ---
 
     protected override void Awake()
     {
@@ -543,7 +542,7 @@ public class PrefabTransitionManager : Singleton<PrefabTransitionManager>
         if (loadedPrefabs.ContainsKey(prefabType) && loadedPrefabs[prefabType] != null)
         {
             // 添加徘徊延迟，让UI上注册的事件都能够享受到过渡的开始
-            yield return new WaitForSecondsRealtime(0.05f); // 稍微延迟销毁，让可能的最后更新完成 (faster)
+            yield return new WaitForSecondsRealtime(0.05f); // 稍微延迟销毁，让可能的最后更新完成
             Destroy(loadedPrefabs[prefabType]);
             loadedPrefabs.Remove(prefabType);
         }
@@ -713,7 +712,7 @@ public class PrefabTransitionManager : Singleton<PrefabTransitionManager>
         return loadedPrefabs.ContainsKey(prefabType) && loadedPrefabs[prefabType] != null;
     }
 
-    // --- 添加卸载所有预制体的方法（可选）---
+    // 卸载所有预制体（可选）
     public void UnloadAllPrefabs()
     {
         // Bypasses the transition sequence: no events, lifecycle phases or callbacks run, and
@@ -728,12 +727,10 @@ public class PrefabTransitionManager : Singleton<PrefabTransitionManager>
         loadedPrefabs.Clear();
         currentLoadGameObject = null; // Clear reference when unloading all
     }
-    // --- End 添加卸载所有预制体的方法 ---
 
-    // --- 添加获取所有加载预制体类型的方法 (供扩展脚本使用) ---
+    // 获取所有加载预制体类型 (供扩展脚本使用)
     public List<PrefabSceneType> GetLoadedPrefabTypes()
     {
         return new List<PrefabSceneType>(loadedPrefabs.Keys);
     }
-    // --- End 添加获取所有加载预制体类型的方法 ---
 }

@@ -27,8 +27,8 @@ public class WorldConfig : ScriptableObject
     public bool hasPrologueTutorial = false;
 
     public WorldType worldType = WorldType.M1;
-    public bool isUnlocked = true; // 新增：标记世界是否已解锁
-    public int unlockLevel = 1; // 新增：解锁所需的玩家等级
+    public bool isUnlocked = true; // 标记世界是否已解锁
+    public int unlockLevel = 1; // 解锁所需的玩家等级
 
     [Header("本世界可用的数字难度（例如 1,2,3...）")]
     public List<DifficultyOption> availableDifficulties = new List<DifficultyOption>();

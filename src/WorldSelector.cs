@@ -966,7 +966,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
         // 启动世界切换时的特效
         StartWorldTransitionEffect();
 
-        // 将动画完成计数器移到方法级别
+        // 动画完成计数器
         int completedAnimations = 0;
 
         for (int i = 0; i < worldButtons.Count; i++)
