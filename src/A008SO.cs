@@ -56,10 +56,10 @@ public class A008 : CurioEnhancement
     /// <summary>
     /// Removal goes by name, so any other buff named "A008" on the plant is removed too.
     /// </summary>
-    private void OnHit(Entity a, Entity t, float d)
+    private void OnHit(Entity attacker, Entity target, float damage)
     {
-        if (t.CurrentFaction == Faction.Plant)
-            t.RemoveBuffByName(buff.buffName);
+        if (target.CurrentFaction == Faction.Plant)
+            target.RemoveBuffByName(buff.buffName);
     }
 
     public override void Deactivate()

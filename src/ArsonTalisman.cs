@@ -13,12 +13,12 @@ public class ArsonTalismanSO : EnhancementSO
 
 public class ArsonTalisman : CurioEnhancement
 {
-    private float add;
+    private float fireDamagePercent;
     private string modifierId;
 
     public ArsonTalisman(EnhancementSO template) : base(template)
     {
-        this.add = (template as ArsonTalismanSO).add;
+        this.fireDamagePercent = (template as ArsonTalismanSO).add;
         // Keyed by uniqueId so deactivation removes only this instance's multiplier.
         this.modifierId = this.uniqueId;
     }
@@ -27,7 +27,7 @@ public class ArsonTalisman : CurioEnhancement
     {
         // The default 40 becomes a 0.4 multiplier; how the manager combines it with others decides
         // the final fire damage.
-        AttributeManager.Instance.AddFloatMultiplier("FireDamageMultiplier", add / 100f, modifierId);
+        AttributeManager.Instance.AddFloatMultiplier("FireDamageMultiplier", fireDamagePercent / 100f, modifierId);
     }
 
     public override void Deactivate()

@@ -175,8 +175,8 @@ public class BoxSpawner : MonoBehaviour
         basePos.z -= spawnHeight; // 在地面之上生成
 
         // 根据概率决定是在玩家附近还是随机位置生成
-        float offsetX = 0;
-        float offsetY = 0;
+        float spawnX = 0;
+        float spawnY = 0;
 
         // Near-player offsets are centred on the player's own X and Y, not on spawnArea, so these
         // boxes can spawn outside the yellow gizmo area.
@@ -186,17 +186,17 @@ public class BoxSpawner : MonoBehaviour
             Vector3 playerPos = playerTransform.position;
             // The range is the full width, so each side is half: a range of 3 gives offsets from
             // -1.5 to 1.5.
-            offsetX = playerPos.x + Random.Range(-nearPlayerRangeX / 2f, nearPlayerRangeX / 2f);
-            offsetY = playerPos.y + Random.Range(-nearPlayerRangeY / 2f, nearPlayerRangeY / 2f);
+            spawnX = playerPos.x + Random.Range(-nearPlayerRangeX / 2f, nearPlayerRangeX / 2f);
+            spawnY = playerPos.y + Random.Range(-nearPlayerRangeY / 2f, nearPlayerRangeY / 2f);
         }
         else
         {
             // 随机位置生成
-            offsetX = basePos.x + Random.Range(-spawnRangeX / 2f, spawnRangeX / 2f);
-            offsetY = basePos.y + Random.Range(-spawnRangeY / 2f, spawnRangeY / 2f);
+            spawnX = basePos.x + Random.Range(-spawnRangeX / 2f, spawnRangeX / 2f);
+            spawnY = basePos.y + Random.Range(-spawnRangeY / 2f, spawnRangeY / 2f);
         }
 
-        return new Vector3(offsetX, offsetY, basePos.z);
+        return new Vector3(spawnX, spawnY, basePos.z);
     }
 
     private void ClearAllBoxes()

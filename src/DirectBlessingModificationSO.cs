@@ -135,14 +135,14 @@ public class DirectBlessingModificationSO : EffectComponentSO
         {
             // XOR of name hashes makes the seed independent of pool order. Duplicate names cancel
             // out, and string hash codes may differ between runtimes.
-            int sumHash = 0;
+            int poolHash = 0;
             foreach (var candidate in sourcePool)
-                sumHash ^= candidate.BlessingName.GetHashCode();
+                poolHash ^= candidate.BlessingName.GetHashCode();
             try
             {
                 // The key includes the mode, so Gain, Lose and Enhance over the same pool draw
                 // different sequences.
-                rng = SeedManager.Instance.CreateSystemRandom(seedKey + "_" + modificationType.ToString(), sumHash);
+                rng = SeedManager.Instance.CreateSystemRandom(seedKey + "_" + modificationType.ToString(), poolHash);
             }
             catch { rng = null; }
         }

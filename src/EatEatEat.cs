@@ -42,9 +42,9 @@ public class EatEatEat : CurioEnhancement
     /// <summary>
     /// Each zombie kill rolls once; with chance 0.1 about one in ten kills banks a taco.
     /// </summary>
-    private void OnEntityKilledEvent(Entity v, Entity k, DamageResult r)
+    private void OnEntityKilledEvent(Entity killed, Entity killer, DamageResult damageResult)
     {
-        if (v.CurrentFaction == Faction.Zombie)
+        if (killed.CurrentFaction == Faction.Zombie)
             if (Random.value <= chance)
                 tacoCount++;
     }

@@ -292,10 +292,10 @@ public class EventDrawUIManager : MonoBehaviour
         if (eventCardRTs.Count == 0) return;
         
         // Cards wrap inside a window one row wide. With 7 cards and spacing 500, totalWidth is
-        // 3500 and playerX is -2500, so x stays within [-2500, 1000]. A card at 1500 jumps to
+        // 3500 and wrapMinX is -2500, so x stays within [-2500, 1000]. A card at 1500 jumps to
         // -2000 on the first move.
         float totalWidth = eventCardRTs.Count * cardSpacing;
-        float playerX = -(totalWidth * 0.5f) - (cardSpacing * 1.5f);
+        float wrapMinX = -(totalWidth * 0.5f) - (cardSpacing * 1.5f);
         
         for (int i = 0; i < eventCardRTs.Count; i++)
         {
@@ -306,11 +306,11 @@ public class EventDrawUIManager : MonoBehaviour
             pos.x -= deltaX;
             
             // A single wrap per call assumes deltaX stays under totalWidth for each tween step.
-            if (pos.x < playerX) 
+            if (pos.x < wrapMinX) 
             {
                 pos.x += totalWidth;
             }
-            else if (pos.x > playerX + totalWidth)
+            else if (pos.x > wrapMinX + totalWidth)
             {
                 pos.x -= totalWidth;
             }

@@ -179,9 +179,9 @@ public class GenreBuffBlessingUIManager : MonoBehaviour
         while (currentIndex < totalCount)
         {
             // 计算本批次需要生成的数量
-            int batchCount = Mathf.Min(currentIndex + batchSize, totalCount);
+            int batchEnd = Mathf.Min(currentIndex + batchSize, totalCount);
 
-            for (int i = currentIndex; i < batchCount; i++)
+            for (int i = currentIndex; i < batchEnd; i++)
             {
                 BlessingSO blessing = blessings[i];
 
@@ -204,7 +204,7 @@ public class GenreBuffBlessingUIManager : MonoBehaviour
                 }
             }
 
-            currentIndex = batchCount;
+            currentIndex = batchEnd;
 
             // 如果还有剩余，等待下一批
             if (currentIndex < totalCount)

@@ -76,8 +76,8 @@ public class GrantAllMissingFromRandomPathSO : EffectComponentSO
             int stateHash = 0;
             // Names are sorted before XOR, so the seed follows the candidate set rather than list
             // order. Hashing name strings may differ between runtimes.
-            foreach (var p in candidatePaths.Select(p => p.name).OrderBy(n => n))
-                stateHash ^= (p != null ? p.GetHashCode() : 0);
+            foreach (var pathName in candidatePaths.Select(p => p.name).OrderBy(n => n))
+                stateHash ^= (pathName != null ? pathName.GetHashCode() : 0);
             try
             {
                 rng = SeedManager.Instance.CreateSystemRandom(seedKey ?? "GrantAllMissingFromRandomPath", stateHash);

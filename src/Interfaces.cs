@@ -49,7 +49,7 @@ public interface IEnhancementCondition
 
 public interface IGridInitializable
 {
-    void InitializeGrid(int rows, int cols);
+    void InitializeGrid(int row, int col);
 }
 
 public interface IManagerInitializable

@@ -35,18 +35,18 @@ public class InterferenceRing : Enhancement
         if (e.CurrentFaction == Faction.Zombie)
         {
             // Strictly greater than 0.5, so an exact 0.5 yields the slowdown.
-            float sign = UnityEngine.Random.value > 0.5f ? speedRange : -speedRange;
+            float speedPercent = UnityEngine.Random.value > 0.5f ? speedRange : -speedRange;
             // Buff stacks by adding, so a zombie reinitialised twice may stack two rolls.
             e.ApplyBuff(new Buff
             {
                 buffName = "干扰磁环",
-                modifiers = new System.Collections.Generic.List<AttributeModifier> { new AttributeModifier(AttributeType.Speed, ModifierType.PercentAdd, sign) },
+                modifiers = new System.Collections.Generic.List<AttributeModifier> { new AttributeModifier(AttributeType.Speed, ModifierType.PercentAdd, speedPercent) },
                 duration = 0f,
                 isStatic = true,
                 stackType = BuffStackType.AddStackAndResetDuration,
                 expireType = BuffExpireType.RemoveAll,
-                description = "速度" + (sign > 0 ? "增加" : "减少") + $"{speedRange}%",
-                buffType = sign > 0 ? BuffType.Positive : BuffType.Negative
+                description = "速度" + (speedPercent > 0 ? "增加" : "减少") + $"{speedRange}%",
+                buffType = speedPercent > 0 ? BuffType.Positive : BuffType.Negative
             });
         }
     }

@@ -125,7 +125,7 @@ public class ItemManager : Singleton<ItemManager>
                         SaveInventory();
                         if (showAnimation)
                         {
-                            TriggerItemGainAnimation(itemID, count);
+                            TriggerItemEffectAnimation(itemID, count);
                         }
                         return true;
                     }
@@ -145,7 +145,7 @@ public class ItemManager : Singleton<ItemManager>
         SaveInventory();
         if (showAnimation)
         {
-            TriggerItemGainAnimation(itemID, count);
+            TriggerItemEffectAnimation(itemID, count);
         }
         return true;
     }
@@ -156,7 +156,7 @@ public class ItemManager : Singleton<ItemManager>
     /// <param name="itemID">道具ID</param>
     /// <param name="count">道具数量</param>
     /// <param name="isLoss">是否为失去效果</param>
-    private void TriggerItemGainAnimation(string itemID, int count, bool isLoss = false)
+    private void TriggerItemEffectAnimation(string itemID, int count, bool isLoss = false)
     {
         if (EventQueueManager.Instance == null)
         {
@@ -232,7 +232,7 @@ public class ItemManager : Singleton<ItemManager>
         // 触发失去动画
         if (showAnimation)
         {
-            TriggerItemGainAnimation(itemID, count, true);
+            TriggerItemEffectAnimation(itemID, count, true);
         }
 
         return true;

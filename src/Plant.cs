@@ -240,10 +240,10 @@ public class Plant : Entity, IGridInitializable, IPoolable, ICreateSun
         }
     }
     
-    public void InitializeGrid(int rows, int cols)
+    public void InitializeGrid(int row, int col)
     {
-        gridRow = rows;
-        gridCol = cols;
+        gridRow = row;
+        gridCol = col;
     }
     
     /// <summary>

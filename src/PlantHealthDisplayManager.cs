@@ -56,13 +56,13 @@ public class PlantHealthDisplayManager : Singleton<PlantHealthDisplayManager>
     private void ApplyCurrentSetting()
     {
         // A missing SaveSystem or settings object counts as disabled.
-        bool enabled = SaveSystem.Instance?.playerSettings?.showPlantHealthDisplay ?? false;
+        bool showDisplays = SaveSystem.Instance?.playerSettings?.showPlantHealthDisplay ?? false;
         // Only a true change in the setting acts, so unrelated settings events do not rebuild or
         // clear the displays.
-        if (enabled == _isEnabled)
+        if (showDisplays == _isEnabled)
             return;
 
-        _isEnabled = enabled;
+        _isEnabled = showDisplays;
         if (_isEnabled)
             ShowAllExistingPlants();
         else

@@ -56,7 +56,7 @@ public class PoolInitializer : MonoBehaviour
     /// </summary>
     private void Awake()
     {
-        TryMergeLegacyAsset();
+        EnsureConfigAssetsList();
         if (timing == InitializeTiming.Awake)
         {
             Initialize();
@@ -249,7 +249,7 @@ public class PoolInitializer : MonoBehaviour
         }
     }
 
-    private void TryMergeLegacyAsset()
+    private void EnsureConfigAssetsList()
     {
         if (configAssets == null)
         {

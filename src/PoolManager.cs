@@ -179,12 +179,10 @@ public class PoolManager : Singleton<PoolManager>
     /// </summary>
     public void RemovePoolTag(string poolName, string tag)
     {
-        // The local named pools hides the field, which is why the tag set below is reached through
-        // this.
-        if (taggedPools.TryGetValue(tag, out var pools))
+        if (taggedPools.TryGetValue(tag, out var poolNames))
         {
-            pools.Remove(poolName);
-            if (pools.Count == 0)
+            poolNames.Remove(poolName);
+            if (poolNames.Count == 0)
             {
                 taggedPools.Remove(tag);
                 this.tags.Remove(tag);
@@ -197,11 +195,11 @@ public class PoolManager : Singleton<PoolManager>
     /// </summary>
     public List<string> GetPoolsByTag(string tag)
     {
-        if (taggedPools.TryGetValue(tag, out var pools))
+        if (taggedPools.TryGetValue(tag, out var poolNames))
         {
             // A copy is returned, so callers such as ClearPoolsByTag can destroy pools while
             // iterating it.
-            return new List<string>(pools);
+            return new List<string>(poolNames);
         }
         return new List<string>();
     }

@@ -404,10 +404,10 @@ public class SceneLayerManager : Singleton<SceneLayerManager>
         foreach (var sceneName in scenesToClose)
         {
             // Each name is looked up again in the config; a name with no config entry would make
-            // columeInfo null here.
-            PrefabSceneInfo columeInfo = sceneConfig.GetSceneInfo(sceneName);
+            // sceneInfo null here.
+            PrefabSceneInfo sceneInfo = sceneConfig.GetSceneInfo(sceneName);
 
-            if (columeInfo.layer == SceneLayer.Menu)
+            if (sceneInfo.layer == SceneLayer.Menu)
             {
                 yield return CloseSceneInternal(sceneName, null, PrefabTransitionType.None);
             }

@@ -339,13 +339,13 @@ public class SceneNaviManager : Singleton<SceneNaviManager>
 
             // 当前格子自身的 xIndex
             float minXIndexHere = cell.q + 0.5f * cell.r;
-            foreach (var target2 in cell.connectedCells)
+            foreach (var neighborCoord in cell.connectedCells)
             {
                 // The search's own visited set stops loops; it is separate from the cells'
                 // isVisited flag.
-                if (visited.Contains(target2)) continue;
+                if (visited.Contains(neighborCoord)) continue;
 
-                var neighborCell = GetCell(target2.x, target2.y);
+                var neighborCell = GetCell(neighborCoord.x, neighborCoord.y);
                 if (neighborCell == null) continue;
 
                 float neighborXIndex = neighborCell.q + 0.5f * neighborCell.r;
@@ -360,17 +360,17 @@ public class SceneNaviManager : Singleton<SceneNaviManager>
                 if (Mathf.Abs(neighborXIndex - minXIndexHere) > 1.0001f) continue;
 
                 // 除了终点格子，其他已访问的格子不能作为有效路径
-                if (neighborCell.isVisited && target2 != goal) continue;
+                if (neighborCell.isVisited && neighborCoord != goal) continue;
     
                 // 只要能落到 goal（targetCell）就说明可达
-                if (target2.x == goal.x && target2.y == goal.y)
+                if (neighborCoord.x == goal.x && neighborCoord.y == goal.y)
                     return true;
                 // A visited goal is accepted above but never expanded, so visited cells cannot be
                 // used as stepping stones.
                 if (!neighborCell.isVisited)
                 {
-                    visited.Add(target2);
-                    queue.Enqueue(target2);
+                    visited.Add(neighborCoord);
+                    queue.Enqueue(neighborCoord);
                 }
             }
         }

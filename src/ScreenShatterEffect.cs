@@ -829,14 +829,14 @@ public class ScreenShatterEffect : Singleton<ScreenShatterEffect>
                 // 转换为纹理像素坐标范围
                 int px0 = Mathf.FloorToInt(cellUvRect.xMin * texW);
                 int py0 = Mathf.FloorToInt(cellUvRect.yMin * texH);
-                int px1 = Mathf.Max(1, Mathf.FloorToInt(cellUvRect.width * texW));
-                int py1 = Mathf.Max(1, Mathf.FloorToInt(cellUvRect.height * texH));
+                int cellPixelWidth = Mathf.Max(1, Mathf.FloorToInt(cellUvRect.width * texW));
+                int cellPixelHeight = Mathf.Max(1, Mathf.FloorToInt(cellUvRect.height * texH));
 
                 // 收集单元格中裂缝掩码区域像素（alpha > 阈值）
                 List<Vector2> crackPixelsUnit = new List<Vector2>();
-                for (int py = 0; py < py1; py++)
+                for (int py = 0; py < cellPixelHeight; py++)
                 {
-                    for (int px = 0; px < px1; px++)
+                    for (int px = 0; px < cellPixelWidth; px++)
                     {
                         // Clamping keeps the read inside the mask when rounding makes the last
                         // cell run one pixel past the edge.
@@ -848,8 +848,8 @@ public class ScreenShatterEffect : Singleton<ScreenShatterEffect>
                         if (c.a > 16)
                         {
                             // 归一化到单元格局部坐标 (0~1)
-                            float u = (px + 0.5f) / px1;
-                            float v = (py + 0.5f) / py1;
+                            float u = (px + 0.5f) / cellPixelWidth;
+                            float v = (py + 0.5f) / cellPixelHeight;
                             crackPixelsUnit.Add(new Vector2(u, v));
                         }
                     }

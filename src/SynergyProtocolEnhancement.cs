@@ -50,9 +50,8 @@ public class SynergyProtocolEnhancement : CurioEnhancement
         int pathCount = GetUniquePathCount();
         if (pathCount > 0)
         {
-            // Despite its name, this buffs any entity that triggers initialization, not only
-            // plants.
-            ApplyBuffToPlant(entity, pathCount);
+            // This buffs any entity that triggers initialization, not only plants.
+            ApplyBuffToEntity(entity, pathCount);
         }
     }
     
@@ -90,7 +89,7 @@ public class SynergyProtocolEnhancement : CurioEnhancement
     /// <summary>
     /// 为单个植物或僵尸应用攻击力增益
     /// </summary>
-    private void ApplyBuffToPlant(Entity entity, int count)
+    private void ApplyBuffToEntity(Entity entity, int count)
     {
         Buff buff = new Buff
         {

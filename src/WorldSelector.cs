@@ -367,7 +367,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
         sequence.Append(startupTitleText.transform.DOScale(1f, 0.3f).SetEase(Ease.OutBack).SetUpdate(true));
         
         // 添加彩色过渡效果
-        Color[] bounceCcolors = new Color[] {
+        Color[] bounceColors = new Color[] {
             new Color(1f, 0.3f, 0.3f),    // 红
             new Color(1f, 0.7f, 0.3f),    // 橙
             new Color(1f, 1f, 0.3f),      // 黄
@@ -377,7 +377,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
         };
 
         // Ends on white, matching the colour FinalizeAnimationState sets.
-        foreach (Color bounceColor in bounceCcolors)
+        foreach (Color bounceColor in bounceColors)
         {
             sequence.Append(startupTitleText.DOColor(bounceColor, 0.15f));
         }

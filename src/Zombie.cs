@@ -236,10 +236,10 @@ public class Zombie : Entity, IGridInitializable, IPoolable, ICreateSun
     /// <summary>
     /// 初始化僵尸所在网格行。
     /// </summary>
-    public void InitializeGrid(int rows, int cols)
+    public void InitializeGrid(int row, int col)
     {
         // Only the first argument is stored, as the row; the column argument is ignored.
-        this.gridRow = rows;
+        this.gridRow = row;
     }
 
     #endregion
@@ -576,9 +576,9 @@ public class Zombie : Entity, IGridInitializable, IPoolable, ICreateSun
         // The roll is scaled by the clip count and floored, so the min/max window selects a slice
         // of the array. For example, with 4 clips and a range of 0.5 to 1, the index lands in
         // 2..3; the upper bound 1.0 would give index 4, which the clamp below pulls back to 3.
-        int rangeStart = Mathf.FloorToInt(UnityEngine.Random.Range(biteAudioMinProbability, biteAudioMaxProbability) * biteAudioClips.Length);
-        rangeStart = Mathf.Clamp(rangeStart, 0, biteAudioClips.Length - 1);
-        return biteAudioClips[rangeStart];
+        int clipIndex = Mathf.FloorToInt(UnityEngine.Random.Range(biteAudioMinProbability, biteAudioMaxProbability) * biteAudioClips.Length);
+        clipIndex = Mathf.Clamp(clipIndex, 0, biteAudioClips.Length - 1);
+        return biteAudioClips[clipIndex];
     }
 
     #region 重写基类方法
