@@ -31,7 +31,7 @@ public class AdvanceOverdraftEnhancement : CurioEnhancement
     public override void Activate()
     {
         // Granted on every activation and never taken back on deactivation.
-        ItemManager.Instance.AddItem("CosmicFragment", (int)immediateFragments);
+        ItemManager.Instance.AddItem("CosmicFragment", immediateFragments);
 
         // Passes the raw ratio as the multiplier: the default 50 gives 0.5, so later gains are
         // halved; 100 leaves them unchanged.

@@ -37,7 +37,7 @@ public class Bullet : MonoBehaviour, IPoolable
     {
         // The custom position system is the bullet's real position; movement and hit positions
         // read it rather than the transform.
-        positionSystem = CustomOffsetSystemExtensions.OffsetSystem((UnityEngine.Component)this);
+        positionSystem = this.OffsetSystem();
         cachedTransform = transform;
         cachedCollider = GetComponent<Collider2D>();
         

@@ -105,15 +105,12 @@ public class CurioShopManager : Singleton<CurioShopManager>
         // 清空旧商品
         instance.products.Clear();
 
-        // 使用默认刷新规则
-        var refreshRules = defaultRefreshRules;
-
         // 创建商店随机数生成器（使用 SeedManager 系统 ID）
         System.Random random = SeedManager.Instance?.CreateSystemRandom("CurioShop", shopID.GetHashCode())
                                ?? new System.Random(shopID.GetHashCode());
 
-        // 按规则刷新每个稀有度
-        foreach (var rule in refreshRules)
+        // 按默认规则刷新每个稀有度
+        foreach (var rule in defaultRefreshRules)
         {
             // 获取数量和价格
             int count = AttributeManager.Instance.GetIntAttribute(rule.countAttributeName);

@@ -35,8 +35,6 @@ public static class GameObjectExtensions
         // The enum member name is used directly as the pool name, so every EffectType member needs
         // a pool with the same name.
         string name = effectType.ToString();
-        var instance = Spawn(self, name);
-        
-        return instance;
+        return Spawn(self, name);
     }
 }

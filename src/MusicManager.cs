@@ -330,8 +330,7 @@ public class MusicManager : MonoBehaviour
             fadeCoroutines.Remove(audioSource);
         }
 
-        Coroutine newFadeCoroutine = StartCoroutine(FadeIn(audioSource, targetVolume, duration));
-        fadeCoroutines[audioSource] = newFadeCoroutine;
+        fadeCoroutines[audioSource] = StartCoroutine(FadeIn(audioSource, targetVolume, duration));
     }
 
     /// <summary>
@@ -345,8 +344,7 @@ public class MusicManager : MonoBehaviour
             fadeCoroutines.Remove(audioSource);
         }
 
-        Coroutine newFadeCoroutine = StartCoroutine(FadeOut(audioSource, duration, clip));
-        fadeCoroutines[audioSource] = newFadeCoroutine;
+        fadeCoroutines[audioSource] = StartCoroutine(FadeOut(audioSource, duration, clip));
     }
 
     /// <summary>

@@ -15,8 +15,7 @@ public static class PoolHelper
     public static GameObject Get(string poolName)
     {
         // Returns null when there is no PoolManager.
-        var pool = PoolManager.Instance?.Get<GameObject>(poolName);
-        return pool;
+        return PoolManager.Instance?.Get<GameObject>(poolName);
     }
 
     /// <summary>

@@ -40,12 +40,10 @@ public class ShopProgressController : Singleton<ShopProgressController>
         // Stored before the load starts; nothing else in this class reads it.
         activeCell = cell;
 
-        PrefabSpawnPreset preset = defaultShopPreset;
-
         SceneTransitionData transitionData = new SceneTransitionData
         {
             targetScene = shopSceneName,
-            spawnPreset = preset
+            spawnPreset = defaultShopPreset
         };
 
         Debug.Log($"[ShopProgressController] 加载商店场景: {shopSceneName}");

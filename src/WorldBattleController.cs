@@ -61,11 +61,10 @@ public class WorldBattleController : Singleton<WorldBattleController>
 
         // 加载战斗场景
         bool isLoaded = false;
-        PrefabSpawnPreset spawnPreset = defaultBattlePreset;
         SceneTransitionData transitionData = new SceneTransitionData()
         {
             targetScene = battleSceneName,
-            spawnPreset = spawnPreset,
+            spawnPreset = defaultBattlePreset,
         };
 
         Debug.Log($"[WorldBattleController] 加载战斗场景: {battleSceneName}");
