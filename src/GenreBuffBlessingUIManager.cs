@@ -96,9 +96,8 @@ public class GenreBuffBlessingUIManager : MonoBehaviour
         if (!isActiveAndEnabled || (contentContainer != null && !contentContainer.gameObject.activeInHierarchy))
         {
             pendingGenerateBlessings = true;
-            // Sorting is done now so that OnEnable can start generating at once, but the list is a
-            // snapshot and will not reflect changes made while disabled.
-            pendingBlessings = SortBlessings(BlessingManager.Instance?.GetPlayerBlessings() ?? new System.Collections.Generic.List<BlessingSO>());
+            // The list is read again on enable, so changes made while disabled are included.
+            pendingBlessings = null;
             return;
         }
 
@@ -180,9 +179,9 @@ public class GenreBuffBlessingUIManager : MonoBehaviour
         while (currentIndex < totalCount)
         {
             // 计算本批次需要生成的数量
-            int batchCount = Mathf.Min(currentIndex + batchSize, totalCount);
+            int batchEnd = Mathf.Min(currentIndex + batchSize, totalCount);
 
-            for (int i = currentIndex; i < batchCount; i++)
+            for (int i = currentIndex; i < batchEnd; i++)
             {
                 BlessingSO blessing = blessings[i];
 
@@ -205,7 +204,7 @@ public class GenreBuffBlessingUIManager : MonoBehaviour
                 }
             }
 
-            currentIndex = batchCount;
+            currentIndex = batchEnd;
 
             // 如果还有剩余，等待下一批
             if (currentIndex < totalCount)

@@ -100,9 +100,8 @@ public class GenreBuffCurioUIManager : MonoBehaviour
         if (!isActiveAndEnabled || (contentContainer != null && !contentContainer.gameObject.activeInHierarchy))
         {
             pendingGenerateCurios = true;
-            // Sorting is done now so that OnEnable can start generating at once, but the list is a
-            // snapshot taken while disabled.
-            pendingCurios = SortCurios(CurioManager.Instance?.GetPlayerCurios() ?? new List<CurioSO>());
+            // The list is read again on enable, so changes made while disabled are included.
+            pendingCurios = null;
             return;
         }
         
@@ -196,9 +195,9 @@ public class GenreBuffCurioUIManager : MonoBehaviour
         while (currentIndex < totalCount)
         {
             // 计算本批次需要生成的数量
-            int batchCount = Mathf.Min(currentIndex + batchSize, totalCount);
+            int batchEnd = Mathf.Min(currentIndex + batchSize, totalCount);
 
-            for (int i = currentIndex; i < batchCount; i++)
+            for (int i = currentIndex; i < batchEnd; i++)
             {
                 CurioSO curio = curios[i];
 
@@ -217,7 +216,7 @@ public class GenreBuffCurioUIManager : MonoBehaviour
                 }
             }
 
-            currentIndex = batchCount;
+            currentIndex = batchEnd;
 
             // 如果还有剩余，等待下一批
             if (currentIndex < totalCount)

@@ -408,7 +408,7 @@ public class SaveSystem : Singleton<SaveSystem>
     {
         // Slot indices run 0 to 4; the limit is written out in all three slot methods and must
         // change in all of them together.
-        if (slotIndex < 0 || slotIndex >= 5)
+        if (slotIndex < 0 || slotIndex >= GameProgress.MAX_SAVE_SLOTS)
         {
             Debug.LogError($"无效的存档槽位: {slotIndex}");
             return;
@@ -428,7 +428,7 @@ public class SaveSystem : Singleton<SaveSystem>
     /// </summary>
     public void LoadFromSlot(int slotIndex)
     {
-        if (slotIndex < 0 || slotIndex >= 5)
+        if (slotIndex < 0 || slotIndex >= GameProgress.MAX_SAVE_SLOTS)
         {
             Debug.LogError($"无效的存档槽位: {slotIndex}");
             return;
@@ -448,7 +448,7 @@ public class SaveSystem : Singleton<SaveSystem>
     /// </summary>
     public void DeleteSlot(int slotIndex)
     {
-        if (slotIndex < 0 || slotIndex >= 5)
+        if (slotIndex < 0 || slotIndex >= GameProgress.MAX_SAVE_SLOTS)
         {
             Debug.LogError($"无效的存档槽位: {slotIndex}");
             return;
@@ -538,7 +538,8 @@ public class SaveSystem : Singleton<SaveSystem>
     public bool DeleteAccount(string accountID)
     {
         // Protects the live folder, whose files are still being written.
-        if (accountData.accountID == accountID)
+        if (accountData.accountID == accountID ||
+            string.Equals(Path.GetFullPath(Path.Combine(baseSavePath, accountID)), Path.GetFullPath(currentAccountPath), StringComparison.Ordinal))
         {
             Debug.LogError("无法删除当前正在使用的账户！");
             return false;

@@ -367,7 +367,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
         sequence.Append(startupTitleText.transform.DOScale(1f, 0.3f).SetEase(Ease.OutBack).SetUpdate(true));
         
         // 添加彩色过渡效果
-        Color[] bounceCcolors = new Color[] {
+        Color[] bounceColors = new Color[] {
             new Color(1f, 0.3f, 0.3f),    // 红
             new Color(1f, 0.7f, 0.3f),    // 橙
             new Color(1f, 1f, 0.3f),      // 黄
@@ -377,7 +377,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
         };
 
         // Ends on white, matching the colour FinalizeAnimationState sets.
-        foreach (Color bounceColor in bounceCcolors)
+        foreach (Color bounceColor in bounceColors)
         {
             sequence.Append(startupTitleText.DOColor(bounceColor, 0.15f));
         }
@@ -432,7 +432,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
             
             // 计算最终缩放和透明度
             float distanceFromCenter = (float)Mathf.Min(relativeIndex,
-                worldCount - relativeIndex) / (worldCount / 2);
+                worldCount - relativeIndex) / Mathf.Max(1, worldCount / 2);
             // The selected world (distance 0) gets alpha 1; the farthest gets 0.3. Scale follows
             // the same curve, from 1 down to 0.8.
             float targetAlpha = Mathf.Lerp(1f, 0.3f, distanceFromCenter);
@@ -656,7 +656,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
             
             // 计算最终缩放和透明度
             float distanceFromCenter = (float)Mathf.Min(relativeIndex,
-                worldCount - relativeIndex) / (worldCount / 2);
+                worldCount - relativeIndex) / Mathf.Max(1, worldCount / 2);
             float targetAlpha = Mathf.Lerp(1f, 0.3f, distanceFromCenter);
             float targetScale = Mathf.Lerp(1f, 0.8f, distanceFromCenter);
             
@@ -966,7 +966,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
         // 启动世界切换时的特效
         StartWorldTransitionEffect();
 
-        // 将动画完成计数器移到方法级别
+        // 动画完成计数器
         int completedAnimations = 0;
 
         for (int i = 0; i < worldButtons.Count; i++)
@@ -1080,7 +1080,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
     {
         // 计算距离中心的距离（决定透明度和缩放）
         float distanceFromCenter = (float)Mathf.Min(relativeIndex,
-            worldCount - relativeIndex) / (worldCount / 2);
+            worldCount - relativeIndex) / Mathf.Max(1, worldCount / 2);
 
         // 设置透明度（最底部完全透明）
         float alpha = Mathf.Lerp(1f, 0.3f, distanceFromCenter);
@@ -1139,7 +1139,7 @@ public class WorldSelector : MonoBehaviour,ISceneLifecycle
     {
         // 计算最终状态
         float distanceFromCenter = (float)Mathf.Min(relativeIndex,
-            worldCount - relativeIndex) / (worldCount / 2);
+            worldCount - relativeIndex) / Mathf.Max(1, worldCount / 2);
 
         float alpha = Mathf.Lerp(1f, 0.3f, distanceFromCenter);
         float scale = Mathf.Lerp(1f, 0.8f, distanceFromCenter);

@@ -236,10 +236,10 @@ public class Zombie : Entity, IGridInitializable, IPoolable, ICreateSun
     /// <summary>
     /// 初始化僵尸所在网格行。
     /// </summary>
-    public void InitializeGrid(int rows, int cols)
+    public void InitializeGrid(int row, int col)
     {
         // Only the first argument is stored, as the row; the column argument is ignored.
-        this.gridRow = rows;
+        this.gridRow = row;
     }
 
     #endregion
@@ -576,9 +576,9 @@ public class Zombie : Entity, IGridInitializable, IPoolable, ICreateSun
         // The roll is scaled by the clip count and floored, so the min/max window selects a slice
         // of the array. For example, with 4 clips and a range of 0.5 to 1, the index lands in
         // 2..3; the upper bound 1.0 would give index 4, which the clamp below pulls back to 3.
-        int rangeStart = Mathf.FloorToInt(UnityEngine.Random.Range(biteAudioMinProbability, biteAudioMaxProbability) * biteAudioClips.Length);
-        rangeStart = Mathf.Clamp(rangeStart, 0, biteAudioClips.Length - 1);
-        return biteAudioClips[rangeStart];
+        int clipIndex = Mathf.FloorToInt(UnityEngine.Random.Range(biteAudioMinProbability, biteAudioMaxProbability) * biteAudioClips.Length);
+        clipIndex = Mathf.Clamp(clipIndex, 0, biteAudioClips.Length - 1);
+        return biteAudioClips[clipIndex];
     }
 
     #region 重写基类方法
@@ -621,7 +621,7 @@ public class Zombie : Entity, IGridInitializable, IPoolable, ICreateSun
     {
         // The fade waits 1.5 s and then lasts 1 s, so the object returns to the pool about 2.5 s
         // after death. It uses zombieData.PoolName, so zombieData must still be set at that point.
-        spriteRendererGroup.FadeOutToZero(duration: 1f, delay: 1.5f, onComplete: () =>
+        spriteRendererGroup.FadeOutToZero(duration: Settings.Zombie.zombieDisappearDuration, delay: Settings.Zombie.zombieDisappearDelayTime, onComplete: () =>
         {
             // 返回到对象池
             PoolHelper.Return(zombieData.PoolName, this.gameObject);
@@ -712,9 +712,9 @@ public class Zombie : Entity, IGridInitializable, IPoolable, ICreateSun
     /// </summary>
     public Vector2 GetCurrentPosition()
     {
-        // The x position is added to itself, while y gets the cell offset added on top of the
+        // The x position is kept as is, while y gets the cell offset added on top of the
         // current height.
-        return (Vector2)transform.position + new Vector2(gameObject.transform.position.x, Singleton<PlantingManager>.Instance.sceneConfig.cellOffset.y);
+        return (Vector2)transform.position + new Vector2(0f, Singleton<PlantingManager>.Instance.sceneConfig.cellOffset.y);
     }
     #endregion
 

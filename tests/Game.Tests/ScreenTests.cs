@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Job 2: screens ("prefab scenes") open on their layer, pause the game, close and go back.</summary>
+/// <summary>Screens ("prefab scenes") open on their layer, pause the game, close and go back.</summary>
 public class ScreenTests : GameTest
 {
     private static SceneLayerManager Layers => SceneLayerManager.Instance;
@@ -92,6 +92,46 @@ public class ScreenTests : GameTest
 
         Assert.True(Layers.IsSceneActive("Settings"));
         Assert.NotNull(Instance(PrefabSceneType.Settings));
+    }
+
+    [Fact]
+    public void ADimmingScreenOpenedWhileTheMaskFadesOutKeepsTheMask()
+    {
+        var mask = new GameObject("DimBackground").AddComponent<CanvasGroup>();
+        mask.gameObject.SetActive(false);
+        Engine.SetField(Layers, "dimBackgroundCanvasGroup", mask);
+        AddScreen(PrefabSceneType.Settings, SceneLayer.Popup, SceneOpenMode.Additive, pause: false);
+        AddScreen(PrefabSceneType.MainMenu, SceneLayer.Popup, SceneOpenMode.Additive, pause: false, transition: false);
+        BootScene.SceneConfig.sceneInfos.ForEach(info => info.dimBackground = true);
+        Layers.OpenScene(PrefabSceneType.Settings);
+        StepUntil(() => Layers.IsSceneActive("Settings") && mask.alpha > 0.49f);
+
+        Layers.CloseScene(PrefabSceneType.Settings);
+        StepUntil(() => !Layers.IsSceneActive("Settings"));
+        Layers.OpenScene(PrefabSceneType.MainMenu);
+        Engine.Step(60);
+
+        Assert.True(Layers.IsSceneActive("MainMenu"));
+        Assert.True(mask.gameObject.activeSelf);
+        Assert.Equal(0.5f, mask.alpha);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void AFadingScreenOpenedWithABlackScreenOverrideShowsFully()
+    {
+        AddScreen(PrefabSceneType.Settings, SceneLayer.Popup, SceneOpenMode.Additive, pause: false);
+        var button = new GameObject("SettingsButton").AddComponent<PrefabTransition>();
+        button.targetPrefabType = PrefabSceneType.Settings;
+        button.useTransitionOverride = true;
+
+        button.Invoke();
+        StepUntil(() => Layers.IsSceneActive("Settings"));
+        Engine.Step(60);
+
+        CanvasGroup group = Instance(PrefabSceneType.Settings).GetComponent<CanvasGroup>();
+        Assert.True(group == null || group.alpha == 1f);
+        Assert.Empty(Errors);
     }
 
     [Fact]
