@@ -421,9 +421,6 @@ public class AudioManager : MonoBehaviour
         }
 
         float globalVolume = SaveSystem.Instance.playerSettings.sfxVolume;
-        // Used only for sources without a recorded base volume; the previous global volume is
-        // then taken as 1.
-        float previousGlobalVolume = 1f;
 
         // 遍历所有激活中的AudioSource，重新计算音量
         foreach (var source in audioSourcePool)
@@ -435,9 +432,8 @@ public class AudioManager : MonoBehaviour
                 {
                     if (kvp.Value.audioClip == source.clip)
                     {
-                        // 重新计算音量（除以原全局音量，再乘以新的全局音量）
-                        float baseVolume = sourceBaseVolumes.TryGetValue(source, out var storedBase) ? storedBase : source.volume / Mathf.Max(0.001f, previousGlobalVolume);
-                        source.volume = baseVolume * globalVolume;
+                        // 重新计算音量（播放时记录的未乘全局音量的音量，再乘以新的全局音量）
+                        source.volume = sourceBaseVolumes[source] * globalVolume;
                         break;
                     }
                 }

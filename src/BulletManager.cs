@@ -145,23 +145,14 @@ public class BulletManager : Singleton<BulletManager>
         if (!activeBullets.Contains(bullet))
         {
             activeBullets.Add(bullet);
-            ClearPierceHits(bullet);
+            pierceHitTargets.Remove(bullet);
         }
     }
 
     public void UnregisterBullet(Bullet bullet)
     {
         activeBullets.Remove(bullet);
-        ClearPierceHits(bullet);
-    }
-
-    private void ClearPierceHits(Bullet bullet)
-    {
-        if (ReferenceEquals(bullet, null)) return;
-        if (pierceHitTargets.TryGetValue(bullet, out HashSet<GameObject> hitSet))
-        {
-            hitSet.Clear();
-        }
+        pierceHitTargets.Remove(bullet);
     }
 
     private void Update()
@@ -212,7 +203,6 @@ public class BulletManager : Singleton<BulletManager>
             {
                 bulletsToRemove[i].ReturnToPool();
             }
-            ClearPierceHits(bulletsToRemove[i]);
         }
     }
 
