@@ -77,6 +77,7 @@ namespace ObjectPoolSystem
 
             // 在锁外调用可能的对象创建逻辑（避免活锁）
             if (needCreate) obj = CreateNewObject();
+            if (obj == null) return null;
 
             // Returned GameObjects are parked in the pool manager's scene, so each get moves them
             // into the active scene before the callbacks run.
@@ -120,10 +121,9 @@ namespace ObjectPoolSystem
             }
 
             // 没有可用对象，需要新建
-            strategy.ShouldExpand(TotalCount, ActiveCount);
-            // Returns null with needCreate set. The caller then creates outside the lock, and
-            // CreateNewObject registers the new object as active.
-            needCreate = true;
+            // Returns null; needCreate is set only while the strategy allows growth. The caller
+            // then creates outside the lock, and CreateNewObject registers the new object as active.
+            needCreate = strategy.ShouldExpand(TotalCount, ActiveCount);
 
             return null;
         }

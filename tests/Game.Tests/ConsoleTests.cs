@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ObjectPoolSystem;
 using UnityEngine;
 using Xunit;
 
@@ -40,8 +41,8 @@ public class ConsoleTests : GameTest
         Engine.Step();
     }
 
-    [Fact]
-    public void SunSpawnCommandSpawnsASunAndLogsIt()
+    /// <summary>The sun manager with one sun kind and its pool.</summary>
+    private static SunConfigSO AddSunManager(PoolConfig poolConfig = null)
     {
         var template = new GameObject("Sun");
         template.SetActive(false);
@@ -50,12 +51,19 @@ public class ConsoleTests : GameTest
         config.sunName = "Sun";
         config.poolName = "Pool_Sun";
         var pools = ScriptableObject.CreateInstance<PoolConfigurationAsset>();
-        pools.poolConfigs.Add(new PoolConfigurationAsset.PoolConfigData { poolName = config.poolName, prefab = template });
+        pools.poolConfigs.Add(new PoolConfigurationAsset.PoolConfigData { poolName = config.poolName, prefab = template, config = poolConfig ?? new PoolConfig() });
         var database = ScriptableObject.CreateInstance<SunDatabaseSO>();
         database.suns.Add(config);
         AddManager<PoolManager>("PoolManager");
         AddManager<PoolInitializer>("PoolInitializer", p => Engine.SetField(p, "configAssets", new List<PoolConfigurationAsset> { pools }));
         AddManager<SunManager>("SunManager", m => m.sunDatabase = database);
+        return config;
+    }
+
+    [Fact]
+    public void SunSpawnCommandSpawnsASunAndLogsIt()
+    {
+        SunConfigSO config = AddSunManager();
 
         Type("sun/spawn Normal 1 2 0");
         Engine.Step(60);
@@ -68,6 +76,19 @@ public class ConsoleTests : GameTest
         Assert.Equal("> sun/spawn Normal 1 2 0", Output[^2]);
         Assert.Contains("生成 Normal 类型的阳光", Output[^1]);
         Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void APoolAtItsCapacityGivesNoFurtherSun()
+    {
+        AddSunManager(new PoolConfig { maxCapacity = 1 });
+
+        Type("sun/spawn Normal 1 2 0");
+        Type("sun/spawn Normal 3 2 0");
+        Engine.Step(60);
+
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Sun>());
+        Assert.Contains(Errors, e => e.Contains("无法从对象池 Pool_Sun 获取阳光对象"));
     }
 
     [Fact]
