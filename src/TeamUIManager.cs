@@ -230,12 +230,11 @@ public class TeamUIManager : MonoBehaviour, ISceneLifecycle
             // 取消事件订阅
             cardUI.OnCardDragging -= OnCardDragging;
             cardUI.OnCardDragEnd -= OnCardDragEnd;
+            selectedCardUIs.Remove(plantId);
 
             // 播放退出动画并销毁
             cardUI.PlayExitAnimation(() =>
             {
-                selectedCardUIs.Remove(plantId);
-
                 // 重新计算所有卡片位置
                 UpdateSelectedCardsLayout();
             });

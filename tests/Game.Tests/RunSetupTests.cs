@@ -496,6 +496,24 @@ public class RunSetupTests : GameTest
     }
 
     [Fact]
+    public void APlantPickedAgainWhileItsCardLeavesGetsANewCard()
+    {
+        AddTeamScreen(4);
+        Open(PrefabSceneType.TeamScene);
+
+        Seed(1).OnPointerClick(LeftClick());
+        Engine.RunSeconds(1f);
+        Seed(1).OnPointerClick(LeftClick());
+        Engine.RunSeconds(0.1f);
+        Seed(1).OnPointerClick(LeftClick());
+        Engine.RunSeconds(1f);
+
+        Assert.Equal(new[] { 1 }, Team);
+        Assert.Single(TeamScreen.Find("SelectedCards").GetComponentsInChildren<SelectedPlantCardUI>());
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void AFifthPlantIsRefusedAndTheTeamKeepsItsFour()
     {
         AddTeamScreen(5);
