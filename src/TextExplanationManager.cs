@@ -157,7 +157,8 @@ public class TextExplanationManager : Singleton<TextExplanationManager>
         
         foreach (string targetText in sortedKeys)
         {
-            string pattern = @"(?<!<[^>]*)" + System.Text.RegularExpressions.Regex.Escape(targetText) + @"(?![^<]*>)";
+            // 跳过标签内部，以及较长词条已生成的链接文字
+            string pattern = @"(?<!<[^>]*)" + System.Text.RegularExpressions.Regex.Escape(targetText) + @"(?![^<]*>)(?![^<]*</link>)";
             // 保持为link格式，让TMP基础系统可以识别
             string replacement = $"<u><link=\"{targetText}\">{targetText}</link></u>";
             

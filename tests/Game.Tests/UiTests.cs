@@ -388,6 +388,20 @@ public class UiTests : GameTest
     // ---- system popups ----
 
     [Fact]
+    public void AKeywordInsideALongerOneIsLinkedOnlyWhereItStandsAlone()
+    {
+        Boot();
+        var config = ScriptableObject.CreateInstance<TextExplanationConfigSO>();
+        config.explanations.Add(new TextExplanationConfigSO.ExplanationPair { targetText = "盾", explanation = "护盾的简称。" });
+        config.explanations.Add(new TextExplanationConfigSO.ExplanationPair { targetText = "护盾", explanation = "抵挡等量的伤害。" });
+        AddManager<TextExplanationManager>("TextExplanationManager", m => m.explanationConfig = config);
+
+        string text = TextExplanationManager.Instance.ProcessExplanationText("获得一层护盾，盾破时回复。");
+
+        Assert.Equal("获得一层<u><link=\"护盾\">护盾</link></u>，<u><link=\"盾\">盾</link></u>破时回复。", text);
+    }
+
+    [Fact]
     public void AConfirmPopupShowsItsTextAndRunsOnlyTheChosenButtonsAction()
     {
         Boot();
