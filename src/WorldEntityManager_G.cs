@@ -113,6 +113,7 @@ public class WorldEntityManager_G : Singleton<WorldEntityManager_G>
 
         // 获取组件并初始化
         WorldEntity_G entity = entityObj.GetComponent<WorldEntity_G>();
+        if (entity != null) entity.SetDirection(direction);
         // With trackEntities off the entity still spawns but is not reached by Stop, Start or
         // Clear.
         if (entity != null && trackEntities)

@@ -70,7 +70,7 @@ public class WorldEntity_G : MonoBehaviour, IPoolable
         
         // Captured before Initialize applies the first direction, because ApplyDirection measures
         // every facing from this base angle.
-        originalYRotation = initialDirection == EntityDirection_G.Left ? 180f : 0f;
+        originalYRotation = transform.localEulerAngles.y;
     }
     
     private void CreatePerceptionDetector()
@@ -155,6 +155,16 @@ public class WorldEntity_G : MonoBehaviour, IPoolable
         }
     }
     
+    /// <summary>
+    /// 设置朝向（生成时调用），之后的初始化也从此朝向开始
+    /// </summary>
+    public void SetDirection(EntityDirection_G direction)
+    {
+        initialDirection = direction;
+        currentDirection = direction;
+        ApplyDirection(direction, true);
+    }
+
     /// <summary>
     /// 开启持续追打
     /// </summary>

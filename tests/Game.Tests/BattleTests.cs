@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -33,6 +34,7 @@ public class BattleTests : GameTest
     private readonly SceneNaviGridCell foeCell = new SceneNaviGridCell(1, 0);
     private readonly BulletSO pea = ScriptableObject.CreateInstance<BulletSO>();
     private readonly GameObject seedCardPrefab;
+    private readonly GameObject roamerPrefab;
     private PlayerMovement player;
 
     public BattleTests()
@@ -42,7 +44,7 @@ public class BattleTests : GameTest
         GameObject plantPrefab = PlantPrefab();
         GameObject zombiePrefab = ZombiePrefab();
         GameObject bulletPrefab = BulletPrefab();
-        GameObject roamerPrefab = RoamerPrefab();
+        roamerPrefab = RoamerPrefab();
         seedCardPrefab = SeedCardPrefab();
         BuildPersistentObjects(new Dictionary<string, GameObject>
         {
@@ -304,6 +306,26 @@ public class BattleTests : GameTest
         Assert.False(roamer.activeSelf);
         Assert.Equal("荒野", started[0].battleName);
         Assert.Equal(BattleType.Normal, started[0].battleType);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void SpawnedRoamersFaceTheWayTheirSpawnersGive()
+    {
+        // The roamer's art faces right at rest; on its own it starts out facing left.
+        Engine.SetField(roamerPrefab.GetComponent<WorldEntity_G>(), "initialDirection", EntityDirection_G.Left);
+        foreach (var (direction, x) in new[] { (EntityDirection_G.Right, -3f), (EntityDirection_G.Left, 3f) })
+        {
+            var spawner = new GameObject("Spawner").AddComponent<WorldEntitySpawner_G>();
+            spawner.transform.position = new Vector3(x, 10f, 0f);
+            Engine.SetField(spawner, "entityConfig", roamerPrefab.GetComponent<WorldEntity_G>().GetConfig());
+            Engine.SetField(spawner, "initialDirection", direction);
+        }
+        Engine.Step(5);
+
+        WorldEntity_G[] roamers = UnityEngine.Object.FindObjectsOfType<WorldEntity_G>();
+        Assert.Equal(0f, roamers.Single(r => r.transform.position.x < 0f).transform.localEulerAngles.y, 3);
+        Assert.Equal(180f, roamers.Single(r => r.transform.position.x > 0f).transform.localEulerAngles.y, 3);
         Assert.Empty(Errors);
     }
 
