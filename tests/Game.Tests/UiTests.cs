@@ -385,8 +385,6 @@ public class UiTests : GameTest
         Assert.Empty(Errors);
     }
 
-    // ---- system popups ----
-
     [Fact]
     public void AKeywordInsideALongerOneIsLinkedOnlyWhereItStandsAlone()
     {
@@ -400,6 +398,8 @@ public class UiTests : GameTest
 
         Assert.Equal("获得一层<u><link=\"护盾\">护盾</link></u>，<u><link=\"盾\">盾</link></u>破时回复。", text);
     }
+
+    // ---- system popups ----
 
     [Fact]
     public void AConfirmPopupShowsItsTextAndRunsOnlyTheChosenButtonsAction()
